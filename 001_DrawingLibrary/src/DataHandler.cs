@@ -1,0 +1,4 @@
+/// <summary>
+/// Handles one keyboard event delivered as KeyEventData.
+/// </summary>
+internal delegate void DataHandler(KeyEventData e);

@@ -1,0 +1,177 @@
+namespace RENROVEL.Core.Libraries.Graphics_Shell
+{
+	using System;
+	using System.Windows.Forms;
+	using System.Drawing.Printing;
+	using System.Runtime.InteropServices;
+
+	/// <summary>
+	/// This shell class wraps and modifies the base RichTextbox class that creates a persistent associated Printer class.
+	/// Warning: This class is not stable, use with care.
+	/// </summary>
+	public class PrintableRichEdit : RichTextBox
+	{
+		#region Coordinates
+
+		/// <summary>
+		/// Passed to native code through Marshal.StructureToPtr, which copies fields in declaration
+		/// order. The order Left, Top, Right, Bottom must not change.
+		/// </summary>
+		private struct TwipsRect
+		{
+			public int Left;
+			public int Top;
+			public int Right;
+			public int Bottom;
+		}
+		#endregion
+
+		#region Char Ranges
+
+		private struct CharRange
+		{
+			public int StartChar;
+			public int EndChar;
+		}
+		#endregion
+
+		#region FormatRange Structure
+
+		/// <summary>
+		/// Field order is part of the native layout, as with TwipsRect.
+		/// </summary>
+		private struct FormatRange
+		{
+			public IntPtr Hdc;
+			public IntPtr HdcTarget;
+			public TwipsRect RenderRect;
+			public TwipsRect PageRect;
+			public CharRange Range;
+		}
+		#endregion
+
+		#region SendMessage
+		[DllImport("USER32.dll", EntryPoint = "SendMessage")]
+		private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+		#endregion
+
+		/// <summary>
+		/// Constructs a new PrintableRichEdit
+		/// </summary>
+		public PrintableRichEdit()
+		{
+			// Allows a transparent BackColor; OnPaintBackground is overridden to paint nothing.
+			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+		}
+
+		/// <summary>
+		/// Overridden function. Has no effect.
+		/// </summary>
+		protected override void OnPaintBackground(PaintEventArgs pevent)
+		{
+		}
+
+		/// <summary>
+		/// Prints everything in this editor.
+		/// </summary>
+		/// <param name="e">An existing PrintPageEventArgs to be used for printing</param>
+		/// <returns>The character index of the first character that was not printed</returns>
+		public int Print(PrintPageEventArgs e)
+		{
+			// Prints from index 0 to the text length, so the whole text is the requested range.
+			return Print(0, this.Text.Length, e);
+		}
+
+		/// <summary>
+		/// Prints a specific range of characters on the specified printer output using std. margins
+		/// </summary>
+		/// <param name="charFrom">The character index of the beginning of the range to print</param>
+		/// <param name="charTo">The character index of the end of the range to print</param>
+		/// <param name="e">An existing PrintPageEventArgs to be used for printing</param>
+		/// <returns>The character index of the first character that was not printed</returns>
+		public int Print(int charFrom, int charTo, PrintPageEventArgs e)
+		{
+			TwipsRect rectToPrint;
+			TwipsRect rectPage;
+			System.IntPtr res = System.IntPtr.Zero;
+
+			// PrintPageEventArgs bounds are in hundredths of an inch, and 14.4 converts them to
+			// twips at 1440 per inch. For example, a 100 margin (one inch) becomes 1440.
+			rectToPrint.Top = (int)(e.MarginBounds.Top * 14.4);
+			rectToPrint.Bottom = (int)(e.MarginBounds.Bottom * 14.4);
+			rectToPrint.Left = (int)(e.MarginBounds.Left * 14.4);
+			rectToPrint.Right = (int)(e.MarginBounds.Right * 14.4);
+
+			rectPage.Top = (int)(e.PageBounds.Top * 14.4);
+			rectPage.Bottom = (int)(e.PageBounds.Bottom * 14.4);
+			rectPage.Left = (int)(e.PageBounds.Left * 14.4);
+			rectPage.Right = (int)(e.PageBounds.Right * 14.4);
+
+			//Get device context of output device
+			IntPtr hdc = e.Graphics.GetHdc();
+
+			// Fill in the FormatRange structure
+			FormatRange fmtRange;
+			fmtRange.Range.EndChar = charTo;
+			fmtRange.Range.StartChar = charFrom;
+			fmtRange.Hdc = hdc;
+			// The same printer device context is used both to render and to measure.
+			fmtRange.HdcTarget = hdc;
+			fmtRange.RenderRect = rectToPrint;
+			fmtRange.PageRect = rectPage;
+
+			// Allocate memory for the FormatRange struct and
+			// copy the contents of our struct to this memory
+			IntPtr fmtRangePtr = System.IntPtr.Zero;
+			IntPtr wParam = System.IntPtr.Zero;
+			wParam = new System.IntPtr(1);
+			// The message takes a pointer, so the struct is copied to unmanaged memory.
+			// SendMessage is synchronous, so the block can be freed as soon as it returns.
+			fmtRangePtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(fmtRange));
+			Marshal.StructureToPtr(fmtRange, fmtRangePtr, false);
+
+			// Send the rendered data for printing
+			res = SendMessage(this.Handle, 1081, wParam, fmtRangePtr);
+
+			// Free the block of memory allocated
+			Marshal.FreeCoTaskMem(fmtRangePtr);
+
+			// Release the device context handle obtained by a previous call
+			e.Graphics.ReleaseHdc(hdc);
+
+			//return zero based character position following last one printed
+			return res.ToInt32();
+		}
+
+		/// <summary>
+		/// Captures keys and returns true if they are to be pre-emted
+		/// </summary>
+		/// <param name="msg">The MSG structure to process</param>
+		/// <returns>Boolean determining whether the key has been preempted</returns>
+		protected override bool ProcessKeyMessage(ref Message msg)
+		{
+			// Bailing behaviour: return true for any keys to stop the RichTextBox from modifying its contents.
+			int KeyCode = msg.WParam.ToInt32();
+
+			// Backspace, Enter and Tab are consumed here and never reach the base control; all
+			// other keys pass through.
+			if (KeyCode == (int)Keys.Back)
+			{
+				// Stop backspace
+				return true;
+			}
+			if (KeyCode == (int)Keys.Enter)
+			{
+				// Stop RETURN
+				return true;
+			}
+			if (KeyCode == (int)Keys.Tab)
+			{
+				// stop TAB
+				return true;
+			}
+
+			return base.ProcessKeyMessage(ref msg);
+		}
+	}
+}

@@ -1,0 +1,129 @@
+using System;
+using System.CodeDom;
+
+using KPL.Compiler.Parsing;
+
+namespace KPL.Compiler.CodeDom
+{
+	/// <summary>
+	/// This is part of the Dom, used by the compiler to build code.
+	/// </summary>
+	[Serializable]
+	public class DomVariableDeclaration : CodeVariableDeclarationStatement, IReferenceTarget, ITypedObject, ISettableRange, IHasExtendedRange, IHasRange
+	{
+		private ParseNode node;
+		private DomTypeReference propertyType;
+		private DomVariableReference variableRef;
+		private bool variableUnavailable;
+		private bool variableHasBeenDeclaredPreviously;
+		private bool isImplicit;
+		private SourceRange extendedRange;
+		private SourceRange range;
+
+		public DomVariableDeclaration()
+		{
+			// Throws so that every declaration has a parse node, a type and a name.
+			throw new System.NotSupportedException();
+		}
+
+
+		internal DomVariableDeclaration(ParseNode Node, DomTypeReference Type, string Name)
+			: base((CodeTypeReference)Type, Name)
+		{
+			this.node = Node;
+			propertyType = Type;
+			// Each declaration makes its own variable reference that points back to itself.
+			variableRef = new DomVariableReference(this);
+		}
+
+		internal bool GetImplicit()
+		{
+			return this.isImplicit;
+		}
+
+		internal void SetImplicit(bool value)
+		{
+			this.isImplicit = value;
+		}
+
+		internal ParseNode Node
+		{
+			get
+			{
+				return this.node;
+			}
+		}
+
+		internal bool IsPreviouslyDeclared
+		{
+			get
+			{
+				return this.variableHasBeenDeclaredPreviously;
+			}
+			set
+			{
+				this.variableHasBeenDeclaredPreviously = value;
+			}
+		}
+
+		internal bool VarNotAvailable
+		{
+			get
+			{
+				// A declaration without a parse node always counts as unavailable, whatever the
+				// flag has been set to.
+				return this.node == null || this.variableUnavailable;
+			}
+			set
+			{
+				this.variableUnavailable = value;
+			}
+		}
+
+		public override string ToString()
+		{
+			// Uses the DomTypeReference passed to the constructor, not the CodeDom Type property,
+			// which can be reassigned.
+			return "Local variable " + this.Name + " As " + propertyType;
+		}
+
+		public DomTypeReference ExpressionType
+		{
+			get
+			{
+				return propertyType;
+			}
+		}
+
+		public SourceRange ExtendedRange
+		{
+			get
+			{
+				return extendedRange;
+			}
+		}
+
+		public SourceRange Range
+		{
+			get
+			{
+				return range;
+			}
+		}
+
+		void ISettableRange.SetRange(SourceRange range, SourceRange extendedRange)
+		{
+			this.range = range;
+			this.extendedRange = extendedRange;
+		}
+
+		/// <summary>
+		/// Copies the node's ranges. The stored node is left unchanged.
+		/// </summary>
+		void ISettableRange.SetRange(ParseNode node)
+		{
+			range = node.Range;
+			extendedRange = node.ExtendedRange;
+		}
+	}
+}
