@@ -279,7 +279,7 @@ namespace KPL.Extensibility.Libraries
 
 						// Member-level comments need both a defining type and a resolved member.
 						// Type and library comments need only the type.
-						if (comment.IsMemberLevel())
+						if (comment.IsMemberLevel)
 						{
 							if (comment.DefiningType != null && comment.MemberInfo != null)
 								RegisteredComments.Add(comment);

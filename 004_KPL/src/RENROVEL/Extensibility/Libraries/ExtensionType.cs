@@ -1,4 +1,4 @@
-namespace RENROVEL.Extensibility.Libraries {
+namespace KPL.Extensibility.Libraries {
     /// <summary>
     /// This class wraps one plug-in type marked with ExtensionAttribute. It holds the filtered
     /// public members of that type and can build a CodeDom description of them. Instances sort by
