@@ -45,7 +45,7 @@ namespace WeatherBug
 		public WeatherBugClass(string ZipCodeForData)
 		{
 			// Keeps the first five characters; a shorter string makes Substring throw.
-			_zip = ZipCodeForData.Substring(0,5);
+			_ZipCode = ZipCodeForData.Substring(0,5);
 		}
 
 		#region Destructor
@@ -70,10 +70,10 @@ namespace WeatherBug
 		{ get{ return _Temperature;} }
 
 		/// <summary>
-		/// Drops the first character of the units text and every ';'.
+		/// Drops the first character of the units text and every ';'; empty before any data.
 		/// </summary>
 		public string TemperatureUnits
-		{ get{ return _TempUnits.Substring(1).Replace(";","");} }
+		{ get{ return _TempUnits.Substring(Math.Min(1, _TempUnits.Length)).Replace(";","");} }
 
 		public double Pressure
 		{ get{return _Pressure;} }
@@ -98,10 +98,14 @@ namespace WeatherBug
 
 		#region Zipcode
 
+		// The feed's address comes from the application's config (appSettings key
+		// "WeatherBugFeed"); without it the public feed is used.
+		private static string FeedAddress = System.Configuration.ConfigurationManager.AppSettings["WeatherBugFeed"] ?? "http://datafeed.weatherbug.com/GetXml.aspx";
+
 		private string _zip = "99999";
 		public string SetYourZipCode
 		{ 
-			get{ return _zip; }
+			get{ return _ZipCode; }
 			set{
 				// Only five-character values are accepted; anything else becomes "99999".
 				if (value.Length == 5)
@@ -204,7 +208,7 @@ namespace WeatherBug
 				{ 
 				//Get StationId From ZipCode
                     
-					XmlTextReader XMLR1 = GetURL("http://datafeed.weatherbug.com/GetXml.aspx?PartnerID=YOUR_PARTNER_ID&RequestType=1&ZipCode=" + _zip + "&ListType=1");
+					XmlTextReader XMLR1 = GetURL(FeedAddress + "?PartnerID=YOUR_PARTNER_ID&RequestType=1&ZipCode=" + _zip + "&ListType=1");
 					XMLR1.MoveToContent();
 
 					data = XMLR1.NodeType.ToString() + " " + XMLR1.Name;
@@ -235,7 +239,7 @@ namespace WeatherBug
 					XMLR1.Close();
 				}
 
-				XmlTextReader XMLR2 = GetURL("http://datafeed.weatherbug.com/GetXml.aspx?PartnerID=YOUR_PARTNER_ID&RequestType=3&StationId=" +  _StationID +"&UnitType=0");
+				XmlTextReader XMLR2 = GetURL(FeedAddress + "?PartnerID=YOUR_PARTNER_ID&RequestType=3&StationId=" +  _StationID +"&UnitType=0");
 				XMLR2.MoveToContent();
 				string a;
 			
