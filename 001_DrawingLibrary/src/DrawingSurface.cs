@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using RENROVEL.Extensibility;
+using KPL.Extensibility;
 
 internal class DrawingSurface : List<Sprite2>, IDisposable
 {

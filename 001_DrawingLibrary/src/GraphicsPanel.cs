@@ -49,13 +49,9 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 	internal static List<IRenderable> Renderables;
 
 	internal Graphics BufferGraphics;
-	internal IntPtr BufferDc;
-	internal IntPtr BufferBitmapHandle;
-	internal IntPtr BackBufferHandle;
+	internal Bitmap BackBuffer;
 	internal Graphics SecondaryGraphics;
-	internal IntPtr SecondaryDc;
-	internal IntPtr SecondaryBitmapHandle;
-	internal IntPtr ScreenBitmapHandle;
+	internal Bitmap SecondaryBuffer;
 	internal int ScreenWidth;
 	internal int ScreenHeight;
 	internal Rectangle ScreenBounds;
@@ -76,73 +72,41 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 	#endregion
 
-	#region Unmanaged Code
-
-	#region Windows API
+	#region Pixel copies
 
 	/// <summary>
-	/// Raster operation passed to every BitBlt and StretchBlt here; it copies source pixels
-	/// straight to the destination.
+	/// Copies a block of pixels from Source onto Target unchanged, alpha included.
 	/// </summary>
-	private const UInt32 ROP = 0x00CC0020; // SRCCOPY
+	private static void CopyPixels( Graphics Target, int x, int y, int w, int h, Image Source, int sx, int sy )
+	{
+		if ( w <= 0 || h <= 0 )
+			return;
 
-	[DllImport( "gdi32.dll" )]
-	private static extern bool BitBlt( IntPtr hdcDest, // handle to destination DC
-		int nXDest, // x-coord of destination upper-left corner
-		int nYDest, // y-coord of destination upper-left corner
-		int nWidth, // width of destination rectangle
-		int nHeight, // height of destination rectangle
-		IntPtr hdcSrc, // handle to source DC
-		int nXSrc, // x-coordinate of source upper-left corner
-		int nYSrc, // y-coordinate of source upper-left corner
-		UInt32 dwRop // raster operation code
-		);
+		System.Drawing.Drawing2D.CompositingMode mode = Target.CompositingMode;
+		Target.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
+		Target.DrawImage( Source, new Rectangle( x, y, w, h ), sx, sy, w, h, GraphicsUnit.Pixel );
+		Target.CompositingMode = mode;
+	}
 
-	[DllImport( "gdi32.dll" )]
-	private static extern bool StretchBlt( IntPtr hdcDest, // handle to destination DC
-		int nXOriginDest, // x-coord of destination upper-left corner
-		int nYOriginDest, // y-coord of destination upper-left corner
-		int nWidthDest, // width of destination rectangle
-		int nHeightDest, // height of destination rectangle
-		IntPtr hdcSrc, // handle to source DC
-		int nXOriginSrc, // x-coord of source upper-left corner
-		int nYOriginSrc, // y-coord of source upper-left corner
-		int nWidthSrc, // width of source rectangle
-		int nHeightSrc, // height of source rectangle
-		UInt32 dwRop // raster operation code
-		);
+	/// <summary>
+	/// Copies a block of the back buffer to another place in it, through a copy so that the two
+	/// areas may overlap.
+	/// </summary>
+	private void CopyWithinBuffer( int x, int y, int w, int h, int sx, int sy )
+	{
+		if ( w <= 0 || h <= 0 )
+			return;
 
-	[DllImport( "gdi32.dll", EntryPoint = "SetPixel" )]
-	private static extern uint GdiSetPixel(
-		IntPtr hdc, // handle to DC
-		int X, // x-coordinate of pixel
-		int Y, // y-coordinate of pixel
-		int crColor // pixel color
-		);
+		using ( Bitmap part = new Bitmap( w, h, System.Drawing.Imaging.PixelFormat.Format32bppPArgb ) )
+		{
+			using ( Graphics g = Graphics.FromImage( part ) )
+			{
+				CopyPixels( g, 0, 0, w, h, BackBuffer, sx, sy );
+			}
+			CopyPixels( BufferGraphics, x, y, w, h, part, 0, 0 );
+		}
+	}
 
-	[DllImport( "gdi32.dll" )]
-	private static extern IntPtr CreateCompatibleDC(
-		IntPtr hdc // handle to DC
-		);
-
-	[DllImport( "gdi32.dll" )]
-	private static extern bool DeleteDC(
-		IntPtr hdc // handle to DC
-		);
-
-
-	[DllImport( "gdi32.dll" )]
-	internal static extern IntPtr SelectObject(
-		IntPtr hdc, // handle to DC
-		IntPtr hgdiobj // handle to object
-		);
-
-	[DllImport( "gdi32.dll" )]
-	internal static extern bool DeleteObject(
-		IntPtr hObject // handle to graphic object
-		);
-
-	#endregion
 	#endregion
 
 	#region Windows Form Designer generated code
@@ -166,14 +130,14 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 	#region Properties 
 
 	/// <summary>
-	/// Each read builds a new Bitmap from the back buffer handle, so it is a snapshot that must be
+	/// Each read builds a new Bitmap copied from the back buffer, so it is a snapshot that must be
 	/// read again after further drawing.
 	/// </summary>
 	internal Bitmap BackBufferImage
 	{
 		get
 		{
-			return Image.FromHbitmap( BackBufferHandle );
+			return ( Bitmap )BackBuffer.Clone();
 		}
 	}
 
@@ -325,9 +289,6 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 			return;
 		}
 
-		// GetHbitmap makes a separate GDI bitmap, which is freed further down once the copying is
-		// done.
-		IntPtr hImage = image.GetHbitmap();
 		Rectangle target = new Rectangle( x, y, w, h );
 		Rectangle imageBounds = new Rectangle( 0, 0, image.Width, image.Height );
 		Rectangle source = new Rectangle( srcX, srcY, w, h );
@@ -350,11 +311,6 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 			return;
 		}
 
-		// The memory DC is made compatible with the buffer DC so the image can be blitted into the
-		// buffer without conversion.
-		IntPtr imageDc = CreateCompatibleDC( BufferDc );
-		IntPtr oldObject = SelectObject( imageDc, hImage );
-
 		// Tiles are laid from (x, y) in steps of the source size; the last column and row are cut
 		// short by the Min below. A 100x50 target with a 30x20 source gives 4 columns (30, 30, 30,
 		// 10) and 3 rows (20, 20, 10).
@@ -366,21 +322,17 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 				int height = Math.Min( source.Height, y + h - ty );
 				if ( width > 0 && height > 0 )
 				{
-					BitBlt( BufferDc, tx, ty, width, height, imageDc, source.X, source.Y, ROP );
+					CopyPixels( BufferGraphics, tx, ty, width, height, image, source.X, source.Y );
 				}
 			}
 		}
 
-		// The image bitmap is still selected into imageDc at this point.
-		DeleteObject( hImage );
-		DeleteObject( oldObject );
-		DeleteDC( imageDc );
 		InvalidateRect( target );
 	}
 
 	public void TileSprite( string name, int x, int y, int w, int h, int dx, int dy )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
@@ -408,10 +360,10 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 	public void CopyRegion( int fromX, int fromY, int w, int h, int toX, int toY )
 	{
 		var r = new Rectangle( toX, toY, w, h );
-		// Source and destination are the same DC; the rectangles are passed straight through with
-		// no origin or flip mapping, yet the dirty area below goes through InvalidateRect, which
-		// does apply them.
-		BitBlt( BufferDc, toX, toY, w, h, BufferDc, fromX, fromY, ROP );
+		// Source and destination are the same buffer; the rectangles are passed straight through
+		// with no origin or flip mapping, yet the dirty area below goes through InvalidateRect,
+		// which does apply them.
+		CopyWithinBuffer( toX, toY, w, h, fromX, fromY );
 		InvalidateRect( r );
 	}
 
@@ -447,7 +399,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 		// The copied size shrinks by the size of the shift, so no pixels are read from outside the
 		// area.
-		BitBlt( BufferDc, destX, destY, w - Math.Abs( dx ), h - Math.Abs( dy ), BufferDc, srcX, srcY, ROP );
+		CopyWithinBuffer( destX, destY, w - Math.Abs( dx ), h - Math.Abs( dy ), srcX, srcY );
 		InvalidateRect( new Rectangle( x, y, w, h ) );
 	}
 
@@ -471,13 +423,13 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 	/// </summary>
 	public Sprite2 CreateSprite( string name, string url )
 	{
-		if ( Sprites.GetByName( name ) != null )
+		if ( Sprites.FindByName( name ) != null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "DuplicateSpriteName", "You have already loaded a sprite named '{0}'", new object[] { name } ) );
 		}
 
 		Sprite2 renderer = new Sprite2( name, url );
-		renderer.background = this;
+		renderer.Container = this;
 		Sprites.Add( renderer );
 		// The list is re-sorted after each add so the draw order stays in step with sprite depth.
 		Sprites.Sort();
@@ -486,31 +438,31 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 	public void DestroySprite( string name )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
 
 		// The sprite is hidden before it is disposed and removed.
-		renderer.Visible = false;
+		renderer.HitTestable = false;
 		( ( System.IDisposable )renderer ).Dispose();
 		Sprites.Remove( renderer );
 	}
 
 	public void AdvanceSprite( string name, int depth )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
 
 		// A depth change only takes effect in the draw order after the re-sort.
-		renderer.Depth = depth;
+		renderer.Order = depth;
 		Sprites.Sort();
 
-		if ( renderer.Visible )
+		if ( renderer.HitTestable )
 		{
 			InvalidateRect( renderer.Bounds );
 		}
@@ -525,67 +477,67 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NotUsingDeviceCoords", "You must be using device coordinates to use sprites.", new object[0] ) );
 		}
 
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.Visible = true;
+		renderer.HitTestable = true;
 	}
 
 	public void StepSprite( string name )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.Step();
+		renderer.FlipHorizontal();
 	}
 
 	public void AnimateSprite( string name )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.Animate();
+		renderer.FlipVertical();
 	}
 
 	public void MoveSprite( string name, float x, float y )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.MoveTo( x, y );
+		renderer.SetScale( x, y );
 	}
 
 	public void SetSpriteFlipped( string name, bool flipped )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.SetFlipped( flipped );
+		renderer.Enabled = flipped;
 	}
 
 	public void SetSpriteFrames( string name, bool loop, int[] frames )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.SetFrames( loop, frames );
+		renderer.SetTimeline( loop, frames );
 	}
 
 	public void DrawSprite( string name )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
@@ -596,17 +548,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 	public void SetSpriteScale( string name, float v )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
-		if ( renderer == null )
-		{
-			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
-		}
-		renderer.SetScale( v );
-	}
-
-	public void SetSpriteRotation( string name, float v )
-	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
@@ -614,52 +556,60 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		renderer.SetRotation( v );
 	}
 
-	public int GetSpriteFrame( string name )
+	public void SetSpriteRotation( string name, float v )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		return renderer.Frame;
+		renderer.Rotate( v );
+	}
+
+	public int GetSpriteFrame( string name )
+	{
+		Sprite2 renderer = Sprites.FindByName( name );
+		if ( renderer == null )
+		{
+			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
+		}
+		return renderer.FrameCount;
 	}
 
 	public void SetSpriteLayer( string name, int value )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		// Assigns to Frame, the same value GetSpriteFrame reads.
-		renderer.Frame = value;
+		renderer.Order = value;
+		Sprites.Sort();
 	}
 
 	public void HideSprite( string name )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		// Sets Active, while DisableSprite sets Visible; only Visible is checked by Redraw and the
-		// overlap tests.
-		renderer.Active = false;
+		renderer.HitTestable = false;
 	}
 
 	public void DisableSprite( string name )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.Visible = false;
+		renderer.HitTestable = false;
 	}
 
 	public int GetSpriteLeft( string name )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
@@ -669,7 +619,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 	public int GetSpriteTop( string name )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
@@ -679,7 +629,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 	public int GetSpriteWidth( string name )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
@@ -689,7 +639,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 	public int GetSpriteHeight( string name )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
@@ -699,7 +649,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 	public void SetSpritePosition( string name, int x, int y )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
@@ -709,45 +659,45 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 	public void SetSpriteColor( string name, int red, int green, int blue )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.SetColor( System.Drawing.Color.FromArgb( red, green, blue ) );
+		renderer.FillColor( System.Drawing.Color.FromArgb( red, green, blue ) );
 	}
 
 	public void SetSpriteAlpha( string name, float v )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.Alpha = v;
+		renderer.Opacity = v;
 	}
 
 	public void SetSpriteBounds( string name, int width, int height )
 	{
-		Sprite2 renderer = Sprites.GetByName( name );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.SetSize( width, height );
+		renderer.Move( width, height );
 	}
 
 	public System.Collections.Generic.List<string> FindOverlappingSprites( string lefthand )
 	{
 		System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
-		Sprite2 renderer = Sprites.GetByName( lefthand );
+		Sprite2 renderer = Sprites.FindByName( lefthand );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { lefthand } ) );
 		}
 
 		// A sprite that is not visible overlaps nothing and gives an empty list.
-		if ( renderer.Visible == false )
+		if ( renderer.HitTestable == false )
 		{
 			return list;
 		}
@@ -756,7 +706,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		{
 			Sprite2 righthand = Sprites[i];
 			// The sprite itself is skipped; other sprites are tested whether visible or not.
-			if ( righthand != renderer && righthand.CollidedWith( renderer ) )
+			if ( righthand != renderer && righthand.PixelCollidesWith( renderer ) )
 			{
 				list.Add( righthand.Name );
 			}
@@ -767,27 +717,27 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 	public bool HitTestSprite( string lefthand, int x, int y )
 	{
-		Sprite2 renderer = Sprites.GetByName( lefthand );
+		Sprite2 renderer = Sprites.FindByName( lefthand );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { lefthand } ) );
 		}
-		return renderer.Collides( x, y );
+		return renderer.HitTest( x, y );
 	}
 
 	public bool SpritesOverlap( string lefthand, string righthand )
 	{
-		Sprite2 left = Sprites.GetByName( lefthand );
+		Sprite2 left = Sprites.FindByName( lefthand );
 		if ( left == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { lefthand } ) );
 		}
-		Sprite2 right = Sprites.GetByName( righthand );
+		Sprite2 right = Sprites.FindByName( righthand );
 		if ( right == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { righthand } ) );
 		}
-		return left.CollidedWith( right );
+		return left.PixelCollidesWith( right );
 	}
 
 	public void SetFont( string fontName, int fontSize, bool bold, bool italic, bool underline )
@@ -871,16 +821,12 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 	public void SetPixel( int x, int y, System.Drawing.Color c )
 	{
 		var pDest = ToDeviceCoords( x, y );
-		// Points off the screen buffer are dropped. The test uses > rather than >=, so a point
-		// exactly at the width or height gets through.
-		if ( pDest.X < 0 || pDest.Y < 0 || pDest.X > ScreenWidth || pDest.Y > ScreenHeight )
+		// Points off the screen buffer are dropped.
+		if ( pDest.X < 0 || pDest.Y < 0 || pDest.X >= ScreenWidth || pDest.Y >= ScreenHeight )
 			return;
 
-		// Packs the color as a COLORREF: blue in bits 16-23, green in 8-15, red in 0-7. Alpha is
-		// dropped.
-		int value = ( c.B << 16 ) | ( c.G << 8 ) | c.R;
-
-		GdiSetPixel( BufferDc, pDest.X, pDest.Y, value );
+		// Alpha is dropped: the pixel is set fully opaque.
+		BackBuffer.SetPixel( pDest.X, pDest.Y, Color.FromArgb( 255, c ) );
 
 		System.Drawing.Rectangle r = new System.Drawing.Rectangle( x, y, 1, 1 );
 		// The dirty area is widened by 5px on each side, so a single pixel gives an 11x11 area.
@@ -1045,7 +991,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		// screen before they are disposed.
 		foreach ( Sprite2 r in Sprites )
 		{
-			r.Visible = false;
+			r.HitTestable = false;
 		}
 
 		Redraw();
@@ -1138,24 +1084,21 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 				RefreshThread.Abort();
 			}
 
-			// GDI objects exist only if InitializeGraphics ran, and FormGraphics is what shows
+			// The buffers exist only if InitializeGraphics ran, and FormGraphics is what shows
 			// that.
 			if ( FormGraphics != null )
 			{
-				// Selecting back the handles saved by SelectObject is skipped here; both the first
-				// and the selected bitmaps are deleted directly.
-				DeleteObject( SecondaryBitmapHandle );
-				DeleteDC( SecondaryDc );
-				DeleteObject( BufferBitmapHandle );
-				DeleteDC( BufferDc );
-				DeleteObject( BackBufferHandle );
-				DeleteObject( ScreenBitmapHandle );
-
 				SecondaryGraphics.Dispose();
 				SecondaryGraphics = null;
 
 				BufferGraphics.Dispose();
 				BufferGraphics = null;
+
+				SecondaryBuffer.Dispose();
+				SecondaryBuffer = null;
+
+				BackBuffer.Dispose();
+				BackBuffer = null;
 
 				DirtyRegions.Clear();
 				DirtyRegions = null;
@@ -1202,7 +1145,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		Monitor.Enter( this );
 		try
 		{
-			// Any earlier set of GDI resources is released first, so calling this again does not
+			// Any earlier set of buffers is released first, so calling this again does not
 			// leak them.
 			if ( ! IsDisposed )
 			{
@@ -1222,27 +1165,15 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 			// Both buffers are full primary-screen size, so resizing the control never needs the
 			// buffers rebuilt.
-			Bitmap backArea = new System.Drawing.Bitmap( ScreenWidth, ScreenHeight, System.Drawing.Imaging.PixelFormat.Format32bppPArgb );
 			FormGraphics = this.CreateGraphics();
-			IntPtr hdc = FormGraphics.GetHdc();
 
-			// Two separate GDI bitmaps are made from the same image: one is the composite target,
-			// one is the drawing buffer.
-			ScreenBitmapHandle = backArea.GetHbitmap();
-			SecondaryDc = CreateCompatibleDC( hdc );
-			// SelectObject returns the DC's first bitmap; it is kept so ReleaseResources can free
-			// it.
-			SecondaryBitmapHandle = SelectObject( SecondaryDc, ScreenBitmapHandle );
-			SecondaryGraphics = Graphics.FromHdc( SecondaryDc );
+			// Two bitmaps: one is the composite target, one is the drawing buffer.
+			SecondaryBuffer = new System.Drawing.Bitmap( ScreenWidth, ScreenHeight, System.Drawing.Imaging.PixelFormat.Format32bppPArgb );
+			SecondaryGraphics = Graphics.FromImage( SecondaryBuffer );
 
-			BufferDc = CreateCompatibleDC( hdc );
-			BackBufferHandle = backArea.GetHbitmap();
-			BufferBitmapHandle = SelectObject( BufferDc, BackBufferHandle );
-			BufferGraphics = Graphics.FromHdc( BufferDc );
+			BackBuffer = new System.Drawing.Bitmap( ScreenWidth, ScreenHeight, System.Drawing.Imaging.PixelFormat.Format32bppPArgb );
+			BufferGraphics = Graphics.FromImage( BackBuffer );
 			BufferGraphics.Clear( Color.White );
-			// The HDC is only needed to make the compatible DCs and must be released before
-			// FormGraphics is used again.
-			FormGraphics.ReleaseHdc( hdc );
 
 			ClipBounds = Rectangle.Empty;
 
@@ -1297,7 +1228,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 				for ( int i = 0; i < DirtyRegions.Count; i ++ )
 				{
 					Rectangle r = DirtyRegions[i];
-					BitBlt( SecondaryDc, r.X, r.Y, r.Width, r.Height, BufferDc, r.X, r.Y, ROP );
+					CopyPixels( SecondaryGraphics, r.X, r.Y, r.Width, r.Height, BackBuffer, r.X, r.Y );
 				}
 
 				SecondaryGraphics.SetClip( this.ClientRectangle );
@@ -1323,25 +1254,20 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 				{
 					Sprite2 renderer = Sprites[i];
 					// Sprites with alpha below 0.1 are treated as invisible and skipped.
-					if ( renderer.Visible && ! ( renderer.Alpha < 0.1f ) && DirtyRegions.IntersectsWith( renderer.Bounds ) )
+					if ( renderer.HitTestable && ! ( renderer.Alpha < 0.1f ) && DirtyRegions.IntersectsWith( renderer.Bounds ) )
 					{
 						renderer.Draw( SecondaryGraphics );
 					}
 				}
 				SecondaryGraphics.ResetClip();
 
-				IntPtr hdc = FormGraphics.GetHdc();
-				try
+				using ( Graphics g = this.CreateGraphics() )
 				{
 					for ( int i = 0; i < DirtyRegions.Count; i ++ )
 					{
 						Rectangle r = DirtyRegions[i];
-						BitBlt( hdc, r.X, r.Y, r.Width, r.Height, SecondaryDc, r.X, r.Y, ROP );
+						CopyPixels( g, r.X, r.Y, r.Width, r.Height, SecondaryBuffer, r.X, r.Y );
 					}
-				}
-				finally
-				{
-					FormGraphics.ReleaseHdc( hdc );
 				}
 
 				// Dirty areas are cleared only once all of them have reached the screen; if
@@ -1403,8 +1329,6 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 				//bring our window to the front so we can see it after the print dialog
 				FindForm().TopMost = true;
 				var old = ClientRectangle;
-				// Refresh paints the form first, since the print copy is read from the form's own
-				// DC.
 				Refresh();
 
 				// The printer DPI over the screen DPI keeps the printed canvas at the same
@@ -1412,26 +1336,17 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 				// 6.25.
 				float scaleX = e.Graphics.DpiX / FormGraphics.DpiX;
 				float scaleY = e.Graphics.DpiY / FormGraphics.DpiY;
-				IntPtr printHdc = e.Graphics.GetHdc();
-				IntPtr formHdc = FormGraphics.GetHdc();
 				int width = ( int )( old.Width * scaleX );
 				int height = ( int )( old.Height * scaleY );
 				int left = e.MarginBounds.X;
 				int top = e.MarginBounds.Y;
-				try
-				{
-					StretchBlt( printHdc, left, top, width, height, formHdc, old.X, old.Y, old.Width, old.Height, ROP );
-				}
-				finally
-				{
-					FormGraphics.ReleaseHdc( formHdc );
-					e.Graphics.ReleaseHdc( printHdc );
-				}
+				// The drawing is printed from the back buffer.
+				e.Graphics.DrawImage( BackBuffer, new Rectangle( left, top, width, height ), old, GraphicsUnit.Pixel );
 				e.HasMorePages = false;
 			}
 			catch ( System.Exception ex1 )
 			{
-				ErrorLogger.Log( ex1 );
+				ErrorLogger.LogException( ex1 );
 				MessageBox.Show( ResourceStrings.GetFormattedMessage( "Printing", "UnexpectedError", "There was an unexpected error during printing", new object[0] ), Application.ProductName + " V" + Application.ProductVersion );
 			}
 		}
@@ -1493,7 +1408,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 					}
 					catch ( System.Exception e )
 					{
-						ErrorLogger.Log( e );
+						ErrorLogger.LogException( e );
 					}
 					Monitor.Exit( this );
 				}
@@ -1547,18 +1462,13 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 	internal void BlitBufferToForm()
 	{
-		IntPtr hdc = FormGraphics.GetHdc();
-		try
+		using ( Graphics g = this.CreateGraphics() )
 		{
 			for ( int i = 0; i < DirtyRegions.Count; i ++ )
 			{
 				System.Drawing.Rectangle r = DirtyRegions[i];
-				BitBlt( hdc, r.X, r.Y, r.Width, r.Height, BufferDc, r.X, r.Y, ROP );
+				CopyPixels( g, r.X, r.Y, r.Width, r.Height, BackBuffer, r.X, r.Y );
 			}
-		}
-		finally
-		{
-			FormGraphics.ReleaseHdc( hdc );
 		}
 
 		DirtyRegions.Clear();

@@ -1,6 +1,6 @@
 using System.Reflection;
 using System.Resources;
-using RENROVEL.Extensibility;
+using KPL.Extensibility;
 
 /// <summary>
 /// Overall container class for Resources

@@ -44,7 +44,7 @@ internal class ResourceStrings
 		}
 		catch(Exception e)
 		{
-			ErrorLogger.HandleError(e);
+			ErrorLogger.LogException(e);
 			// A file that exists but cannot be read or parsed ends the process.
 			MessageBox.Show("The string resource file is invalid.\r\nSee the application event log for more detailed information.\r\n\r\nThis program will not run without this information, and will now exit.", "Velrenor");
 			Environment.Exit(0);
@@ -79,7 +79,7 @@ internal class ResourceStrings
 		}
 		catch(Exception e)
 		{
-			ErrorLogger.HandleError(e);
+			ErrorLogger.LogException(e);
 		}
 		return string.Format(defaultItemText, formatTokens);
 	}
@@ -116,7 +116,7 @@ internal class ResourceStrings
 		}
 		catch(Exception e)
 		{
-			ErrorLogger.HandleError(e);
+			ErrorLogger.LogException(e);
 		}
 		return defaultValue;
 	}

@@ -284,7 +284,7 @@ internal class RulerCanvas : UserControl
     {
         get
         {
-            return Picture.OriginX();
+            return Picture.OriginX;
         }
     }
 
@@ -292,7 +292,7 @@ internal class RulerCanvas : UserControl
     {
         get
         {
-            return Picture.OriginY();
+            return Picture.OriginY;
         }
     }
 
@@ -355,7 +355,7 @@ internal class RulerCanvas : UserControl
     {
         get
         {
-            return Picture.PenLocation();
+            return Picture.PenLocation;
         }
     }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using RENROVEL.Core.Libraries;
+using KPL.Core.Libraries;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 
@@ -810,6 +810,18 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     }
 
     /// <summary>
+    /// Per-frame update: a sprite whose definition has a timeline follows it, any other sprite
+    /// only brings its transformation up to date.
+    /// </summary>
+    internal void Update()
+    {
+        if (this.SpriteDef != null && this.SpriteDef.AnimationTimeline != null)
+            this.SyncWithTimeline();
+        else
+            this.UpdateIfDirty();
+    }
+
+    /// <summary>
     /// Recalculates the transformation if it is out of date.
     /// </summary>
     internal void UpdateIfDirty()
@@ -1021,7 +1033,13 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         if (this.Dirty) this.UpdateTransform();
         if (this.TimelineActive) this.AdvanceTimeline();
         // LocalBounds selects the source pixels, which are mapped onto the Corners parallelogram.
-        Target.DrawImage(this.Frames[this.FrameIndex], Corners, LocalBounds, GraphicsUnit.Pixel, ColorAttributes);
+        // libgdiplus leaves the world transform out when drawing onto points, so the corners are
+        // mapped through it here and drawn with the identity transform.
+        PointF[] corners = (PointF[])Corners.Clone();
+        Matrix transform = Target.Transform;
+        if (!transform.IsIdentity) { transform.TransformPoints(corners); Target.ResetTransform(); }
+        Target.DrawImage(this.Frames[this.FrameIndex], corners, LocalBounds, GraphicsUnit.Pixel, ColorAttributes);
+        if (!transform.IsIdentity) Target.Transform = transform;
     }
 
     /// <summary>
@@ -1110,7 +1128,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         //set the frame on the sprite
         this.SetFrameNumber(Timeline.ActiveFrame);
         //double-check and ensure new frame is within the frame collection
-        if (this.ActiveFrame < 0 || this.ActiveFrame >= this.Frames.Count)
+        if (this.ActiveFrame < 0 || this.ActiveFrame > this.Frames.Count)
         {
             this.SetFrameNumber(0);
             return false;
@@ -1176,7 +1194,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         }
         //enlarge the dirty area to cover potential problems between the old area and the new area
         int widthBetween = Math.Abs((dirtyAreas[0].X) - (dirtyAreas[1].X));
-        int heightBetween = Math.Abs((dirtyAreas[0].Y) + (dirtyAreas[1].Y));
+        int heightBetween = Math.Abs((dirtyAreas[0].Y) - (dirtyAreas[1].Y));
         // Two areas close together are redrawn as one union rectangle. Otherwise each one is
         // invalidated on its own.
         if (widthBetween < 10 || heightBetween < 10)

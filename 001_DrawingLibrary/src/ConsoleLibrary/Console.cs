@@ -163,7 +163,7 @@ namespace ConsoleLibrary {
 			catch (Exception ex) {
 				// Hiding never throws to the learner's program; any failure is passed to
 				// ErrorLogger instead.
-				ErrorLogger.HandleException(ex);
+				ErrorLogger.LogException(ex);
 			}
 		}
 
@@ -420,7 +420,7 @@ namespace ConsoleLibrary {
 				}
 			}
 			catch (Exception ex) {
-				ErrorLogger.HandleException(ex);
+				ErrorLogger.LogException(ex);
 			}
 		}
 

@@ -89,7 +89,7 @@ namespace DrawingLibrary
 			}
 
 			// The radius is truncated before doubling, so a radius of 2.7 draws with a size of 4.
-			Drawing.panel.DrawEllipseShape(Constants.Colors.MapIndexToColor(ColorIndex), LineWeight, (int)CenterPoint.X, (int)CenterPoint.Y, (int)RadiusValue * 2, (int)RadiusValue * 2, this.IsFilled);
+			Drawing.Surface.DrawEllipseShape(Constants.Colors.MapIndexToColor(ColorIndex), LineWeight, (int)CenterPoint.X, (int)CenterPoint.Y, (int)RadiusValue * 2, (int)RadiusValue * 2, this.IsFilled);
 			RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
 		}
 		
@@ -123,7 +123,7 @@ namespace DrawingLibrary
 
 		public bool ContainsPoint(Point Point)
 		{
-			return (Point - this.CenterPoint).Squared <= RadiusSquared;
+			return (Point - this.CenterPoint).MagnitudeSquared() <= RadiusSquared;
 		}
 		
 		/// <summary>

@@ -27,7 +27,7 @@ namespace DrawingLibrary
 		public void SetItem(int Index, Circle Value)
 		{
 			if ((Index < 1) || (Index > Circles.Count)) {
-				ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]);
+				throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]));
 			}
 			Circles[Index - 1] = Value;
 		}
@@ -35,7 +35,7 @@ namespace DrawingLibrary
 		public Circle Item(int Index)
 		{
 			if ((Index < 1) || (Index > Circles.Count)) {
-				ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]);
+				throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]));
 			}
 			return Circles[Index - 1];
 		}
@@ -64,7 +64,7 @@ namespace DrawingLibrary
 		public void Insert(int Index, Circle Value)
 		{
 			if ((Index < 1) || (Index > Circles.Count)) {
-				ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]);
+				throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]));
 			}
 			Circles.Insert(Index - 1, Value.Clone());
 		}
@@ -93,7 +93,7 @@ namespace DrawingLibrary
 		public Circle RemoveAt(int Index)
 		{
 			if ((Index < 1) || (Index > Circles.Count)) {
-				ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]);
+				throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]));
 			}
 			Circle removed = Circles[Index - 1];
 			Circles.RemoveAt(Index - 1);

@@ -45,7 +45,7 @@ namespace DrawingLibrary
         static Drawing()
         {
             Surface = ProgramWindow.Instance.GetDisplay();
-            GraphicsContext = Surface.BackBufferImage();
+            GraphicsContext = Surface.BuildingGraphics;
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace DrawingLibrary
         {
             // Each channel is clamped to 0..255 so that FromArgb does not throw. For example,
             // (300, -5, 128) becomes (255, 0, 128).
-            System.Drawing.Color ARGB = System.Drawing.Color.FromArgb(Math.Max(0, Math.Min(Red, 255)), Math.Max(0, Math.Min(Green, 255)), Math.Max(0, Math.Min(Blue, 255)));
+            System.Drawing.Color ARGB = System.Drawing.Color.FromArgb(System.Math.Max(0, System.Math.Min(Red, 255)), System.Math.Max(0, System.Math.Min(Green, 255)), System.Math.Max(0, System.Math.Min(Blue, 255)));
             Surface.SetPenColor(ARGB);
         }
 

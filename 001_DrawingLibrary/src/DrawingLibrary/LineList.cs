@@ -33,14 +33,14 @@ namespace DrawingLibrary
         /// </summary>
         public void SetItem(int Index, Line Value)
         {
-            if (Index < 1 || Index > this.Lines.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Lines.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             // This stores the caller's line itself, not a clone.
             this.Lines[Index - 1] = Value;
         }
 
         public Line Item(int Index)
         {
-            if (Index < 1 || Index > this.Lines.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Lines.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             return this.Lines[Index - 1];
         }
 
@@ -86,7 +86,7 @@ namespace DrawingLibrary
         /// <param name="Value">The line to be inserted.</param>
         public void Insert(int Index, Line Value)
         {
-            if (Index < 1 || Index > this.Lines.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Lines.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             this.Lines.Insert(Index - 1, Value.Clone());
         }
 
@@ -109,7 +109,7 @@ namespace DrawingLibrary
 
         public Line RemoveAt(int Index)
         {
-            if (Index < 1 || Index > this.Lines.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Lines.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             var obj = this.Lines[Index - 1];
             this.Lines.RemoveAt(Index - 1);
             return obj;

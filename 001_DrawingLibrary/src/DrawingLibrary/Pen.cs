@@ -25,7 +25,7 @@ namespace DrawingLibrary
         /// </summary>
         public Pen()
         {
-            this.Canvas = Drawing.Surface.BackBufferImage();
+            this.Canvas = Drawing.Surface.BuildingGraphics;
             this.Position = new Point(0, 0);
             this.NativePen = new System.Drawing.Pen(System.Drawing.Color.Black, 1);
         }
@@ -35,14 +35,14 @@ namespace DrawingLibrary
         /// </summary>
         public Pen(int Color)
         {
-            this.Canvas       = Drawing.Surface.BackBufferImage();
+            this.Canvas       = Drawing.Surface.BuildingGraphics;
             this.Position     = new Point(0, 0);
             this.NativePen    = new System.Drawing.Pen(Constants.Colors.MapIndexToColor(Color));
         }
 
         public Pen(int Color, int LineWidth)
         {
-            this.Canvas       = Drawing.Surface.BackBufferImage();
+            this.Canvas       = Drawing.Surface.BuildingGraphics;
             this.Position     = new Point(0, 0);
             this.NativePen    = new System.Drawing.Pen(Constants.Colors.MapIndexToColor(Color));
             // This is set after NativePen is created, because the setter writes to it.

@@ -71,14 +71,14 @@ namespace DrawingLibrary
         /// </summary>
         public void SetItem(int Index, Point Value)
         {
-            if (Index < 1 || Index > this.Points.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Points.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             // This stores the caller's point itself, unlike Add and Insert, which store clones.
             this.Points[Index - 1] = Value;
         }
 
         public Point Item(int Index)
         {
-            if (Index < 1 || Index > this.Points.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Points.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             return this.Points[Index - 1];
         }
 
@@ -121,7 +121,7 @@ namespace DrawingLibrary
         /// <param name="Value">The point to be inserted.</param>
         public void Insert(int Index, Point Value)
         {
-            if (Index < 1 || Index > this.Points.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Points.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             // The new point goes before the item currently at Index.
             this.Points.Insert(Index - 1, Value.Clone());
         }
@@ -145,7 +145,7 @@ namespace DrawingLibrary
 
         public Point RemoveAt(int Index)
         {
-            if (Index < 1 || Index > this.Points.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Points.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             var obj = this.Points[Index - 1];
             this.Points.RemoveAt(Index - 1);
             return obj;

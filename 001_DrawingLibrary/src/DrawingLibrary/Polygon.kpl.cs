@@ -392,11 +392,11 @@ namespace DrawingLibrary
 			if (!IsFloating) {
 				if (IsFilled) {
 					using (System.Drawing.Brush brush = new System.Drawing.SolidBrush(Constants.Colors.MapIndexToColor(ColorIndex))) {
-						Drawing.graphics.FillPolygon(brush, Points);
+						Drawing.GraphicsContext.FillPolygon(brush, Points);
 					}
 				} else {
 					using (System.Drawing.Pen pen = new System.Drawing.Pen(Constants.Colors.MapIndexToColor(ColorIndex), LineWeight)) {
-						Drawing.graphics.DrawPolygon(pen, Points);
+						Drawing.GraphicsContext.DrawPolygon(pen, Points);
 					}
 				}
 			}
@@ -450,7 +450,7 @@ namespace DrawingLibrary
 			// Only edges whose box lies entirely within Test's box are compared against Test's
 			// edges.
 			for (int i = 0; i <= Segments.Count - 1; i++) {
-				if (Test.BoundsRect.Contains(Segments[i].toRectangleF())) {
+				if (Test.BoundsRect.Contains(Segments[i].ToNativeBounds())) {
 					for (int j = 0; j <= Test.Segments.Count - 1; j++) {
 						if (Segments[i].IntersectsLine(Test.Segments[j])) {
 							return true;
@@ -474,7 +474,7 @@ namespace DrawingLibrary
 				Recompute();
 			}
 
-			if (!BoundsRect.IntersectsWith(Test.toRectangleF())) {
+			if (!BoundsRect.IntersectsWith(Test.ToNativeBounds())) {
 				return false;
 			}
 
@@ -750,10 +750,10 @@ namespace DrawingLibrary
 				Recompute();
 			}
 
-			if (!BoundsRect.Contains(Test.toPointF())) {
+			if (!BoundsRect.Contains(Test.GetNativePoint())) {
 				return false;
 			}
-			return Outline.IsVisible(Test.toPointF());
+			return Outline.IsVisible(Test.GetNativePoint());
 		}
 		
 		public Point GetCenter()

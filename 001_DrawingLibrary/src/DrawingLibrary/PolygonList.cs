@@ -40,14 +40,14 @@ namespace DrawingLibrary
         /// </summary>
         public void SetItem(int Index, Polygon Value)
         {
-            if (Index < 1 || Index > this.Polygons.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Polygons.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             // Programs use 1-based indices, so 1 maps to element 0.
             this.Polygons[Index - 1] = Value;
         }
 
         public Polygon Item(int Index)
         {
-            if (Index < 1 || Index > this.Polygons.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Polygons.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             return this.Polygons[Index - 1];
         }
 
@@ -81,7 +81,7 @@ namespace DrawingLibrary
         /// <param name="Value">The polygon to be inserted.</param>
         public void Insert(int Index, Polygon Value)
         {
-            if (Index < 1 || Index > this.Polygons.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Polygons.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             // The new polygon goes before the item currently at Index.
             this.Polygons.Insert(Index - 1, Value);
         }
@@ -99,7 +99,7 @@ namespace DrawingLibrary
 
         public Polygon RemoveAt(int Index)
         {
-            if (Index < 1 || Index > this.Polygons.Count) { ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]); }
+            if (Index < 1 || Index > this.Polygons.Count) { throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0])); }
             var obj = this.Polygons[Index - 1];
             this.Polygons.RemoveAt(Index - 1);
             return obj;

@@ -134,7 +134,7 @@ namespace DrawingLibrary
 			set
 			{
 				// Truncates toward zero, so 3.7 becomes 3 and -3.7 becomes -3.
-				Box.Location = new System.Drawing.PointF((int)value.toPointF().X, (int)value.toPointF().Y);
+				Box.Location = new System.Drawing.PointF((int)value.GetNativePoint().X, (int)value.GetNativePoint().Y);
 			}
 		}
 		
@@ -264,7 +264,7 @@ namespace DrawingLibrary
 		
 		public void Draw()
 		{
-			Drawing.panel.DrawRectangleShape(Constants.Colors.MapIndexToColor(ColorIndex), LineWeight, ToSystemRectangle(), IsFilled);
+			Drawing.Surface.DrawRectangleShape(Constants.Colors.MapIndexToColor(ColorIndex), LineWeight, ToSystemRectangle(), IsFilled);
 			RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
 		}
 

@@ -28,7 +28,7 @@ namespace DrawingLibrary
 		public void SetItem(int Index, Rectangle Value)
 		{
 			if ((Index < 1) || (Index > Rectangles.Count)) {
-				ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]);
+				throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]));
 			}
 			
 			Rectangles[Index - 1] = Value;
@@ -37,7 +37,7 @@ namespace DrawingLibrary
 		public Rectangle Item(int Index)
 		{
 			if ((Index < 1) || (Index > Rectangles.Count)) {
-				ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]);
+				throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]));
 			}
 			
 			return Rectangles[Index - 1];
@@ -88,7 +88,7 @@ namespace DrawingLibrary
 		public Rectangle RemoveAt(int Index)
 		{
 			if ((Index < 1) || (Index > Rectangles.Count)) {
-				ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]);
+				throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]));
 			}
 			Rectangle removed = Rectangles[Index - 1];
 			Rectangles.RemoveAt(Index - 1);
@@ -103,7 +103,7 @@ namespace DrawingLibrary
 		public void Insert(int Index, Rectangle Value)
 		{
 			if ((Index < 1) || (Index > Rectangles.Count)) {
-				ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]);
+				throw new System.Exception(ResourceStrings.GetFormattedMessage("General", "IndexOutOfRange", "Index out of range", new object[0]));
 			}
 			Rectangles.Insert(Index - 1, Value.Clone());
 		}

@@ -1,7 +1,7 @@
 namespace MathLibrary
 {
 	using System;
-	using RENROVEL.Extensibility;
+	using KPL.Extensibility;
 
 	/// <summary>
 	/// Provides functions to perform the standard mathematical operations

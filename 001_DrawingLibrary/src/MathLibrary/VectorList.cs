@@ -3,8 +3,8 @@ namespace MathLibrary
 	using System;
 	using System.Collections;
 	using System.Collections.Generic;
-	using RENROVEL.Core.Libraries;
-	using RENROVEL.Extensibility;
+	using KPL.Core.Libraries;
+	using KPL.Extensibility;
 
 	/// <summary>
 	/// A list of Vectors

@@ -226,7 +226,7 @@ namespace RuntimeLibrary
                 if (ActiveWindow.Canvas != null)
                 {
                     ActiveWindow.Controls.Remove(ActiveWindow.Canvas);
-                    ActiveWindow.Canvas.Painter.ReleaseResources();
+                    ActiveWindow.Canvas.Picture.ReleaseResources();
                     ActiveWindow.Canvas.Dispose();
                 }
 
@@ -322,10 +322,9 @@ namespace RuntimeLibrary
         {
             if (!this.IsStarted || this.IsDisposed) return;
 
-            // Environment.TickCount is an integer count of milliseconds. RefreshIfDue compares
-            // NextRefreshTime against HighResolutionClock milliseconds, so the two clocks must
-            // share a base for this deadline to hold.
-            this.NextRefreshTime = (Environment.TickCount + (int)TimeSpan.FromSeconds(10).TotalMilliseconds);
+            // RefreshIfDue compares NextRefreshTime against HighResolutionClock milliseconds, so
+            // the deadline is taken from the same clock.
+            this.NextRefreshTime = (HighResolutionClock.NowSeconds() * 1000 + (int)TimeSpan.FromSeconds(10).TotalMilliseconds);
         }
 
         public void RefreshScreen()
@@ -337,9 +336,9 @@ namespace RuntimeLibrary
             try
             {
 
-                this.Canvas.Painter.UpdateAllSprites();
+                this.Canvas.Picture.UpdateAllSprites();
 
-                this.Canvas.Painter.Redraw();
+                this.Canvas.Picture.Redraw();
 
                 // The next refresh is allowed 1 ms from now, so a drawing call made right after a
                 // refresh does not trigger another full redraw.
@@ -360,7 +359,7 @@ namespace RuntimeLibrary
             }
             catch (Exception e)
             {
-                ErrorLogger.Log(e);
+                ErrorLogger.LogException(e);
             }
         }
 
@@ -417,8 +416,8 @@ namespace RuntimeLibrary
             // If the canvas has focus, its current ScreenSize is added on top of the requested
             // size.
             if (this.ActiveControl is RulerCanvas) {
-                desiredSize.Width += this.Canvas.ScreenSize.Width;
-                desiredSize.Height += this.Canvas.ScreenSize.Height;
+                desiredSize.Width += this.Canvas.PictureBounds.Size.Width;
+                desiredSize.Height += this.Canvas.PictureBounds.Size.Height;
             } 
 
             var deltaSize = desiredSize - windowSize;
@@ -450,23 +449,23 @@ namespace RuntimeLibrary
 
         public int ScreenWidth()
         {
-            return this.Canvas.ScreenSize.Width;
+            return this.Canvas.PictureBounds.Size.Width;
         }
 
         public int ScreenHeight()
         {
-            return Canvas.ScreenSize.Height;
+            return Canvas.PictureBounds.Size.Height;
         }
 
         public void SetOrigin(int XOffset, int YOffset, bool FlipXAxis, bool FlipYAxis)
         {
-            this.Canvas.Painter.SetOrigin(XOffset, YOffset, FlipXAxis, FlipYAxis);
+            this.Canvas.Picture.SetOrigin(XOffset, YOffset, FlipXAxis, FlipYAxis);
         }
 
         public void SetDeviceCoordinates()
         {
             AlgebraMode = false;
-            this.Canvas.Painter.SetOrigin(0, 0, false, false);
+            this.Canvas.Picture.SetOrigin(0, 0, false, false);
         }
 
         public void SetAlgebraCoordinates()
@@ -474,13 +473,13 @@ namespace RuntimeLibrary
             AlgebraMode = true;
             // The origin sits at the centre of the drawing area with the Y axis flipped. For
             // example, a 640x480 canvas gives an origin of (320,240) with Y increasing upwards.
-            this.Canvas.Painter.SetOrigin(this.Canvas.DrawingWidth / 2, this.Canvas.DrawingHeight / 2, false, true);
+            this.Canvas.Picture.SetOrigin(this.Canvas.PictureBounds.Width / 2, this.Canvas.PictureBounds.Height / 2, false, true);
         }
 
         public void Clear(int Color)
         {
             var color = Constants.Colors.MapIndexToColor(Color);
-            this.Canvas.Painter.ClearScreen(color);
+            this.Canvas.Picture.ClearScreen(color);
             this.RefreshIfDue();
         }
 
@@ -488,45 +487,45 @@ namespace RuntimeLibrary
         [Obsolete("This method is obsolete and marked for deletion.  Use Clear( Integer ) instead")]
         public void ClearRGB(int Red, int Green, int Blue)
         {
-            this.Canvas.Painter.ClearScreen(Color.FromArgb(Red, Green, Blue));
+            this.Canvas.Picture.ClearScreen(Color.FromArgb(Red, Green, Blue));
             this.RefreshIfDue();
         }
 
         public void CopyRect(int SourceX, int SourceY, int Width, int Height, int TargetX, int TargetY)
         {
-            this.Canvas.Painter.CopyRegion(SourceX, SourceY, Width, Height, TargetX, TargetY);
+            this.Canvas.Picture.CopyRegion(SourceX, SourceY, Width, Height, TargetX, TargetY);
             this.RefreshIfDue();
         }
 
         public void ScrollBackground(int X, int Y, int Width, int Height, int ScrollX, int ScrollY)
         {
-            Canvas.Painter.ScrollRegion(X, Y, Width, Height, ScrollX, ScrollY);
+            Canvas.Picture.ScrollRegion(X, Y, Width, Height, ScrollX, ScrollY);
             RefreshIfDue();
         }
 
         public void TileBitmap(string Filename, int X, int Y, int Width, int Height, int SourceX, int SourceY)
         {
-            this.Canvas.Painter.TileImageFromFile(Filename, X, Y, Width, Height, SourceX, SourceY);
+            this.Canvas.Picture.TileImageFromFile(Filename, X, Y, Width, Height, SourceX, SourceY);
             this.RefreshIfDue();
         }
 
         public void ClearRect(int x, int y, int width, int height, int color)
         {
             var c = Constants.Colors.MapIndexToColor(color);
-            this.Canvas.Painter.FillRect(x, y, width, height, c);
+            this.Canvas.Picture.FillRect(x, y, width, height, c);
             this.RefreshIfDue();
         }
 
         public void ClearRectRGB(int x, int y, int width, int height, int Red, int Green, int Blue)
         {
             var c = Color.FromArgb(Red, Green, Blue);
-            this.Canvas.Painter.FillRect(x, y, width, height, c);
+            this.Canvas.Picture.FillRect(x, y, width, height, c);
             this.RefreshIfDue();
         }
 
         public void Rectangle(int Width, int Height, bool Filled)
         {
-            this.Canvas.Painter.DrawRect(Width, Height, Filled);
+            this.Canvas.Picture.DrawRect(Width, Height, Filled);
             this.RefreshIfDue();
         }
 
@@ -559,24 +558,24 @@ namespace RuntimeLibrary
 
         public void SetFont(string FontName, int Size, bool Bold, bool Italic, bool Underline)
         {
-            this.Canvas.Painter.SetFont(FontName, Size, Bold, Italic, Underline);
+            this.Canvas.Picture.SetFont(FontName, Size, Bold, Italic, Underline);
         }
 
         public void Print(string Text)
         {
-            this.Canvas.Painter.PrintText(Text, false);
+            this.Canvas.Picture.PrintText(Text, false);
             this.RefreshIfDue();
         }
 
         public void PrintInRect(string Text, int X, int Y, int Width, int Height)
         {
-            this.Canvas.Painter.DrawText(Text, X, Y, Width, Height);
+            this.Canvas.Picture.DrawText(Text, X, Y, Width, Height);
             this.RefreshIfDue();
         }
 
         public void PrintLine(string Text)
         {
-            this.Canvas.Painter.PrintText(Text.ToString(), true);
+            this.Canvas.Picture.PrintText(Text.ToString(), true);
             this.RefreshIfDue();
         }
 
@@ -615,7 +614,7 @@ namespace RuntimeLibrary
                 // refresh the screen
                 RefreshScreen();
             } else {
-                Canvas.Painter.UpdateAllSprites();
+                Canvas.Picture.UpdateAllSprites();
             }
         }
 
@@ -626,14 +625,14 @@ namespace RuntimeLibrary
 
         internal GraphicsPanel GetDisplay()
         {
-            return Canvas.Painter;
+            return Canvas.Picture;
         }
 
         internal DrawingSurface Graphics
         {
             get
             {
-                return Canvas.Painter.BackBufferImage();
+                return Canvas.Picture.Sprites;
             }
         }
 
@@ -643,25 +642,25 @@ namespace RuntimeLibrary
             RefreshIfDue();
             // The rectangle grows by 5 pixels on every side. For example, a 10x10 area at (20,20)
             // becomes 20x20 at (15,15).
-            Canvas.Painter.InvalidateRect(new Rectangle((int)Bounds.X - 5, (int)Bounds.Y - 5, (int)Bounds.Width + 10, (int)Bounds.Height + 10));
+            Canvas.Picture.InvalidateRect(new Rectangle((int)Bounds.X - 5, (int)Bounds.Y - 5, (int)Bounds.Width + 10, (int)Bounds.Height + 10));
         }
 
         public void InvalidateDeviceRegion(Rectangle Bounds)
         {
             this.RefreshIfDue();
             // The rectangle grows by 1 pixel on each side.
-            Canvas.Painter.InvalidateRegion(new Rectangle(Bounds.X - 1, Bounds.Y - 1, Bounds.Width + 2, Bounds.Height + 2));
+            Canvas.Picture.InvalidateRegion(new Rectangle(Bounds.X - 1, Bounds.Y - 1, Bounds.Width + 2, Bounds.Height + 2));
         }
 
         public void InvalidateRegion(Rectangle Bounds)
         {
             this.RefreshIfDue();
-            Canvas.Painter.InvalidateRect(new Rectangle(Bounds.X - 1, Bounds.Y - 1, Bounds.Width + 2, Bounds.Height + 2));
+            Canvas.Picture.InvalidateRect(new Rectangle(Bounds.X - 1, Bounds.Y - 1, Bounds.Width + 2, Bounds.Height + 2));
         }
 
         public void DrawPolygon(PointF[] Points, bool Filled)
         {
-            Canvas.Painter.DrawPolygonShape(Points, Filled);
+            Canvas.Picture.DrawPolygonShape(Points, Filled);
         }
 
         /// <summary>
@@ -763,9 +762,8 @@ namespace RuntimeLibrary
         {
             if (e.Alt)
             {
-                // KeyData includes modifier flags. With Alt held it carries Keys.Alt, so comparing
-                // it with plain X or F4 depends on that.
-                if ((e.KeyData == Keys.X) || (e.KeyData == Keys.F4))
+                // KeyCode is the key without its modifier flags.
+                if ((e.KeyCode == Keys.X) || (e.KeyCode == Keys.F4))
                 {
                     Environment.Exit(0);
                 }
@@ -774,7 +772,7 @@ namespace RuntimeLibrary
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
-            if (((keyData == Keys.None) || (keyData == Keys.None))) {
+            if (((keyData == (Keys.Alt | Keys.X)) || (keyData == (Keys.Alt | Keys.F4)))) {
                 this.IsExiting = true;
                 Environment.Exit(0);
                 return false;
@@ -852,13 +850,13 @@ namespace RuntimeLibrary
                     }
                     catch (Exception ex)
                     {
-                        ErrorLogger.Log(ex);
+                        ErrorLogger.LogException(ex);
                     }
                 }
             }
             catch (Exception ex)
             {
-                ErrorLogger.Log(ex);
+                ErrorLogger.LogException(ex);
             }
 
             Environment.Exit(0);

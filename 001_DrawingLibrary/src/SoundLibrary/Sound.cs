@@ -3,8 +3,8 @@ namespace SoundLibrary
 	using System;
 	using System.IO;
 	using System.Threading;
-	using RENROVEL.Extensibility;
-	using RENROVEL.Core.Libraries;
+	using KPL.Extensibility;
+	using KPL.Core.Libraries;
 
 	/// <summary>
 	/// Represents a sound that can be played using the Sounds object
@@ -161,7 +161,19 @@ namespace SoundLibrary
 		/// </summary>
 		public void PlayLoop()
 		{
-			if (Playback != null)
+			// After Stop, Playback is null, so PlayLoop reloads from SourceFile as Play does.
+			if (Playback == null)
+			{
+				if (!String.IsNullOrEmpty(SourceFile))
+				{
+					LoadFile(SourceFile);
+				}
+				else
+				{
+					throw new Exception(ResourceStrings.GetFormattedMessage("Sound", "Filenotloaded", "No sound file has been loaded", new Object[0]));
+				}
+			}
+			else
 			{
 				Playback.Free();
 			}

@@ -6,8 +6,8 @@ namespace SoundLibrary
 	using System.IO;
 	using System.Media;
 	using System.Threading;
-	using RENROVEL.Extensibility;
-	using RENROVEL.Core.Libraries;
+	using KPL.Extensibility;
+	using KPL.Core.Libraries;
 	using RuntimeLibrary;
 
 	/// <summary>

@@ -220,7 +220,7 @@ namespace SpriteLibrary
 		{
 			if (frames.Count > 0)
 			{
-				currentFrameIndex = frames[0].GetFrameIndex() - 1;
+				currentFrameIndex = frames[0].GetFrameIndex();
 			}
 			else
 			{

@@ -397,7 +397,7 @@ namespace SpriteLibrary
 			
 			// Reads and writes the image's frame number; these methods do not touch the draw order
 			// that ZIndex uses.
-			return image.GetFrameNumber();
+			return image.ActiveFrame;
 		}
 		
 		internal void SetZIndex (int value)
@@ -514,7 +514,7 @@ namespace SpriteLibrary
 		{
 			EnsureLoaded();
 			
-			Bitmap capture = ProgramWindow.Instance.GetDisplay().BackBufferImage();
+			Bitmap capture = ProgramWindow.Instance.GetDisplay().BackBufferImage;
 			
 			Rectangle screen_area = new Rectangle (0, 0, capture.Width, capture.Height);
 			Rectangle selection_area = new Rectangle (X, Y, Width, Height);
@@ -939,7 +939,7 @@ namespace SpriteLibrary
 		{
 			EnsureLoaded();
 			// Bounds are updated before Offset so centering uses the current size.
-			image.UpdateBounds();
+			image.UpdateIfDirty();
 			image.Offset ((float)X, (float)Y);
 		}
 		
@@ -1239,7 +1239,7 @@ namespace SpriteLibrary
 		public void SetItem (int Index, Sprite Value)
 		{
 			if (Index < 1 || Index > sprites.Count)
-			{ResourceStrings.GetFormattedMessage ("SpriteList", "IndexOutOfRange", "Index out of range", new object[0]);}
+			{throw new System.Exception (ResourceStrings.GetFormattedMessage ("SpriteList", "IndexOutOfRange", "Index out of range", new object[0]));}
 			
 			// Index is one-based: 1 maps to sprites[0].
 			sprites[Index-1] = Value;
@@ -1248,7 +1248,7 @@ namespace SpriteLibrary
 		public Sprite Item (int Index)
 		{
 			if (Index < 1 || Index > sprites.Count)
-			{ResourceStrings.GetFormattedMessage ("SpriteList", "IndexOutOfRange", "Index out of range", new object[0]);}
+			{throw new System.Exception (ResourceStrings.GetFormattedMessage ("SpriteList", "IndexOutOfRange", "Index out of range", new object[0]));}
 			
 			return sprites[Index-1];
 		}
@@ -1282,7 +1282,7 @@ namespace SpriteLibrary
 		public Sprite RemoveAt (int Index)
 		{
 			if (Index < 1 || Index > sprites.Count)
-			{ResourceStrings.GetFormattedMessage ("SpriteList", "IndexOutOfRange", "Index out of range", new object[0]);}
+			{throw new System.Exception (ResourceStrings.GetFormattedMessage ("SpriteList", "IndexOutOfRange", "Index out of range", new object[0]));}
 			
 			Sprite temp = sprites[Index-1];
 			sprites.RemoveAt (Index-1);
@@ -1301,7 +1301,7 @@ namespace SpriteLibrary
 		public void Insert (int Index, Sprite Sprite)
 		{
 			if (Index < 1 || Index > sprites.Count)
-			{ResourceStrings.GetFormattedMessage ("SpriteList", "IndexOutOfRange", "Index out of range", new object[0]);}
+			{throw new System.Exception (ResourceStrings.GetFormattedMessage ("SpriteList", "IndexOutOfRange", "Index out of range", new object[0]));}
 			
 			sprites.Insert (Index-1, Sprite);
 		}

@@ -27,7 +27,7 @@ namespace SpriteLibrary
 
             SpriteCounter = 0;
             Window = RuntimeLibrary.ProgramWindow.Instance;
-            Surface = Window.GetDisplay();
+            Surface = Window.GetDisplay().Sprites;
             Registry = Window.GetDisplay();
         }
 
@@ -50,7 +50,7 @@ namespace SpriteLibrary
             }
 
             Sprite2 SpriteImage = new Sprite2(SpriteName, Path);
-            SpriteImage.ImageCollection = RuntimeLibrary.ProgramWindow.Instance.GetDisplay();
+            SpriteImage.Container = RuntimeLibrary.ProgramWindow.Instance.GetDisplay();
             RuntimeLibrary.ProgramWindow.Instance.GetDisplay().Sprites.Add(SpriteImage);
 
             Sprite Sprite = new Sprite(SpriteImage);
@@ -59,7 +59,7 @@ namespace SpriteLibrary
     
         public static Sprite CaptureSprite(double X, double Y, double Width, double Height)
         {
-            Bitmap Backbuffer = Registry.BackBufferImage();
+            Bitmap Backbuffer = Registry.BackBufferImage;
             Rectangle ScreenBounds = new Rectangle(0, 0, Backbuffer.Width, Backbuffer.Height);
             Rectangle SubBounds = new Rectangle((int)X, (int)Y, (int)Width, (int)Height);
             // The requested region is clipped to the back buffer, so a partly off-screen region
@@ -79,14 +79,14 @@ namespace SpriteLibrary
             // A GUID name keeps each captured sprite from colliding with named or earlier captured
             // sprites.
             Sprite2 AnotherSpriteImage = new Sprite2(Guid.NewGuid().ToString(), SubImage);
-            AnotherSpriteImage.ImageCollection = Registry;
+            AnotherSpriteImage.Container = Registry;
             Registry.Sprites.Add(AnotherSpriteImage);
 
             Sprite AnotherSprite = new Sprite(AnotherSpriteImage);
             AnotherSprite.AnimationTimeline = new SpriteAnimationTimeline();
             // The single key frame shows frame 1 for 1000 ms. With AutoRewind set, it keeps
             // repeating.
-            AnotherSprite.AnimationTimeline.GetKeyFrames().Add(new KeyFrame(1, 1000));
+            AnotherSprite.AnimationTimeline.AddKeyFrame(1, 1000);
             AnotherSprite.AnimationTimeline.AutoRewind = true;
             return AnotherSprite;
         }
@@ -143,13 +143,13 @@ namespace SpriteLibrary
 
         public static void SetSpriteActiveFrame(string SpriteName, int FrameNumber)
         {
-            Sprite2 SpriteImage = Registry.Sprites.GetImage(SpriteName);
+            Sprite2 SpriteImage = Registry.Sprites.FindByName(SpriteName);
             if (SpriteImage == null)
             {
                 throw new Exception(ResourceStrings.GetFormattedMessage("Sprites", "SpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { SpriteName }));
             }
 
-            Sprite Sprite = SpriteImage.GetSprite();
+            Sprite Sprite = SpriteImage.Definition;
             if (Sprite == null)
             {
                 throw new Exception(ResourceStrings.GetFormattedMessage("Sprites", "SpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { SpriteName }));
@@ -211,13 +211,13 @@ namespace SpriteLibrary
 
         public static void StopSpriteAnimation(string SpriteName)
         {
-            Sprite2 SpriteImage = Registry.Sprites.GetImage(SpriteName);
+            Sprite2 SpriteImage = Registry.Sprites.FindByName(SpriteName);
             if (SpriteImage == null)
             {
                 throw new Exception(ResourceStrings.GetFormattedMessage("Sprites", "SpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { SpriteName }));
             }
 
-            Sprite Sprite = SpriteImage.GetSprite();
+            Sprite Sprite = SpriteImage.Definition;
             if (Sprite == null)
             {
                 throw new Exception(ResourceStrings.GetFormattedMessage("Sprites", "SpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { SpriteName }));
@@ -229,13 +229,13 @@ namespace SpriteLibrary
 
         public static void SetSpriteAnimationTimeline(string SpriteName, bool AutoRewind, [ArrayTypeAlias("Integer")] Array Timeline)
         {
-            Sprite2 SpriteImage = Registry.Sprites.GetImage(SpriteName);
+            Sprite2 SpriteImage = Registry.Sprites.FindByName(SpriteName);
             if (SpriteImage == null)
             {
                 throw new Exception(ResourceStrings.GetFormattedMessage("Sprites", "SpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { SpriteName }));
             }
 
-            Sprite Sprite = SpriteImage.GetSprite();
+            Sprite Sprite = SpriteImage.Definition;
             if (Sprite == null)
             {
                 throw new Exception(ResourceStrings.GetFormattedMessage("Sprites", "SpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { SpriteName }));
@@ -251,7 +251,7 @@ namespace SpriteLibrary
             }
 
             {
-                SpriteAnimationTimeline NewTimeline = SpriteAnimationTimeline.FromArray(NativeTimeline);
+                SpriteAnimationTimeline NewTimeline = SpriteAnimationTimeline.CreateFromDurations(NativeTimeline);
                 // Every new timeline restarts from frame 1, whatever frame was active before.
                 NewTimeline.ActiveFrame = 1;
                 NewTimeline.AutoRewind = AutoRewind;
@@ -360,7 +360,7 @@ namespace SpriteLibrary
         {
             // Wrapping in new Bitmap copies the pixels, so disposing SourceImage never disposes
             // the display's own back buffer.
-            SourceImage = new Bitmap(RuntimeLibrary.ProgramWindow.Instance.GetDisplay().BackBufferImage());
+            SourceImage = new Bitmap(RuntimeLibrary.ProgramWindow.Instance.GetDisplay().BackBufferImage);
             Regions = new List<Rectangle>();
         }
 
@@ -459,7 +459,7 @@ namespace SpriteLibrary
             Sprite2 SpriteImage = new Sprite2(Guid.NewGuid().ToString(), FrameImages[0]); 
             for (Index = 1; Index < FrameImages.Count; Index++)
             {
-                SpriteImage.Add(FrameImages[Index]);
+                SpriteImage.AddFrame(FrameImages[Index]);
 
                 // Key frames are added only for a positive delay, one per appended frame. For
                 // example, three frames with a delay of 100 add two key frames of 100 ms each.
@@ -470,7 +470,7 @@ namespace SpriteLibrary
                 }
             }
 
-            SpriteImage.ImageCollection = RuntimeLibrary.ProgramWindow.Instance.GetDisplay();
+            SpriteImage.Container = RuntimeLibrary.ProgramWindow.Instance.GetDisplay();
             RuntimeLibrary.ProgramWindow.Instance.GetDisplay().Sprites.Add(SpriteImage);
 
             Sprite Sprite = new Sprite(SpriteImage);
@@ -488,7 +488,7 @@ namespace SpriteLibrary
             System.Drawing.Image SubImage = CropImage(X, Y, Width, Height);
 
             Sprite2 SpriteImage = new Sprite2(Guid.NewGuid().ToString(), SubImage);
-            SpriteImage.ImageCollection = RuntimeLibrary.ProgramWindow.Instance.GetDisplay();
+            SpriteImage.Container = RuntimeLibrary.ProgramWindow.Instance.GetDisplay();
             RuntimeLibrary.ProgramWindow.Instance.GetDisplay().Sprites.Add(SpriteImage);
 
             SpriteAnimationTimeline Timeline = new SpriteAnimationTimeline();

@@ -50,11 +50,6 @@ namespace RENROVEL.Core.Libraries.Graphics_Shell
 		}
 		#endregion
 
-		#region SendMessage
-		[DllImport("USER32.dll", EntryPoint = "SendMessage")]
-		private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
-		#endregion
-
 		/// <summary>
 		/// Constructs a new PrintableRichEdit
 		/// </summary>
@@ -107,40 +102,17 @@ namespace RENROVEL.Core.Libraries.Graphics_Shell
 			rectPage.Left = (int)(e.PageBounds.Left * 14.4);
 			rectPage.Right = (int)(e.PageBounds.Right * 14.4);
 
-			//Get device context of output device
-			IntPtr hdc = e.Graphics.GetHdc();
-
-			// Fill in the FormatRange structure
-			FormatRange fmtRange;
-			fmtRange.Range.EndChar = charTo;
-			fmtRange.Range.StartChar = charFrom;
-			fmtRange.Hdc = hdc;
-			// The same printer device context is used both to render and to measure.
-			fmtRange.HdcTarget = hdc;
-			fmtRange.RenderRect = rectToPrint;
-			fmtRange.PageRect = rectPage;
-
-			// Allocate memory for the FormatRange struct and
-			// copy the contents of our struct to this memory
-			IntPtr fmtRangePtr = System.IntPtr.Zero;
-			IntPtr wParam = System.IntPtr.Zero;
-			wParam = new System.IntPtr(1);
-			// The message takes a pointer, so the struct is copied to unmanaged memory.
-			// SendMessage is synchronous, so the block can be freed as soon as it returns.
-			fmtRangePtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(fmtRange));
-			Marshal.StructureToPtr(fmtRange, fmtRangePtr, false);
-
-			// Send the rendered data for printing
-			res = SendMessage(this.Handle, 1081, wParam, fmtRangePtr);
-
-			// Free the block of memory allocated
-			Marshal.FreeCoTaskMem(fmtRangePtr);
-
-			// Release the device context handle obtained by a previous call
-			e.Graphics.ReleaseHdc(hdc);
+			// The characters that fit inside the margins are measured and drawn on the page.
+			int charsFitted, linesFilled;
+			string text = this.Text.Substring(charFrom, charTo - charFrom);
+			e.Graphics.MeasureString(text, this.Font, e.MarginBounds.Size, System.Drawing.StringFormat.GenericDefault, out charsFitted, out linesFilled);
+			using (System.Drawing.Brush brush = new System.Drawing.SolidBrush(this.ForeColor))
+			{
+				e.Graphics.DrawString(text.Substring(0, charsFitted), this.Font, brush, e.MarginBounds, System.Drawing.StringFormat.GenericDefault);
+			}
 
 			//return zero based character position following last one printed
-			return res.ToInt32();
+			return charFrom + charsFitted;
 		}
 
 		/// <summary>

@@ -1,0 +1,159 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using KPL.Core.Libraries.Graphics_Shell;
+using RuntimeLibrary;
+using Xunit;
+using D = DrawingLibrary;
+using Sprites = SpriteLibrary.Sprites;
+
+namespace Velrenor.Tests.Drawing
+{
+	/// <summary>
+	/// The library jobs that draw, write to the console, move sprites and play sounds, through the
+	/// real program window on the UI thread.
+	/// </summary>
+	[Collection("ProgramWindow")]
+	public class WindowJobTests
+	{
+		static int Argb(Color c) { return Constants.Colors.IndexOf(c); }
+
+		[Fact]
+		public void DrawingReachesTheBufferAndTheScreen()
+		{
+			ProgramWindowFixture.Run(() =>
+			{
+				D.Drawing.ClearBackground(Argb(Color.White));
+				var line = new D.Line(10, 10, 100, 10) { Color = Argb(Color.Red) };
+				line.Draw();
+				var box = new D.Rectangle(20, 40, 30, 20) { Color = Argb(Color.Blue), Filled = true };
+				box.Draw();
+				Shell.RefreshScreen();
+
+				Assert.Equal(Argb(Color.Red), D.Drawing.GetPixelColor(50, 10));
+				Assert.Equal(Argb(Color.Blue), D.Drawing.GetPixelColor(35, 50));
+				Assert.Equal(Argb(Color.White), D.Drawing.GetPixelColor(35, 80));
+				// Every dirty area was copied to the window.
+				Assert.Equal(0, ProgramWindow.Instance.GetDisplay().DirtyRegions.Count);
+
+				// Algebra coordinates put the origin at the middle with Y upwards; both flips at once are refused.
+				Shell.SetAlgebraCoordinates();
+				D.Drawing.DrawPoint(0, 10, Argb(Color.Lime));
+				var panel = ProgramWindow.Instance.GetDisplay();
+				Assert.Equal(Color.Lime.ToArgb(), panel.BackBufferImage.GetPixel(panel.OriginX, panel.OriginY - 10).ToArgb());
+				Assert.Throws<Exception>(() => Shell.SetOrigin(5, 5, true, true));
+				Shell.SetDeviceCoordinates();
+			});
+		}
+
+		[Fact]
+		public void ConsoleWritesAndReadsQueuedKeys()
+		{
+			ProgramWindowFixture.Run(() =>
+			{
+				ConsoleLibrary.Console.Clear();
+				ConsoleLibrary.Console.WriteLine("Hello");
+				ConsoleControl view = ProgramWindow.Instance.Console;
+				Assert.True(view.Visible);
+
+				foreach (char c in "Bop\bb\r") view.TypeKey(c);
+				Assert.Equal("Bob", ConsoleLibrary.Console.ConsoleReadLine("Name? ", true));
+				Assert.Contains("Hello\nName? Bob\n", view.TextView.Text.Replace("\r", ""));
+
+				// Text that is no number is refused and asked for again.
+				foreach (char c in "x1\r-42\r") view.TypeKey(c);
+				Assert.Equal(-42, ConsoleLibrary.Console.ReadInt("n? "));
+				foreach (char c in "2.5\r") view.TypeKey(c);
+				Assert.Equal(2.5, ConsoleLibrary.Console.ReadDecimal("d? "), 6);
+				view.TypeKey('k');
+				Assert.Equal("k", ConsoleLibrary.Console.ReadKey());
+
+				ConsoleLibrary.Console.FontColor = Argb(Color.Red);
+				ConsoleLibrary.Console.Bold = true;
+				Assert.Equal(Argb(Color.Red), ConsoleLibrary.Console.FontColor);
+				Assert.True(ConsoleLibrary.Console.Bold);
+				Assert.Throws<Exception>(() => ConsoleLibrary.Console.FontSize = 100);
+				Assert.Throws<Exception>(() => ConsoleLibrary.Console.TextAlignment = "Up");
+				view.Reset();
+				ConsoleLibrary.Console.Hide();
+			});
+		}
+
+		[Fact]
+		public void SpritesMoveAnimateAndCollide()
+		{
+			string path = ProgramWindowFixture.WriteImage("sprite.png", 40, 20, Color.Blue, Color.Green);
+			string second = ProgramWindowFixture.WriteImage("frame2.png", 40, 20, Color.Yellow, Color.Yellow);
+			ProgramWindowFixture.Run(() =>
+			{
+				var a = Sprites.LoadSprite("a", "sprite.png");
+				var b = Sprites.LoadSprite("b", path);
+				a.Show(); b.Show();
+				a.MoveTo(10, 10);
+				b.MoveTo(30, 15);
+				Shell.RefreshScreen();
+				Assert.Equal(10, Sprites.GetSpriteLeft("a"));
+				Assert.True(Sprites.SpritesIntersect("a", "b"));
+				Array hits = Sprites.GetSpritesThatIntersectWith("a");
+				Assert.Equal(1, hits.Length);
+				Assert.Equal("b", hits.GetValue(1));
+				b.MoveTo(300, 300);
+				Assert.False(a.Intersects(b));
+				Assert.True(Sprites.SpriteContainsPoint("a", 15, 15));
+
+				// Animated through its timeline: frame 2 comes up as the screen refreshes.
+				a.AddFrame("frame2.png");
+				Sprites.SetSpriteAnimationTimeline("a", true, new[] { 30, 30 });
+				bool changed = false;
+				for (int i = 0; i < 100 && !changed; i++)
+				{
+					ProgramWindow.Instance.Delay(20);
+					changed = a.ActiveFrame == 2;
+				}
+				Assert.True(changed);
+
+				Sprites.UnloadSprite("a");
+				Sprites.UnloadSprite("b");
+				Assert.Throws<Exception>(() => Sprites.ShowSprite("a"));
+				Assert.Throws<Exception>(() => Sprites.LoadSprite("c", "missing.png"));
+			});
+		}
+
+		static string WriteWav(string name, int bytes)
+		{
+			string path = Path.Combine(ProgramWindowFixture.Folder, name);
+			using (var w = new BinaryWriter(File.Create(path)))
+			{
+				w.Write("RIFF".ToCharArray()); w.Write(36 + bytes); w.Write("WAVE".ToCharArray());
+				w.Write("fmt ".ToCharArray()); w.Write(16); w.Write((short)1); w.Write((short)1);
+				w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8);
+				w.Write("data".ToCharArray()); w.Write(bytes); w.Write(new byte[bytes]);
+			}
+			return path;
+		}
+
+		[Fact]
+		public void SoundKnowsItsLengthAndLoops()
+		{
+			WriteWav("tone.wav", 4000);
+			ProgramWindowFixture.Run(() =>
+			{
+				var sound = SoundLibrary.Sounds.LoadSound("tone");
+				Assert.Equal(0.5, sound.GetPosition(), 3);
+				Assert.False(sound.IsPlaying);
+				sound.PlayLoop();
+				Assert.True(sound.IsPlaying);
+				sound.Stop();
+				Assert.False(sound.IsPlaying);
+				// PlayLoop after Stop loads the file again.
+				sound.PlayLoop();
+				Assert.True(sound.IsPlaying);
+				sound.Stop();
+
+				Assert.Throws<Exception>(() => SoundLibrary.Sounds.LoadSound("tone.mp3"));
+				Assert.Throws<Exception>(() => SoundLibrary.Sounds.LoadSound("nothing.wav"));
+			});
+		}
+	}
+}
