@@ -413,11 +413,11 @@ namespace RuntimeLibrary
             var windowSize = this.WorkingArea.Size;
             var desiredSize = new Size(Width, Height);
 
-            // If the canvas has focus, its current ScreenSize is added on top of the requested
-            // size.
+            // If the canvas has focus, the space its rulers and status bar take around the
+            // drawing panel is added on top of the requested size.
             if (this.ActiveControl is RulerCanvas) {
-                desiredSize.Width += this.Canvas.PictureBounds.Size.Width;
-                desiredSize.Height += this.Canvas.PictureBounds.Size.Height;
+                desiredSize.Width += this.Canvas.BorderSize.Width;
+                desiredSize.Height += this.Canvas.BorderSize.Height;
             } 
 
             var deltaSize = desiredSize - windowSize;
