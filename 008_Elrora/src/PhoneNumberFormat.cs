@@ -57,6 +57,7 @@ namespace Elrora
 					case 'i':
 						//by definition, includes the extension if the 'x' is next
 						formattedNumber.Append(Format(phoneNumber, BuildInternationalFormat(phoneNumber, provider, ( i < format.Length -1 && format[i+1] == 'x')), provider));
+						if ( i < format.Length -1 && format[i+1] == 'x' ) i++;	// the extension is already written
 						continue;
 					case 'c':
 						// Indexed by the integer value of PhoneType, so TypeCodes and TypeNames
@@ -69,6 +70,7 @@ namespace Elrora
 					case 'l':
 						//by definition, includes the extension if the 'x' is next
 						formattedNumber.Append(Format(phoneNumber, BuildLocalFormat(phoneNumber, provider, ( i < format.Length -1 && format[i+1] == 'x')), provider));
+						if ( i < format.Length -1 && format[i+1] == 'x' ) i++;	// the extension is already written
 						continue;
 					case 'o':
 						//country code portion

@@ -48,6 +48,7 @@ namespace Elrora
 						if (string.Compare(PhoneNumber.TypeCodes[i], phoneTypeCode, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
 						{
 							result.PhoneType = (PhoneNumberType)i;
+							phoneBuilder.Length = lastSpace;
 							break;
 						}
 					}

@@ -126,6 +126,9 @@ namespace Elrora.Windows.Forms {
 
 	#region Host32
 
+	// These event types belong to the AdvancedListView family, which is not built (the control
+	// itself is missing).
+#if ADVANCED_LIST_VIEW
 	public delegate void EditEventHandler(object sender, EditEventArgs e);
 
 	public delegate void SelectionChangingEventHandler(
@@ -133,6 +136,7 @@ namespace Elrora.Windows.Forms {
 
 	public delegate void SelectionChangedEventHandler(
 		object sender, SelectionChangedEventArgs e);
+#endif
 
 	#endregion
 

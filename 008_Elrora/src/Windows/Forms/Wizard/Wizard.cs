@@ -643,7 +643,7 @@ namespace Elrora.Windows.Forms.Wizard
 			}
 			set
             {
-                _isFinished = true;
+                _isFinished = value;
 			}
 		}
 

@@ -26,8 +26,7 @@ namespace Elrora.Windows.Forms.Wizard
 		public WizardStep()
 		{
 			InitializeComponent();
-			// The group takes the title at construction time; later Title changes are not passed
-			// to it.
+			// The group is named after the step; the Title setter passes later titles on to it.
 			_group = new Group(Title);
 		}
 
@@ -55,7 +54,7 @@ namespace Elrora.Windows.Forms.Wizard
 		public string Title
 		{
 			get { return _title; }
-			set { _title = value; OnTitleChanged(EventArgs.Empty); }
+			set { _title = value; if (_group != null) _group.Name = value; OnTitleChanged(EventArgs.Empty); }
 		}
 
 		[Category("Wizard")]
