@@ -38,10 +38,10 @@ internal struct ParseTableEntry : IComparable
         // Fields are read in a fixed order (symbol, action, target), so this order must match the
         // grammar data layout. The rest of the line is then skipped so the next read starts on the
         // following entry.
-        symbol = Input.GetInt();
-        action = (ParseAction)Input.GetInt();
-        this.target = Input.GetInt();
-        Input.SkipLine();
+        symbol = Input.ReadInt32();
+        action = (ParseAction)Input.ReadInt32();
+        this.target = Input.ReadInt32();
+        Input.ReadEmpty();
     }
 
 
@@ -56,6 +56,17 @@ internal struct ParseTableEntry : IComparable
         }
     }
     /// <summary>
+    /// The state to shift or go to, or the rule to reduce by.
+    /// </summary>
+    public int TargetIndex
+    {
+        get
+        {
+            return target;
+        }
+    }
+
+    /// <summary>
     /// The symbol this action can be performed for.
     /// </summary>
     public Symbol Symbol
@@ -63,7 +74,7 @@ internal struct ParseTableEntry : IComparable
         get
         {
             // This throws on an Empty entry because there is no grammar to look the symbol up in.
-            return grammarDef.Symbols[symbol];
+            return grammarDef.SymbolTable[symbol];
         }
     }
     /// <summary>

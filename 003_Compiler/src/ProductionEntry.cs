@@ -30,17 +30,17 @@ internal class ProductionEntry : IComparable
     internal ProductionEntry(GrammarDefinition Input, int EntryCount)
     {
         m_Grammar = Input;
-        m_Rule = Input.ReadInt();
-        m_Host = Input.ReadInt();
+        m_Rule = Input.ReadInt32();
+        m_Host = Input.ReadInt32();
         this.ruleKey = (RuleKey)m_Rule;
         // ignore location information
-        Input.ReadLocation();
+        Input.ReadEmpty();
 
         // encode the part locations
         m_Parts = new List<int>();
         for (int i = 0; i < EntryCount - 4; i++)
         {
-            int Index = Input.ReadInt();
+            int Index = Input.ReadInt32();
             m_Parts.Add(Index);
         }
     }

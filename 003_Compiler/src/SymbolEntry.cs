@@ -30,10 +30,10 @@ internal struct SymbolEntry : IComparable<SymbolEntry>
 	internal SymbolEntry(GrammarDefinition Input)
 	{
 		grammar = Input;
-		this.charSetIndex = Input.ReadIntegerEntry();
-		this.targetIndex = Input.ReadIntegerEntry();
+		this.charSetIndex = Input.ReadInt32();
+		this.targetIndex = Input.ReadInt32();
 		this.predicate = null;
-		Input.ReadEmptyEntry();
+		Input.ReadEmpty();
 	}
 	
 	public int Index

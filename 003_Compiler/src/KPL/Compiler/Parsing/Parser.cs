@@ -35,7 +35,7 @@ namespace KPL.Compiler.Parsing {
 		}
 		internal Parser(GrammarDefinition Grammar) {
 			m_grammar = Grammar;
-			m_initialState = m_grammar.DFAStates[m_grammar.StartStateIndex];
+			m_initialState = m_grammar.ParseStateTable[m_grammar.StartStateIndex];
 		}
 		#endregion
 
@@ -207,15 +207,15 @@ namespace KPL.Compiler.Parsing {
 				// When the production is only partly matched, the single expected token is the
 				// next operand after the matched prefix.
 				if ( ms.Operands.Count>matchcount ) {
-					validTokens.Add(m_grammar.Symbols[ms.Operands[matchcount]]);
+					validTokens.Add(m_grammar.SymbolTable[ms.Operands[matchcount]]);
 				} else {
 					// When the production is fully matched, the expected tokens are the second
 					// operands of productions that start with its symbol; the last such production
 					// names the completion.
-					foreach ( ProductionEntry entry in m_grammar.MachineSimulations ) {
-						if ( entry!=ms && entry.Operands.Count>=2 && entry.Operands[0]==ms.Symbol.Label ) {
+					foreach ( ProductionEntry entry in m_grammar.ProductionTable ) {
+						if ( entry!=ms && entry.Operands.Count>=2 && entry.Operands[0]==ms.Symbol.Id ) {
 							// This entry is an extension on ms.
-							Symbol s=m_grammar.Symbols[entry.Operands[1]];
+							Symbol s=m_grammar.SymbolTable[entry.Operands[1]];
 							if ( !validTokens.Contains(s) ) {
 								complete=entry.RuleKey.ToString();
 								validTokens.Add(s);
@@ -230,12 +230,12 @@ namespace KPL.Compiler.Parsing {
 		internal ProductionEntry FindBestProduction(ISymbolSource[] stack,out int matchedcount) {
 			ProductionEntry ms=null;
 			matchedcount=0;
-			foreach ( ProductionEntry mssim in m_grammar.MachineSimulations ) {
+			foreach ( ProductionEntry mssim in m_grammar.ProductionTable ) {
 				// Try to map the simulated machine onto the existing machine
 				int matchlen=Math.Min(mssim.Operands.Count, stack.Length);
 				int len=0;
 				for ( int i=0;i<matchlen;i++ ) {
-					if ( mssim.Operands[i]!=stack[i].Symbol.Label ) {
+					if ( mssim.Operands[i]!=stack[i].Symbol.Id ) {
 						break;
 					}
 					len++;

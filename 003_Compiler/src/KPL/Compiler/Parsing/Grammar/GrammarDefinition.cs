@@ -16,7 +16,7 @@ namespace KPL.Compiler.Parsing.Grammar
 	{
 		private BinaryReader rdr;
 		private TokenIdSet Reader;
-		private GrammarCounts counts;
+		private TokenIdSet counts;
 		private List<CharSetMatcher> charSetTable;
 		private List<Symbol> symbolTable;
 		private List<ProductionEntry> productionTable;
@@ -86,7 +86,7 @@ namespace KPL.Compiler.Parsing.Grammar
 			}
 		}
 
-		internal GrammarCounts Counts
+		internal TokenIdSet Counts
 		{
 			get
 			{
@@ -142,12 +142,12 @@ namespace KPL.Compiler.Parsing.Grammar
 			{
 				// Compares only the shorter of the two lengths, so a rule shorter than the symbol
 				// list can still match.
-				cnt = Math.Min(p.Operands().Count, Symbols.Count);
+				cnt = Math.Min(p.Operands.Count, Symbols.Count);
 				  
 				count = 0;
 				for(int i = 0; i < cnt; i++)
 				{
-					if(p.Operands()[i] != ((Symbol)Symbols[i]).GetId())
+					if(p.Operands[i] != ((Symbol)Symbols[i]).Id)
 					{
 						break;
 					}
@@ -157,7 +157,7 @@ namespace KPL.Compiler.Parsing.Grammar
 				// One leading matching symbol is enough for a rule to be included.
 				if(count > 0)
 				{
-					tempTable[p.RuleKey().ToString()] = p;
+					tempTable[p.RuleKey.ToString()] = p;
 				}
 			}
 			
@@ -245,7 +245,7 @@ namespace KPL.Compiler.Parsing.Grammar
 		{
 			// The table capacities come from the TokenIdSet counts, so this must run before the
 			// records that fill the tables.
-			Reader = new TokenIdSet(this);
+			Reader = counts = new TokenIdSet(this);
 			this.charSetTable = new List<CharSetMatcher>(Reader.SecondKeyId());
 			this.symbolTable = new List<Symbol>(Reader.FirstKeyId());
 			this.productionTable = new List<ProductionEntry>(Reader.ThirdKeyId());
@@ -260,6 +260,12 @@ namespace KPL.Compiler.Parsing.Grammar
 		internal string ReadString()
 		{
 			StringBuilder result = new StringBuilder();
+			// A string entry starts with its type byte 'S'; the table's opening header, at position
+			// 0, has none.
+			if(rdr.BaseStream.Position > 0)
+			{
+				ReadEntryType('S');
+			}
 			// Each character is stored as a 16-bit code, and a code of zero ends the string. For
 			// example, the codes 71, 0 give "G".
 			UInt16 code = rdr.ReadUInt16();

@@ -28,6 +28,7 @@ namespace KPL.Compiler.Parsing.Grammar {
         private int key;
         private SymbolKind definitionFlags;
         private SymbolKey symbolKey;
+        private string name;
 
         /// <summary>
         /// The end-of-file and error symbols are fixed at keys 0 and 1. A loaded symbol named
@@ -63,6 +64,7 @@ namespace KPL.Compiler.Parsing.Grammar {
                 // layout.
                 this.key = Input.ReadInt32();
                 String keyName = Input.ReadString();
+                this.name = keyName;
                 this.definitionFlags = (SymbolKind)Input.ReadInt32();
                 if(keyName == "Error")
                 {
@@ -85,6 +87,22 @@ namespace KPL.Compiler.Parsing.Grammar {
         {
             get { return symbolKey; }
             set { symbolKey = value; }
+        }
+
+        /// <summary>
+        /// The symbol's index in the grammar tables.
+        /// </summary>
+        internal int Id
+        {
+            get { return key; }
+        }
+
+        /// <summary>
+        /// The symbol's name as the grammar writes it: "End", "(", "Statements".
+        /// </summary>
+        public string Name
+        {
+            get { return name != null ? name : symbolKey.ToString(); }
         }
 
         internal int GetKey()
