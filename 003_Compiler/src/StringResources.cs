@@ -18,9 +18,3 @@ internal static class StringResources
 		return string.Format(text, Args);
 	}
 }
-
-// The engine files name this namespace in their usings; the program model (issue 5, [model])
-// fills it when its files join the build.
-namespace KPL.Compiler.CodeDom
-{
-}

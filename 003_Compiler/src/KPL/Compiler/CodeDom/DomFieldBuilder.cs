@@ -7,7 +7,6 @@ using KPL.Extensibility;
 using KPL.Extensibility.Libraries;
 using KPL.Compiler.Parsing;
 using KPL.Compiler.Parsing.Grammar;
-using KPL.Compiler.Parsing.Grammar.Nodes;
 
 namespace KPL.Compiler.CodeDom
 {
@@ -38,7 +37,7 @@ namespace KPL.Compiler.CodeDom
 			this.ReferenceNode = Node;
 			// Each field gets its own build context, scoped to the parent instance but sharing the
 			// class's error list.
-			this.Parser = new BuildContext(this.DefiningClass.Parser, this.DefiningClass.Context, this.DefiningClass.GetCompileErrors());
+			this.Parser = new BuildContext(this.DefiningClass);
 			this.Parser.SetScopeInstance(Parent);
 			ParseNode FieldIdNode = null;
 			if (this.ReferenceNode.Key == SymbolKey.Field)
@@ -153,7 +152,7 @@ namespace KPL.Compiler.CodeDom
 		{
 			int c = this.ReferenceNode.IndexOf(SymbolKey.Eq);
 			// The initializer is the node right after "=", so this always reads Nodes[c + 1].
-			if (c != -1 && c < this.ReferenceNode.Nodes.Count) {
+			if (c != -1 && c + 1 < this.ReferenceNode.Nodes.Count) {
 				this.BuildInitializerAt(c + 1);
 				// A failed initializer build leaves the field counted as not assigned.
 				this.assigned = this.InitExpression != null;
@@ -175,7 +174,7 @@ namespace KPL.Compiler.CodeDom
 			int ErrorCount = this.Parser.Context.Count;
 			ParseNode AssignValueParseNode = this.ReferenceNode.Nodes[AssignValueNode];
 			CodeExpression Value = null;
-			if(AssignValueParseNode.Production().Key ==SymbolKey.ArrayInitExpression)
+			if(AssignValueParseNode.Key ==SymbolKey.ArrayInitExpression)
 				Value = this.Parser.ParseArrayInitExpression(_expressionType, AssignValueParseNode);
 			else
 				Value = this.Parser.PreParse(AssignValueParseNode);
@@ -291,7 +290,7 @@ namespace KPL.Compiler.CodeDom
 				return;
 			}
 			CodeArrayCreateExpression Value = this.Parser.ParseArrayCreateExpression(AssignValue, _expressionType);
-			DomTypeReference ValueExpressionType = this.DefiningClass.GetCompileErrors().ResolveExpressionType(Value);
+			DomTypeReference ValueExpressionType = this.Parser.ResolveExpressionType(Value);
 			if(!_expressionType.CanAssign(ValueExpressionType))
 			{
 				this.DefiningClass.GetCompileErrors().Add(AssignValue, "TypeMismatch",

@@ -169,6 +169,14 @@ namespace KPL.Compiler.CodeDom
 			}
 		}
 
+		/// <summary>
+		/// A member reached through a type or a static library rather than an object.
+		/// </summary>
+		internal bool IsStatic()
+		{
+			return TargetObject is CodeTypeReferenceExpression || (_definingType != null && _definingType.IsLibrary);
+		}
+
 		internal DomTypeReference GetDefiningType()
 		{
 			return _definingType;

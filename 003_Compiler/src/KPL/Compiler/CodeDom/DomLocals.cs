@@ -86,8 +86,7 @@ namespace KPL.Compiler.CodeDom
 
             for (int j = 0; j < this.scope.parameters.Count; j++)
             {
-                if (this.scope.parameters[j].IsResolved() != null &&
-                    !this.scope.parameters[j].IsResolved())
+                if (!this.scope.parameters[j].WasReferenced)
                     unusedParameters.Add(this.scope.parameters[j]);
             }
 
@@ -109,12 +108,12 @@ namespace KPL.Compiler.CodeDom
 
         internal DomVariableReference GetReferenceFromNode(ParseNode node)
         {
-            if (node.Production().Key == SymbolKey.Identifier ||
-                node.Production().Key == SymbolKey.Variable)
+            if (node.Key == SymbolKey.Identifier ||
+                node.Key == SymbolKey.Variable)
                 return GetReference(node.Terminal.Text);
 
             throw new NotImplementedException(StringResources.GetString("Compiler", "NodeTypeReferenceFailed",
-                "Cannot get a reference for node type ", new object[] { node.Production() }));
+                "Cannot get a reference for node type ", new object[] { node.Key }));
         }
 
         /// <summary>

@@ -38,15 +38,12 @@ namespace KPL.Compiler.CodeDom
             Parent = parent;
             Locals = new DomLocals();
             Node = node;
-            Resolver = parent.Resolver;
+            Resolver = parent.TypeResolver;
             IsEntryPoint = false;
             Errors = parent.GetCompileErrors();
-            this.Warnings = parent.Warnings;
+            this.Warnings = parent.WarningList;
 
-            Settings = new BuildContext(
-                parent.GetCompileErrors(),
-                parent.Warnings,
-                parent.ExternalAssemblies);
+            Settings = new BuildContext(parent);
             // Statement creation resolves names through this method's scope chain, so the context
             // must point at the same DomLocals that parameters are added to.
             Settings.Parent = this.Locals;
@@ -171,6 +168,11 @@ namespace KPL.Compiler.CodeDom
                 return false;
             }
             set { isAbstract = value; }
+        }
+
+        internal DomTypeBuilder Type
+        {
+            get { return Parent; }
         }
 
         internal DomLocals Scope
@@ -344,7 +346,7 @@ namespace KPL.Compiler.CodeDom
                     // Unused warnings are suppressed where a range already overlaps an error, so
                     // one mistake does not also report a follow-on warning.
                     if (!Errors.IntersectsAnyError(param.Range))
-                        this.Warnings.Add(param.ParseTree, "UnusedParameter", StringResources.GetString("Compiler", "UnusedParameter", "Parameter {0} is never used", new object[] { param.Name }));
+                        this.Warnings.Add(param.Node, "UnusedParameter", StringResources.GetString("Compiler", "UnusedParameter", "Parameter {0} is never used", new object[] { param.Name }));
                 }
 
                 List<DomVariableDeclaration> locals = Locals.GetUnusedVariables();
@@ -352,7 +354,7 @@ namespace KPL.Compiler.CodeDom
                 {
                     DomVariableDeclaration local = locals[i];
                     if (!Errors.IntersectsAnyError(local.Range))
-                        this.Warnings.Add(local.ParseTree, "UnusedLocal", StringResources.GetString("Compiler", "UnusedLocal", "Local variable {0} is never used", new object[] { local.Name }));
+                        this.Warnings.Add(local.Node, "UnusedLocal", StringResources.GetString("Compiler", "UnusedLocal", "Local variable {0} is never used", new object[] { local.Name }));
                 }
 
                 // The final marker points at the last child of the method node, usually the

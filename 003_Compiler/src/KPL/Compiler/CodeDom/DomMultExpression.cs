@@ -1,10 +1,7 @@
 using System;
 using System.CodeDom;
 using KPL.Compiler.Parsing;
-using KPL.Compiler.SourceAST;
 
-
-using CodeDOMExtensions;
 
 namespace KPL.Compiler.CodeDom {
 	[Serializable]

@@ -4,7 +4,6 @@ using System.CodeDom;
 using KPL.Compiler;
 using KPL.Compiler.Parsing;
 using KPL.Compiler.Parsing.Grammar;
-using KPL.Compiler.Parsing.Grammar.Nodes;
 
 namespace KPL.Compiler.CodeDom
 {

@@ -22,7 +22,7 @@ namespace KPL.Compiler.CodeDom
 		/// </summary>
 		internal DomParameterBuilder(DomOperatorBuilder Parent, ParseNode Node)
 		{
-			m_Context = new BuildContext(Parent.Project, Parent.Unit, Parent.Type);
+			m_Context = new BuildContext(Parent.Type);
 			this.m_Node = Node;
 
 			// The first identifier under the node is the parameter name; a node without one makes
@@ -43,7 +43,7 @@ namespace KPL.Compiler.CodeDom
 
 		internal DomParameterBuilder(DomConstructorBuilder Parent, ParseNode Node)
 		{
-			m_Context = new BuildContext(Parent.Project, Parent.Unit, Parent.Type);
+			m_Context = new BuildContext(Parent.Type);
 			this.m_Node = Node;
 
 			ParseNode unNamedParam = this.m_Node.SelectFirst(SymbolKey.Identifier);
@@ -60,7 +60,7 @@ namespace KPL.Compiler.CodeDom
 
 		internal DomParameterBuilder(DomMethodBuilder Parent, ParseNode Node)
 		{
-			m_Context = new BuildContext(Parent.Project, Parent.Unit, Parent.Type);
+			m_Context = new BuildContext(Parent.Type);
 			this.m_Node = Node;
 
 			ParseNode unNamedParam = this.m_Node.SelectFirst(SymbolKey.Identifier);
@@ -91,7 +91,7 @@ namespace KPL.Compiler.CodeDom
 		/// The flag is stored in a field named for temporary variable initialization; it is only
 		/// read and written through this property.
 		/// </summary>
-		internal bool IsResolved
+		internal bool WasReferenced
 		{
 			get { return m_IsTemporaryVarInitialized; }
 			set { m_IsTemporaryVarInitialized = value; }
@@ -124,6 +124,14 @@ namespace KPL.Compiler.CodeDom
 					Context.CompileErrors.Add(rankSpecifiers[i], "InvalidTypeRankSpecifier", StringResources.GetString("Compiler", "InvalidTypeRankSpecifier", "Invalid array size expression", new object[0]));
 				}
 			}
+		}
+
+		/// <summary>
+		/// Checks the array sizes of the parameter's type; called before the body is built.
+		/// </summary>
+		internal void CreateExpression(BuildContext Context)
+		{
+			ValidateArraySizes(Context);
 		}
 
 		public override string ToString()

@@ -3,7 +3,6 @@ using System.CodeDom;
 
 using KPL.Compiler.Parsing;
 using KPL.Compiler.Parsing.Grammar;
-using KPL.Compiler.Parsing.Grammar.Nodes;
 using System.Globalization;
 
 namespace KPL.Compiler.CodeDom

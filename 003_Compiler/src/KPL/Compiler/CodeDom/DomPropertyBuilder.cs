@@ -34,7 +34,7 @@ namespace KPL.Compiler.CodeDom
 			this.node = Node;
 			// Errors and warnings are shared with the parent type, so reports from this property
 			// go into the parent's lists.
-			this.resolver = new BuildContext(parent.GetCompileErrors(), parent.Code, parent.Warnings);
+			this.resolver = new BuildContext(parent);
 			this.resolver.SelfType = parent;
 
 			ParseNode decl = this.node.Nodes[0];
@@ -122,7 +122,7 @@ namespace KPL.Compiler.CodeDom
 					// as an error.
 					if(get.Statements.Count > 0)
 					{
-						parent.GetCompileErrors().Add(get.Node
+						parent.GetCompileErrors().Add(get.ParseTree
 										, "InterfaceMemberCannotContainCode"
 										, StringResources.GetString("Compiler"
 											, "InterfaceMemberCannotContainCode"
@@ -137,7 +137,7 @@ namespace KPL.Compiler.CodeDom
 					// GetStatements.
 					if(get.Statements.Count == 0)
 					{
-						parent.GetCompileErrors().Add(get.Node
+						parent.GetCompileErrors().Add(get.ParseTree
 							, "PropertyAccessorIsEmpty"
 							, StringResources.GetString("Compiler"
 								, "PropertyAccessorIsEmpty"
@@ -161,7 +161,7 @@ namespace KPL.Compiler.CodeDom
 					set.IsVirtual = true;
 					if(set.Statements.Count > 0)
 					{
-						parent.GetCompileErrors().Add(set.Node
+						parent.GetCompileErrors().Add(set.ParseTree
 										, "InterfaceMemberCannotContainCode"
 										, StringResources.GetString("Compiler"
 											, "InterfaceMemberCannotContainCode"
@@ -175,7 +175,7 @@ namespace KPL.Compiler.CodeDom
 					set.IsVirtual = IsVirtual;
 					if(set.Statements.Count == 0)
 					{
-						parent.GetCompileErrors().Add(set.Node
+						parent.GetCompileErrors().Add(set.ParseTree
 							, "PropertyAccessorIsEmpty"
 							, StringResources.GetString("Compiler"
 								, "PropertyAccessorIsEmpty"

@@ -46,6 +46,14 @@ namespace KPL.Compiler.CodeDom
 			this.isImplicit = value;
 		}
 
+		internal DomVariableReference Reference
+		{
+			get
+			{
+				return this.variableRef;
+			}
+		}
+
 		internal ParseNode Node
 		{
 			get
