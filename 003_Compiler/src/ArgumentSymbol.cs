@@ -12,7 +12,7 @@ class ArgumentSymbol : LocalSlot
 
   public override void EmitLoadAddress(System.Reflection.Emit.ILGenerator il)
     {
-        il.Emit(System.Reflection.Emit.OpCodes.Ldarga, slotIndex);
+        il.Emit(System.Reflection.Emit.OpCodes.Ldarga, (short)slotIndex);
 
     }
 
@@ -28,7 +28,7 @@ class ArgumentSymbol : LocalSlot
       else if (slotIndex == 3)
           il.Emit(System.Reflection.Emit.OpCodes.Ldarg_3);
       else
-          il.Emit(System.Reflection.Emit.OpCodes.Ldarg, slotIndex);
+          il.Emit(System.Reflection.Emit.OpCodes.Ldarg, (short)slotIndex);
   }
 
   public override void EmitStore(System.Reflection.Emit.ILGenerator il)
@@ -38,8 +38,20 @@ class ArgumentSymbol : LocalSlot
       if (slotType != null && slotType.IsByRef == true)
           EmitStoreIndirect(il);
       else
-          il.Emit(System.Reflection.Emit.OpCodes.Starg, slotIndex);
+          il.Emit(System.Reflection.Emit.OpCodes.Starg, (short)slotIndex);
   }
+  /// <summary>
+  /// Replaces the address on the stack by the value stored there.
+  /// </summary>
+  internal void EmitLoadIndirect(ILGenerator il)
+    {
+      if (slotType.Equals(typeof(int).MakeByRefType()) || slotType.Equals(typeof(bool).MakeByRefType()))
+          il.Emit(OpCodes.Ldind_I4);
+      else if (slotType.Equals(typeof(double).MakeByRefType()))
+          il.Emit(OpCodes.Ldind_R8);
+      else
+          il.Emit(OpCodes.Ldind_Ref);
+    }
   /// <summary>
   /// Expects the target address and then the value on the stack. Any by-ref type other than those
   /// listed is stored as an object reference.

@@ -290,7 +290,7 @@ class ILEmitter
     internal void EmitCondition(CodeConditionStatement codeCondition)
     {
         // Emit the condition to determine whether it should go to the true or false statement
-        this.Locals.AcquireLocal(typeof(bool));
+        LocalBuilder condition = this.Locals.AcquireLocal(typeof(bool));
         Label done = this.Generator.DefineLabel();
         Label trueStatement = this.Generator.DefineLabel();
         Label falseStatement = this.Generator.DefineLabel();
@@ -326,6 +326,7 @@ class ILEmitter
 
         // done with both true or false statements
         this.Generator.MarkLabel(done);
+        this.Locals.ReleaseLocal(condition);
     }
 
     /// <summary>
@@ -923,7 +924,7 @@ class ILEmitter
                 // it's not null so figure out the assign variable
                 CodeVariableReferenceExpression refVariable = (CodeVariableReferenceExpression)parameterExpression;
                 LocalSlot codeLocalVariable = this.Locals.FindVariable(refVariable.VariableName);
-                this.Generator.Emit(OpCodes.Ldloca, codeLocalVariable.Index);
+                codeLocalVariable.EmitLoadAddress(this.Generator);
             }
             else
             {
@@ -1008,11 +1009,11 @@ class ILEmitter
         }
         // now it's possible that the method is defined in the code library so search
         // the code library type concrete instance for the concrete method (the one we wants).
-        TypeEmitter codeLibraryType = hm.GetBuilder();
+        TypeEmitter codeLibraryType = hm.GetEmitter();
         int codeLibraryMethodIndex;
-        for (codeLibraryMethodIndex = 0; codeLibraryMethodIndex < codeLibraryType.GetMethodEmitters().Count; codeLibraryMethodIndex++)
+        for (codeLibraryMethodIndex = 0; codeLibraryMethodIndex < codeLibraryType.Methods.Count; codeLibraryMethodIndex++)
         {
-            MethodEmitter2 codeLibraryMethodInvoke = codeLibraryType.GetMethodEmitters()[codeLibraryMethodIndex];
+            MethodEmitter2 codeLibraryMethodInvoke = codeLibraryType.Methods[codeLibraryMethodIndex];
             // try to match to real MemberReference
             if ((object)codeLibraryMethodInvoke.GetMemberMethod() == (object)codeInvoke.ReferenceTarget)
             {
@@ -1030,9 +1031,9 @@ class ILEmitter
         }
         Type codeReturnType = this.Resolver.ResolveType((CodeTypeReference)codeInvoke.ReturnType);
 
-        for (codeLibraryMethodIndex = 0; codeLibraryMethodIndex < codeLibraryType.GetMethodEmitters().Count; codeLibraryMethodIndex++)
+        for (codeLibraryMethodIndex = 0; codeLibraryMethodIndex < codeLibraryType.Methods.Count; codeLibraryMethodIndex++)
         {
-            MethodEmitter2 codeLibraryMethodInvoke = codeLibraryType.GetMethodEmitters()[codeLibraryMethodIndex];
+            MethodEmitter2 codeLibraryMethodInvoke = codeLibraryType.Methods[codeLibraryMethodIndex];
             MethodInfo currentMethodInfo = codeLibraryMethodInvoke.GetMethodInfo();
             if ((object)codeLibraryMethodInvoke.GetMemberMethod() == (object)codeInvoke.ReferenceTarget)
             {
@@ -1223,7 +1224,7 @@ class ILEmitter
                 // it's not null so figure out the assign variable
                 CodeVariableReferenceExpression refVariable = (CodeVariableReferenceExpression)parameterExpression;
                 LocalSlot codeLocalVariable = this.Locals.FindVariable(refVariable.VariableName);
-                this.Generator.Emit(OpCodes.Ldloca, codeLocalVariable.Index);
+                codeLocalVariable.EmitLoadAddress(this.Generator);
             }
             else
             {
@@ -1398,6 +1399,7 @@ class ILEmitter
 
         // emit the result and leave it on the stack
         this.Generator.Emit(OpCodes.Ldloc, result);
+        this.Locals.ReleaseLocal(result);
     }
 
     /// <summary>
@@ -1443,6 +1445,7 @@ class ILEmitter
 
         // emit the result and leave it on the stack
         this.Generator.Emit(OpCodes.Ldloc, result);
+        this.Locals.ReleaseLocal(result);
     }
 
     /// <summary>
@@ -1795,8 +1798,8 @@ class ILEmitter
 
     /// <summary>
     /// Pushes a literal. Floating and decimal values are all widened to double, so 1.5m is pushed
-    /// as 1.5 with Ldc_R8. Booleans become 0 or 1, and strings are unescaped at compile time. Any
-    /// other literal type throws NotSupportedException.
+    /// as 1.5 with Ldc_R8. Booleans become 0 or 1, and strings are pushed as they stand (DomPrimitive
+    /// has unescaped them). Any other literal type throws NotSupportedException.
     /// </summary>
     internal void EmitPrimitive(CodePrimitiveExpression codePrimitive)
     {
@@ -1815,7 +1818,7 @@ class ILEmitter
 
         if (codePrimitive.Value is string)
         {
-            this.Generator.Emit(OpCodes.Ldstr, EscapeSequenceDecoder.Unescape((string)codePrimitive.Value));
+            this.Generator.Emit(OpCodes.Ldstr, (string)codePrimitive.Value);
             return;
         }
 
@@ -1843,6 +1846,13 @@ class ILEmitter
         else
         {
             localVariable.EmitLoad(this.Generator);
+            // A by-ref argument holds an address, so its value is read through it. Objects and
+            // arrays reached this way are dereferenced where they are used as targets.
+            if (localVariable is ArgumentSymbol && localVariable.Type.IsByRef
+                && (localVariable.Type.GetElementType().IsValueType || localVariable.Type.GetElementType() == typeof(string)))
+            {
+                ((ArgumentSymbol)localVariable).EmitLoadIndirect(this.Generator);
+            }
         }
     }
 

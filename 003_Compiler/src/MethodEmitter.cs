@@ -29,9 +29,9 @@ internal class MethodEmitter
     {
         owner = DefiningType;
         codeMethod = Constructor;
-        typeResolver = DefiningType.TypeRegistry;
+        typeResolver = DefiningType.Resolver;
         stateStack = new Stack<ForLoopLabels>();
-        document = DefiningType.DocumentWriter;
+        document = DefiningType.SymbolDocument;
 
         // resolve the parameter types
         parameterTypes = new Type[codeMethod.Parameters.Count];
@@ -64,7 +64,7 @@ internal class MethodEmitter
         il.BeginScope();
         endLabel = il.DefineLabel();
         emitter = new ILEmitter(il, typeResolver, scope, document, new LocalDeclarer(this.DeclareLocal), new LabelFactory(DefineLabel));
-        emitter.SetReturnLabel(endLabel);
+        emitter.ReturnLabel = endLabel;
     }
 
     /// <summary>
@@ -127,9 +127,9 @@ internal class MethodEmitter
             il.Emit(OpCodes.Call, typeof(object).GetConstructor(Type.EmptyTypes));
         }
 
-        for (int i = 0; i < owner.Fields.Count; i++)
+        for (int i = 0; i < owner.FieldSettings.Count; i++)
         {
-            CodeMemberField field = owner.Fields[i];
+            CodeMemberField field = owner.FieldSettings[i];
             if (field.InitExpression != null)
             {
                 this.EmitFieldInitializer(field);
@@ -153,7 +153,7 @@ internal class MethodEmitter
         if (field is IHasRange)
         {
             range = ((IHasRange)field).Range;
-            if (!range.IsEmpty)
+            if (!range.IsEmpty && document != null)
             {
                 // SourceRange is zero-based and sequence points are one-based. For example, line 0
                 // column 4 becomes 1,5.
@@ -169,11 +169,11 @@ internal class MethodEmitter
 
     internal FieldBuilder FindField(string name)
     {
-        for (int i = 0; i < owner.FieldBuilders.Count; i++)
+        for (int i = 0; i < owner.Fields.Count; i++)
         {
-            if (owner.FieldBuilders[i].Name == name)
+            if (owner.Fields[i].Name == name)
             {
-                return owner.FieldBuilders[i];
+                return owner.Fields[i];
             }
         }
         // Every field with an initializer must already have a FieldBuilder with the same name.

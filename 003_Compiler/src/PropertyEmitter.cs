@@ -24,7 +24,7 @@ internal class PropertyEmitter
 		propertyBuilder = DefiningType.DefineProperty(Property);
 		definingType = DefiningType;
 		property = Property;
-		typeContext = DefiningType.Registry;
+		typeContext = DefiningType.Resolver;
 
 		if (property.HasGet)
 		{

@@ -173,7 +173,11 @@ class TypeEmitter : IComparable<TypeEmitter> {
 					if ( ((DomMethodBuilder)(typeDefinition.Members[i])).IsEntryPointMethod ) {
 						// The method flagged as entry point becomes Main; if more than one is
 						// flagged, the last one wins.
-						module.SetUserEntryPoint((MethodInfo)(m.Method));
+						try {
+							module.SetUserEntryPoint((MethodInfo)(m.Method));
+						} catch ( NotImplementedException ) {
+							// Mono records no user entry point for the debugger.
+						}
 						entryPoint=m.Method;
 					}
 				}
@@ -228,7 +232,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		if ( this.Type.IsInterface ) {
 			return ;
 		}
-		if ( typeDefinition is IHasRange ) {
+		if ( typeDefinition is IHasRange && documentWriter!=null ) {
 			SourceRange thisrange=((IHasRange)(typeDefinition)).Range;
 			// Source ranges are zero-based while sequence points are one-based, so line 0 column 4
 			// becomes 1, 5.
@@ -245,7 +249,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 			il=constructors[i];
 			// A declared constructor with no parameters is reused instead of defining a second
 			// one.
-			if ( il.Constructor.Length==0 ) {
+			if ( il.ParameterTypes.Length==0 ) {
 				return il.Builder;
 			}
 		}
@@ -327,12 +331,12 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		}
 		for ( int i=0;i<constructors.Count;i++ ) {
 			MethodEmitter ils = constructors[i];
-			if ( ils.Constructor.Length==types.Length ) {
+			if ( ils.ParameterTypes.Length==types.Length ) {
 				bool foundmatch=true;
 				for ( int j=0;j<types.Length;j++ ) {
 					// Parameter types must match exactly and in order; assignable types do not
 					// count.
-					if ( !types[j].Equals(ils.Constructor[j]) ) {
+					if ( !types[j].Equals(ils.ParameterTypes[j]) ) {
 						foundmatch=false;
 						break;
 					}
@@ -417,6 +421,9 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		// Make sure interfaces come first
 		if ( this.Type.IsInterface && !other.Type.IsInterface ) {
 			return -1;
+		}
+		if ( !this.Type.IsInterface && other.Type.IsInterface ) {
+			return 1;
 		}
 		return 0;
 	}

@@ -150,14 +150,14 @@ internal class TypeRegistry : ISerializable
 	public Type ResolveType(CodeTypeReference TypeName, bool getByRef)
 	{
 		Type returnType;
-		if (!typeLookup.ContainsKey(TypeName.BaseType))
-			throw new Exception(StringResources.GetString("Compiler", "TypeNotDefined", "Type {0} is not defined", new object[] { TypeName.BaseType }));
-		returnType = typeLookup[TypeName.BaseType];
-
 		// Any array type resolves to System.Array, without the element type or a builder swap, and
 		// is not tracked.
 		if (TypeName.ArrayRank != 0)
 			return typeof(Array);
+
+		if (!typeLookup.ContainsKey(TypeName.BaseType))
+			throw new Exception(StringResources.GetString("Compiler", "TypeNotDefined", "Type {0} is not defined", new object[] { TypeName.BaseType }));
+		returnType = typeLookup[TypeName.BaseType];
 
 		if (getByRef && returnType is EmittedType)
 			returnType = ((EmittedType)returnType).GetBuilder();

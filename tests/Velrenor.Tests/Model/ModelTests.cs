@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Velrenor.Tests.Model
 {
+	[Collection("ProgramWindow")]
 	public class ModelTests
 	{
 		static readonly GrammarDefinition Grammar;
