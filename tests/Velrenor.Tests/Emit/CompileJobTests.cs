@@ -74,6 +74,8 @@ namespace Velrenor.Tests.Emit
 				foreach (char c in "Ann\r") view.TypeKey(c);
 				RunProgram(results);
 				Assert.Equal(Constants.Colors.IndexOf(Color.Red), DrawingLibrary.Drawing.GetPixelColor(50, 20));
+				// Circle is Drawing's global method, not the library type of that name.
+				Assert.Equal(Constants.Colors.IndexOf(Color.Red), DrawingLibrary.Drawing.GetPixelColor(200, 200));
 				Assert.Contains("Hello Ann", view.TextView.Text);
 			});
 		}

@@ -1394,7 +1394,8 @@ namespace KPL.Compiler.CodeDom
 		{
 			List<CodeMemberMethod> methods = new List<CodeMemberMethod>();
 			CollectMethods(InstanceType.Reference, Name, methods);
-			return methods.Count > 0;
+			// A global library method (Drawing's Circle) wins over the library type of that name.
+			return methods.Count > 0 || LibraryManager.GetGlobalMember(Name) is MethodInfo;
 		}
 
 		/// <summary>
