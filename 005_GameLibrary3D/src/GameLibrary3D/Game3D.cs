@@ -51,8 +51,8 @@ namespace GameLibrary3D
 		internal static List<Model>	gameObjects		= null;
 
 		/// <summary>
-		/// Only the texture filter flags are read from this in GetDevice; it is a fresh Caps
-		/// object, not the caps queried from the adapter.
+		/// Only the texture filter flags are read from this in GetDevice; GetDevice sets it to the
+		/// caps queried from the adapter.
 		/// </summary>
 		internal static Caps				Caps	= new Caps();
 
@@ -146,9 +146,9 @@ namespace GameLibrary3D
 		{
 			get
 			{
-				// Created lazily from the window, so before SwitchTo3D has made the window this
-				// passes a null control and GetDevice fails.
-				if (activeDevice == null)
+				// Created lazily from the window, so before SwitchTo3D has made the window there is
+				// no device and this returns null.
+				if (activeDevice == null && window != null)
 				{
 					activeDevice = GetDevice(window);
 				}
@@ -413,7 +413,7 @@ namespace GameLibrary3D
 		{
 			if (ActiveDevice == null)
 			{
-				throw new Exception("You must create a graphics device using CreateDevice()");
+				throw new Exception("You must create a graphics device using SwitchTo3D()");
 			}
 		}
 
@@ -458,6 +458,7 @@ namespace GameLibrary3D
 
 			// Check for the proper level of hardware support
 			Caps DeviceCaps = Manager.GetDeviceCaps(graphicsDeviceSelected, DeviceType.Hardware);
+			Game3D.Caps = TextureCache.Caps = DeviceCaps;
 			// Hardware transform and lighting is used when available, and a pure device when the
 			// card supports it; otherwise vertex processing falls back to software.
 			if (DeviceCaps.DeviceCaps.SupportsHardwareTransformAndLight)

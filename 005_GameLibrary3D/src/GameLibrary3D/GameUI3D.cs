@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using DrawingLibrary2D;
-using RENROVEL.Extensibility;
+using DrawingLibrary2D = DrawingLibrary;
+using KPL.Extensibility;
 
 namespace GameLibrary3D {
 	/// <summary>

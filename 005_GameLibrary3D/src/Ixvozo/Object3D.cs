@@ -32,6 +32,10 @@ namespace Ixvozo
         protected Matrix translationMatrix;
         protected Matrix scaleMatrix;
         protected BoundingSphere boundingSphere;
+        /// <summary>
+        /// Radius of the unscaled object; Scale sets the bounding sphere's radius from it.
+        /// </summary>
+        protected float boundingRadius;
         protected string objectName = Guid.NewGuid().ToString();
         protected double distanceFromCamera;
         protected bool isVisible;
@@ -246,6 +250,7 @@ namespace Ixvozo
             this.scale = Scale;
             scaleMatrix = Matrix.Scaling(Scale);
             // The bounding sphere's own Scale method decides how its radius reacts to this vector.
+            boundingSphere.Radius = boundingRadius;
             boundingSphere.Scale(Scale);
             SetDirty();
         }

@@ -10,8 +10,8 @@ namespace Ixvozo
 	internal class TextureCache
 	{
         /// <summary>
-        /// A default-constructed Caps struct, not caps queried from a device, so the anisotropic
-        /// checks depend only on what this default holds.
+        /// The adapter's caps, set by Game3D when it creates the device; the anisotropic checks
+        /// read them.
         /// </summary>
         internal static Microsoft.DirectX.Direct3D.Caps Caps = new Microsoft.DirectX.Direct3D.Caps();
 
@@ -60,8 +60,9 @@ namespace Ixvozo
 			if ( textureFiles.ContainsKey( Filename ) )
 				return ( Microsoft.DirectX.Direct3D.Texture )textureFiles[ Filename ];
 
-			// The texture isn't loaded yet, so go ahead and load it.
-            Microsoft.DirectX.Direct3D.Texture toReturn = Microsoft.DirectX.Direct3D.TextureLoader.FromFile( device, Filename );
+			// The texture isn't loaded yet, so go ahead and load it (from the path as found: the
+			// lowercased key would miss the file on a case-sensitive file system).
+            Microsoft.DirectX.Direct3D.Texture toReturn = Microsoft.DirectX.Direct3D.TextureLoader.FromFile( device, fileName );
 
 			// In addition, we set the mipmapping filter by
 			// default here in the LoadFromFile function

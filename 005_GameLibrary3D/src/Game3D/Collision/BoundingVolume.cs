@@ -127,19 +127,10 @@ namespace Game3D.Collision
             return list;
         }
 
-        /// <summary>
-        /// The children are queried here and again inside QueryAABB below, so an object held by a
-        /// child can be added to List twice.
-        /// </summary>
         public void QuerySphere(List<T> List, Vector3 Position, float Radius)
         {
             // Calculate the AAB of the sphere as well!
             Vector3[] bounds = CalculateSphereAABB(Position, Radius);
-
-            // Empty leaves are skipped; a child holding only empty descendants is still visited.
-            foreach (BoundingVolume<T> e in children)
-                if (e.nodes.Count > 0 || e.children.Count > 0)
-                    e.QueryAABB(List, bounds[0], bounds[1]);
 
             QueryAABB(List, bounds[0], bounds[1]);
         }

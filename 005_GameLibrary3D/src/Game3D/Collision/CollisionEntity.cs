@@ -104,8 +104,8 @@ namespace Game3D.Collision {
         }
 
         public void Update(float FrameTime) {
-            // Clamps a long frame to 33 so gravity steps stay bounded.
-            FrameTime = Math.Min(FrameTime, 33);
+            // Clamps a long frame to 33 ms so gravity steps stay bounded.
+            FrameTime = Math.Min(FrameTime, 0.033f);
             this.collisions = new List<CollisionEntity>();
             this.frameTime = FrameTime;
             // Normalising a zero delta, when the model has not moved, gives a non-finite vector.
@@ -158,7 +158,6 @@ namespace Game3D.Collision {
             else {
                 this.position = Model.Position;
             }
-            this.Model.Update(frameTime);
         }
         internal void Collide(CollisionEntity Target) {
             Target.UpdateCollisionModel();

@@ -48,6 +48,9 @@ namespace Game3D.Collision {
 			tree.Reset();
 			foreach (CollisionEntity entity in entities) {
 				entity.Update(FrameTime);
+				if (entity.IsAffectedByGravity) {
+					entity.ApplyGravity(gravity);
+				}
 				tree.EnsureFit(entity.Position, entity.Radius);
 			}
 
