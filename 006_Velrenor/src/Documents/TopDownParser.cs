@@ -13,6 +13,7 @@ using KPL.Compiler;
 using KPL.Compiler.Parsing;
 using KPL.Compiler.Parsing.Grammar;
 using KPL.Compiler.CodeDom;
+using Token = ActiproSoftware.SyntaxEditor.Token;
 
 using KPL.Extensibility;
 

@@ -39,8 +39,6 @@ using KPL.Packages;
 
 // elrora licensing component
 using Elrora;
-using Elrora.KPL;
-using Elrora.KPL.Licensing;
 
 using Audit = KPL.Compiler.Audit;
 
