@@ -5,13 +5,11 @@ namespace Ixvozo
 
     /// <summary>
     /// A 3D object drawn from a mesh. Its bounding radius is measured from the mesh's vertices.
-    /// Update applies its steady movement (Velocity, units per second) and Spin (radians per second
-    /// about each axis).
+    /// Update applies its steady movement (Velocity, units per second).
     /// </summary>
     internal class Model : Object3D, IUpdatable, IRenderable
     {
         private Mesh mesh;
-        private Vector3 spin;
 
         public Model(Device OutputDevice, Mesh Source) :
             base(OutputDevice)
@@ -52,18 +50,10 @@ namespace Ixvozo
             get { return mesh; }
         }
 
-        public Vector3 Spin
-        {
-            get { return spin; }
-            set { spin = value; }
-        }
-
         public void Update(float DeltaT)
         {
             if (velocity != Vector3.Empty)
                 MoveRelative(Vector3.Multiply(velocity, DeltaT));
-            if (spin != Vector3.Empty)
-                RotateRelative(Vector3.Multiply(spin, DeltaT));
         }
 
         public void Render()

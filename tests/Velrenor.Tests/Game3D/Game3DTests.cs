@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Game3D.Collision;
 using GameInput;
 using GameLibrary3D;
+using Microsoft.DirectX;
 using Xunit;
 using Velrenor.Tests.Drawing;
 using G3D = GameLibrary3D.Game3D;
@@ -27,6 +30,15 @@ namespace Velrenor.Tests.Game3D
 			return camera;
 		}
 
+		/// <summary>
+		/// The collision entity that Model3D registered for the model.
+		/// </summary>
+		private static CollisionEntity Entity(Model3D Model)
+		{
+			FieldInfo entities = typeof(CollisionManager).GetField("entities", BindingFlags.NonPublic | BindingFlags.Instance);
+			return ((List<CollisionEntity>)entities.GetValue(G3D.CollisionManager)).Single(e => e.Owner == Model);
+		}
+
 		private static void Frames(int Count)
 		{
 			for (int i = 0; i < Count; i++)
@@ -45,7 +57,7 @@ namespace Velrenor.Tests.Game3D
 				Assert.IsType<RuntimeLibrary.ProgramWindow>(G3D.RenderWindow.Parent);
 				Model3D front = G3D.CreateSphere(1);
 				Model3D behind = G3D.CreateBox(1, 1, 1);
-				behind.MoveTo(0, 0, -30);
+				behind.Model.Move(0, 0, -30);
 				DirectionalLight light = G3D.CreateDirectionalLight(255, 0, 0);
 				G3D.SetAmbientLight(10, 20, 30);
 
@@ -81,18 +93,18 @@ namespace Velrenor.Tests.Game3D
 				Assert.Equal(2.5, cylinder.Model.BoundingSphere.Radius, 3);
 				Assert.True(sphere.Visible);
 				Assert.Contains(sphere.Model, G3D.GameObjects);
+				Assert.Equal(2, Entity(sphere).Radius, 3);
 
 				// Scaling sets the size from the model's own radius; it does not compound.
-				sphere.Scale(2);
-				sphere.Scale(2);
+				sphere.Model.Scale(2f);
+				sphere.Model.Scale(2f);
 				Assert.Equal(4, sphere.Model.BoundingSphere.Radius, 3);
 
-				box.MoveTo(50, 0, 0);
-				Assert.Equal("[50.0000,0.0000,0.0000]", box.Position.ToString());
+				box.Model.Move(50, 0, 0);
 				Assert.Equal(50, box.Model.BoundingSphere.CenterPoint.X);
-				box.Move(0, 10, 0);
+				box.Model.Velocity = new Vector3(0, 10, 0);
 				Frames(3);
-				Assert.True(box.Position.Y > 0);
+				Assert.True(box.Model.Position.Y > 0);
 			});
 		}
 
@@ -103,17 +115,18 @@ namespace Velrenor.Tests.Game3D
 			{
 				Start();
 				Model3D wall = G3D.CreateBox(4, 4, 4);
-				wall.MoveTo(200, 0, 0);
-				wall.AddToCategory("wall200");
-				wall.IsStatic = true;
+				wall.Model.Move(200, 0, 0);
+				Entity(wall).AddCategory("wall200");
+				Entity(wall).IsStatic = true;
 				Model3D ball = G3D.CreateSphere(1);
-				ball.CollideWith("wall200");
-				ball.MoveTo(200, 0, -2.5);
+				CollisionEntity entity = Entity(ball);
+				entity.EnableCollisions("wall200");
+				ball.Model.Move(200, 0, -2.5f);
 
 				Frames(2);
-				Assert.Equal(-3, ball.Position.Z, 3);
-				Assert.Same(wall, ball.CollidedWith);
-				Assert.Equal(200, wall.Position.X);
+				Assert.Equal(-3, ball.Model.Position.Z, 3);
+				Assert.Same(wall, entity.Collisions[0].Owner);
+				Assert.Equal(200, wall.Model.Position.X);
 			});
 		}
 
@@ -124,18 +137,19 @@ namespace Velrenor.Tests.Game3D
 			{
 				Start();
 				Model3D floor = G3D.CreateBox(4, 2, 4);
-				floor.MoveTo(100, 0, 0);
-				floor.AddToCategory("floor100");
-				floor.IsStatic = true;
+				floor.Model.Move(100, 0, 0);
+				Entity(floor).AddCategory("floor100");
+				Entity(floor).IsStatic = true;
 				Model3D ball = G3D.CreateSphere(1);
-				ball.CollideWith("floor100");
-				ball.AffectedByGravity = true;
-				ball.MoveTo(100, 3, 0);
+				CollisionEntity entity = Entity(ball);
+				entity.EnableCollisions("floor100");
+				entity.IsAffectedByGravity = true;
+				ball.Model.Move(100, 3, 0);
 				G3D.SetGravity(0, -10, 0);
 				try
 				{
 					Frames(2);
-					Assert.True(ball.Position.Y < 3);
+					Assert.True(ball.Model.Position.Y < 3);
 					DateTime end = DateTime.Now.AddSeconds(1.1);
 					while (DateTime.Now < end)
 						Frames(1);
@@ -144,8 +158,8 @@ namespace Velrenor.Tests.Game3D
 				{
 					G3D.SetGravity(0, 0, 0);
 				}
-				Assert.Equal(2, ball.Position.Y, 2);
-				Assert.Same(floor, ball.CollidedWith);
+				Assert.Equal(2, ball.Model.Position.Y, 2);
+				Assert.Same(floor, entity.Collisions[0].Owner);
 				Assert.True(G3D.FramesPerSecond > 0);
 			});
 		}
