@@ -12,7 +12,11 @@ class ArgumentSymbol : LocalSlot
 
   public override void EmitLoadAddress(System.Reflection.Emit.ILGenerator il)
     {
-        il.Emit(System.Reflection.Emit.OpCodes.Ldarga, (short)slotIndex);
+        // A by-ref parameter already holds the address, which is passed on as it is.
+        if (slotType != null && slotType.IsByRef == true)
+            EmitLoad(il);
+        else
+            il.Emit(System.Reflection.Emit.OpCodes.Ldarga, (short)slotIndex);
 
     }
 

@@ -389,23 +389,6 @@ class ILEmitter
         // build the field object
         FieldAccessor field = this.EmitFieldAccess(codeField);
 
-        // possible optimization for 'starting' a field expression
-        if (codeField.TargetObject is CodeVariableReferenceExpression)
-        {
-            CodeVariableReferenceExpression codeVarRef = (CodeVariableReferenceExpression)codeField.TargetObject;
-            LocalSlot refBase = this.Locals.FindVariable(codeVarRef.VariableName);
-            // A by-ref argument holds an address, so it is dereferenced with Ldind_Ref to reach
-            // the object whose field is written.
-            if (refBase is ArgumentSymbol)
-            {
-                ArgumentSymbol refArgument = (ArgumentSymbol)refBase;
-                if (refArgument.Type.IsByRef)
-                {
-                    this.Generator.Emit(OpCodes.Ldind_Ref);
-                }
-            }
-        }
-
         // emit the value to assign
         this.EmitExpressionAccess(codeAssign.Right, false);
         field.EmitStore(this.Generator);
@@ -561,24 +544,6 @@ class ILEmitter
         // load the array onto the stack
         this.EmitExpression(arrayIndex.TargetObject);
 
-        // possible optimization for 'starting' an array
-        CodeExpression target = arrayIndex.TargetObject;
-        if (target is CodeArgumentReferenceExpression || target is CodeVariableReferenceExpression)
-        {
-            string varName = this.GetLocalName(target);
-            LocalSlot refBase = this.Locals.FindVariable(varName);
-            if (refBase is ArgumentSymbol)
-            {
-                ArgumentSymbol refArgument = (ArgumentSymbol)refBase;
-                if (refArgument.Type.IsByRef)
-                {
-                    // A by-ref argument holding the array is dereferenced to get the array
-                    // reference itself.
-                    this.Generator.Emit(OpCodes.Ldind_Ref);
-                }
-            }
-        }
-
         // emit the value we're setting the array to
         this.EmitExpression(codeAssign.Right);
         // box it if it's primitive
@@ -630,22 +595,6 @@ class ILEmitter
         // load the array onto the stack
         this.EmitExpression(arrayIndex.TargetObject);
 
-        // possible optimization for 'starting' an array
-        CodeExpression target = arrayIndex.TargetObject;
-        if (target is CodeArgumentReferenceExpression || target is CodeVariableReferenceExpression)
-        {
-            string varName = this.GetLocalName(target);
-            LocalSlot refBase = this.Locals.FindVariable(varName);
-            if (refBase is ArgumentSymbol)
-            {
-                ArgumentSymbol refArgument = (ArgumentSymbol)refBase;
-                if (refArgument.Type.IsByRef)
-                {
-                    this.Generator.Emit(OpCodes.Ldind_Ref);
-                }
-            }
-        }
-
         // emit the value we're setting the array to
         this.EmitExpression(codeAssign.Right);
         // box it if it's primitive
@@ -681,22 +630,6 @@ class ILEmitter
 		// GetValue.
 		Type elementType = this.Resolver.ResolveType((CodeTypeReference)codeArray.ExpressionType);
 		this.EmitExpression(codeArray.TargetObject);
-
-        // possible optimization for 'starting' an array
-        CodeExpression target = codeArray.TargetObject;
-        if (target is CodeArgumentReferenceExpression || target is CodeVariableReferenceExpression)
-        {
-            string varName = this.GetLocalName(target);
-            LocalSlot refBase = this.Locals.FindVariable(varName);
-            if (refBase is ArgumentSymbol)
-            {
-                ArgumentSymbol refArgument = (ArgumentSymbol)refBase;
-                if (refArgument.Type.IsByRef)
-                {
-                    this.Generator.Emit(OpCodes.Ldind_Ref);
-                }
-            }
-        }
 
 		// get a local array of integer indices
         LocalBuilder localVar = this.Locals.AcquireLocal(typeof(int[]));
@@ -737,22 +670,6 @@ class ILEmitter
     {
         Type elementType = this.Resolver.ResolveType((CodeTypeReference)codeArray.ExpressionType);
         this.EmitExpression(codeArray.TargetObject);
-
-        // possible optimization for 'starting' an array
-        CodeExpression target = codeArray.TargetObject;
-        if (target is CodeArgumentReferenceExpression || target is CodeVariableReferenceExpression)
-        {
-            string varName = this.GetLocalName(target);
-            LocalSlot refBase = this.Locals.FindVariable(varName);
-            if (refBase is ArgumentSymbol)
-            {
-                ArgumentSymbol refArgument = (ArgumentSymbol)refBase;
-                if (refArgument.Type.IsByRef)
-                {
-                    this.Generator.Emit(OpCodes.Ldind_Ref);
-                }
-            }
-        }
 
         this.EmitExpression(codeArray.Indices[0]);
 
@@ -894,22 +811,6 @@ class ILEmitter
         {
             CodeExpression displayObject = codeInvoke.Method.TargetObject;
             this.EmitExpression(displayObject);
-            // possible optimization for 'starting' a method invocation
-            if (displayObject is CodeArgumentReferenceExpression || displayObject is CodeVariableReferenceExpression)
-            {
-                string varName = this.GetLocalName(displayObject);
-                LocalSlot refBase = this.Locals.FindVariable(varName);
-                if (refBase is ArgumentSymbol)
-                {
-                    ArgumentSymbol refArgument = (ArgumentSymbol)refBase;
-                    if (refArgument.Type.IsByRef)
-                    {
-                        // A by-ref argument used as the call target is dereferenced so the object,
-                        // not its address, is the 'this' value.
-                        this.Generator.Emit(OpCodes.Ldind_Ref);
-                    }
-                }
-            }
         }
 
         int nArg = 0;
@@ -1846,10 +1747,8 @@ class ILEmitter
         else
         {
             localVariable.EmitLoad(this.Generator);
-            // A by-ref argument holds an address, so its value is read through it. Objects and
-            // arrays reached this way are dereferenced where they are used as targets.
-            if (localVariable is ArgumentSymbol && localVariable.Type.IsByRef
-                && (localVariable.Type.GetElementType().IsValueType || localVariable.Type.GetElementType() == typeof(string)))
+            // A by-ref argument holds an address, so its value is read through it.
+            if (localVariable is ArgumentSymbol && localVariable.Type.IsByRef)
             {
                 ((ArgumentSymbol)localVariable).EmitLoadIndirect(this.Generator);
             }
