@@ -123,12 +123,11 @@ namespace SoundLibrary
 		}
 
 		/// <summary>
-		/// Plays the sound object once 
+		/// After Stop, Playback is null, so the sound is loaded again from SourceFile. A loaded
+		/// sound is freed before it restarts.
 		/// </summary>
-		public void Play()
+		private void Reload()
 		{
-			// After Stop, Playback is null, so Play reloads from SourceFile. A loaded sound is
-			// freed before it restarts.
 			if (Playback == null)
 			{
 				if (!String.IsNullOrEmpty(SourceFile))
@@ -144,6 +143,14 @@ namespace SoundLibrary
 			{
 				Playback.Free();
 			}
+		}
+
+		/// <summary>
+		/// Plays the sound object once 
+		/// </summary>
+		public void Play()
+		{
+			Reload();
 
 
 			// Over the limit, the sound is silently not played.
@@ -161,22 +168,7 @@ namespace SoundLibrary
 		/// </summary>
 		public void PlayLoop()
 		{
-			// After Stop, Playback is null, so PlayLoop reloads from SourceFile as Play does.
-			if (Playback == null)
-			{
-				if (!String.IsNullOrEmpty(SourceFile))
-				{
-					LoadFile(SourceFile);
-				}
-				else
-				{
-					throw new Exception(ResourceStrings.GetFormattedMessage("Sound", "Filenotloaded", "No sound file has been loaded", new Object[0]));
-				}
-			}
-			else
-			{
-				Playback.Free();
-			}
+			Reload();
 
 			if (Sounds.ActiveSounds > Sounds.MaxActiveSounds)
 			{
