@@ -864,18 +864,19 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     internal void UpdateTransform()
     {
         // Dirty is cleared before anything else because the Bounds getter calls UpdateTransform
-        // while Dirty is set; clearing it later would make every Bounds read below recurse back
+        // while Dirty is set; clearing it later would make the Bounds read below recurse back
         // into this method.
         Dirty = false;
-        //corners always start at 0 so the matrix transform works out
+        //corners always start at 0 so the matrix transform works out; they are the frame's own
+        //size, since Bounds already holds the last transform's result
         PointF[] destPoints = {
             new PointF(0, 0), 
-            new PointF(this.Bounds.Width, 0),
-            new PointF(0, this.Bounds.Height), 
-            new PointF(this.Bounds.Width, this.Bounds.Height)
+            new PointF(this.Width, 0),
+            new PointF(0, this.Height), 
+            new PointF(this.Width, this.Height)
         };
         //update center
-        CenterPoint = new PointF((float)(this.Bounds.Width / 2.0F * this.ScaleX2), (float)(this.Bounds.Height / 2.0F * this.ScaleY2));
+        CenterPoint = new PointF((float)(this.Width / 2.0F * this.ScaleX2), (float)(this.Height / 2.0F * this.ScaleY2));
         int x = this.PosX;
         int y = this.PosY;
         float rotate = this.Rotation2;
@@ -885,14 +886,14 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
             // A negative scale mirrors the image to the left of the anchor, so the anchor is
             // pushed right by the scaled width. For example, width 30 and ScaleX -2 add 60 to x.
             // The int cast truncates, so a scale of -0.5 adds nothing.
-            x += (this.Bounds.Width * (int)Math.Abs(this.ScaleX2));
+            x += (this.Width * (int)Math.Abs(this.ScaleX2));
             // Each mirrored axis reverses the rotation direction, so two negative axes cancel out
             // and leave the sign unchanged.
             rotate = -rotate;
         }
         if (this.ScaleY2 < 0)
         {
-            y += (this.Bounds.Height * (int)Math.Abs(this.ScaleY2));
+            y += (this.Height * (int)Math.Abs(this.ScaleY2));
             rotate = -rotate;
         }
         //translate, then rotate around the origin point, then scale

@@ -59,7 +59,15 @@ internal class FieldAccessor
 
 	internal void EmitLoad(ILGenerator il)
 	{
-		if (field != null)
+		// A constant (a library's Math.Degrees) has no storage to load from: its value is pushed.
+		object value = field != null && field.IsLiteral ? field.GetRawConstantValue() : null;
+		if (value is string)
+			il.Emit(OpCodes.Ldstr, (string)value);
+		else if (value is double)
+			il.Emit(OpCodes.Ldc_R8, (double)value);
+		else if (value != null)
+			il.Emit(OpCodes.Ldc_I4, Convert.ToInt32(value));
+		else if (field != null)
 			il.Emit(field.IsStatic ? OpCodes.Ldsfld : OpCodes.Ldfld, field);
 		else
 			il.EmitCall(getter.IsStatic ? OpCodes.Call : OpCodes.Callvirt, getter, null);

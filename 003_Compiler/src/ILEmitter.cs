@@ -106,7 +106,8 @@ class ILEmitter
     /// </summary>
     public void EmitStatement(CodeStatement codeStatement)
     {      
-        this.MarkSourceRange((CodeObject)codeStatement);
+        // A call used as a statement has its range on the call.
+        this.MarkSourceRange(codeStatement is CodeExpressionStatement ? ((CodeExpressionStatement)codeStatement).Expression : codeStatement);
         
 
         if (codeStatement is CodeVariableDeclarationStatement)
@@ -256,20 +257,10 @@ class ILEmitter
             this.EmitStatement(statement);
         }
 
-        // incremenent statement
-        if (!(codeIteration.IncrementStatement is DomNullStatement))
-        {
-            // Emit the 'next' label for continue statement
-            this.Generator.MarkLabel(next);
-
-            // Emit Increment statement
-            this.EmitStatement(codeIteration.IncrementStatement);
-        }
-        else
-        {
-            // Emit the 'next' label for continue statement
-            this.Generator.MarkLabel(next);
-        }
+        // Emit the 'next' label for continue statement, then the increment; an absent one (a
+        // DomNullStatement) gives only the sequence point of the loop's last line.
+        this.Generator.MarkLabel(next);
+        this.EmitStatement(codeIteration.IncrementStatement);
 
         // Jump to the statement for next iteration
         this.Generator.Emit(OpCodes.Br, enter);

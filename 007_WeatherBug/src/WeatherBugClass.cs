@@ -403,7 +403,9 @@ namespace WeatherBug
 			}
 			catch
 			{
-				// Any failure of the request is reported as a timeout.
+				// Any failure of the request is reported as a timeout. No reader is returned (not the
+				// last one, already closed), so the caller fails into its catch.
+				XMLR = null;
 				_Error = "Request Timeout";
 				_ZipCode = "99999"; 
 			}

@@ -127,7 +127,8 @@ namespace SpriteLibrary
 		
 		/// <summary>
 		/// Called per tick; returns true when the frame should be drawn. An index not found among
-		/// the keyframes falls back to the first keyframe.
+		/// the keyframes falls back to the first keyframe, unless the timeline is paused: a frame
+		/// set by hand stays until an animation plays.
 		/// </summary>
 		internal bool AdvanceFrame ()
 		{
@@ -156,7 +157,7 @@ namespace SpriteLibrary
 			
 			if (frame == null)
 			{
-				if (frames.Count == 0)
+				if (paused)
 				{
 					return false;
 				}

@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using KPL.Core.Libraries.Graphics_Shell;
 using RuntimeLibrary;
 using Xunit;
@@ -18,6 +20,9 @@ namespace Velrenor.Tests.Drawing
 	public class WindowJobTests
 	{
 		static int Argb(Color c) { return Constants.Colors.IndexOf(c); }
+
+		// A pixel of the picture as shown, sprites included.
+		static int Shown(int x, int y) { return ProgramWindow.Instance.GetDisplay().SecondaryBuffer.GetPixel(x, y).ToArgb(); }
 
 		[Fact]
 		public void DrawingReachesTheBufferAndTheScreen()
@@ -48,7 +53,7 @@ namespace Velrenor.Tests.Drawing
 		}
 
 		[Fact]
-		public void ConsoleWritesAndReadsQueuedKeys()
+		public void ConsoleWritesAndReadsTypedKeys()
 		{
 			ProgramWindowFixture.Run(() =>
 			{
@@ -57,7 +62,14 @@ namespace Velrenor.Tests.Drawing
 				ConsoleControl view = ProgramWindow.Instance.Console;
 				Assert.True(view.Visible);
 
-				foreach (char c in "Bop\bb\r") view.TypeKey(c);
+				// Real key events: xdotool sends them through the X server, as a keyboard does.
+				view.TextView.Focus();
+				using (Process xdotool = Process.Start(new ProcessStartInfo("xdotool", "windowfocus --sync " + ProgramWindow.Instance.Handle
+					+ " key --delay 10 B o p BackSpace b Return") { UseShellExecute = false }))
+					Assert.True(xdotool.WaitForExit(20000));
+				for (int i = 0; i < 50; i++) { Application.DoEvents(); Thread.Sleep(10); }
+				// Checked first, so that a lost Enter fails here instead of waiting for ever.
+				Assert.Equal("Bop\bb\r", new string(view.TypedKeys.ToArray()));
 				Assert.Equal("Bob", ConsoleLibrary.Console.ConsoleReadLine("Name? ", true));
 				Assert.Contains("Hello\nName? Bob\n", view.TextView.Text.Replace("\r", ""));
 
@@ -77,6 +89,40 @@ namespace Velrenor.Tests.Drawing
 				Assert.Throws<Exception>(() => ConsoleLibrary.Console.TextAlignment = "Up");
 				view.Reset();
 				ConsoleLibrary.Console.Hide();
+			});
+		}
+
+		[Fact]
+		public void SpritesScaleAndRotateFromTheirFrameAndKeepTheFrameChosen()
+		{
+			ProgramWindowFixture.WriteImage("red.png", 40, 40, Color.Red, Color.Red);
+			ProgramWindowFixture.WriteImage("blue.png", 40, 40, Color.Blue, Color.Blue);
+			ProgramWindowFixture.Run(() =>
+			{
+				D.Drawing.ClearBackground(Argb(Color.White));
+				var s = Sprites.LoadSprite("s", "red.png");
+				s.Show();
+				s.MoveTo(100, 100);
+				s.Scale(200, 200);
+				Assert.Equal(80, s.Width);
+				s.MoveByAmount(-1, 0);
+				Assert.Equal(80, s.Width);
+				Shell.RefreshScreen();
+				Assert.Equal(Color.Red.ToArgb(), Shown(175, 175));
+				Assert.NotEqual(Color.Red.ToArgb(), Shown(185, 110));
+				s.Scale(100, 100);
+				s.Rotation = 45;
+				Assert.InRange(s.Width, 55, 58);
+				s.Rotation = 0;
+
+				// Three frames and no animation: frame 2 stays once chosen.
+				s.AddFrame("blue.png");
+				s.AddFrame("red.png");
+				s.ActiveFrame = 2;
+				ProgramWindow.Instance.Delay(500);
+				Assert.Equal(2, s.ActiveFrame);
+				Assert.Equal(Color.Blue.ToArgb(), Shown(120, 120));
+				Sprites.UnloadSprite("s");
 			});
 		}
 

@@ -80,6 +80,14 @@ namespace Velrenor.Tests.Emit
 			});
 		}
 
+		[Fact]
+		public void LibraryConstantsAndArraysOfAnyElementTypeReachTheLibraries()
+		{
+			// Math.Degrees, Math.EulerNumber and Fonts.Arial are constants; ArrayLength takes an array aliased Any.
+			object program = RunProgram(Compile("LibraryValues"));
+			Assert.Equal("-1 2.71828182845905 Arial 32", program.GetType().GetField("Log").GetValue(program));
+		}
+
 		[Theory]
 		[InlineData("Program P\n    Method Main()\n        Define n As Integer =\n    End Method\nEnd Program\n", 2, 29, "SyntaxError")]
 		[InlineData("Program P\n    Method Main()\n        Define n As Integer\n        n = Missing + 1\n    End Method\nEnd Program\n", 3, 12, "UndefinedName")]

@@ -253,6 +253,9 @@ namespace KPL.Compiler.CodeDom
 		{
 			if(Reference == null)
 				return DomTypeResolver.voidType;
+			// [ArrayTypeAlias("Any")] names an array of the any type.
+			if(Reference.ArrayRank > 0 && string.Compare(Reference.BaseType, "Any", true) == 0)
+				return new DomTypeReference(DomTypeResolver.objectType, Reference.ArrayRank);
 			DomTypeReference reference = resolver.Resolve(Reference);
 			return reference != null ? reference : new DomTypeReference(Reference.BaseType);
 		}
@@ -527,7 +530,7 @@ namespace KPL.Compiler.CodeDom
 		{
 			ParseNode conditionNode = Node.SelectFirst(SymbolKey.Expression);
 			CodeExpression condition = conditionNode == null ? DomPrimitive.FromBool(true) : ConvertCondition(conditionNode);
-			DomIterationStatement loop = new DomIterationStatement(new DomNullStatement(), condition, new DomNullStatement());
+			DomIterationStatement loop = new DomIterationStatement(new DomNullStatement(), condition, new DomNullStatement(Node.SelectFirst(SymbolKey.End).Range));
 			loopDepth++;
 			AddStatements(Node.SelectFirst(SymbolKey.Statements), loop.Statements);
 			loopDepth--;
@@ -591,7 +594,7 @@ namespace KPL.Compiler.CodeDom
 			DomMultExpression next = new DomMultExpression(counter, CodeBinaryOperatorType.Add, step);
 			next.SetExpressionType(counterType);
 			DomAssignStatement init = Ranged(new DomAssignStatement(counter, start), variableNode);
-			DomAssignStatement increment = new DomAssignStatement(counter, next);
+			DomAssignStatement increment = Ranged(new DomAssignStatement(counter, next), Node.SelectFirst(SymbolKey.Next));
 
 			DomIterationStatement loop = new DomIterationStatement(init, test, increment);
 			loopDepth++;

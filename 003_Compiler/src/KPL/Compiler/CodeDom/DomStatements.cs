@@ -63,14 +63,28 @@ namespace KPL.Compiler.CodeDom
 	}
 
 	/// <summary>
-	/// The absent init or increment part of a loop.
+	/// The absent init or increment part of a loop. An increment has the range of the loop's
+	/// last line (End While, End Loop), so that line gets a sequence point.
 	/// </summary>
 	[Serializable]
-	public class DomNullStatement : CodeSnippetStatement
+	public class DomNullStatement : CodeSnippetStatement, IHasRange
 	{
+		SourceRange range;
+
 		public DomNullStatement()
 			: base("")
 		{
+		}
+
+		internal DomNullStatement(SourceRange Range)
+			: base("")
+		{
+			range = Range;
+		}
+
+		public SourceRange Range
+		{
+			get { return range; }
 		}
 	}
 

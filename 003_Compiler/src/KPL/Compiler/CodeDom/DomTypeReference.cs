@@ -210,7 +210,8 @@ namespace KPL.Compiler.CodeDom
 		/// <summary>
 		/// Whether a value of type From can be stored in a variable of this type without a cast
 		/// written by the programmer. Integers widen to Decimal; a class goes into an interface it
-		/// implements; anything goes into the any type.
+		/// implements; anything goes into the any type, and any array into an array of it of the
+		/// same rank.
 		/// </summary>
 		public bool CanAssign(DomTypeReference From)
 		{
@@ -220,7 +221,7 @@ namespace KPL.Compiler.CodeDom
 				return true;
 			if(IsDecimal && From.IsInteger)
 				return true;
-			if(IsAny)
+			if(IsAny || (IsArray && ElementType.IsAny && ArrayRank == From.ArrayRank))
 				return true;
 			if(IsArray || From.IsArray)
 				return false;

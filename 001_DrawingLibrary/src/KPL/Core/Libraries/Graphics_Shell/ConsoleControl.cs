@@ -12,7 +12,7 @@ namespace KPL.Core.Libraries.Graphics_Shell
 	/// The console panel of the program window. Text is written at the end of a PrintableRichEdit
 	/// in the current font, colours, indents, bullet mode and alignment. Keys typed into it are
 	/// queued; the Read methods take them from the queue, pumping messages while they wait, and
-	/// do their own line editing (the edit box swallows Back, Enter and Tab).
+	/// do their own line editing (the edit box never edits its text itself).
 	/// </summary>
 	public class ConsoleControl : UserControl
 	{
@@ -130,28 +130,17 @@ namespace KPL.Core.Libraries.Graphics_Shell
 			}
 		}
 
+		/// <summary>
+		/// Every key reaches the console here, under Application.Run and DoEvents alike; the edit
+		/// box itself inserts nothing.
+		/// </summary>
 		internal void OnTextKeyPress(object sender, KeyPressEventArgs e)
 		{
-			if (!char.IsControl(e.KeyChar))
+			if (!char.IsControl(e.KeyChar) || e.KeyChar == '\r' || e.KeyChar == '\b')
 			{
 				TypeKey(e.KeyChar);
 			}
 			e.Handled = true;
-		}
-
-		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
-		{
-			if (keyData == Keys.Enter || keyData == Keys.Return)
-			{
-				TypeKey('\r');
-				return true;
-			}
-			if (keyData == Keys.Back)
-			{
-				TypeKey('\b');
-				return true;
-			}
-			return base.ProcessCmdKey(ref msg, keyData);
 		}
 
 		/// <summary>

@@ -122,24 +122,13 @@ namespace RENROVEL.Core.Libraries.Graphics_Shell
 		/// <returns>Boolean determining whether the key has been preempted</returns>
 		protected override bool ProcessKeyMessage(ref Message msg)
 		{
-			// Bailing behaviour: return true for any keys to stop the RichTextBox from modifying its contents.
+			const int WM_KEYDOWN = 0x100;
 			int KeyCode = msg.WParam.ToInt32();
 
-			// Backspace, Enter and Tab are consumed here and never reach the base control; all
-			// other keys pass through.
-			if (KeyCode == (int)Keys.Back)
+			// The key-down of Backspace, Enter and Tab is consumed here, so the base control never
+			// edits its contents with them; their characters go on to KeyPress like all others.
+			if (msg.Msg == WM_KEYDOWN && (KeyCode == (int)Keys.Back || KeyCode == (int)Keys.Enter || KeyCode == (int)Keys.Tab))
 			{
-				// Stop backspace
-				return true;
-			}
-			if (KeyCode == (int)Keys.Enter)
-			{
-				// Stop RETURN
-				return true;
-			}
-			if (KeyCode == (int)Keys.Tab)
-			{
-				// stop TAB
 				return true;
 			}
 
