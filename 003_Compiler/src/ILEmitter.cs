@@ -1804,17 +1804,28 @@ class ILEmitter
         }
     }
 
+    /// <summary>
+    /// Names a compiler temporary ("$" and its slot), which a debugger does not show. Every local
+    /// gets a name, since Mono's symbol writer numbers the named locals in the order they are
+    /// named: an unnamed temporary would shift the program's own variables onto the wrong slots.
+    /// </summary>
+    internal static LocalBuilder NameTemporary(LocalBuilder local)
+    {
+        local.SetLocalSymInfo("$" + local.LocalIndex);
+        return local;
+    }
+
     // give the source code some semantics for debugging
 
     internal void SetLocalSymbolInfo(CodeVariableDeclarationStatement stmt, LocalBuilder var)
     {
-        if(! (stmt is IHasRange))
+        if(! (stmt is IHasRange) || ((IHasRange)stmt).Range.IsEmpty)
+        {
+            var.SetLocalSymInfo(stmt.Name);
             return;
+        }
         
         SourceRange range = ((IHasRange)stmt).Range;
-
-        if(range.IsEmpty)
-            return;
 
         // SetLocalSymInfo() is overloaded
         // by default it calculates local slot and cross-checks symbol template

@@ -187,7 +187,7 @@ internal class MethodEmitter
 
     internal LocalBuilder DeclareLocal(Type type)
     {
-        return il.DeclareLocal(type);
+        return ILEmitter.NameTemporary(il.DeclareLocal(type));
     }
 
     internal Label DefineLabel()

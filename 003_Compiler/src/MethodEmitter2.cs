@@ -106,7 +106,7 @@ internal class MethodEmitter2
         emitter.ReturnLabel = endLabel;
         if (returnType != typeof(void))
         {
-            emitter.ReturnValueLocal = il.DeclareLocal(returnType);
+            emitter.ReturnValueLocal = DeclareLocal(returnType);
         }
 
         emitter.MarkSourceRange(codeMethod);
@@ -126,7 +126,7 @@ internal class MethodEmitter2
 
     internal LocalBuilder DeclareLocal(Type type)
     {
-        return il.DeclareLocal(type);
+        return ILEmitter.NameTemporary(il.DeclareLocal(type));
     }
 
     internal Label DefineLabel()

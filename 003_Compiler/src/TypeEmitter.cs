@@ -357,7 +357,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 	/// <param name="localType"></param>
 	/// <returns></returns>
 	internal LocalBuilder DeclareLocal(Type localType) {
-		return il.DeclareLocal(localType);
+		return ILEmitter.NameTemporary(il.DeclareLocal(localType));
 	}
 	internal Label DefineLabel() {
 		return il.DefineLabel();

@@ -15,14 +15,18 @@ namespace Velrenor
         bool arePathsRelative;
         #endregion
 
-        #region Path delta windows API
-        [DllImport("shlwapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-        static extern bool PathRelativePathTo(
-            [Out]StringBuilder pszPath,
-            [In]string pszFrom,
-            [In]uint dwAttrFrom,
-            [In]string pszTo,
-            [In]uint dwAttrTo);
+        #region Path delta
+        /// <summary>
+        /// Managed code for what shlwapi's PathRelativePathTo does (there is no shlwapi under
+        /// Mono), for two folders: "." for the same folder, ".\sub" below it, "..\other" beside it.
+        /// </summary>
+        static bool PathRelativePathTo(StringBuilder pszPath, string pszFrom, uint dwAttrFrom, string pszTo, uint dwAttrTo)
+        {
+            string relative = Uri.UnescapeDataString(new Uri(pszFrom).MakeRelativeUri(new Uri(pszTo)).ToString())
+                .TrimEnd('/').Replace('/', Path.DirectorySeparatorChar);
+            pszPath.Append(relative.StartsWith("..") ? relative : "." + (relative == "" ? "" : Path.DirectorySeparatorChar + relative));
+            return true;
+        }
         #endregion
 
         #region Constructor

@@ -151,7 +151,7 @@ namespace Velrenor
                         // dot, or at position 0, it is treated as a member name and shown with the
                         // identifier style instead of opening an outline node.
                         if (tokenStream.Position > 0 &&
-                            tokenStream.PeekReverse().ID != (int)TokenKey.DotToken)
+                            tokenStream.Document.GetTokenText(tokenStream.PeekReverse()) != ".")
                         {
                             outliningKey = "SubBlock";
                             tokenAction = OutliningNodeAction.Start;
@@ -260,7 +260,7 @@ namespace Velrenor
                 // Waiting for a class declaration
                 case 0:
                     // If token is "As", then move to the next state
-                    if ((token.ID == (int)TokenKey.AsReservedWordToken) &&
+                    if ((token.ID == (int)TokenKey.ReservedWordToken) &&
                         (string.Compare("As", tokenStream.Document.GetTokenText(token), true) == 0))
                     {
                         typeHiliteState = 1;

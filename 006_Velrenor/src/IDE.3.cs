@@ -4,12 +4,9 @@ using System.Drawing.Imaging;
 using System.ComponentModel.Design;
 using System.Windows.Forms;
 using System.Web.Services;
-using SandDock;
 using ActiproSoftware.SyntaxEditor;
 using KPL;
 using KPL.Debugger;
-using KPL.Debugger.ExecutionEnvironments;
-using KPL.Debugger.Messages;
 using Elrora.Licensing;
 
 namespace Velrenor {

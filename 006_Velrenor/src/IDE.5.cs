@@ -68,7 +68,7 @@ namespace Velrenor
         {
             try
             {
-                System.Diagnostics.Process.Start(e.LinkText);
+                NativeMethods.ShellOpen(e.LinkText);
             }
             catch (Exception ex)
             {

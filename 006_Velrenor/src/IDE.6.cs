@@ -350,7 +350,7 @@ namespace Velrenor
                         "Your trial period for Velrenor has expired");
                     MessageBox.Show(msg, title);
 
-                    System.Diagnostics.Process.Start(@"http://www.vendor.example/content/featurecomparison.aspx");
+                    NativeMethods.ShellOpen(@"http://www.vendor.example/content/featurecomparison.aspx");
                     return;
                 }
                 if (Licensing.NagTrialUser)

@@ -15,11 +15,11 @@ namespace Velrenor
     using TD.SandDock;
     using TD.SandDock.Rendering;
     using Elrora.Licensing;
+    // The debugger, not System.Diagnostics.Debugger.
+    using Debugger = KPL.Debugger.Debugger;
 
     internal partial class IDE : Form
     {
-        private SourceDocument ActiveDocument { get; }
-
         public void OutputWrite(string Message)
         {
             // Locking on the form serialises callers so the selection, font and colour settings of
@@ -144,7 +144,13 @@ namespace Velrenor
                             if (!attachDebugger)
                             {
                                 OutputMessageService.Instance.Send("Launching the program without the debugger");
-                                Process.Start(this.debuggeePath);
+                                // The program runs on Mono's runtime; MONO_IOMAP lets it name
+                                // files with backslashes and in any case.
+                                ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + this.debuggeePath + "\"");
+                                info.UseShellExecute = false;
+                                info.WorkingDirectory = Path.GetDirectoryName(this.debuggeePath);
+                                info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                                Process.Start(info);
                             }
                             else
                             {
@@ -310,9 +316,6 @@ namespace Velrenor
                                     {
                                         flag = false;
                                         this.pendingCommands.Dequeue().Invoke();
-
-                                        Thread.Sleep(0);
-                                        Application.DoEvents();
                                     }
                                 }
                                 finally
@@ -324,11 +327,12 @@ namespace Velrenor
 
                         // The loop sleeps for 1 ms only when no interrupt or command was run in
                         // this pass, so queued work is drained without delay while an idle loop
-                        // does not spin at full CPU.
+                        // does not spin at full CPU. This thread owns no window, so it pumps no
+                        // messages: under Mono all threads share one X connection, and events
+                        // taken from it here can leave the UI thread waiting for ever.
                         if (flag)
                         {
                             Thread.Sleep(1);
-                            Application.DoEvents();
                         }
                     }
                 }
@@ -435,6 +439,16 @@ namespace Velrenor
 
                 RuntimeVariable field = thisReference.GetField(e.Name);
 
+                if (field == null)
+                {
+                    e.Row.ParentDataTipForm.BeginInvoke((MethodInvoker)delegate
+                    {
+                        e.Row.SetValue(1, "{Not in scope}");
+                        e.Row.ShowExpand = false;
+                    });
+                    return;
+                }
+
                 e.Row.Tag = field;
                 field.Tag = e.Row;
                 field.UpdateValue += new EventHandler(this.fieldVariable_UpdateValue);
@@ -487,6 +501,9 @@ namespace Velrenor
             row.Tag = local;
 
             row.SetValue(1, this.GetVariableDisplayValue(local));
+            // Only objects and arrays expand into their fields or elements, whatever the row was
+            // made with.
+            row.ShowExpand = local.IsArrayType || local.IsComplexType;
 
             if (local.IsArrayType || local.IsComplexType)
             {
@@ -826,6 +843,20 @@ namespace Velrenor
         {
             this.ShowStopped(true, false, true, true);
             this.debugState = DebugThreadState.Paused;
+
+            // The line the program is on is marked and its variables shown, as at a breakpoint;
+            // a program that is on no line of its own (its window waiting to close) has none.
+            if (reason.Location != null)
+            {
+                this.SynchronizeActiveLine(reason.Location);
+
+                this.locals = this.debugger.GetLocalVariables();
+
+                this.BeginInvoke((MethodInvoker) delegate
+                {
+                    this.ShowLocals(this.locals);
+                });
+            }
         }
 
         private void ShowDebuggerPaused()

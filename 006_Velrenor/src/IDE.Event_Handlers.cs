@@ -17,7 +17,6 @@ using KPL.Compiler;
 using System.Threading;
 using Velrenor.Forms;
 using System.Media;
-using Velrenor.Properties;
 
 namespace Velrenor
 {
@@ -233,7 +232,7 @@ namespace Velrenor
 			}
 			string filename = ActiveDocument.Filename;
 			string folder = System.IO.Path.GetDirectoryName(filename);
-			System.Diagnostics.Process.Start(folder);
+			NativeMethods.ShellOpen(folder);
 		}
 
 		private void FileMenu__BeforePopup(object sender, MenuPopupEventArgs e)
@@ -684,11 +683,9 @@ namespace Velrenor
 				{
 					this.Focus();
 					Activate();
-					Process p = new Process();
 					// The path comes from the last FileSelected event. The button is disabled
 					// until one arrives, so Tag is set before this runs.
-					p.StartInfo.FileName = tbbOpenFolder.Tag.ToString();
-					p.Start();
+					NativeMethods.ShellOpen(tbbOpenFolder.Tag.ToString());
 				}
 				catch
 				{
@@ -698,7 +695,7 @@ namespace Velrenor
 
 		private void HelpMenuWebsite_Activate(object sender, EventArgs e)
 		{
-			System.Diagnostics.Process.Start("http://www.velrenor.example");
+			NativeMethods.ShellOpen("http://www.velrenor.example");
 		}
 
 		private void mnuWindowCloseAll_Activate(object sender, EventArgs e)
@@ -818,7 +815,8 @@ namespace Velrenor
 			{
 				FindInFilesResult match = findInFiles.Results[i];
 				ListViewItem li = new ListViewItem(Path.GetFileName(match.Filename));
-				li.SubItems.Add(match.LineNumber.ToString());
+				// LineNumber is zero based; the list shows line numbers from one, as References does.
+				li.SubItems.Add((match.LineNumber + 1).ToString());
 				li.SubItems.Add(match.Text);
 				li.ToolTipText = match.Filename;
 				li.Tag = match;
@@ -841,7 +839,7 @@ namespace Velrenor
 			}
 			try
 			{
-				System.Diagnostics.Process.Start(pdfPath);
+				NativeMethods.ShellOpen(pdfPath);
 			}
 			catch (Exception ex)
 			{
@@ -854,7 +852,7 @@ namespace Velrenor
         {
             try
             {
-                System.Diagnostics.Process.Start("http://velrenor.example/velrenorhelp.htm");
+                NativeMethods.ShellOpen("http://velrenor.example/velrenorhelp.htm");
             }
             catch (Exception ex)
             {
@@ -874,7 +872,7 @@ namespace Velrenor
 			}
 			try
 			{
-				System.Diagnostics.Process.Start(helpPath);
+				NativeMethods.ShellOpen(helpPath);
 			}
 			catch (Exception ex)
 			{
@@ -1017,9 +1015,9 @@ namespace Velrenor
 			// An empty or whitespace-only URL from the registration data falls back to
 			// PurchaseSite.
 			if (buyURL.Trim() == "")
-				System.Diagnostics.Process.Start(PurchaseSite);
+				NativeMethods.ShellOpen(PurchaseSite);
 			else
-				System.Diagnostics.Process.Start(buyURL);
+				NativeMethods.ShellOpen(buyURL);
 		}
 	}
 }

@@ -15,7 +15,6 @@ using Velrenor.Controls;
 using Velrenor.HelperClasses;
 using System.Collections.Generic;
 
-using KPL.Core.Utilities;
 using KPL.Debugger;
 
 namespace Velrenor

@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 
 namespace Velrenor
 {
@@ -30,14 +32,38 @@ namespace Velrenor
 		Byte* pValue, out uint len);
 
 		#endregion
-		
+
 		/// <summary>
-		/// This is true only when the given handle is exactly the foreground window, so a child
-		/// control's handle never matches.
+		/// The file version of a library, such as "1.2.0.0"; null when the file carries none.
+		/// Managed, since there is no version.dll under Mono.
+		/// </summary>
+		internal static string GetFileVersionInfo(string fileName)
+		{
+			return FileVersionInfo.GetVersionInfo(fileName).FileVersion;
+		}
+
+		/// <summary>
+		/// Hands a file, folder or web address to the desktop's opener (xdg-open), as the Windows
+		/// shell did for Process.Start(path). Mono's Process.Start does not find the opener itself.
+		/// Throws a Win32Exception when xdg-open is not installed.
+		/// </summary>
+		internal static void ShellOpen(string path)
+		{
+			// Quoted, with backslashes and quotes escaped, so a path with spaces stays one argument.
+			string argument = "\"" + path.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+			ProcessStartInfo startInfo = new ProcessStartInfo("xdg-open", argument);
+			startInfo.UseShellExecute = false;
+			Process.Start(startInfo);
+		}
+
+		/// <summary>
+		/// This is true only when the given handle is exactly the active form's, so a child
+		/// control's handle never matches. (user32's GetForegroundWindow is absent under Mono.)
 		/// </summary>
 		internal static bool IsWindowActive(IntPtr hWnd)
 		{
-			return GetForegroundWindow().Equals(hWnd);
+			Form active = Form.ActiveForm;
+			return active != null && active.Handle == hWnd;
 		}
 	}
 }

@@ -9,15 +9,12 @@ using TD.SandBar;
 
 using KPL.Compiler;
 using KPL.Extensibility;
-using KPL.Extensibility.CodeModel;
-using KPL.Extensibility.Compiler;
 using KPL.Compiler.CodeDom;
 using KPL.Debugger;
 
 using Velrenor.HelperClasses;
 using Velrenor.Controls;
 using Velrenor.Documents;
-using Velrenor.Extensibility;
 
 namespace Velrenor
 {
@@ -30,28 +27,60 @@ namespace Velrenor
 		private const int BACKGROUND_PARSE_INTERVAL = 1000;
 
 		#region Events
-		// Event handler definitions
-		delegate void ReparsedHandler(IExtensibleDocument document, CompileUnit codeDOM);
-		delegate void SynchronizeDocumentOutlineHandler(int offsetInDocument, int offsetInView);
-		delegate void BreakpointToggleHandler(object sender, LineEventArgs e);
-		delegate void CompileEventHandler(object sender, EventArgs e);
-		delegate CodeElementAtLocationInfo FindExternalDefinitionEventHandler(object sender, EventArgs e);
-		delegate ResolveLocalSymbolResult ResolveLocalHandler(object sender, EventArgs e);
-		delegate void DisplayReferencesEventHandler(object sender, EventArgs e);
+		// The handler types that the IDE's handlers are declared against (IDE.AttachDocumentEvents).
+		public delegate void ReparsedHandler(object sender, EventArgs e);
+		public delegate void SynchronizeDocumentOutlineHandler(object sender, EventArgs e);
+		public delegate void BreakpointToggleHandler(object sender, bool IsBreakpointSet, int LineNumber);
+		public delegate void CompileEventHandler(object sender, CompileEventArgs e);
+		public delegate void FindExternalDefinitionEventHandler(object sender, CodeObject reference);
+		public delegate void ResolveLocalHandler(object sender, ResolveLocalEventArgs e);
+		public delegate void DisplayReferencesEventHandler(object sender, List<FindReferencesItem> references);
 
 		/// <summary>
-		/// These delegate fields stay null until a handler is assigned, and invoking a null
-		/// delegate throws NullReferenceException, so each call site needs a null check first.
+		/// The background parse has set a new ProgramStructure.
 		/// </summary>
-		private ReparsedHandler reparsedHandler;
-		private SynchronizeDocumentOutlineHandler synchronizeDocumentOutlineHandler;
-		private BreakpointToggleHandler breakpointToggleHandler;
-		private DragEventHandler dragHandler;
-		private CompileEventHandler compileDone;
-		private FindExternalDefinitionEventHandler findExternalDefinitionForFilename;
-		private ResolveLocalHandler resolveLocalSymbol;
-		private ResolveLocalHandler displayLocalReferences;
-		private DisplayReferencesEventHandler viewMarkedSymbolReferences;
+		public event ReparsedHandler Reparsed;
+
+		/// <summary>
+		/// The caret has moved into another class or method: see CurrentClass and CurrentMethod.
+		/// </summary>
+		public event SynchronizeDocumentOutlineHandler SynchronizeDocumentOutline;
+
+		/// <summary>
+		/// The user set or cleared the breakpoint of a line (0-based).
+		/// </summary>
+		public event BreakpointToggleHandler BreakpointChanged;
+
+		/// <summary>
+		/// Files were dropped on the editor.
+		/// </summary>
+		public event DragEventHandler FileDropped;
+
+		/// <summary>
+		/// A compile or check has set CompileErrors and CompileWarnings.
+		/// </summary>
+		public event CompileEventHandler CompileComplete;
+
+		/// <summary>
+		/// Go to Definition met a library type or member: reference is a DomTypeReference or a
+		/// DomMethodReference for the Object Browser.
+		/// </summary>
+		public event FindExternalDefinitionEventHandler FindExternalDefinition;
+
+		/// <summary>
+		/// While debugging, a data tip asks for the value of a local variable or parameter...
+		/// </summary>
+		public event ResolveLocalHandler ResolveLocal;
+
+		/// <summary>
+		/// ...or of a field of the running object.
+		/// </summary>
+		public event ResolveLocalHandler ResolveField;
+
+		/// <summary>
+		/// Find References has listed the lines that name the identifier at the caret.
+		/// </summary>
+		public event DisplayReferencesEventHandler DisplayReferences;
 		#endregion
 
 		#region Designer variables
@@ -145,6 +174,7 @@ namespace Velrenor
 			// outliner and the empty error collections exist before the designer controls are
 			// built.
 			InitializeComponent();
+			SetupEditor();
 		}
 
 		protected override void Dispose(bool disposing)

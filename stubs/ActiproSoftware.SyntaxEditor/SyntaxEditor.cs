@@ -541,6 +541,15 @@ namespace ActiproSoftware.SyntaxEditor
 				KeyTyped(this, new KeyTypedEventArgs(c));
 		}
 
+		/// <summary>
+		/// Every typed character is the editor's: otherwise Mono hands letters that are menu
+		/// mnemonics to the menus.
+		/// </summary>
+		protected override bool IsInputChar(char charCode)
+		{
+			return true;
+		}
+
 		protected override bool IsInputKey(Keys keyData)
 		{
 			switch (keyData & Keys.KeyCode)

@@ -1,28 +1,18 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace Velrenor.Controls
 {
     public class DataTipContainer : Control
     {
-        // TrackMouseEvent API Constants
-        private const UInt32 TME_HOVER      = 0x00000001;
-        private const UInt32 TME_LEAVE      = 0x00000002;
-        private const UInt32 TME_QUERY      = 0x40000000;
-        private const UInt32 TME_CANCEL     = 0x80000000;
-        private const UInt32 HOVER_DEFAULT  = 0xFFFFFFFF;
-
-        private const UInt32 WM_MOUSEHOVER = 0x02A1;
-        private const UInt32 WM_MOUSELEAVE = 0x02A3;
-
         private const int STATE_IMAGE_WIDTH = 20;
         private const int ICON_WIDTH = 20;
         private const int MAX_COLUMN_WIDTH = 300;
-       
-        private TRACKMOUSEEVENT trackMouseEvent;
+
+        // Fires once the mouse has rested for the time ResetMouseHover asks.
+        private Timer hoverTimer;
 
         private CollectionWithEvents<DataTipRow> rows;
 
@@ -40,21 +30,6 @@ namespace Velrenor.Controls
         private ScrollButtonControl btnScrollDown;
         private ImageList listStateImages;
 
-        [StructLayout(LayoutKind.Sequential)]
-        private struct TRACKMOUSEEVENT
-        {
-            [MarshalAs(UnmanagedType.U4)]
-            public int cbSize;
-            [MarshalAs(UnmanagedType.U4)]
-            public uint dwFlags;
-            public IntPtr hwndTrack;
-            [MarshalAs(UnmanagedType.U4)]
-            public int dwHoverTime;
-        }
-
-        [DllImport("user32.dll")]
-        private static extern bool TrackMouseEvent([In, Out, MarshalAs(UnmanagedType.Struct)] ref TRACKMOUSEEVENT lpEventTrack);
-
         public DataTipContainer()
         {
             SetStyle(
@@ -64,6 +39,8 @@ namespace Velrenor.Controls
                 , true);
 
             InitializeComponent();
+            hoverTimer = new Timer(components);
+            hoverTimer.Tick += new EventHandler(hoverTimer_Tick);
 
             rows = new CollectionWithEvents<DataTipRow>();
             rows.Added += new EventHandler<CollectionItemEventArgs<DataTipRow>>(rows_Added);
@@ -375,7 +352,7 @@ namespace Velrenor.Controls
             btnScrollUp.Width = ClientSize.Width;
 
             // Scrolling down is possible only while rows remain below the last visible one. The
-            // same bound limits scrolling in OnMouseHover and OnMouseWheel.
+            // same bound limits scrolling in MouseRested and OnMouseWheel.
             btnScrollDown.Enabled = firstVisibleIndex < Rows.Count - maxVisibleRows;
 
             btnScrollDown.Location =
@@ -415,28 +392,24 @@ namespace Velrenor.Controls
             }
         }
 
+        /// <summary>
+        /// Arms one hover: MouseRested runs when the mouse has stayed over the control this long,
+        /// as every move re-arms the timer. Each hover has to be armed again by calling this.
+        /// </summary>
         void ResetMouseHover(int milliseconds)
         {
             if (!Created) return;
 
-            try
-            {
-                unsafe
-                {
-                    // cbSize must hold the struct size for TrackMouseEvent to accept it. The
-                    // sizeof operator on a struct requires the unsafe context.
-                    trackMouseEvent.cbSize = sizeof(TRACKMOUSEEVENT);
-                    // Only hover is requested, so each WM_MOUSEHOVER has to be re-armed by calling
-                    // this method again.
-                    trackMouseEvent.dwFlags = TME_HOVER;
-                    trackMouseEvent.dwHoverTime = milliseconds;
-                    trackMouseEvent.hwndTrack = Handle;
-                    TrackMouseEvent(ref trackMouseEvent);
-                }
-            }
-            catch
-            {
-            }
+            hoverTimer.Stop();
+            hoverTimer.Interval = milliseconds;
+            hoverTimer.Start();
+        }
+
+        void hoverTimer_Tick(object sender, EventArgs e)
+        {
+            hoverTimer.Stop();
+            if (ClientRectangle.Contains(PointToClient(MousePosition)))
+                MouseRested();
         }
 
         protected override void OnMouseEnter(EventArgs e)
@@ -451,11 +424,8 @@ namespace Velrenor.Controls
         }
 
 
-        protected override void OnMouseHover(EventArgs e)
+        private void MouseRested()
         {
-            base.OnMouseHover(e);
-
-
             // While the form is still partly transparent, hover does not scroll or expand. It only
             // re-arms the 1500 ms hover.
             if (FindForm().Opacity < 1)

@@ -1,10 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using PT;
-using PT.PPS.Debugger;
 
 namespace Velrenor.Controls
 {
@@ -22,9 +19,6 @@ namespace Velrenor.Controls
 		private bool isActive;
 		private object tag;
 		private bool isClosing;
-
-		[DllImport("user32.dll", EntryPoint="GetCursorPos")]
-		static extern bool GetCursorPos(ref Point lpPoint);
 
 		/// <summary>
 		/// Clean up any resources being used.
@@ -289,11 +283,9 @@ namespace Velrenor.Controls
 		{
 			get
 			{
-				// GetCursorPos returns screen coordinates, which match Bounds for a top-level
+				// MousePosition is in screen coordinates, which match Bounds for a top-level
 				// form.
-				Point p = Point.Empty;
-				GetCursorPos(ref p);
-				return this.Bounds.Contains(p);
+				return this.Bounds.Contains(Control.MousePosition);
 			}
 		}
 

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 
 using KPL.Extensibility;
-using KPLCore.EditorServices;
-using Xceed.Zip;
 
 namespace Velrenor.Controls
 {
@@ -23,9 +20,8 @@ namespace Velrenor.Controls
 
         #region Member Variables
 
-		private static List<string> imageExtensions = new List<string>(new string[]{"bmp", "jpg", "png", "gif"});
-        
-        private static SysImageList systemImages = new SysImageList();
+		// The picture types the tree lists; the Picture Browser shows the same ones.
+		internal static List<string> imageExtensions = new List<string>(new string[]{"bmp", "jpg", "png", "gif"});
         #endregion
         #region private int lastExpand = Environment.TickCount;
         private int lastExpand = Environment.TickCount;
@@ -36,7 +32,6 @@ namespace Velrenor.Controls
 			InitializeComponent();
             tvwFiles.NodeMouseDoubleClick += new TreeNodeMouseClickEventHandler(tvwFiles_NodeMouseDoubleClick);
             tvwFiles.AfterSelect += new TreeViewEventHandler(tvwFiles_AfterSelect);
-            tvwFiles.MouseDown += new MouseEventHandler(tvwFiles_MouseDown);
             tvwFiles.AfterLabelEdit += new NodeLabelEditEventHandler(tvwFiles_AfterLabelEdit);
 		}
         #endregion
@@ -334,8 +329,8 @@ namespace Velrenor.Controls
             if (node == null || !(node is FolderNode)) return;
 
             string Folder = ((FolderNode)node).Folder.FolderPath;
-            // Opening a folder path through the shell shows it in a file browser window.
-            Process.Start(Folder);
+            // The desktop's opener shows the folder in a file browser window.
+            NativeMethods.ShellOpen(Folder);
         }
         #endregion 
         #region private void mnuOpenFile_Click(object sender, EventArgs e)
@@ -356,7 +351,7 @@ namespace Velrenor.Controls
             TreeNode node = tvwFiles.SelectedNode;
             if (node == null || !(node is FileNode)) return;
 
-            Process.Start(Path.GetDirectoryName(((FileNode)node).File.FullPath));
+            NativeMethods.ShellOpen(Path.GetDirectoryName(((FileNode)node).File.FullPath));
         }
         #endregion
         #region private void mnuRenameFile_Click(object sender, EventArgs e)

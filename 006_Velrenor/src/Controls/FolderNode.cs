@@ -127,10 +127,10 @@ namespace Velrenor.Controls
             // Throws if the folder is missing or unreadable, which aborts the constructor.
             foreach (string path in Directory.GetDirectories(Folder.FolderPath))
             {
-                // Skips runtime, build and backup folders by suffix, ignoring case; "\\bin" needs
+                // Skips runtime, build and backup folders by suffix, ignoring case; "/bin" needs
                 // the separator, so a folder named "robin" is kept.
                 if (path.EndsWith(".RuntimeFiles", StringComparison.InvariantCultureIgnoreCase)
-                    || path.EndsWith("\\bin", StringComparison.InvariantCultureIgnoreCase)
+                    || path.EndsWith(Path.DirectorySeparatorChar + "bin", StringComparison.InvariantCultureIgnoreCase)
                     || path.EndsWith(".kplBackup", StringComparison.InvariantCultureIgnoreCase))
                     continue;
 

@@ -171,19 +171,20 @@ namespace Velrenor.Controls
 
 		#region Event Handlers
 		/// <summary>
-		/// Taking focus raises Enter, which selects the tile. Losing focus deselects it.
+		/// Taking focus raises Enter, which selects the tile. Losing focus deselects it. Select,
+		/// not Focus: Mono raises Enter and Leave only when the container's active control changes.
 		/// </summary>
 		private void Icon_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			Focus();
+			Select();
 		}
 		private void Filename_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			Focus();
+			Select();
 		}
 		private void ImageBrowserItem_MouseDown(object sender, MouseEventArgs e)
 		{
-			Focus();
+			Select();
 		}
 		private void ImageBrowserItem_Enter(object sender, EventArgs e)
 		{
@@ -225,14 +226,14 @@ namespace Velrenor.Controls
 			else if (e.KeyCode == Keys.Home)
 			{
 				// Move to front
-				Parent.Controls[0].Focus();
+				Parent.Controls[0].Select();
 			}
 			else if (e.KeyCode == Keys.End)
 			{
 				// Move to end
 				
 				Control parent = Parent;
-				parent.Controls[parent.Controls.Count-1].Focus();
+				parent.Controls[parent.Controls.Count-1].Select();
 			}
 		}
 		#endregion

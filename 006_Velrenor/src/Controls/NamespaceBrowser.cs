@@ -7,6 +7,8 @@ using System.Reflection;
 using System.Drawing;
 using System.CodeDom;
 using System.Collections.Generic;
+using System.Net;
+using System.Text.RegularExpressions;
 
 using KPL.Compiler.CodeDom;
 using KPL.Extensibility;
@@ -22,7 +24,7 @@ namespace Velrenor.Controls
         private KplTreeView tvwNamespaces;
         private ImageList IntelliPromptImages;
         private Panel pnlBrowser;
-        private WebBrowser Browser;
+        private RichTextBox Summary;
 
         private TreeView tvwMembers;
 
@@ -57,7 +59,7 @@ namespace Velrenor.Controls
             this.splitContainer2 = new System.Windows.Forms.SplitContainer();
             this.tvwMembers = new System.Windows.Forms.TreeView();
             this.pnlBrowser = new System.Windows.Forms.Panel();
-            this.Browser = new System.Windows.Forms.WebBrowser();
+            this.Summary = new System.Windows.Forms.RichTextBox();
             this.splitContainer1.Panel1.SuspendLayout();
             this.splitContainer1.Panel2.SuspendLayout();
             this.splitContainer1.SuspendLayout();
@@ -184,7 +186,6 @@ namespace Velrenor.Controls
             // tvwMembers
             // 
             this.tvwMembers.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.tvwMembers.DrawMode = System.Windows.Forms.TreeViewDrawMode.OwnerDrawAll;
             this.tvwMembers.HideSelection = false;
             this.tvwMembers.ImageIndex = 0;
             this.tvwMembers.ImageList = this.IntelliPromptImages;
@@ -194,32 +195,31 @@ namespace Velrenor.Controls
             this.tvwMembers.ShowRootLines = false;
             this.tvwMembers.Size = new System.Drawing.Size(373, 383);
             this.tvwMembers.TabIndex = 1;
-            this.tvwMembers.DrawNode += new System.Windows.Forms.DrawTreeNodeEventHandler(this.tvwMembers_DrawNode);
             this.tvwMembers.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.tvwMembers_AfterSelect);
-            this.tvwMembers.BeforeSelect += new System.Windows.Forms.TreeViewCancelEventHandler(this.tvwMembers_BeforeSelect);
             // 
             // pnlBrowser
             // 
             this.pnlBrowser.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-            this.pnlBrowser.Controls.Add(this.Browser);
+            this.pnlBrowser.BackColor = System.Drawing.SystemColors.Window;
+            this.pnlBrowser.Padding = new System.Windows.Forms.Padding(5);
+            this.pnlBrowser.Controls.Add(this.Summary);
             this.pnlBrowser.Dock = System.Windows.Forms.DockStyle.Fill;
             this.pnlBrowser.Location = new System.Drawing.Point(0, 0);
             this.pnlBrowser.Name = "pnlBrowser";
             this.pnlBrowser.Size = new System.Drawing.Size(373, 131);
             this.pnlBrowser.TabIndex = 3;
             // 
-            // Browser
+            // Summary
             //
-            this.Browser.AllowNavigation = false;
-            this.Browser.AllowWebBrowserDrop = false;
-            this.Browser.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.Browser.IsWebBrowserContextMenuEnabled = false;
-            this.Browser.Location = new System.Drawing.Point(0, 0);
-            this.Browser.MinimumSize = new System.Drawing.Size(20, 20);
-            this.Browser.Name = "Browser";
-            this.Browser.ScriptErrorsSuppressed = true;
-            this.Browser.Size = new System.Drawing.Size(369, 127);
-            this.Browser.TabIndex = 3;
+            this.Summary.BackColor = System.Drawing.SystemColors.Window;
+            this.Summary.BorderStyle = System.Windows.Forms.BorderStyle.None;
+            this.Summary.DetectUrls = false;
+            this.Summary.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.Summary.Location = new System.Drawing.Point(0, 0);
+            this.Summary.Name = "Summary";
+            this.Summary.ReadOnly = true;
+            this.Summary.Size = new System.Drawing.Size(369, 127);
+            this.Summary.TabIndex = 3;
             // 
             // NamespaceBrowser
             // 
@@ -261,10 +261,7 @@ namespace Velrenor.Controls
             this.imgFolder = this.IntelliPromptImages.Images.IndexOfKey("Folder");
             this.imgNamespace = this.IntelliPromptImages.Images.IndexOfKey("Namespace");
             this.imgConstructor = this.IntelliPromptImages.Images.IndexOfKey("Constructor");
-            this.Browser.Navigate("about:blank");
-            // BeginInvoke defers filling the namespace tree until after Load returns. Browser is
-            // pointed at about:blank first because ClearSummary and ShowSummary both write into
-            // Browser.Document.Body, so a document has to be loaded.
+            // BeginInvoke defers filling the namespace tree until after Load returns.
             this.BeginInvoke(new MethodInvoker(this.RefreshNamespaceTree));
         }
 
@@ -361,7 +358,7 @@ namespace Velrenor.Controls
 
         private void ClearSummary()
         {
-            Browser.Document.Body.InnerHtml = "";
+            Summary.Clear();
         }
 
         private void SelectRuntimeType(ExtensionType runtimeType)
@@ -427,24 +424,30 @@ namespace Velrenor.Controls
             List<CodeTypeMember> members = this.SortTypeMembers(library, showStaticMembers);
             this.ShowTypeMethods(members, library.IsStaticClass);
             this.ShowTypeFields(members);
-
-            // HACK: Ensure the tree does not truncate the last item when the browser control is visible
-            this.tvwMembers.Nodes.Add(new InvisibleTreeNode());
         }
 
 
         private List<CodeTypeMember> SortTypeMembers(ExtensionType library, bool showStaticMembers)
         {
             // Change based on static/non-static to allow distinguishing between
-            // staticlib.method and object.method
-            if (showStaticMembers)
-                library.GetMembers(MemberScope.Static);
-            else
-                library.GetMembers(MemberScope.NonStatic);
+            // staticlib.method and object.method. 004 gives every member of a type Instance scope
+            // and a library's members the scope of their MemberVisibility (Global by default), so
+            // the static members are those of every other scope.
+            List<MemberInfo> scoped = new List<MemberInfo>();
+            foreach (MemberScope scope in Enum.GetValues(typeof(MemberScope)))
+            {
+                if ((scope == MemberScope.Instance) != showStaticMembers)
+                    scoped.AddRange(library.GetMembers(scope));
+            }
 
+            // The declarations of those members are listed (constructors have none in the list).
             List<CodeTypeMember> members = new List<CodeTypeMember>();
             for (int i = 0; i < library.TypeDeclaration.Members.Count; i++)
-                members.Add(library.TypeDeclaration.Members[i]);
+            {
+                CodeTypeMember member = library.TypeDeclaration.Members[i];
+                if (scoped.Exists(info => info.Name == member.Name))
+                    members.Add(member);
+            }
 
             // Methods are added before fields and properties, so the sorter's order only applies
             // within each of those groups.
@@ -738,18 +741,44 @@ namespace Velrenor.Controls
         private void ShowSummary(string Text)
         {
             // Clean up the summary information from the libraries
-            Text = CleanText(Text);
-            Text = Text.Replace("\r\n", "<br/>");
-            // A tab becomes a padded span that indents by a quarter inch, since HTML collapses
-            // plain tabs.
-            Text = Text.Replace("\t", "<span style='padding-left: 0.25in'>&nbsp;</span>");
+            Text = CleanText(Text).Replace("\r\n", "\n");
 
-            StringBuilder sb = new StringBuilder();
-            sb.Append(Text);
+            // The summary is simple HTML (<b>, <i>, entities), once shown in a WebBrowser, whose
+            // Document Mono leaves null. Here the tags become bold and italic runs in the browsed
+            // font; other tags are dropped, as HTML would not show them either. The text is set
+            // first and the runs styled afterwards, which is what Mono's RichTextBox keeps.
+            StringBuilder plain = new StringBuilder();
+            List<KeyValuePair<int, FontStyle>> runs = new List<KeyValuePair<int, FontStyle>>();
+            FontStyle style = FontStyle.Regular;
+            foreach (string part in Regex.Split(Text, "(<[^>]*>)"))
+            {
+                switch (part.ToLowerInvariant())
+                {
+                    case "<b>": style |= FontStyle.Bold; break;
+                    case "</b>": style &= ~FontStyle.Bold; break;
+                    case "<i>": style |= FontStyle.Italic; break;
+                    case "</i>": style &= ~FontStyle.Italic; break;
+                    default:
+                        if (part.StartsWith("<"))
+                            break;
+                        runs.Add(new KeyValuePair<int, FontStyle>(plain.Length, style));
+                        plain.Append(WebUtility.HtmlDecode(part));
+                        break;
+                }
+            }
+            runs.Add(new KeyValuePair<int, FontStyle>(plain.Length, FontStyle.Regular));
 
-            // Restyle the summary to match the browsed font
-            Browser.Document.Body.Style = String.Format("padding: 5px; margin: 0px; font-family: {0}; font-size: {1}pt", tvwMembers.Font.Name, tvwMembers.Font.SizeInPoints);
-            Browser.Document.Body.InnerHtml = sb.ToString();
+            Summary.Font = tvwMembers.Font;
+            Summary.Text = plain.ToString();
+            for (int i = 0; i < runs.Count - 1; i++)
+            {
+                if (runs[i].Value != FontStyle.Regular)
+                {
+                    Summary.Select(runs[i].Key, runs[i + 1].Key - runs[i].Key);
+                    Summary.SelectionFont = new Font(tvwMembers.Font, runs[i].Value);
+                }
+            }
+            Summary.Select(0, 0);
         }
 
         internal void FindReference(CodeObject reference)
@@ -810,8 +839,8 @@ namespace Velrenor.Controls
                 TreeNode node = this.tvwMembers.Nodes[i];
 
                 // The first node in display order whose text is the name exactly, or the name
-                // followed directly by "(", wins.
-                if (node.Text == Member || node.Text.StartsWith(Member + "("))
+                // followed by its parameter list (" ( ", see GetMethodSignature), wins.
+                if (node.Text == Member || node.Text.StartsWith(Member + " ("))
                 {
                     this.tvwMembers.SelectedNode = node;
                     node.EnsureVisible();
@@ -856,8 +885,6 @@ namespace Velrenor.Controls
             if (index != -1)
                 Namespace = Namespace.Substring(index + 1);
 
-            List<TreeNode> list = this.FlattenNodeCollection();
-
             for (int i = 0; i < this.tvwNamespaces.Nodes.Count; i++)
             {
                 TreeNode node = this.tvwNamespaces.Nodes[i];
@@ -896,26 +923,6 @@ namespace Velrenor.Controls
             List<TreeNode> list = new List<TreeNode>();
             this.FlattenNodeCollection(this.tvwNamespaces.Nodes, list);
             return list;
-        }
-
-        private void tvwMembers_DrawNode(object sender, DrawTreeNodeEventArgs e)
-        {
-            if (e.Node is InvisibleTreeNode)
-            {
-                e.DrawDefault = false;
-                // The invisible node is painted with the window background, so it takes up a row
-                // but shows nothing.
-                e.Graphics.FillRectangle(SystemBrushes.Window, e.Bounds);
-            }
-            else
-            {
-                e.DrawDefault = true;
-            }
-        }
-
-        private void tvwMembers_BeforeSelect(object sender, TreeViewCancelEventArgs e)
-        {
-            if (e.Node is InvisibleTreeNode) e.Cancel = true;
         }
     }
 

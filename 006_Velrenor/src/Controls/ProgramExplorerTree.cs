@@ -448,6 +448,8 @@ namespace Velrenor.Controls
           if (View_ProgramExplorer.SelectedNode != null) {
             prevSelected = View_ProgramExplorer.SelectedNode.FullPath;
           }
+          // Mono keeps a removed node as SelectedNode, and the next rebuild then fails on it.
+          View_ProgramExplorer.SelectedNode = null;
           View_ProgramExplorer.Nodes.Clear();
 
           // With no compile unit, namespace or type, the tree stays cleared. The finally block

@@ -19,8 +19,8 @@ namespace Velrenor.Controls
 		{
 			if(x == y) return 0;
 
-			if(IsField(x) && !IsField(y))
-				return -1;
+			if(IsField(x) != IsField(y))
+				return IsField(x) ? -1 : 1;
 
 			return string.Compare(x.Name, y.Name, true);
 		}
@@ -44,8 +44,10 @@ namespace Velrenor.Controls
             // The same instance compares equal without reading its name.
             if (x == y) return 0;
 
-            if (x is CodeMemberField && !(y is CodeMemberField))
-                return -1;
+            // Fields come first both ways round, so the order does not depend on which member the
+            // sort passes first.
+            if ((x is CodeMemberField) != (y is CodeMemberField))
+                return x is CodeMemberField ? -1 : 1;
 
             // Overloads sharing a name are ordered by parameter count, fewest first.
             if (x is CodeMemberMethod && y is CodeMemberMethod)

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.CodeDom;
 
-using ActiproSoftware.Shared;
 using ActiproSoftware.SyntaxEditor;
 
 using KPL.Compiler;
@@ -1054,10 +1053,10 @@ namespace Velrenor.Documents
 					assignmentToken = this.stream.Peek();
 					// Only the first token after '=' is checked, so the value must start with a
 					// boolean, string, integer or float literal.
-					if (assignmentToken.ID != (int)TokenKey.BooleanLiteralToken &&
-						assignmentToken.ID != (int)TokenKey.StringLiteralToken &&
-						assignmentToken.ID != (int)TokenKey.IntegerLiteralToken &&
-						assignmentToken.ID != (int)TokenKey.FloatLiteralToken)
+					if (assignmentToken.ID != (int)TokenKey.BooleanToken &&
+						assignmentToken.ID != (int)TokenKey.StringStartToken &&
+						assignmentToken.ID != (int)TokenKey.IntegerNumberToken &&
+						assignmentToken.ID != (int)TokenKey.RealNumberToken)
 					{
 						this.errors.Add(new DocumentParseException(
 						Localization.Localize("SyntaxErrors", "ExpectedLiteralValue", "Expected a constant value to be assigned"),
@@ -1449,7 +1448,7 @@ namespace Velrenor.Documents
 			this.AssertNotEOF();
             if (!SyntaxEditorHelper.IsLineTerminatorToken(this.stream.Peek().ID) && this.stream.Peek().ID != (int)TokenKey.OpenParenthesisToken && this.stream.Peek().ID == (int)TokenKey.OpenSquareBraceToken)
 			{
-				reference = reference.MakeArray(1);
+				reference = new DomTypeReference(reference, 1);
 				this.stream.Read();
 
 				// hasConstant limits the invalid-size error to one per bracket pair.
@@ -1976,13 +1975,13 @@ namespace Velrenor.Documents
 		}
 
 		/// <summary>
-		/// For a MethodReservedWordToken the method becomes a CodeEntryPointMethod. Token text
+		/// For a StartMethodReservedWordToken the method becomes a CodeEntryPointMethod. Token text
 		/// 'method main' or 'start method main' names it Main; otherwise the next token is the
 		/// name.
 		/// </summary>
 		private void ParseMethod()
 		{
-			bool userang = this.stream.Peek().ID == (int)TokenKey.MethodReservedWordToken;
+			bool userang = this.stream.Peek().ID == (int)TokenKey.StartMethodReservedWordToken;
 
 			if (this.currentType == null ||
 				this.currentMethod != null)
@@ -2173,13 +2172,13 @@ namespace Velrenor.Documents
 				else
 				{
 
-					if (test.ID == (int)TokenKey.ByRefReservedWordToken)
+					if (test.ID == (int)TokenKey.ByRefParameter)
 					{
 						this.ConsumeWhitespace();
 						this.AssertNotEOL("Expected a parameter declaration");
 						test = this.stream.Read();
 					}					
-					else if (test.ID == (int)TokenKey.ByValReservedWordToken)
+					else if (test.ID == (int)TokenKey.ByValParameter)
 					{
 						this.errors.Add(new DocumentParseException(
 							"KPL does not use the 'ByVal' keyword.  Parameters are passed by value by default.",

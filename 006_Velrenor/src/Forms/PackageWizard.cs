@@ -10,43 +10,11 @@ using System.Collections.Generic;
 // Localization
 using Velrenor.HelperClasses;
 
-// Sandbar 
-using SandBar;
-
-// SandDock
-using SandDock;
-
-// actiprosoftware
-using ActiproSoftware.Shared;
-using ActiproSoftware.WinUICore;
-using ActiproSoftware.SyntaxEditor;
-
 // xceed zip component
 using Xceed;
 using Xceed.FileSystem;
 using Xceed.Zip;
 using Xceed.Zip.Sfx;
-
-// kini services
-using KPL.Core;
-using KPL.Extensibility;
-using KPL.Extensibility.Symbols;
-using KPL.Resources;
-using KPL.Debugger;
-using KPL.CodeModel.CodeDom;
-using KPL.Compiler;
-using KPL.Packages;
-
-// elrora licensing component
-using Elrora;
-
-using Audit = KPL.Compiler.Audit;
-
-using KPL.Printing;
-
-using Velrenor.Threading;
-
-using System.Xml.Serialization;
 
 #endregion
 
@@ -502,7 +470,7 @@ namespace Velrenor.Forms
 			InitializeComponent();
 
             // localize the interface
-            if (!this.DesignMode || Globals.InDesignMode())
+            if (!this.DesignMode && !Globals.InDesignMode())
             {
                 LocalizeForm();
             }
@@ -917,10 +885,14 @@ namespace Velrenor.Forms
 
                 archive.SfxPrefix = xceedSfxPrefix;
 
-                OutputMessageService.Instance.Send(Localization.Localize("Package",
-                    
-                    "PackageComplete", "Package {0} is complete",
-                    this.requiredFiles.ProgramName));
+                // A file that could not be added was reported by archiveEvents_ItemException.
+                if (!this.packageFailed)
+                {
+                    OutputMessageService.Instance.Send(Localization.Localize("Package",
+
+                        "PackageComplete", "Package {0} is complete",
+                        this.requiredFiles.ProgramName));
+                }
             }
             catch (Exception error)
             {
