@@ -4,6 +4,9 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 
+[assembly: AssemblyTitle("Velrenor")]
+[assembly: AssemblyProduct("Velrenor")]
+[assembly: AssemblyVersion("1.0.0.0")]
 [assembly: InternalsVisibleTo("Velrenor.Tests")]
 
 namespace Velrenor
