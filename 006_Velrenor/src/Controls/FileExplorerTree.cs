@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 
 using KPL.Extensibility;
+using Velrenor.HelperClasses;
 
 namespace Velrenor.Controls
 {
@@ -22,6 +23,8 @@ namespace Velrenor.Controls
 
 		// The picture types the tree lists; the Picture Browser shows the same ones.
 		internal static List<string> imageExtensions = new List<string>(new string[]{"bmp", "jpg", "png", "gif"});
+        
+        private static SysImageList systemImages = new SysImageList();
         #endregion
         #region private int lastExpand = Environment.TickCount;
         private int lastExpand = Environment.TickCount;

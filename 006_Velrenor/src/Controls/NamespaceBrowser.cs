@@ -885,6 +885,8 @@ namespace Velrenor.Controls
             if (index != -1)
                 Namespace = Namespace.Substring(index + 1);
 
+            List<TreeNode> list = this.FlattenNodeCollection();
+
             for (int i = 0; i < this.tvwNamespaces.Nodes.Count; i++)
             {
                 TreeNode node = this.tvwNamespaces.Nodes[i];

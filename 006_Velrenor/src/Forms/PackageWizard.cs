@@ -10,11 +10,22 @@ using System.Collections.Generic;
 // Localization
 using Velrenor.HelperClasses;
 
+// actiprosoftware
+using ActiproSoftware.SyntaxEditor;
+
 // xceed zip component
 using Xceed;
 using Xceed.FileSystem;
 using Xceed.Zip;
 using Xceed.Zip.Sfx;
+
+// kini services
+using KPL.Core;
+using KPL.Extensibility;
+using KPL.Debugger;
+using KPL.Compiler;
+
+using System.Xml.Serialization;
 
 #endregion
 
