@@ -445,7 +445,6 @@ namespace Velrenor
             this.Toolbar_PauseProgram.ImageIndex = 33;
             this.Toolbar_PauseProgram.Tag = "Pause";
             resources.ApplyResources(this.Toolbar_PauseProgram, "Toolbar_PauseProgram");
-            this.Toolbar_PauseProgram.Visible = false;
             this.Toolbar_PauseProgram.Activate += new System.EventHandler(this.Toolbar_PauseProgram_Activate);
             // 
             // Toolbar_StopProgram

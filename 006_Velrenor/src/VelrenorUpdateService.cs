@@ -17,10 +17,21 @@ namespace Velrenor.VelrenorUpdateService
     {
         private SendOrPostCallback checkForUpdatesOperationCompleted;
 
+        private static readonly string ServiceUrl;
+
+        /// <summary>
+        /// The address is read before the first proxy is made: under Mono, making a web-service
+        /// proxy starts System.Web's configuration, and AppSettings reads nothing after that.
+        /// </summary>
+        static UpdateCheckService()
+        {
+            ServiceUrl = ConfigurationManager.AppSettings["UpdateCheckService"] ??
+                "http://www.velrenor.example/UpdateCheckService.asmx";
+        }
+
         public UpdateCheckService()
         {
-            this.Url = ConfigurationManager.AppSettings["UpdateCheckService"] ??
-                "http://www.velrenor.example/UpdateCheckService.asmx";
+            this.Url = ServiceUrl;
         }
 
         public event CheckForUpdatesCompletedEventHandler CheckForUpdatesCompleted;

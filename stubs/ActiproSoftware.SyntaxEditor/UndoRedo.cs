@@ -39,9 +39,12 @@ namespace ActiproSoftware.SyntaxEditor
 			this.document = document;
 		}
 
+		/// <summary>
+		/// Also while a group is still open: its changes so far are undone as one step.
+		/// </summary>
 		public bool CanUndo
 		{
-			get { return undoSteps.Count > 0; }
+			get { return undoSteps.Count > 0 || (group != null && group.Edits.Count > 0); }
 		}
 
 		public bool CanRedo

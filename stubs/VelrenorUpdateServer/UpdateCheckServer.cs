@@ -74,7 +74,8 @@ namespace VelrenorUpdateServer
 		{
 			XDocument request = XDocument.Parse(envelope.Descendants(Service + "request").First().Value);
 			Version version = new Version(request.Root.Element("product").Element("version").Value);
-			XElement result = new XElement("response", new XElement("motd", this.motd));
+			// The message of the day is markup (<b>, <i>), kept as elements for the IDE's InnerXml.
+			XElement result = new XElement("response", XElement.Parse("<motd>" + this.motd + "</motd>"));
 			if (version < this.latestVersion)
 			{
 				result.Add(new XElement("update", new XElement("message",

@@ -66,6 +66,9 @@ namespace KPL.Debugger
             info.RedirectStandardOutput = true;
             info.RedirectStandardError = true;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // With the default (preemptive) suspend, Suspend waits for ever on a program in a
+            // loop that calls nothing; hybrid suspend puts safepoints in loops.
+            info.EnvironmentVariables["MONO_THREADS_SUSPEND"] = "hybrid";
             vm = VirtualMachineManager.Launch(info, new LaunchOptions());
             running = true;
 

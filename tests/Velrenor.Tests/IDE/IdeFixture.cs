@@ -1,13 +1,31 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("Velrenor.Tests.IDE.IdeLastOrderer", "Velrenor.Tests")]
 
 namespace Velrenor.Tests.IDE
 {
+	/// <summary>
+	/// The IDE's collection runs last: under Mono its update check (a web-service client) starts
+	/// System.Web's configuration, after which AppSettings no longer reads the tests' App.config
+	/// (WeatherBug's feed).
+	/// </summary>
+	public class IdeLastOrderer : ITestCollectionOrderer
+	{
+		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+		{
+			return testCollections.OrderBy(c => c.DisplayName == "IDE" ? 1 : 0);
+		}
+	}
+
 	[CollectionDefinition("IDE")]
 	public class IdeCollection : ICollectionFixture<IdeFixture>
 	{
@@ -74,12 +92,14 @@ namespace Velrenor.Tests.IDE
 
 		/// <summary>
 		/// Closes the IDE as its window's close (and File > Exit) does, and waits for Main's end. The closed window's
-		/// subscriptions to the message services go with it, as with the end of its process.
+		/// subscriptions to the message services, and its finished library discovery, go with it,
+		/// as with the end of its process.
 		/// </summary>
 		internal void Stop()
 		{
 			Ui(() => Ide.Close());
 			Assert.True(uiThread.Join(TimeSpan.FromSeconds(30)), "the IDE did not close");
+			typeof(KPL.Extensibility.Libraries.LibraryManager).GetField("LoadingComplete", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			foreach (object service in new object[] { Velrenor.Messages.MessageService.Instance, OutputMessageService.Instance })
 			{
 				foreach (FieldInfo field in service.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
@@ -106,13 +126,13 @@ namespace Velrenor.Tests.IDE
 		}
 
 		/// <summary>Waits, letting the UI thread work, until the condition holds there.</summary>
-		internal void WaitFor(Func<bool> condition, int seconds = 60)
+		internal void WaitFor(Func<bool> condition, int seconds = 60, [System.Runtime.CompilerServices.CallerFilePath] string file = "", [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
 		{
 			DateTime end = DateTime.Now.AddSeconds(seconds);
 			while (!Ui(condition))
 			{
 				if (DateTime.Now > end)
-					throw new TimeoutException("The IDE did not get there in time");
+					throw new TimeoutException("The IDE did not get there in time (" + Path.GetFileName(file) + ":" + line + ")");
 				Thread.Sleep(50);
 			}
 		}
