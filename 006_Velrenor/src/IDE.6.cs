@@ -1111,9 +1111,6 @@ namespace Velrenor
                 {
                     // Stop redrawing the text box while we modify it.
                     txtMessages.SuspendLayout();
-                    // Redraw is switched off around the write and switched back on in finally, but
-                    // only if the text box still has a handle.
-                    SendMessage(txtMessages.Handle, 11, (IntPtr)0, (IntPtr)0);
                     OutputWrite(Message + "\r\n");
                 }
                 catch (Exception)
@@ -1124,20 +1121,13 @@ namespace Velrenor
                     if (txtMessages.Created)
                     {
                         txtMessages.ResumeLayout();
-                        SendMessage(txtMessages.Handle, 11, (IntPtr)1, (IntPtr)0);
                         txtMessages.Invalidate();
                     }
                 }
-                // A focused box follows the caret. Otherwise the box is scrolled from outside so
-                // that the newest line becomes visible.
-                if (txtMessages.Focused)
-                {
-                    txtMessages.ScrollToCaret();
-                }
-                        else
-                {
-                    SendMessage(txtMessages.Handle, WM_VSCROLL, (IntPtr)3, (IntPtr)0);
-                }
+                // The caret stands after the new text, so scrolling to it shows the newest line,
+                // whether or not the box has the focus (user32's WM_VSCROLL, which scrolled an
+                // unfocused box, is absent under Mono).
+                txtMessages.ScrollToCaret();
 
                     // A star on the tab marks unread output while the output window is closed. It
                     // is removed once the window is open.
