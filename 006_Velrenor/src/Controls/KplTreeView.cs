@@ -52,9 +52,6 @@ namespace Velrenor.Controls
             public int Reserved8;
         }
 
-        Bitmap bitmapInternal;
-        Graphics graphicsInternal;
-
         public KplTreeView()
         {
             ControlStyles controlStyles =
@@ -62,17 +59,6 @@ namespace Velrenor.Controls
                 ControlStyles.AllPaintingInWmPaint |
                 ControlStyles.OptimizedDoubleBuffer;
             SetStyle(controlStyles, true);
-
-            // The off-screen bitmap is the size of the primary screen and is allocated once.
-            // Anything drawn beyond that size is not copied.
-            Screen screen = Screen.PrimaryScreen;
-            bitmapInternal
-                = new Bitmap(
-                      screen.Bounds.Width,
-                      screen.Bounds.Height
-                  );
-            graphicsInternal
-                = Graphics.FromImage(bitmapInternal);
         }
 
         public void LockUpdate()
@@ -130,8 +116,8 @@ namespace Velrenor.Controls
                     else
                     {
                         // The double-buffer styles draw the tree off screen and copy it in one
-                        // step, as the user32 painting into bitmapInternal did (user32 is absent
-                        // under Mono).
+                        // step, as the user32 painting into a screen-sized bitmap did (user32 is
+                        // absent under Mono).
                         base.WndProc(ref message);
                     }
                     break;
