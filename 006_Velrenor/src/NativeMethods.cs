@@ -45,10 +45,14 @@ namespace Velrenor
 		/// <summary>
 		/// Hands a file, folder or web address to the desktop's opener (xdg-open), as the Windows
 		/// shell did for Process.Start(path). Mono's Process.Start does not find the opener itself.
-		/// Throws a Win32Exception when xdg-open is not installed.
+		/// A local path goes with the system's separator, as the shell took either; a web address
+		/// goes as it is. Throws a Win32Exception when xdg-open is not installed.
 		/// </summary>
 		internal static void ShellOpen(string path)
 		{
+			Uri uri;
+			if (!Uri.TryCreate(path, UriKind.Absolute, out uri) || uri.IsFile)
+				path = path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 			// Quoted, with backslashes and quotes escaped, so a path with spaces stays one argument.
 			string argument = "\"" + path.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 			ProcessStartInfo startInfo = new ProcessStartInfo("xdg-open", argument);

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using KPL.Core.Libraries.Graphics_Shell;
@@ -58,6 +59,8 @@ namespace Velrenor.Tests.Drawing
 			ProgramWindowFixture.Run(() =>
 			{
 				ConsoleLibrary.Console.Clear();
+				// A first line long enough to wrap, written on in a second part.
+				ConsoleLibrary.Console.Write(string.Concat(Enumerable.Repeat("wrapping ", 40)));
 				ConsoleLibrary.Console.WriteLine("Hello");
 				ConsoleControl view = ProgramWindow.Instance.Console;
 				Assert.True(view.Visible);
@@ -65,13 +68,24 @@ namespace Velrenor.Tests.Drawing
 				// Real key events: xdotool sends them through the X server, as a keyboard does.
 				view.TextView.Focus();
 				using (Process xdotool = Process.Start(new ProcessStartInfo("xdotool", "windowfocus --sync " + ProgramWindow.Instance.Handle
-					+ " key --delay 10 B o p BackSpace b Return") { UseShellExecute = false }))
+					+ " key --delay 10 B o p BackSpace b Return A n n space L e e Return 4 1 Return 1 period 7 5 Return h i d d e n Return")
+					{ UseShellExecute = false }))
 					Assert.True(xdotool.WaitForExit(20000));
 				for (int i = 0; i < 50; i++) { Application.DoEvents(); Thread.Sleep(10); }
 				// Checked first, so that a lost Enter fails here instead of waiting for ever.
-				Assert.Equal("Bop\bb\r", new string(view.TypedKeys.ToArray()));
+				Assert.Equal("Bop\bb\rAnn Lee\r41\r1.75\rhidden\r", new string(view.TypedKeys.ToArray()));
 				Assert.Equal("Bob", ConsoleLibrary.Console.ConsoleReadLine("Name? ", true));
 				Assert.Contains("Hello\nName? Bob\n", view.TextView.Text.Replace("\r", ""));
+
+				// A program's reads: one echoed, three not, whose prompts stay on one line; a long line wraps behind them.
+				Assert.Equal("Ann Lee", ConsoleLibrary.Console.ConsoleReadLine("Name? ", true));
+				Assert.Equal(41, ConsoleLibrary.Console.ReadInt("Age? "));
+				Assert.Equal(1.75, ConsoleLibrary.Console.ReadDecimal("Height in m? "), 6);
+				Assert.Equal("hidden", ConsoleLibrary.Console.ReadString("Word (ReadString)? "));
+				ConsoleLibrary.Console.WriteLine("Hello Ann Lee, next year you are 42, twice your height is 3.5, word=hidden");
+				ConsoleLibrary.Console.WriteLine("done");
+				Assert.EndsWith("Name? Ann Lee\nAge? Height in m? Word (ReadString)? Hello Ann Lee, next year you are 42, twice your height is 3.5, word=hidden\ndone\n",
+					view.TextView.Text.Replace("\r", ""));
 
 				// Text that is no number is refused and asked for again.
 				foreach (char c in "x1\r-42\r") view.TypeKey(c);

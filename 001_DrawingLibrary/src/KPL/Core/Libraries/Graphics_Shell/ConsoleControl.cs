@@ -81,16 +81,28 @@ namespace KPL.Core.Libraries.Graphics_Shell
 			Append((Text ?? "") + "\n");
 		}
 
+		/// <summary>
+		/// Writes the text at the end and then formats it where it stands. (Mono's edit box loses
+		/// its caret when text goes in behind an empty run of a new font or colour and wraps.)
+		/// </summary>
 		internal void Append(string Text)
 		{
-			TextView.Select(TextView.TextLength, 0);
+			if (Text.Length == 0)
+				return;
+			int start = TextView.TextLength;
+			TextView.Select(start, 0);
+			TextView.SelectedText = Text;
+			TextView.Select(start, Text.Length);
 			TextView.SelectionFont = TextFont;
 			TextView.SelectionColor = FontColor;
 			TextView.SelectionIndent = TextIndent;
 			TextView.SelectionHangingIndent = HangingIndent;
 			TextView.SelectionBullet = BulletMode;
+			// Aligned from the start of its paragraph: from a later line of a wrapped first
+			// paragraph, Mono's edit box runs past the first line looking for that start.
+			int paragraph = start == 0 ? 0 : TextView.Text.LastIndexOf('\n', start - 1) + 1;
+			TextView.Select(paragraph, TextView.TextLength - paragraph);
 			TextView.SelectionAlignment = TextAlignment;
-			TextView.SelectedText = Text;
 			TextView.Select(TextView.TextLength, 0);
 			TextView.ScrollToCaret();
 		}
