@@ -23,10 +23,12 @@ namespace Collections
         public string Join(string Seperator)
         {
             StringBuilder result = new StringBuilder();
+            bool first = true;
             foreach (string s in Values)
             {
-                if (result.Length > 0)
+                if (!first)
                     result.Append(Seperator);
+                first = false;
                 result.Append(s);
             }
             return result.ToString();
