@@ -315,9 +315,10 @@ namespace DrawingLibrary
 
         bool IEquatable<Line>.Equals(Line other)
         {
-            // This is the comparison List.Contains uses. It checks only the start point, thickness
-            // and colour.
+            // This is the comparison List.Contains uses. It checks the start and end points,
+            // thickness and colour.
             return this.Start.Equals(other.Start) &&
+                this.End.Equals(other.End) &&
                 this.Thickness == other.Thickness &&
                 this.ColorIndex == other.ColorIndex;
         }
