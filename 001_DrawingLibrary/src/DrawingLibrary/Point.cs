@@ -369,12 +369,14 @@ namespace DrawingLibrary
         public static bool operator ==(Point lhs, Point rhs)
         {
             // The operators use the tolerant Equals, not the exact IEquatable version.
+            if (ReferenceEquals(lhs, rhs)) return true;
+            if (ReferenceEquals(lhs, null) || ReferenceEquals(rhs, null)) return false;
             return lhs.Equals(rhs);
         }
 
         public static bool operator !=(Point lhs, Point rhs)
         {
-            return !lhs.Equals(rhs);
+            return !(lhs == rhs);
         }
 
         bool IEquatable<Point>.Equals(Point other)
