@@ -109,11 +109,16 @@ namespace DrawingLibrary
 		}
 		
 		/// <summary>
-		/// Matches style as well as geometry, unlike Remove.
+		/// Matches by geometry, like Remove.
 		/// </summary>
 		public bool Contains(Rectangle Rectangle)
 		{
-			return Rectangles.Contains(Rectangle);
+			for (int i = 0; i < Rectangles.Count; i++) {
+				if (this.Rectangles[i].Equals(Rectangle)) {
+					return true;
+				}
+			}
+			return false;
 		}
 		
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
