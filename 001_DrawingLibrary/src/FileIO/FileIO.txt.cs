@@ -57,7 +57,12 @@ namespace FileIO
 		/// </summary>
 		~TextOutputFile()
 		{
-			((IDisposable)this).Dispose();
+			try
+			{
+				((IDisposable)this).Dispose();
+			}
+			catch
+			{}
 		}
 
 		public string Filename
@@ -105,7 +110,13 @@ namespace FileIO
 				}
 			}
 			catch 
-			{}
+			{
+				if(this.writer != null)
+				{
+					this.writer = null;
+					throw;
+				}
+			}
 		}
 		public void Write(string Text)
 		{
