@@ -39,6 +39,10 @@ namespace KPL.Core.Libraries
 			for(int i = 0; i < counts.Length; i++)
 			{
 				counts[i] = dims[i];
+				if(lengths[i] == 0)
+				{
+					return;
+				}
 			}
 
 			// Walks every index tuple like an odometer, last dimension fastest, starting from the
