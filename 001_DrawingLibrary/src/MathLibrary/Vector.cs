@@ -405,10 +405,13 @@ namespace MathLibrary
             // vectors. For (3,0) and (0,4), value is 9 + 16 - 0 = 25, so angle is 5.
             double value = lengthSquaredA + lengthSquaredB - scalar * System.Math.Cos(radians);
             double angle = System.Math.Sqrt(value);
-            // angle2 is the cosine of the triangle's angle at the origin end of this vector,
-            // between this vector and the side joining the two tips, from the law of cosines with
-            // sides lengthA, lengthB and angle.
-            double angle2 = (lengthSquaredA + value - lengthSquaredB) / (2 * lengthA * angle);
+            // angle2 is the cosine of the triangle's angle at the origin, between this vector and
+            // Vector, from the law of cosines with sides lengthA, lengthB and angle.
+            double angle2 = (lengthSquaredA + lengthSquaredB - value) / scalar;
+            if (angle2 > 1)
+                angle2 = 1;
+            else if (angle2 < -1)
+                angle2 = -1;
             double angle3 = System.Math.Acos(angle2);
             return angle3 * (180 / System.Math.PI);
         }
@@ -432,7 +435,7 @@ namespace MathLibrary
             else if (angle < -1)
                 angle = -1;
             // Acos gives a magnitude in [0, π]. This test only picks the sign.
-            if (VectorA.X * VectorB.X - VectorA.Y * VectorB.Y < 0)
+            if (VectorA.X * VectorB.Y - VectorA.Y * VectorB.X < 0)
                 return -System.Math.Acos(angle);
             else
                 return System.Math.Acos(angle);
