@@ -84,9 +84,8 @@ namespace RuntimeLibrary
         /// <summary> Breaks into the debugger </summary>
         public static void DebugBreak()
         {
-            // This breaks only when no debugger is attached, which typically brings up the
-            // just-in-time debugger prompt.
-            if (!Debugger.IsAttached)
+            // This breaks only when a debugger is attached; otherwise the call does nothing.
+            if (Debugger.IsAttached)
             {
                 Debugger.Break();
             }
