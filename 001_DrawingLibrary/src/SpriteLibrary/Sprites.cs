@@ -223,7 +223,10 @@ namespace SpriteLibrary
                 throw new Exception(ResourceStrings.GetFormattedMessage("Sprites", "SpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { SpriteName }));
             }
 
-            Sprite.AnimationTimeline.Paused = true;
+            if (Sprite.AnimationTimeline != null)
+            {
+                Sprite.AnimationTimeline.Paused = true;
+            }
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
