@@ -84,6 +84,11 @@ internal class WaveOutPlayer : IDisposable
 			headerHandle.Free();
 	        header.lpData = IntPtr.Zero;
 		}
+		if (header.dwUser != IntPtr.Zero)
+		{
+			((GCHandle)header.dwUser).Free();
+			header.dwUser = IntPtr.Zero;
+		}
 		bufferDoneEvent.Close();			
 		if (bufferHandle.IsAllocated)
 		{
