@@ -49,8 +49,10 @@ class ArgumentSymbol : LocalSlot
   /// </summary>
   internal void EmitLoadIndirect(ILGenerator il)
     {
-      if (slotType.Equals(typeof(int).MakeByRefType()) || slotType.Equals(typeof(bool).MakeByRefType()))
+      if (slotType.Equals(typeof(int).MakeByRefType()))
           il.Emit(OpCodes.Ldind_I4);
+      else if (slotType.Equals(typeof(bool).MakeByRefType()))
+          il.Emit(OpCodes.Ldind_U1);
       else if (slotType.Equals(typeof(double).MakeByRefType()))
           il.Emit(OpCodes.Ldind_R8);
       else
@@ -65,7 +67,7 @@ class ArgumentSymbol : LocalSlot
       if (slotType.Equals(typeof(int).MakeByRefType()))
           il.Emit(OpCodes.Stind_I4);
       else if (slotType.Equals(typeof(bool).MakeByRefType()))
-          il.Emit(OpCodes.Stind_I4);
+          il.Emit(OpCodes.Stind_I1);
       else if (slotType.Equals(typeof(double).MakeByRefType()))
           il.Emit(OpCodes.Stind_R8);
       else
