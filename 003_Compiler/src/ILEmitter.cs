@@ -200,7 +200,7 @@ class ILEmitter
 
     /// <summary>
     /// Emits a runtime check of Debugger.IsAttached. The IsAttached result is compared with 1, and
-    /// when that comparison is true the call to Debugger.Break is skipped.
+    /// when that comparison is false the call to Debugger.Break is skipped.
     /// </summary>
     internal void EmitDebugBreak(CodeCommentStatement codeComment)
     {
@@ -209,7 +209,7 @@ class ILEmitter
         this.Generator.EmitCall(OpCodes.Call, ReflectionHelpers.DebuggerIsAttachedGetter, null);
         this.Generator.Emit(OpCodes.Ldc_I4, 1);
         this.Generator.Emit(OpCodes.Ceq);
-        this.Generator.Emit(OpCodes.Brtrue, allow);
+        this.Generator.Emit(OpCodes.Brfalse, allow);
 
         this.Generator.EmitCall(OpCodes.Call, ReflectionHelpers.DebuggerBreak, null);        
 
@@ -1076,9 +1076,14 @@ class ILEmitter
         DomObjectCreateExpression domObject = (DomObjectCreateExpression)codeConstructor;
         Type reflectedType = this.Resolver.ResolveType(codeConstructor.CreateType, false);
 
-        // if it's a value type return
+        // if it's a value type push a default-initialized value and return
         if (reflectedType.IsValueType)
         {
+            LocalBuilder valueLocal = this.Locals.AcquireLocal(reflectedType);
+            this.Generator.Emit(OpCodes.Ldloca, valueLocal);
+            this.Generator.Emit(OpCodes.Initobj, reflectedType);
+            this.Generator.Emit(OpCodes.Ldloc, valueLocal);
+            this.Locals.ReleaseLocal(valueLocal);
             return;
         }
 
