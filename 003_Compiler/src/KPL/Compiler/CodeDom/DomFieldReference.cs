@@ -109,9 +109,9 @@ namespace KPL.Compiler.CodeDom
 						this.FieldName = member.Name;
 						if(member.UserData.Contains("IsLiteral"))
 						{
-							// A literal member is read-only and a non-literal one is write-only by
-							// this flag alone.
-							_isReadable = (bool)member.UserData["IsLiteral"];
+							// A member is always readable; only a non-literal one is writable by
+							// this flag.
+							_isReadable = true;
 							_isWritable = !(bool)member.UserData["IsLiteral"];
 						}
 						else
