@@ -224,7 +224,7 @@ namespace KPL.Compiler.CodeDom
             if (node == null)
                 ReturnType = DomTypeResolver.voidType;
             else
-                ReturnType = DomTypeReference.FromParseNode(Settings, Node);
+                ReturnType = DomTypeReference.FromParseNode(Settings, node);
 
             ResolveParameters();
         }
