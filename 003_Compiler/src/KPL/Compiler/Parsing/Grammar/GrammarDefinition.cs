@@ -141,7 +141,7 @@ namespace KPL.Compiler.Parsing.Grammar
 			foreach(ProductionEntry p in productionTable)				
 			{
 				// Compares only the shorter of the two lengths, so a rule shorter than the symbol
-				// list can still match.
+				// list is never indexed past its operands.
 				cnt = Math.Min(p.Operands.Count, Symbols.Count);
 				  
 				count = 0;
@@ -154,8 +154,8 @@ namespace KPL.Compiler.Parsing.Grammar
 					count++;
 				}					
 			      
-				// One leading matching symbol is enough for a rule to be included.
-				if(count > 0)
+				// A rule is included only when every given symbol matches its leading operands.
+				if(count == Symbols.Count)
 				{
 					tempTable[p.RuleKey.ToString()] = p;
 				}
