@@ -91,6 +91,7 @@ namespace KPL.Compiler.Parsing
                 {
                     // opt among nodes to collapse first
                     if (!collapseKeys.Contains(child.Symbol.Key) ||
+                    doNotCollapseKeys.Contains(child.Symbol.Key) ||
                     doNotCollapseKeys.Contains(node.Symbol.Key))
                     {
                         selectedContainer.Add(childCandidate);
