@@ -121,7 +121,7 @@ internal class MethodEmitter
         // Field initializers run after the base call and before the constructor statements, in
         // field declaration order.
         emitter.MarkSourceRange(codeMethod);
-        if (!owner.TypeBuilder.IsValueType)
+        if (!owner.TypeBuilder.IsValueType && !builder.IsStatic)
         {
             il.Emit(OpCodes.Ldarg_0);
             il.Emit(OpCodes.Call, typeof(object).GetConstructor(Type.EmptyTypes));
@@ -162,9 +162,12 @@ internal class MethodEmitter
         }
 
         FieldBuilder fieldBuilder = this.FindField(field.Name);
-        il.Emit(OpCodes.Ldarg_0);
+        if (!fieldBuilder.IsStatic)
+        {
+            il.Emit(OpCodes.Ldarg_0);
+        }
         emitter.EmitExpression(field.InitExpression);
-        il.Emit(OpCodes.Stfld, fieldBuilder);
+        il.Emit(fieldBuilder.IsStatic ? OpCodes.Stsfld : OpCodes.Stfld, fieldBuilder);
     }
 
     internal FieldBuilder FindField(string name)
