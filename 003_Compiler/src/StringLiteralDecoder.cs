@@ -12,9 +12,7 @@ internal class StringLiteralDecoder
 	internal static string UnescapeString(string text)
 	{
 		StringBuilder result = new StringBuilder();
-		// Hex escapes are replaced first, so a "\x5c" produces a backslash that the loop below
-		// then reads as the start of another escape.
-		text = ReplaceHexEscapes(text);
+		// Hex escapes are decoded in the loop below, in the same pass as the other escapes.
 		bool inEscape = false;
 		for(int i = 0; i < text.Length; i++)
 		{
@@ -47,6 +45,14 @@ internal class StringLiteralDecoder
 					break;
 				case '\\':
 					result.Append("\\");
+					break;
+				case 'x':
+				case 'X':
+					Match hex = HexEscapePattern.Match(text, i - 1);
+					if(!hex.Success || hex.Index != i - 1)
+						goto default;
+					result.Append((char)Convert.ToInt32(hex.Value.Substring(2), 16));
+					i += 2;
 					break;
 				default:
 					// Any character not listed after a backslash is a compile error rather than
