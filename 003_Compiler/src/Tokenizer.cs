@@ -299,7 +299,7 @@ internal class CharReader
 
         while (!IsAtEnd)
         {
-            CodeLocation tmpLocation = m_Location;
+            CodeLocation tmpLocation = m_Location.Clone();
             if (this.Read() == value[index])
             {
                 if (index == 0)
