@@ -93,9 +93,9 @@ class TypeEmitter : IComparable<TypeEmitter> {
 	[System.Runtime.CompilerServices.SpecialName]
 	public Type Type {
 		get {
-			// This depends on the declaration being a DomTypeBuilder; any other
-			// CodeTypeDeclaration makes the cast throw.
-			return module.GetType(((DomTypeBuilder)(typeDefinition)).FullName);
+			// A DomTypeBuilder is looked up by its full name; any other
+			// CodeTypeDeclaration by its plain name, as in the constructor.
+			return module.GetType(typeDefinition is DomTypeBuilder ? ((DomTypeBuilder)(typeDefinition)).FullName : typeDefinition.Name);
 		}
 	}
 	[System.Runtime.CompilerServices.SpecialName]
