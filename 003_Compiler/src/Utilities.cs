@@ -59,7 +59,7 @@ internal class Utilities
 			{
 				// Digits and other characters are replaced by text made from the low byte of the
 				// character; letters, dots and underscores are kept as they are.
-				result.Append(((byte)ch).ToString("0x00"));
+				result.Append("_x").Append(((byte)ch).ToString("X2", CultureInfo.InvariantCulture));
 			}
 		}
 		return result.ToString();
