@@ -158,6 +158,13 @@ namespace KPL.Extensibility.Libraries
 				try
 				{
 					types[i] = Type.GetType(parameters[i]);
+
+					if (types[i] == null)
+					{
+						ExtensionType extension = LibraryManager.GetType(parameters[i].Trim());
+						if (extension != null)
+							types[i] = extension.ReflectedType;
+					}
 				}
 				catch
 				{
