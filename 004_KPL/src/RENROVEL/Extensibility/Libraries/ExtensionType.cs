@@ -713,7 +713,7 @@ namespace KPL.Extensibility.Libraries {
         /// <summary>
         /// This uses the reflected namespace, not the alias, so it can differ from FullName.
         /// </summary>
-        public string ToString() {
+        public override string ToString() {
             return string.Format("{0}.{1}", targetType.Namespace, targetType.Name);
         }
         /// <summary>
