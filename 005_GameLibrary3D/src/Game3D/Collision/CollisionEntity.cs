@@ -202,7 +202,7 @@ namespace Game3D.Collision {
             const float FUDGE = float.Epsilon;
             float distance = delta.Length();
             float intersection = radius - distance;
-            if (intersection <= float.Epsilon) return;
+            if (intersection <= float.Epsilon || distance <= 0f) return;
             float moveFactor = ((intersection / distance) + FUDGE);
             position += delta * moveFactor;
         }
