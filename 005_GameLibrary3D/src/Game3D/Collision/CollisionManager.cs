@@ -107,6 +107,7 @@ namespace Game3D.Collision {
 								results.Add(pot);
 								visited[l.ID] = true;
 								visited[r.ID] = true;
+								break;
 							}
 						}
 					}
