@@ -121,7 +121,7 @@ namespace GameLibrary3D
         public extern static IntPtr GetDC(IntPtr hwnd);
 
         [DllImport("user32.dll")]
-        public extern static IntPtr ReleaseDC(IntPtr hdc);
+        public extern static int ReleaseDC(IntPtr hwnd, IntPtr hdc);
 
         [DllImport("User32.dll")]
         public static extern int GetUpdateRect(IntPtr hwnd, ref RECT rect, bool erase);
