@@ -77,6 +77,10 @@ namespace Ixvozo.GUI {
 
 		public void Remove(UIElement Control) {
 			if (this.controls.Contains(Control)) {
+				if (this.activeControl == Control) {
+					RequestFocus(null);
+				}
+				this.hoverList.Remove(Control);
 				Control.GuiManager = null;
 				this.controls.Remove(Control);
 			}
