@@ -109,8 +109,9 @@ namespace Ixvozo.GUI
             set { 
                 offsetParent = value;
                 // Also copies the parent's manager into this element's own field, so later changes
-                // to the parent's manager do not reach this element. Throws if the value is null.
-                GuiManager = value.GuiManager;
+                // to the parent's manager do not reach this element. A null value keeps the current manager.
+                if (value != null)
+                    GuiManager = value.GuiManager;
             }
         }
 
@@ -201,12 +202,14 @@ namespace Ixvozo.GUI
         public virtual bool HasFocus
         {
             get { return hasFocus;  }
-            // Ignores the value; setting either true or false asks the manager for focus when the
-            // element is unfocused. Needs a GuiManager reachable, or this throws.
+            // Setting true asks the manager for focus when the element is unfocused; setting false
+            // releases this element's focus. Needs a GuiManager reachable, or this throws.
             set
             {
-                if (hasFocus == false)
+                if (value && hasFocus == false)
                     GuiManager.RequestFocus(this);
+                else if (!value && hasFocus)
+                    GuiManager.RequestFocus(null);
             }
         }
 
@@ -554,7 +557,7 @@ namespace Ixvozo.GUI
             int dTimeClicked = System.Environment.TickCount;
             // A second click within 250 ms becomes a double click instead of a Click. The timer
             // then resets, so a third quick click counts as a single click again.
-            if (dTimeClicked - lastClickTime < 250)
+            if (unchecked((uint)(dTimeClicked - lastClickTime)) < 250)
             {
                 lastClickTime = 0;
                 HandleDoubleClick(e);
