@@ -227,7 +227,10 @@ namespace Ixvozo
                 // Direct3D uses row vectors, so the order here is scale first, then the forward
                 // rotation, then the current rotation, then translation. Reordering these factors
                 // would, for example, scale the translation as well.
-                return scaleMatrix * forwardRotationMatrix * rotationMatrix * translationMatrix;
+                Matrix Result = scaleMatrix * forwardRotationMatrix * rotationMatrix * translationMatrix;
+                if (parent != null)
+                    Result *= parent.WorldMatrix;
+                return Result;
             }
         }
 
