@@ -164,7 +164,7 @@ namespace Velrenor
                 }
                 while (relativeFilePath.StartsWith(".."))
                 {
-                    relativeFilePath = relativeFilePath.Substring(3);
+                    relativeFilePath = relativeFilePath.Substring(Math.Min(3, relativeFilePath.Length));
                 }
                 while (relativeFilePath.StartsWith(Path.DirectorySeparatorChar.ToString()))
                 {
