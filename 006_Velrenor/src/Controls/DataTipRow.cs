@@ -95,7 +95,7 @@ namespace Velrenor.Controls
                 m_showExpandButton = value;
                 // Invalidation is posted through BeginInvoke, so the setter itself does not
                 // repaint.
-                if (m_parentForm != null)
+                if (m_parentForm != null && m_parentForm.Created)
                     m_parentForm.BeginInvoke(new MethodInvoker(m_parentForm.Invalidate));
             }
         }
