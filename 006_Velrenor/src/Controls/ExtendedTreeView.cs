@@ -78,6 +78,8 @@ namespace Velrenor.Controls
 
 		private void DisposeInternal()
 		{
+			if (graphicsInternal != null) { graphicsInternal.Dispose(); graphicsInternal = null; }
+			if (bitmapInternal != null) { bitmapInternal.Dispose(); bitmapInternal = null; }
 		}
 
 
@@ -104,6 +106,7 @@ namespace Velrenor.Controls
 		{
 			if ((ClientRectangle.Width > 50) || (ClientRectangle.Height > 50))
 			{
+				DisposeInternal();
 				bitmapInternal   = new Bitmap(Math.Max(50, ClientRectangle.Width), Math.Max(50, ClientRectangle.Height));
 				graphicsInternal = Graphics.FromImage(bitmapInternal);
 			}
@@ -142,11 +145,14 @@ namespace Velrenor.Controls
 							// skipped and the message falls through to the base handler.
 							if (GetUpdateRect(message.HWnd, ref updateRect, false) == 0)
 								break;
+							if (graphicsInternal == null)
+								break;
 							PAINTSTRUCT paintstruct = new PAINTSTRUCT();
 							IntPtr hdc_paint = BeginPaint(message.HWnd, ref paintstruct);
-							Graphics g_paint = Graphics.FromHdc(hdc_paint);
+							Graphics g_paint = null;
 							try
 							{
+								g_paint = Graphics.FromHdc(hdc_paint);
 								// The native tree draws itself into the bitmap through WM_PRINT,
 								// and the HDC must be released before the bitmap is drawn to the
 								// screen.
@@ -170,15 +176,14 @@ namespace Velrenor.Controls
 							finally
 							{
 								if (g_paint != null) { ((IDisposable)g_paint).Dispose(); }
+								EndPaint(message.HWnd, ref paintstruct);
 							}
-							EndPaint(message.HWnd, ref paintstruct);
 						}
 						catch (Exception)
 						{
-							// If painting throws, for example before the bitmap exists, another
-							// paint is queued for later instead of letting the exception escape
-							// the message loop.
-							BeginInvoke(new MethodInvoker(this.Invalidate));
+							// If painting throws, the tree paints itself the plain way instead of
+							// letting the exception escape the message loop.
+							base.WndProc(ref message);
 						}
 						return;
 					}
