@@ -152,7 +152,7 @@ namespace Velrenor.Controls
 
             // Trailing slashes and spaces are trimmed first, so "C:\Proj\bin\" is rejected like
             // "C:\Proj\bin".
-            if (FullPath.Trim('/', '\\', ' ').EndsWith("bin", StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(Path.GetFileName(FullPath.Trim('/', '\\', ' ')), "bin", StringComparison.InvariantCultureIgnoreCase))
 				return null;
 			
 			if (string.Compare(DisplayName, "bin", true) == 0)
