@@ -281,6 +281,10 @@ namespace Velrenor.Controls
 				Icon.Image = Icon.ErrorImage;
 				Logging.LogError(ex);
 			}
+			finally
+			{
+				image.Dispose();
+			}
 
 			Invalidate();
 		}
