@@ -78,6 +78,8 @@ namespace Velrenor.Controls
             if (updateLockCount == 0)
             {
                 EndUpdate();
+                // A paint dropped while locked leaves its region invalid; this paints it now.
+                Update();
             }
         }
 
