@@ -326,7 +326,9 @@ namespace Velrenor.Controls
 
     private void tvwProgram_BeforeSelect(object sender, TreeViewCancelEventArgs e)
     {
-      lastExpand = Environment.TickCount;
+      if (e.Node != null && e.Node.Nodes.Count > 0) {
+        lastExpand = Environment.TickCount;
+      }
     }
 
     private void tvwProgram_AfterExpand(object sender, TreeViewEventArgs e)
@@ -831,7 +833,7 @@ namespace Velrenor.Controls
 
     private void tvwProgram_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
     {
-      // Expanding, collapsing or selecting stamps lastExpand, so a double-click within 250 ms of
+      // Expanding, collapsing or selecting a node with children stamps lastExpand, so a double-click within 250 ms of
       // one of those is ignored. This keeps the second click of an expand toggle from also
       // navigating.
       if (Environment.TickCount - lastExpand < 250) {
