@@ -183,7 +183,7 @@ namespace Velrenor.Controls
 			}
 
             System.IO.Directory.Move(oldPath, parentPath);
-            folderPath = parentPath;
+            MoveTo(parentPath);
         }
 
         public void Delete()
@@ -253,9 +253,26 @@ namespace Velrenor.Controls
             if (InMyPath(e.OldFullPath))
             {
                 VirtualFile file = FindFile(e.OldFullPath);
-                file.setFullPath(e.FullPath); 
-                files.Sort();
+                if (file != null)
+                {
+                    file.setFullPath(e.FullPath); 
+                    files.Sort();
+                }
             }
+        }
+
+        private void MoveTo(string newPath)
+        {
+            foreach (VirtualFile file in files)
+            {
+                file.setFullPath(newPath + file.FullPath.Substring(folderPath.Length));
+            }
+            foreach (VirtualFolder folder in subfolders)
+            {
+                folder.MoveTo(newPath + folder.folderPath.Substring(folderPath.Length));
+            }
+            folderPath = newPath;
+            watcher.Path = newPath;
         }
 
         /// <summary>
