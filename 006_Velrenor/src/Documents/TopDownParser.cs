@@ -912,6 +912,13 @@ namespace Velrenor.Documents
 					this.blockCodeObjects.Peek().UserData["EndPosition"] = this.GetPosition();
 				}
 
+				if (this.blockStack.Count == 0)
+				{
+					throw new DocumentParseException(
+						Localization.Localize("SyntaxErrors", "UnexpectedKeyword", "Unexpected '{0}' keyword", SyntaxEditorHelper.GetTokenPattern(next)),
+						next);
+				}
+
 				List<TokenKey> endTokens = SyntaxEditorHelper.GetBlockEndTokens(this.blockStack.Peek());
 				if (endTokens.Contains(tokenKey))
 				{					
@@ -1276,7 +1283,7 @@ namespace Velrenor.Documents
 					else
 					{
 						CodeMemberField field = new CodeMemberField(vd.Type, vd.Name);
-						field.Attributes = this.GetAccessAttributes(keywordToken);
+						field.Attributes = attribs;
 						this.currentType.Members.Add(field);
 					}
 				}
