@@ -508,6 +508,10 @@ namespace Velrenor
                         this.BeginInvoke((MethodInvoker)delegate()
                         {
                             SourceDocument doc = OpenFile(filename);
+                            if (doc == null)
+                            {
+                                return;
+                            }
                             doc.RestoreSettings(fileInfo);
                             // Refresh to make it obvious that we opened it - especially helpful
                             // when the scroll position is set after we set it visible.
@@ -820,8 +824,8 @@ namespace Velrenor
                 {
                     if (doc.Controls[0] is SourceDocument)
                     {
-                        // An exception from a single document's prompt is swallowed, and closing
-                        // moves on to the next document.
+                        // An exception from a single document's prompt is logged, and the user
+                        // chooses whether closing moves on to the next document.
                         try
                         {
                             SourceDocument sourceDocument = (SourceDocument)doc.Controls[0];
@@ -835,8 +839,16 @@ namespace Velrenor
                                 return;
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            Logging.LogError(ex);
+                            if (MessageBox.Show(this, "A document could not be saved. Close anyway and lose its changes?",
+                                Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
+                            {
+                                e.Cancel = true;
+                                windowClosing = false;
+                                return;
+                            }
                         }
                     }
                 }
