@@ -205,27 +205,30 @@ namespace Velrenor
 
             Application.DoEvents();
 
-            if (activateDebugApplication)
+            lock (this.pendingCommands)
             {
-                // These commands are queued rather than called directly because only the debugger
-                // thread may touch the debugger; they run the next time that thread sees the
-                // Paused state.
-                this.pendingCommands.Enqueue((MethodInvoker) delegate
+                if (activateDebugApplication)
                 {
-                    this.debugState = DebugThreadState.Running;
-                    this.ActivateDebugApplication();
-                    this.debugger.Continue();
-                });
-            }
-            else
-            {
-                // -1 means no pending request to bring the debuggee's window to the front.
-                this.activateApplicationTimeout = -1;
-                this.pendingCommands.Enqueue(delegate
+                    // These commands are queued rather than called directly because only the debugger
+                    // thread may touch the debugger; they run the next time that thread sees the
+                    // Paused state.
+                    this.pendingCommands.Enqueue((MethodInvoker) delegate
+                    {
+                        this.debugState = DebugThreadState.Running;
+                        this.ActivateDebugApplication();
+                        this.debugger.Continue();
+                    });
+                }
+                else
                 {
-                    this.debugState = DebugThreadState.Running;
-                    this.debugger.Continue();
-                });
+                    // -1 means no pending request to bring the debuggee's window to the front.
+                    this.activateApplicationTimeout = -1;
+                    this.pendingCommands.Enqueue(delegate
+                    {
+                        this.debugState = DebugThreadState.Running;
+                        this.debugger.Continue();
+                    });
+                }
             }
         }
 
@@ -252,7 +255,8 @@ namespace Velrenor
                     // Commands queued before the debuggee started, such as data-tip lookups, are
                     // dropped, so pendingCommands only holds work issued against the running
                     // process.
-                    this.pendingCommands.Clear();
+                    lock (this.pendingCommands)
+                        this.pendingCommands.Clear();
 
                     // Activating and continuing the debuggee is posted through the UI thread first
                     // so the form repaints before the program's window takes focus. The actual
@@ -386,10 +390,13 @@ namespace Velrenor
         {
             if (this.debugger.StopReason != StopReason.NotStopped)
             {
-                this.pendingCommands.Enqueue(delegate
+                lock (this.pendingCommands)
                 {
-                    this.ResolveFieldForDataTip(e);
-                });
+                    this.pendingCommands.Enqueue(delegate
+                    {
+                        this.ResolveFieldForDataTip(e);
+                    });
+                }
             }
         }
 
@@ -397,10 +404,13 @@ namespace Velrenor
         {
             if (this.debugger.StopReason != StopReason.NotStopped)
             {
-                this.pendingCommands.Enqueue(delegate
+                lock (this.pendingCommands)
                 {
-                    this.ResolveLocalForDataTip(e);
-                });
+                    this.pendingCommands.Enqueue(delegate
+                    {
+                        this.ResolveLocalForDataTip(e);
+                    });
+                }
             }
         }
 
@@ -735,8 +745,14 @@ namespace Velrenor
                         this.debugger.ActivateApplication();
                     }
 
-                    Toolbar_RunProgram.Enabled = false;
-                    UpdateCodeMenu();
+                    if (Toolbar_RunProgram.Enabled)
+                    {
+                        this.BeginInvoke((MethodInvoker) delegate
+                        {
+                            Toolbar_RunProgram.Enabled = false;
+                            UpdateCodeMenu();
+                        });
+                    }
                 }
                 else
                 {
