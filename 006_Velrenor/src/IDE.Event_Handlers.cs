@@ -96,7 +96,11 @@ namespace Velrenor
 			// may be a different tab by then or null.
 			BeginInvoke(new MethodInvoker(() =>
 				{
-					ActiveDocument.InDebugMode = false;
+					SourceDocument doc = ActiveDocument;
+					if (doc != null)
+					{
+						doc.InDebugMode = false;
+					}
 				}));
 		}
 
