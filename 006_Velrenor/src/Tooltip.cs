@@ -154,7 +154,7 @@ namespace Velrenor
             {
                 if (this.formatting == null)
                 {
-                    string regex = @"(?'openingTag'<)[/]*\text*?(?'tagName'\??[bui])(\text*?(?>(?!=[\/\?]?>)(?'attribName'\w+)(?:\text*(?'attribSign'=)\text*)(?'attribValue'(?:\'[^\']*\'|\""[^\""]*\""|\w+)))text*\s*?(?'closeTag'[\/\?]?>)";
+                    string regex = @"(?'openingTag'<)[/]*\s*?(?'tagName'\??[bui])(\s*?(?>(?!=[\/\?]?>)(?'attribName'\w+)(?:\s*(?'attribSign'=)\s*)(?'attribValue'(?:\'[^\']*\'|\""[^\""]*\""|\w+))))*\s*?(?'closeTag'[\/\?]?>)";
                     this.formatting = new System.Text.RegularExpressions.Regex(regex, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace);
                 }
 
@@ -184,7 +184,7 @@ namespace Velrenor
                 // Parts and matches come from the same pattern. The running offset i marks where
                 // in Message each part starts, so a tag found at that offset applies to the text
                 // that follows it.
-                string[] parts = this.formatting.Split(Message);
+                string[] parts = this.formatting.Replace(Message, "\0").Split('\0');
                 System.Text.RegularExpressions.MatchCollection colls = this.formatting.Matches(Message);
                 int i = 0;
 
