@@ -118,8 +118,9 @@ namespace Elrora.Design
 			/// </summary>
 			public void DuplicateTo(StringDictionary collection)
 			{
-				// Clearing first drops pairs removed in the editor. Two items with the same key
-				// make Add throw, leaving the dictionary partly filled.
+				// Clearing drops pairs removed in the editor. The pairs are first copied into a
+				// scratch dictionary, so a missing or repeated key throws before anything is cleared.
+				ToCollection();
 				collection.Clear();
 
 				foreach (StringDictionaryValue value in this)
