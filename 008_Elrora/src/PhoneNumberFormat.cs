@@ -56,7 +56,7 @@ namespace Elrora
 						break;
 					case 'i':
 						//by definition, includes the extension if the 'x' is next
-						formattedNumber.Append(Format(phoneNumber, BuildInternationalFormat(phoneNumber, provider, ( i < format.Length -1 && format[i+1] == 'x')), provider));
+						formattedNumber.Append(Format(phoneNumber, BuildInternationalFormat(phoneNumber, phoneService, ( i < format.Length -1 && format[i+1] == 'x')), provider));
 						if ( i < format.Length -1 && format[i+1] == 'x' ) i++;	// the extension is already written
 						continue;
 					case 'c':
@@ -69,7 +69,7 @@ namespace Elrora
 						continue;
 					case 'l':
 						//by definition, includes the extension if the 'x' is next
-						formattedNumber.Append(Format(phoneNumber, BuildLocalFormat(phoneNumber, provider, ( i < format.Length -1 && format[i+1] == 'x')), provider));
+						formattedNumber.Append(Format(phoneNumber, BuildLocalFormat(phoneNumber, phoneService, ( i < format.Length -1 && format[i+1] == 'x')), provider));
 						if ( i < format.Length -1 && format[i+1] == 'x' ) i++;	// the extension is already written
 						continue;
 					case 'o':
