@@ -45,7 +45,8 @@ namespace Elrora
 					string phoneTypeCode = phoneBuilder.ToString().Substring(lastSpace + 1);
 					for ( int i = 0; i < PhoneNumber.TypeCodes.Length; i ++ )
 					{
-						if (string.Compare(PhoneNumber.TypeCodes[i], phoneTypeCode, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
+						if (string.Compare(PhoneNumber.TypeCodes[i], phoneTypeCode, true, System.Globalization.CultureInfo.InvariantCulture) == 0
+							|| string.Compare(PhoneNumber.TypeNames[i], phoneTypeCode, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
 						{
 							result.PhoneType = (PhoneNumberType)i;
 							phoneBuilder.Length = lastSpace;
