@@ -71,7 +71,11 @@ namespace Elrora
 			{
 				// A missing resource gives null instead of an exception.
 				if ( imageStream == null ) return null;
-				embeddedImage = Image.FromStream(imageStream, true);
+				// The image reads from its stream for as long as it lives, so give it an in-memory copy.
+				MemoryStream imageCopy = new MemoryStream();
+				imageStream.CopyTo(imageCopy);
+				imageCopy.Position = 0;
+				embeddedImage = Image.FromStream(imageCopy, true);
 			}
 			return embeddedImage;
 		}
