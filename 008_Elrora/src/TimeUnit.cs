@@ -175,7 +175,7 @@ namespace Elrora {
 		}
 		/// <summary>Serves as a hash function for a particular type</summary>
 		public override int GetHashCode() {
-			return _value.GetHashCode() * _units.GetHashCode() * 111;
+			return ToSeconds().GetHashCode();
 		}
 		public static bool operator < (TimeUnit timeUnit, TimeUnit timeUnit2) {
 			if (object.Equals(timeUnit, null)) return false;				// timeUnit is null
@@ -353,7 +353,7 @@ namespace Elrora {
 					case 'v':
 						// Culture-formatted with at most three decimals, so the "v" form can lose
 						// precision and is not meant to round-trip.
-						buff.Append(_value.ToString("#,###.###", formatProvider));
+						buff.Append(_value.ToString("#,##0.###", formatProvider));
 						break;
 					case 'u':
 						string s = _units.ToString(CultureInfo.InvariantCulture);	// get unit name
