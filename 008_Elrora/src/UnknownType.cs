@@ -235,7 +235,11 @@ namespace Elrora
 				// An existing value is converted, for example int 5 to "5". A null value gets the
 				// type default, which is null for String.
 				if(_value != null)
+				{
 					_value = UnknownTypeConverter.ConvertValue(_value, type, null);
+					if(!type.IsInstanceOfType(_value))
+						_value = UnknownTypeConverter.GetDefaultValueForType(type);
+				}
 				else
 					_value = UnknownTypeConverter.GetDefaultValueForType(type);
 			} 
