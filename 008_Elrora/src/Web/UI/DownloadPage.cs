@@ -161,9 +161,9 @@ namespace Elrora.Web.UI
 					string folder = this.IsProtected ? this.ProtectedDownloadFolder : this.DownloadFolder;
 					// This rejects an empty name, a missing file, or a full path outside the
 					// folder; full paths fold away ".." parts before the prefix test. With no
-					// folder configured, only the existence check applies.
+					// folder configured, every file is rejected.
 					if ( targetFile == "" || !System.IO.File.Exists(fileName)
-						|| ( folder != null && !Path.GetFullPath(fileName).StartsWith(Path.GetFullPath(folder), StringComparison.OrdinalIgnoreCase)))
+						|| folder == null || !Path.GetFullPath(fileName).StartsWith(Path.GetFullPath(folder), StringComparison.OrdinalIgnoreCase))
 						throw new System.ApplicationException("The file '" + targetFile + "' does not exist in the downloads folder.");
 
 					// set MIME type
