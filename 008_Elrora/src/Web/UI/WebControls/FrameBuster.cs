@@ -40,9 +40,9 @@ namespace Elrora.Web.UI.WebControls
 		{
 			base.OnPreRender (e);
 
-            // The script only goes out on the first request; a postback page is assumed to have
-            // already escaped frames.
-            if (this.Bust && !this.Page.IsPostBack)
+            // The script goes out on every request, postbacks included, since a postback may
+            // arrive inside a frame.
+            if (this.Bust)
             {
                 this.Page.RegisterClientScriptBlock("FrameBuster", "<script language=\"JavaScript\">if( window.top != self ){  window.top.location.replace( self.location ); }</script>");
             }
