@@ -39,6 +39,30 @@ namespace Elrora.Web.UI.WebControls
 		string _part3	= null;
 		string _part4	= null;
 
+		protected override object SaveViewState()
+		{
+			return new Pair( base.SaveViewState(), new string[] { _part1, _part2, _part3, _part4 } );
+		}
+
+		protected override void LoadViewState(object savedState)
+		{
+			Pair pair = savedState as Pair;
+			if( pair == null )
+			{
+				base.LoadViewState( savedState );
+				return;
+			}
+			base.LoadViewState( pair.First );
+			string[] parts = pair.Second as string[];
+			if( parts != null && parts.Length == 4 )
+			{
+				_part1 = parts[0];
+				_part2 = parts[1];
+				_part3 = parts[2];
+				_part4 = parts[3];
+			}
+		}
+
 		[Description("The IP address")]
 		[DefaultValue("")]
 		public string Address
