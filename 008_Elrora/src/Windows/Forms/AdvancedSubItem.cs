@@ -346,7 +346,7 @@ namespace Elrora.Windows.Forms
 			
 			// Values whose converted form is not IComparable always pass.
 			if(tmpValue is IComparable)
-				if(((IComparable)tmpValue).CompareTo(tmpMinValue) != 1 && ((IComparable)tmpValue).CompareTo(tmpMaxValue) != -1)
+				if(((IComparable)tmpValue).CompareTo(tmpMinValue) < 0 || ((IComparable)tmpValue).CompareTo(tmpMaxValue) > 0)
 					return false;
 				else
 					return true;
