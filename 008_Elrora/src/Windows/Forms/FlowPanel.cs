@@ -201,7 +201,7 @@ namespace Elrora.Windows.Forms {
 			}
 			// Drives the scrollbars from the extent just laid out, so content past the edge
 			// remains reachable.
-			this.AutoScrollMinSize = new Size(maxRowWidth, maxColumnHeight);
+			this.AutoScrollMinSize = new Size(maxRowWidth - this.AutoScrollPosition.X, maxColumnHeight - this.AutoScrollPosition.Y);
 		}
 
 		protected override void OnControlAdded(ControlEventArgs e) {
