@@ -250,7 +250,7 @@ namespace Elrora.Windows.Forms {
 		MyComputer = 17,
 		MyDocuments = 5,
 		MyPictures = 39,
-		NetAndDialupConnections = 50,
+		NetAndDialupConnections = 49,
 		/// <summary>
 		/// The member name is public API, so renaming it breaks existing callers.
 		/// </summary>
