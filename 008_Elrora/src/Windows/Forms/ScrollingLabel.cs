@@ -204,7 +204,7 @@ namespace Elrora.Windows.Forms
 					_textCache.Dispose();
 				// One extra pixel of height keeps the truncated measured height from cutting off
 				// the last row.
-				_textCache = new Bitmap((int)s.Width,(int)s.Height+1,g);
+				_textCache = new Bitmap(Math.Max(1,(int)s.Width),(int)s.Height+1,g);
 				using(Graphics gp =Graphics.FromImage(_textCache))
 				{
 					using(SolidBrush sb = new SolidBrush(ForeColor))
