@@ -194,8 +194,8 @@ namespace Elrora.Windows.Forms {
 				return NativeMethods.DrawThemeText(
 					htheme: htheme,
 					hdc: hdc,
-					partId: 1,
-					stateId: 1,
+					partId: partId,
+					stateId: stateId,
 					text: text,
 					charCount: text.Length,
 					textFlags: (int)flags,
