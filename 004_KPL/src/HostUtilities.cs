@@ -59,8 +59,8 @@ internal class HostUtilities {
                 builder.Append(current);
             } else {
                 // Any character other than a letter, '.' or '_' is cast to a byte and written out
-                // with a numeric format. Characters above 255 lose their high bits in the cast.
-                builder.Append(((byte)current).ToString("0x00"));
+                // as "_x" and two hex digits. Characters above 255 lose their high bits in the cast.
+                builder.Append("_x").Append(((byte)current).ToString("X2", System.Globalization.CultureInfo.InvariantCulture));
             }
         }
         return builder.ToString();
