@@ -215,9 +215,9 @@ namespace GameInput
                 this.InitDirectInput();
             }
 
-            // TickCount wraps after about 49.7 days; the subtraction in int still gives the
-            // elapsed milliseconds across the wrap.
-            if ((Environment.TickCount - this.lastPollTime) < POLL_INTERVAL)
+            // TickCount wraps after about 49.7 days and is negative after about 24.9; the
+            // difference, read unsigned, gives the elapsed milliseconds in both cases.
+            if (unchecked((uint)(Environment.TickCount - this.lastPollTime)) < POLL_INTERVAL)
             {
                 // Within 15 ms of the last poll the cached values are returned, so several
                 // property reads in one frame cost one device poll.
