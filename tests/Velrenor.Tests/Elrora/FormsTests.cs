@@ -74,6 +74,8 @@ namespace Velrenor.Tests.Elrora
 					Paint(control).Dispose();
 				check.Checked = true;
 				Paint(check).Dispose();
+				label.Text = "";
+				Paint(label).Dispose();
 				Assert.Equal(Color.Transparent, splitter.BackColor);
 			}
 		}

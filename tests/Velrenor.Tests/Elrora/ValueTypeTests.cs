@@ -23,6 +23,11 @@ namespace Velrenor.Tests.Elrora
 			PhoneNumber other = PhoneNumber.Parse("+1 (555) 555-1299", null, null);
 			Assert.True(work.CompareTo(other) < 0);
 			Assert.Equal(0, work.CompareTo(PhoneNumber.Parse(work.ToString("lx c"), null, null)));
+			// The type's name, as format C writes it, parses back, and no provider means the current one.
+			PhoneNumber named = PhoneNumber.Parse(work.ToString("lx C"), null, null);
+			Assert.Equal(PhoneNumberType.Work, named.PhoneType);
+			Assert.Equal("101", named.Extension);
+			Assert.Equal(work.ToString(), PhoneNumberFormat.Format(work, "lx", null));
 
 			TypeConverter converter = TypeDescriptor.GetConverter(typeof(PhoneNumber));
 			PhoneNumber converted = (PhoneNumber)converter.ConvertFromInvariantString("+44 20 7946 0000");
@@ -53,6 +58,8 @@ namespace Velrenor.Tests.Elrora
 			Assert.Equal("1 hour", new TimeUnit(1, TimeUnitType.Hours).ToString(CultureInfo.InvariantCulture));
 			Assert.Equal(new TimeUnit(2, TimeUnitType.Weeks), TimeUnit.Parse("2 week", CultureInfo.InvariantCulture));
 			Assert.True(TimeUnit.Parse("2 hours", CultureInfo.InvariantCulture) > t);
+			Assert.Equal(new TimeUnit(1.5f, TimeUnitType.Hours).GetHashCode(), t.GetHashCode());
+			Assert.Equal("0.5 hours", new TimeUnit(0.5f, TimeUnitType.Hours).ToString(CultureInfo.InvariantCulture));
 
 			TimeUnit db = TimeUnit.FromDbValue(7200);
 			Assert.Equal(TimeUnitType.Hours, db.Units);

@@ -56,7 +56,7 @@ namespace Velrenor.Tests.Emit
 
 			object program = RunProgram(results);
 			Assert.Equal("for 20;while 5;loop 2;two;case23;grid 34;vals 79;byref 3 twice 42 t353;ctor 1;area 16;op 8;point 3;"
-				+ "str ABC len 5 neg -2 mod 2;cos 1;logic;esc a\tb;", program.GetType().GetField("Log").GetValue(program));
+				+ "str ABC len 5 neg -2 mod 2;cos 1;logic;esc a\tb \\x41 A;", program.GetType().GetField("Log").GetValue(program));
 			// The window's Exit button finds the library cleanup by this method and attribute.
 			Assert.True(program.GetType().GetMethod("OnProgramEnd").IsDefined(typeof(KPL.Extensibility.CleanupAttribute), false));
 			Array grid = (Array)program.GetType().GetField("Grid").GetValue(program);

@@ -39,6 +39,8 @@ namespace Velrenor.Tests.Extensibility
 				Assert.Contains(weather, LibraryManager.GetNamespaceTypes("WeatherBug", true));
 				Assert.Equal("GetWeatherData", LibraryManager.GetMember("WeatherBug.WeatherBugClass.GetWeatherData").Name);
 				Assert.Null(LibraryManager.GetMember("Temperature"));
+				// A parameter of a library's own type is found by its library name.
+				Assert.Equal("Intersects", LibraryManager.GetMember("Drawing.Circle.Intersects(DrawingLibrary.Circle)").Name);
 				System.CodeDom.CodeMemberProperty temperature = null;
 				foreach (System.CodeDom.CodeTypeMember member in weather.TypeDeclaration.Members)
 					if (member.Name == "Temperature") temperature = (System.CodeDom.CodeMemberProperty)member;

@@ -261,6 +261,49 @@ namespace Velrenor.Tests.Game3D
 		}
 
 		[Fact]
+		public void ControlThatLosesFocusOrIsRemovedGetsNoKeyPresses()
+		{
+			ProgramWindowFixture.Run(() =>
+			{
+				Start();
+				Ixvozo.GUI.StaticText text = new Ixvozo.GUI.StaticText(G3D.ActiveDevice);
+				int keys = 0;
+				text.KeyPressed += (s, e) => keys++;
+				MethodInfo onKeyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
+				GameUI3D.ActiveGUI.Add(text);
+				text.HasFocus = true;
+				text.HasFocus = false;
+				Assert.False(text.HasFocus);
+				onKeyPress.Invoke(G3D.RenderWindow, new object[] { new KeyPressEventArgs('a') });
+				text.HasFocus = true;
+				GameUI3D.ActiveGUI.Remove(text);
+				onKeyPress.Invoke(G3D.RenderWindow, new object[] { new KeyPressEventArgs('b') });
+				Assert.Equal(0, keys);
+				Assert.False(text.HasFocus);
+			});
+		}
+
+		[Fact]
+		public void ModelCentredOnAWallFaceStaysFinite()
+		{
+			ProgramWindowFixture.Run(() =>
+			{
+				Start();
+				Model3D wall = G3D.CreateBox(4, 4, 4);
+				wall.Model.Move(300, 0, 0);
+				Entity(wall).AddCategory("wall300");
+				Entity(wall).IsStatic = true;
+				Model3D ball = G3D.CreateSphere(1);
+				Entity(ball).EnableCollisions("wall300");
+				ball.Model.Move(300, 0, -2);
+
+				Frames(2);
+				Assert.False(float.IsNaN(ball.Model.Position.Z));
+				Assert.Same(wall, Entity(ball).Collisions[0].Owner);
+			});
+		}
+
+		[Fact]
 		public void WindowSizeSetsTheCameraAspectRatio()
 		{
 			ProgramWindowFixture.Run(() =>
