@@ -649,12 +649,14 @@ namespace MathLibrary
         /// </summary>
         public static bool operator ==(Vector lhs, Vector rhs)
         {
+            if (ReferenceEquals(lhs, rhs)) return true;
+            if (ReferenceEquals(lhs, null) || ReferenceEquals(rhs, null)) return false;
             return lhs.Equals(rhs);
         }
 
         public static bool operator !=(Vector lhs, Vector rhs)
         {
-            return !(lhs.Equals(rhs));
+            return !(lhs == rhs);
         }
         #endregion
 
