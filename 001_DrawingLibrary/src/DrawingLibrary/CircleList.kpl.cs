@@ -106,11 +106,16 @@ namespace DrawingLibrary
 		}
 		
 		/// <summary>
-		/// Matches style as well as geometry, unlike Remove.
+		/// Matches by geometry, like Remove.
 		/// </summary>
 		public bool Contains(Circle Circle)
 		{
-			return Circles.Contains(Circle);
+			for (int i = 0; i < Circles.Count; i++) {
+				if (Circles[i].Equals(Circle)) {
+					return true;
+				}
+			}
+			return false;
 		}
 		
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()

@@ -139,9 +139,13 @@ namespace DrawingLibrary
         /// <returns>True if it existed, false if not.</returns>
         public bool Contains(Line Line)
         {
-            // List.Contains uses IEquatable<Line>, which compares the start point, thickness and
-            // colour. That is a different test from Remove's Equals.
-            return this.Lines.Contains(Line);
+            // Matches by geometry, like Remove.
+            for (int i = 0; i < this.Lines.Count; i++)
+            {
+                if (this.Lines[i].Equals(Line))
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>
