@@ -298,9 +298,9 @@ namespace DrawingLibrary
 
         /// <summary>
         /// This builds a triangle from the two vectors and finds the third side with the law of
-        /// cosines. It then returns the angle between this vector and that side. For example, with
-        /// (1,0) and (0,1) the third side is √2, the cosine is 2/(2·√2) ≈ 0.707, and the result is
-        /// 45 degrees. Cosine ignores sign, so the sign of AngleRadians does not change the result.
+        /// cosines. It then returns the triangle's angle at the origin, between the two vectors. For
+        /// example, with (1,0) and (0,1) the third side is √2, the cosine is (1+1-2)/2 = 0, and the
+        /// result is 90 degrees. Cosine ignores sign, so the sign of AngleRadians does not change the result.
         /// </summary>
         internal double AngleToDegrees(Point Vector)
         {
@@ -313,11 +313,9 @@ namespace DrawingLibrary
             double LawOfCosines = 2 * ThisMagnitude * OtherMagnitude;
             double LawOfCosines2 = ThisMagnitudeSquared + OtherMagnitudeSquared -
                 LawOfCosines * Math.Cos(AngleRadians);
-            double Magnitude = Math.Sqrt(LawOfCosines2);
 
-            double LawOfCosines3 = ((ThisMagnitudeSquared +
-                LawOfCosines2 - OtherMagnitudeSquared)
-                / (2 * ThisMagnitude * Magnitude));
+            double LawOfCosines3 = Math.Max(-1, Math.Min(1, (ThisMagnitudeSquared +
+                OtherMagnitudeSquared - LawOfCosines2) / LawOfCosines));
             double LawOfCosines4 = Math.Acos(LawOfCosines3);
             double AngleDegrees = LawOfCosines4 * (180.0 / System.Math.PI);
             return AngleDegrees;
@@ -336,7 +334,7 @@ namespace DrawingLibrary
             {
                 Cosine = -1;
             }
-            if (Vector1.X * Vector2.X - Vector1.Y * Vector2.Y < 0)
+            if (Vector1.X * Vector2.Y - Vector1.Y * Vector2.X < 0)
             {
                 return -Math.Acos(Cosine);
             }
