@@ -74,7 +74,7 @@ namespace KPL.Debugger
 
             typeLoadRequest = vm.CreateTypeLoadRequest();
             typeLoadRequest.Enable();
-            vm.EnableEvents(EventType.VMDeath, EventType.VMDisconnect);
+            vm.EnableEvents(EventType.VMDeath, EventType.VMDisconnect, EventType.UserBreak);
             // Only exceptions that the program does not catch stop it.
             vm.CreateExceptionRequest(null, false, true).Enable();
 
@@ -351,6 +351,13 @@ namespace KPL.Debugger
                         stopReason = new StepCompleteStopReason(MakeLocation(top.Location));
                         stop = true;
                     }
+                }
+                else if (e is UserBreakEvent)
+                {
+                    thread = e.Thread;
+                    StackFrame frame = ProgramFrame(thread);
+                    stopReason = new ProcessPausedStopReason((frame == null) ? null : MakeLocation(frame.Location));
+                    stop = true;
                 }
                 else if (e is ExceptionEvent)
                 {
