@@ -81,6 +81,11 @@ namespace Velrenor.Tests.Drawing
 			var words = new StringList();
 			words.Add("a"); words.Add("b");
 			Assert.Equal("a-b", words.Join("-"));
+			var gaps = new StringList();
+			gaps.Add(""); gaps.Add(""); gaps.Add("c");
+			Assert.Equal("--c", gaps.Join("-"));
+			// Compiled programs make their arrays here; a dimension may be empty.
+			Assert.Equal(0, RuntimeHelper.CreateArray(typeof(string), new[] { 0 }).Length);
 
 			var stack = new GenericStack();
 			stack.Push(1); stack.Push("two");
@@ -111,7 +116,53 @@ namespace Velrenor.Tests.Drawing
 				}
 				Assert.Equal("", MediaHelper.FindFile("absent.txt"));
 				Assert.Throws<Exception>(() => new FileIO.TextInputFile("absent.txt"));
+
+				// A save that fails is reported, not lost.
+				var full = new FileIO.TextOutputFile("full.txt", new StreamWriter("/dev/full"), false);
+				full.Write("text");
+				Assert.ThrowsAny<IOException>(() => full.Close());
+				Assert.False(full.IsOpen);
 			});
+		}
+
+		[Fact]
+		public void ShapesAndListsCompareByGeometry()
+		{
+			ProgramWindowFixture.Run(() =>
+			{
+				var lines = new D.LineList();
+				lines.AddNew(new D.Point(0, 0), new D.Point(10, 10));
+				Assert.False(lines.Contains(new D.Line(0, 0, 5, 5)));
+				var red = new D.Line(0, 0, 10, 10);
+				red.Color = 3;
+				lines.Add(red);
+				Assert.True(lines.Contains(red));
+
+				var boxes = new D.RectangleList();
+				var box = new D.Rectangle(1, 2, 3, 4);
+				box.Filled = true;
+				boxes.Add(box);
+				Assert.True(boxes.Contains(box));
+				var circles = new D.CircleList();
+				var ring = new D.Circle(new D.Point(5, 5), 2);
+				ring.Filled = true;
+				circles.Add(ring);
+				Assert.True(circles.Contains(ring));
+
+				D.Point none = null;
+				Assert.False(new D.Point(1, 2) == none);
+				Assert.True(new D.Point(1, 2) != none);
+			});
+		}
+
+		[Fact]
+		public void VectorAnglesAreBetweenTheVectors()
+		{
+			MathLibrary.Vector x = MathLibrary.Math.CreateVector(3, 0), y = MathLibrary.Math.CreateVector(0, 4);
+			Assert.Equal(90, x.GetAngleTo(y), 6);
+			Assert.Equal(180, MathLibrary.Math.CreateVector(2, 3).GetAngleTo(MathLibrary.Math.CreateVector(-4, -6)), 6);
+			Assert.True(x.GetSignedAngle(x, y) > 0);
+			Assert.True(x.GetSignedAngle(y, x) < 0);
 		}
 
 		[Fact]

@@ -184,6 +184,29 @@ namespace Velrenor.Tests.IDE
 		}
 
 		[Fact]
+		public void DebugBreakStopsAtItsLine()
+		{
+			Open("Breaks.kpl",
+				"Program Breaks\n" +
+				"    Method Main()\n" +
+				"        Define k As Integer = 1\n" +
+				"        DebugBreak\n" +
+				"        k = 2\n" +
+				"    End Method\n" +
+				"End Program\n");
+			try
+			{
+				Run();
+				ide.WaitFor(() => StoppedLine() >= 2 && StoppedLine() <= 3 && Locals().ContainsKey("k"), 20);
+				Assert.Equal("1", Local("k"));
+			}
+			finally
+			{
+				StopDebugging();
+			}
+		}
+
+		[Fact]
 		public void TheProgramsEndEndsDebuggingAndTheIdeReturnsToEditing()
 		{
 			Open("Ends.kpl", Demo);
