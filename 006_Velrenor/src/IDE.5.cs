@@ -157,7 +157,8 @@ namespace Velrenor
                         // Closing is cancelled, and the debugged program is brought back to the
                         // front once queued commands are run, so the user can go on with the
                         // session.
-                        pendingCommands.Enqueue(delegate() { debugger.ActivateApplication(); });
+                        lock (pendingCommands)
+                            pendingCommands.Enqueue(delegate() { debugger.ActivateApplication(); });
                         e.Cancel = true;
                         return;
                     }

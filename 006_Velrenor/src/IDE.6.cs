@@ -104,23 +104,25 @@ namespace Velrenor
                     // The work is queued, not called directly, so the debugger is touched only
                     // from the thread that drains debuggerInterrupts. Editor lines are zero-based
                     // and the debugger's are one-based, so editor line 4 becomes debugger line 5.
-                    debuggerInterrupts.Enqueue(delegate()
-                    {
-                        if (debugger.CreateBreakpoint(LineNumber + 1) == null)
+                    lock (debuggerInterrupts)
+                        debuggerInterrupts.Enqueue(delegate()
                         {
-                            // If the debugger cannot place the breakpoint, the editor marker is
-                            // removed so the two stay in agreement. This clears it in the active
-                            // document, not in doc.
-                            ActiveDocument.ClearBreakpoint(LineNumber);
-                        }
-                    });
+                            if (debugger.CreateBreakpoint(LineNumber + 1) == null)
+                            {
+                                // If the debugger cannot place the breakpoint, the editor marker is
+                                // removed so the two stay in agreement. This clears it in the active
+                                // document, not in doc.
+                                ActiveDocument.ClearBreakpoint(LineNumber);
+                            }
+                        });
                 }
                 else
                 {
-                    debuggerInterrupts.Enqueue(delegate()
-                    {
-                        debugger.ClearBreakpoint(LineNumber + 1);
-                    });
+                    lock (debuggerInterrupts)
+                        debuggerInterrupts.Enqueue(delegate()
+                        {
+                            debugger.ClearBreakpoint(LineNumber + 1);
+                        });
                 }
             }
         }

@@ -266,11 +266,12 @@ namespace Velrenor
                         this.Refresh();
                         Application.DoEvents();
 
-                        this.debuggerInterrupts.Enqueue(delegate
-                        {
-                            this.debugger.ActivateApplication();
-                            this.debugger.Continue();
-                        });
+                        lock (this.debuggerInterrupts)
+                            this.debuggerInterrupts.Enqueue(delegate
+                            {
+                                this.debugger.ActivateApplication();
+                                this.debugger.Continue();
+                            });
                     });
 
                     // This loop is the only place that calls into the debugger once it is started;

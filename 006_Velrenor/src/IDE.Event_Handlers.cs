@@ -33,7 +33,8 @@ namespace Velrenor
 			// Step commands are not run directly; they are queued for the debugger thread and run
 			// when ContinueDebugger resumes it, so the order of queued commands is the order they
 			// execute.
-			pendingCommands.Enqueue(new MethodInvoker(() => { debugger.StepIn(); }));
+			lock (pendingCommands)
+				pendingCommands.Enqueue(new MethodInvoker(() => { debugger.StepIn(); }));
 			ContinueDebugger(false);
 		}
 
@@ -44,7 +45,8 @@ namespace Velrenor
 				return;
 			}
 
-			pendingCommands.Enqueue(new MethodInvoker(() => { debugger.StepOver(); }));
+			lock (pendingCommands)
+				pendingCommands.Enqueue(new MethodInvoker(() => { debugger.StepOver(); }));
 			ContinueDebugger(false);
 		}
 
@@ -58,7 +60,8 @@ namespace Velrenor
 
 			// Same queueing as the other step commands, but ContinueDebugger is passed true here,
 			// unlike StepInto and StepOver.
-			pendingCommands.Enqueue(new MethodInvoker(() => { debugger.StepOut(); }));
+			lock (pendingCommands)
+				pendingCommands.Enqueue(new MethodInvoker(() => { debugger.StepOut(); }));
 
 			ContinueDebugger(true);
 		}
@@ -67,7 +70,8 @@ namespace Velrenor
 		{
 			// Pause goes through a separate interrupt queue rather than pendingCommands, so it can
 			// be delivered while the program is running instead of waiting for the next pause.
-			debuggerInterrupts.Enqueue(new MethodInvoker(() => debugger.Pause()));
+			lock (debuggerInterrupts)
+				debuggerInterrupts.Enqueue(new MethodInvoker(() => debugger.Pause()));
 		}
 
 		private void PopulateObjectFields(RuntimeVariable var)
@@ -76,14 +80,16 @@ namespace Velrenor
 			// as a command issued during a pause. Fields are loaded lazily, only when the variable
 			// is expanded.
 			debugState = DebugThreadState.Paused;
-			pendingCommands.Enqueue(new MethodInvoker(() => { var.GetFields(); }));
+			lock (pendingCommands)
+				pendingCommands.Enqueue(new MethodInvoker(() => { var.GetFields(); }));
 		}
 
 		private void PopulateArrayElements(RuntimeVariable var)
 		{
 			// Same lazy loading as PopulateObjectFields, applied to array elements.
 			debugState = DebugThreadState.Paused;
-			pendingCommands.Enqueue(new MethodInvoker(() => { var.GetArrayElements(); }));
+			lock (pendingCommands)
+				pendingCommands.Enqueue(new MethodInvoker(() => { var.GetArrayElements(); }));
 		}
 
 		private void StopRunningProgram()
