@@ -724,7 +724,8 @@ namespace Velrenor
 
                     this.UpdateCodeMenu();
 
-                    this.ActiveDocument.ClearActiveBreakIndicator();
+                    if (this.ActiveDocument != null)
+                        this.ActiveDocument.ClearActiveBreakIndicator();
                     this.Activate();
                 });
             }
