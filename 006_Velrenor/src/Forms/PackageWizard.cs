@@ -588,7 +588,7 @@ namespace Velrenor.Forms
             // we don't want our package in the bin folder, as
             // we want to package all other folders as well as the
             // executable at the highest point possible
-            if (executableFolder.EndsWith("bin"))
+            if (Path.GetFileName(executableFolder) == "bin")
             {
                 executableFolder = Path.GetDirectoryName(executableFolder);
             }
