@@ -279,6 +279,17 @@ namespace Velrenor.Tests.IDE
 			Assert.DoesNotContain(ide.Ui(() => Indicators(doc)), i => i.Name == "SyntaxError");
 		}
 
+		[Fact]
+		public void AnEndKeywordWithNoOpenBlockIsMarkedAndTheProgramAfterItIsStillParsed()
+		{
+			SourceDocument doc = Open("Stray.kpl", "End If\nProgram Stray\n    Method Main()\n    End Method\nEnd Program\n");
+			ide.Click("ProgramExplorer_RefreshButton");
+			var error = ide.Ui(() => Indicators(doc).Single(i => i.Name == "SyntaxError"));
+			Assert.Equal(0, error.Offset);
+			Assert.Equal(6, error.Length);
+			Assert.Contains(ide.Ui(() => doc.ProgramStructure.Namespaces[0].Types.Cast<System.CodeDom.CodeTypeDeclaration>().ToList()), t => t.Name == "Stray");
+		}
+
 		static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
 		{
 			foreach (TreeNode node in nodes)

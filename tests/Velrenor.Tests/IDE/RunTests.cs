@@ -72,6 +72,19 @@ namespace Velrenor.Tests.IDE
 		}
 
 		[Fact]
+		public void ASupportFileInTheExecutablesParentFolderIsNamedByItsFileNameAlone()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(IdeFixture.Home, "Parent", "bin")).Parent.FullName;
+			string picture = Path.Combine(folder, "Ball.png");
+			File.WriteAllText(picture, "");
+			CompiledFiles files = new CompiledFiles();
+			files.PrimaryExecutable = Path.Combine(folder, "bin", "Game.exe");
+			files.AddSupportFile(picture);
+			files.MakeRelativePaths();
+			Assert.Equal(new[] { "Ball.png" }, files.SupportFiles);
+		}
+
+		[Fact]
 		public void ARightProgramCompilesBesideItsLibrariesAndCodeRunSavesAndRunsItUntilStop()
 		{
 			SourceDocument doc = Open("Runner.kpl", "Program Runner\n    Method Main()\n        ColorRGB(255, 0, 255)\n        MoveTo(100, 100)\n        Circle(60, True)\n    End Method\nEnd Program\n");
