@@ -450,7 +450,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		Sprites.Remove( renderer );
 	}
 
-	public void AdvanceSprite( string name, int depth )
+	public void SetSpriteZIndex( string name, int zIndex )
 	{
 		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
@@ -459,7 +459,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		}
 
 		// A depth change only takes effect in the draw order after the re-sort.
-		renderer.Order = depth;
+		renderer.Order = zIndex;
 		Sprites.Sort();
 
 		if ( renderer.HitTestable )
@@ -485,7 +485,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		renderer.HitTestable = true;
 	}
 
-	public void StepSprite( string name )
+	public void FlipSpriteHorizontally( string name )
 	{
 		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
@@ -495,7 +495,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		renderer.FlipHorizontal();
 	}
 
-	public void AnimateSprite( string name )
+	public void FlipSpriteVertically( string name )
 	{
 		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
@@ -505,24 +505,24 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		renderer.FlipVertical();
 	}
 
-	public void MoveSprite( string name, float x, float y )
+	public void ScaleSprite( string name, float scaleX, float scaleY )
 	{
 		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.SetScale( x, y );
+		renderer.SetScale( scaleX, scaleY );
 	}
 
-	public void SetSpriteFlipped( string name, bool flipped )
+	public void SetSpriteCanCollide( string name, bool canCollide )
 	{
 		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.Enabled = flipped;
+		renderer.Enabled = canCollide;
 	}
 
 	public void SetSpriteFrames( string name, bool loop, int[] frames )
@@ -546,27 +546,27 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		InvalidateRect( renderer.Bounds );
 	}
 
-	public void SetSpriteScale( string name, float v )
+	public void SetSpriteRotation( string name, float angle )
 	{
 		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.SetRotation( v );
+		renderer.SetRotation( angle );
 	}
 
-	public void SetSpriteRotation( string name, float v )
+	public void RotateSpriteBy( string name, float amount )
 	{
 		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.Rotate( v );
+		renderer.Rotate( amount );
 	}
 
-	public int GetSpriteFrame( string name )
+	public int GetSpriteFrameCount( string name )
 	{
 		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
@@ -677,14 +677,14 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		renderer.Opacity = v;
 	}
 
-	public void SetSpriteBounds( string name, int width, int height )
+	public void MoveSpriteBy( string name, int dx, int dy )
 	{
 		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.Move( width, height );
+		renderer.Move( dx, dy );
 	}
 
 	public System.Collections.Generic.List<string> FindOverlappingSprites( string lefthand )

@@ -213,44 +213,44 @@ internal class RulerCanvas : UserControl
         Picture.InitializeGraphics();
     }
 
-    public bool SpritesOverlap(string var, string desc)
+    public bool SpritesOverlap(string lefthand, string righthand)
     {
-        return Picture.SpritesOverlap(var, desc);
+        return Picture.SpritesOverlap(lefthand, righthand);
     }
 
-    public void WriteTextPair(string var, string desc)
+    public void CreateSprite(string name, string url)
     {
-        Picture.CreateSprite(var, desc);
+        Picture.CreateSprite(name, url);
     }
 
-    public void WriteTextLine(string var)
+    public void DestroySprite(string name)
     {
-        Picture.DestroySprite(var);
+        Picture.DestroySprite(name);
     }
 
-    public void DrawText(string var)
+    public void ShowSprite(string name)
     {
-        Picture.ShowSprite(var);
+        Picture.ShowSprite(name);
     }
 
-    public void WriteScaledText(string var, int desc)
+    public void SetSpriteRotation(string name, int angle)
     {
-        Picture.SetSpriteScale(var, desc);
+        Picture.SetSpriteRotation(name, angle);
     }
 
-    public void SelectFont(string var)
+    public void DisableSprite(string name)
     {
-        Picture.DisableSprite(var);
+        Picture.DisableSprite(name);
     }
 
-    public void DrawTextAt(string var, int x, int y)
+    public void MoveSpriteBy(string name, int dx, int dy)
     {
-        Picture.SetSpriteBounds(var, x, y);
+        Picture.MoveSpriteBy(name, dx, dy);
     }
 
-    public void WriteTextAt(string var, int x, int y)
+    public void SetSpritePosition(string name, int x, int y)
     {
-        Picture.SetSpritePosition(var, x, y);
+        Picture.SetSpritePosition(name, x, y);
     }
 
     public GraphicsPanel Panel
@@ -296,57 +296,57 @@ internal class RulerCanvas : UserControl
         }
     }
 
-    public void DrawPixel(int from, int to, bool @default, bool colour)
+    public void SetOrigin(int x, int y, bool fx, bool fy)
     {
-        Picture.SetOrigin(from, to, @default, colour);
+        Picture.SetOrigin(x, y, fx, fy);
     }
 
-    public void DrawColoredBox(int from, int to, int v1, int v2, Color colour)
+    public void FillRect(int x, int y, int w, int h, Color col)
     {
-        Picture.FillRect(from, to, v1, v2, colour);
+        Picture.FillRect(x, y, w, h, col);
     }
 
-    public void DrawBox(int from, int to, int v1, int v2, int v3, int disappear)
+    public void CopyRegion(int fromX, int fromY, int w, int h, int toX, int toY)
     {
-        Picture.CopyRegion(from, to, v1, v2, v3, disappear);
+        Picture.CopyRegion(fromX, fromY, w, h, toX, toY);
     }
 
-    public void SetStatus(string str)
+    public void SetStatus(string text)
     {
-        StatusBarControl.Text = str;
+        StatusBarControl.Text = text;
     }
 
-    public void SetTextFlag(string vs, bool cond)
+    public void PrintText(string text, bool moveVertical)
     {
-        Picture.PrintText(vs, cond);
+        Picture.PrintText(text, moveVertical);
     }
 
-    public void DrawTextBox(string mode, int layer, int x, int y, int sector)
+    public void DrawText(string text, int dx, int dy, int coordW, int coordH)
     {
-        Picture.DrawText(mode, layer, x, y, sector);
+        Picture.DrawText(text, dx, dy, coordW, coordH);
     }
 
-    public void MarkPoint(int x, int y)
+    public void MovePenTo(int x, int y)
     {
         Picture.MovePenTo(x, y);
     }
 
-    public void DrawMarker(int x, int layer, bool cond)
+    public void DrawRect(int w, int h, bool fill)
     {
-        Picture.DrawRect(x, layer, cond);
+        Picture.DrawRect(w, h, fill);
     }
 
-    public void ClearMarker(int x, int layer, bool cond)
+    public void DrawEllipseAtPen(int w, int h, bool fill)
     {
-        Picture.DrawEllipseAtPen(x, layer, cond);
+        Picture.DrawEllipseAtPen(w, h, fill);
     }
 
-    public void Commit()
+    public void PenUp()
     {
         Picture.PenUp();
     }
 
-    public void Flush()
+    public void PenDown()
     {
         Picture.PenDown();
     }
@@ -359,34 +359,34 @@ internal class RulerCanvas : UserControl
         }
     }
 
-    public void SetPenWidth(int x)
+    public void SetPenWidth(int width)
     {
-        Picture.SetPenWidth(x);
+        Picture.SetPenWidth(width);
     }
 
-    public void EndDrawing()
+    public void ResetPenPoint()
     {
         Picture.ResetPenPoint();
     }
 
-    public void DrawPointAt(int line, int color)
+    public void PlotPoint(int x, int y)
     {
-        Picture.PlotPoint(line, color);
+        Picture.PlotPoint(x, y);
     }
 
-    public void SetPenColor(Color colour)
+    public void ClearScreen(Color cc)
     {
-        Picture.ClearScreen(colour);
+        Picture.ClearScreen(cc);
     }
 
-    public void FillBackground(Color colour)
+    public void SetPenColor(Color color)
     {
-        Picture.SetPenColor(colour);
+        Picture.SetPenColor(color);
     }
 
-    public void MoveTo(int x, int y)
+    public void MovePenBy(int dx, int dy)
     {
-        Picture.MovePenBy(x, y);
+        Picture.MovePenBy(dx, dy);
     }
 
     public void DrawSegmentTo(int x, int y)

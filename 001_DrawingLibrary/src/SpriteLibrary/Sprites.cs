@@ -138,7 +138,7 @@ namespace SpriteLibrary
 
         public static int GetSpriteFrameCount(string SpriteName)
         {
-            return Registry.GetSpriteFrame(SpriteName);
+            return Registry.GetSpriteFrameCount(SpriteName);
         }
 
         public static void SetSpriteActiveFrame(string SpriteName, int FrameNumber)
@@ -176,37 +176,37 @@ namespace SpriteLibrary
 
         public static void ScaleSprite(string SpriteName, double ScaleFactor)
         {
-            Registry.MoveSprite(SpriteName, (float)ScaleFactor, (float)ScaleFactor);
+            Registry.ScaleSprite(SpriteName, (float)ScaleFactor, (float)ScaleFactor);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void FlipSpriteHorizontally(string SpriteName)
         {
-            Registry.StepSprite(SpriteName);
+            Registry.FlipSpriteHorizontally(SpriteName);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void FlipSpriteVertically(string SpriteName)
         {
-            Registry.AnimateSprite(SpriteName);
+            Registry.FlipSpriteVertically(SpriteName);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void StretchSprite(string SpriteName, double ScaleFactorX, double ScaleFactorY)
         {
-            Registry.MoveSprite(SpriteName, (float)ScaleFactorX, (float)ScaleFactorY);
+            Registry.ScaleSprite(SpriteName, (float)ScaleFactorX, (float)ScaleFactorY);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void SetSpriteZIndex(string SpriteName, int ZIndex)
         {
-            Registry.AdvanceSprite(SpriteName, ZIndex);
+            Registry.SetSpriteZIndex(SpriteName, ZIndex);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void SetSpriteCanCollide(string SpriteName, bool CanCollide)
         {
-            Registry.SetSpriteFlipped(SpriteName, CanCollide);
+            Registry.SetSpriteCanCollide(SpriteName, CanCollide);
         }
 
         public static void StopSpriteAnimation(string SpriteName)
@@ -271,13 +271,13 @@ namespace SpriteLibrary
 
         public static void RotateSprite(string SpriteName, double RotationAmount)
         {
-            Registry.SetSpriteScale(SpriteName, (float)RotationAmount);
+            Registry.SetSpriteRotation(SpriteName, (float)RotationAmount);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void RotateSpriteBy(string SpriteName, double AmountOfChange)
         {
-            Registry.SetSpriteRotation(SpriteName, (float)AmountOfChange);
+            Registry.RotateSpriteBy(SpriteName, (float)AmountOfChange);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
@@ -309,7 +309,7 @@ namespace SpriteLibrary
 
         public static void MoveSpriteByAmount(string SpriteName, double AmountX, double AmountY)
         {
-            Registry.SetSpriteBounds(SpriteName, (int)AmountX, (int)AmountY);
+            Registry.MoveSpriteBy(SpriteName, (int)AmountX, (int)AmountY);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
