@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Velrenor.Tests.IDE
 {
-	/// <summary>[ide-debug]: breakpoints, steps, pause and stop, the Locals window, runtime errors, the program's end.</summary>
+	/// <summary>Breakpoints, steps, pause and stop, the Locals window, runtime errors, the program's end.</summary>
 	[Collection("IDE")]
 	public class DebugTests
 	{

@@ -51,7 +51,7 @@ namespace Velrenor.Tests.IDE
 		}
 	}
 
-	/// <summary>[ide-editor]: the editor tab driven through the IDE's menus and toolbar, on programs the tests write.</summary>
+	/// <summary>The editor tab driven through the IDE's menus and toolbar, on programs the tests write.</summary>
 	[Collection("IDE")]
 	public class EditorTests : DocumentTests
 	{

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Velrenor.Tests.IDE
 {
-	/// <summary>[ide-run]: the Code menu's Run and Compile, and the Errors list, on programs the tests write.</summary>
+	/// <summary>The Code menu's Run and Compile, and the Errors list, on programs the tests write.</summary>
 	[Collection("IDE")]
 	public class RunTests : DocumentTests
 	{

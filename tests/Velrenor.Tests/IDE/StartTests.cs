@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Velrenor.Tests.IDE
 {
-	/// <summary>[ide-start]: the window, its tool windows and menus, settings kept between runs, the trial.</summary>
+	/// <summary>The window, its tool windows and menus, settings kept between runs, the trial.</summary>
 	[Collection("IDE")]
 	public class StartTests
 	{

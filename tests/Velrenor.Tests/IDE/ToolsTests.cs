@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Velrenor.Tests.IDE
 {
-	/// <summary>[ide-tools]: the Object Browser, the Picture Browser, Find in Files, Create Package, the registration, the update check.</summary>
+	/// <summary>The Object Browser, the Picture Browser, Find in Files, Create Package, the registration, the update check.</summary>
 	[Collection("IDE")]
 	public class ToolsTests
 	{
