@@ -197,7 +197,7 @@ namespace Velrenor.Tests.IDE
 			try
 			{
 				Run();
-				ide.WaitFor(() => StoppedLine() >= 2 && StoppedLine() <= 3 && Locals().ContainsKey("k"), 20);
+				ide.WaitFor(() => StoppedLine() == 3 && Locals().ContainsKey("k"), 20);
 				Assert.Equal("1", Local("k"));
 			}
 			finally

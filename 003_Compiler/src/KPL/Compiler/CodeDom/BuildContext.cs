@@ -400,7 +400,10 @@ namespace KPL.Compiler.CodeDom
 						return new DomBreakStatement(Node.Range);
 					return new DomContinueStatement(1);
 				case SymbolKey.DebugBreakStatement:
-					return new CodeCommentStatement("DebugBreak");
+					// The statement's range gives it a sequence point, so a break stops on its line.
+					DomDebugLineInfo debugBreak = new DomDebugLineInfo(Node.Range);
+					debugBreak.Comment = new CodeComment("DebugBreak");
+					return debugBreak;
 			}
 			return null;
 		}
