@@ -52,7 +52,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// <summary>
     /// A flag that determines if this sprite can be hit tested.
     /// </summary>
-    internal bool HitTestable2 = false;
+    internal bool IsHitTestable = false;
     /// <summary>
     /// Used to make this sprite partially transparent.
     /// </summary>
@@ -72,7 +72,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// <summary>
     /// The scale of this sprite.
     /// </summary>
-    internal float ScaleX2 = 1, ScaleY2 = 1;
+    internal float ScaleFactorX = 1, ScaleFactorY = 1;
     /// <summary>
     /// The center point of this sprite's image.
     /// </summary>
@@ -80,7 +80,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// <summary>
     /// The rotation value of this sprite.
     /// </summary>
-    internal float Rotation2;
+    internal float RotationAngle;
     /// <summary>
     /// The base angle of this sprite.
     /// </summary>
@@ -100,7 +100,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// <summary>
     /// A flag that determines if the sprite will repeat this animation or not.
     /// </summary>
-    internal bool Looping2;
+    internal bool IsLooping;
     /// <summary>
     /// An integer Array that represents a timing sequence for playing frames.
     /// </summary>
@@ -169,7 +169,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         int FrameCount = BaseImage.GetFrameCount(dim);
         FrameIndex = 0;
         //make sure we don't animate by default
-        Looping2 = false;
+        IsLooping = false;
         TimelineActive = false;
         FrameTimes = null;
         LastTick = Environment.TickCount;
@@ -267,7 +267,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// Obtains the attached alpha mask for this sprite. Using this within your loop is an easy way to determine
     /// collision.
     /// </summary>
-    internal AlphaMask GraphicPath
+    internal AlphaMask Mask
     {
         get
         {
@@ -355,7 +355,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         get { return EnabledFlag; }
         set
         {
-            // Enabling forces the mask to be rebuilt on the next GraphicPath read. Disabling
+            // Enabling forces the mask to be rebuilt on the next Mask read. Disabling
             // clears the flag, because PixelCollidesWith returns early for disabled sprites.
             MaskBuffer.IsDirty = value;
             EnabledFlag = value;
@@ -375,8 +375,8 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// </summary>
     public bool Looping
     {
-        get { return Looping2; }
-        set { Looping2 = value; }
+        get { return IsLooping; }
+        set { IsLooping = value; }
     }
 
     /// <summary>
@@ -445,11 +445,11 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     public float ScaleX
     {
         //gets or sets the horizontal scale of the sprite
-        get { return ScaleX2; }
+        get { return ScaleFactorX; }
         set
         {
-            Dirty = (ScaleX2 != value);
-            ScaleX2 = value;
+            Dirty = (ScaleFactorX != value);
+            ScaleFactorX = value;
         }
     }
 
@@ -459,11 +459,11 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     public float ScaleY
     {
         //gets or sets the vertical scale of the sprite
-        get { return ScaleY2; }
+        get { return ScaleFactorY; }
         set
         {
-            Dirty = (ScaleY2 != value);
-            ScaleY2 = value;
+            Dirty = (ScaleFactorY != value);
+            ScaleFactorY = value;
         }
     }
 
@@ -473,7 +473,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     public float Rotation
     {
         //gets or sets the rotation value of this sprite.
-        get { return Rotation2; }
+        get { return RotationAngle; }
         set { this.SetRotation(value); }
     }
 
@@ -491,7 +491,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         copySprite.CenterPoint = CenterPoint;
         copySprite.FrameIndex = FrameIndex;
         copySprite.BaseAngle = BaseAngle;
-        copySprite.Rotation2 = Rotation2;
+        copySprite.RotationAngle = RotationAngle;
         // This is a new list, but it holds the same Image instances as the original. In-place
         // edits such as FillColor, FlipHorizontal or MakeTransparent show up in both sprites,
         // while Crop replaces a list entry in this sprite only.
@@ -504,13 +504,13 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         copySprite.MaskBuffer = new AlphaMask(copySprite);
         copySprite.Dirty = true;
         copySprite.Container = this.Container;
-        copySprite.Looping2 = this.Looping2;
+        copySprite.IsLooping = this.IsLooping;
         copySprite.OriginPoint = this.OriginPoint;
-        copySprite.ScaleX2 = this.ScaleX2;
-        copySprite.ScaleY2 = this.ScaleY2;
+        copySprite.ScaleFactorX = this.ScaleFactorX;
+        copySprite.ScaleFactorY = this.ScaleFactorY;
         copySprite.LocalBounds = this.LocalBounds;
         copySprite.PosY = this.PosY;
-        copySprite.HitTestable2 = this.HitTestable2;
+        copySprite.IsHitTestable = this.IsHitTestable;
         copySprite.SortIndex = this.SortIndex;
         //set the transparency
         copySprite.Opacity = this.Alpha;
@@ -649,7 +649,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// <remarks>If HitTestable is set to False or the sprite is fully transparent, this method will always return False.</remarks>
     public bool HitTest(int X, int Y)
     {
-        if (!this.HitTestable2 || this.Alpha == 0)
+        if (!this.IsHitTestable || this.Alpha == 0)
         {
             return false;
         }
@@ -664,7 +664,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         // upper-left corner of Bounds.
         X -= this.Bounds.X;
         Y -= this.Bounds.Y;
-        hitTest2 = this.GraphicPath.GetAlpha(X, Y) > 0;
+        hitTest2 = this.Mask.GetAlpha(X, Y) > 0;
         return hitTest2;
     }
 
@@ -732,8 +732,8 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         // (15,5) and (0,0).
         Point PolyOrigin1 = new Point((PolyBound1.X - this.Bounds.X), (PolyBound1.Y - this.Bounds.Y));
         Point PolyOrigin2 = new Point((PolyBound1.X - target.Bounds.X), (PolyBound1.Y - target.Bounds.Y));
-        AlphaMask path1 = this.GraphicPath;
-        AlphaMask path2 = target.GraphicPath;
+        AlphaMask path1 = this.Mask;
+        AlphaMask path2 = target.Mask;
         for (int j = 0; j < PolyBound1.Height; j++)
         {
             for (int i = 0; i < PolyBound1.Width; i++)
@@ -780,9 +780,9 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// <param name="dy">The vertical scale.</param>
     public void SetScale(float dx, float dy)
     {
-        Dirty = ((ScaleX2 != dx) || (ScaleY2 != dy));
-        ScaleX2 = dx;
-        ScaleY2 = dy;
+        Dirty = ((ScaleFactorX != dx) || (ScaleFactorY != dy));
+        ScaleFactorX = dx;
+        ScaleFactorY = dy;
     }
 
     /// <summary>
@@ -791,7 +791,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// <param name="Amount">The amount to rotate this sprite by in degrees.</param>
     public void Rotate(float Amount)
     {
-        this.SetRotation(Rotation2 + Amount);
+        this.SetRotation(RotationAngle + Amount);
     }
 
     /// <summary>
@@ -806,7 +806,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         //update the rotation
         Amount = this.NormalizeAngle(Amount);
         Dirty = true;
-        Rotation2 = Amount;
+        RotationAngle = Amount;
     }
 
     /// <summary>
@@ -876,24 +876,24 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
             new PointF(this.Width, this.Height)
         };
         //update center
-        CenterPoint = new PointF((float)(this.Width / 2.0F * this.ScaleX2), (float)(this.Height / 2.0F * this.ScaleY2));
+        CenterPoint = new PointF((float)(this.Width / 2.0F * this.ScaleFactorX), (float)(this.Height / 2.0F * this.ScaleFactorY));
         int x = this.PosX;
         int y = this.PosY;
-        float rotate = this.Rotation2;
+        float rotate = this.RotationAngle;
         //hack for negatively scaling object
-        if (this.ScaleX2 < 0)
+        if (this.ScaleFactorX < 0)
         {
             // A negative scale mirrors the image to the left of the anchor, so the anchor is
             // pushed right by the scaled width. For example, width 30 and ScaleX -2 add 60 to x.
             // The int cast truncates, so a scale of -0.5 adds nothing.
-            x += (this.Width * (int)Math.Abs(this.ScaleX2));
+            x += (this.Width * (int)Math.Abs(this.ScaleFactorX));
             // Each mirrored axis reverses the rotation direction, so two negative axes cancel out
             // and leave the sign unchanged.
             rotate = -rotate;
         }
-        if (this.ScaleY2 < 0)
+        if (this.ScaleFactorY < 0)
         {
-            y += (this.Height * (int)Math.Abs(this.ScaleY2));
+            y += (this.Height * (int)Math.Abs(this.ScaleFactorY));
             rotate = -rotate;
         }
         //translate, then rotate around the origin point, then scale
@@ -901,17 +901,17 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         // Matrix calls prepend by default, so points are transformed in reverse call order: scaled
         // first, then rotated around the origin point, then translated to the sprite position.
         buildTransform.Translate(x, y);
-        if (this.Rotation2 != 0)
+        if (this.RotationAngle != 0)
         {
             buildTransform.RotateAt(rotate, this.GetOrigin());
         }
-        if (this.ScaleX2 != 1 || this.ScaleY2 != 1)
+        if (this.ScaleFactorX != 1 || this.ScaleFactorY != 1)
         {
-            buildTransform.Scale(this.ScaleX2, this.ScaleY2);
+            buildTransform.Scale(this.ScaleFactorX, this.ScaleFactorY);
         }
         //now transform our points
         buildTransform.TransformPoints(destPoints);
-        if (this.ScaleX2 != 1 || this.ScaleY2 != 1)
+        if (this.ScaleFactorX != 1 || this.ScaleFactorY != 1)
         {
             PointF[] nudgePoint = new PointF[] { this.CenterPoint };
             buildTransform.TransformPoints(nudgePoint);
@@ -957,7 +957,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// </summary>
     internal Rectangle GetHitBounds()
     {
-        return this.GraphicPath.GetOpaqueBounds();
+        return this.Mask.GetOpaqueBounds();
     }
 
     /// <summary>
@@ -974,16 +974,16 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         // truncate toward zero: X from -3.5 to 12.2 gives Left -3 and Width 15. The array must not
         // be empty.
         double xMax = clipPoints[0].X;
-        double yLast = clipPoints[0].Y;
+        double yMin = clipPoints[0].Y;
         double yMax = clipPoints[0].Y;
         for (int i = 0; i < clipPoints.Length; i++)
         {
             xMin = Math.Min(xMin, clipPoints[i].X);
             xMax = Math.Max(xMax, clipPoints[i].X);
-            yLast = Math.Min(yLast, clipPoints[i].Y);
+            yMin = Math.Min(yMin, clipPoints[i].Y);
             yMax = Math.Max(yMax, clipPoints[i].Y);
         }
-        return new Rectangle((int)xMin, (int)yLast, (int)(xMax - xMin), (int)(yMax - yLast));
+        return new Rectangle((int)xMin, (int)yMin, (int)(xMax - xMin), (int)(yMax - yMin));
     }
 
     /// <summary>
@@ -993,16 +993,16 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     {
         get
         {
-            return this.HitTestable2;
+            return this.IsHitTestable;
         }
         set
         {
-            if (this.HitTestable2 == value)
+            if (this.IsHitTestable == value)
             {
                 //short circuit
                 return;
             }
-            this.HitTestable2 = value;
+            this.IsHitTestable = value;
             // Marking the transform dirty also marks the mask for rebuilding on the next
             // transform.
             this.Dirty = true;
@@ -1050,7 +1050,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
     /// <param name="FrameTimes">An array of integer values representing frame switching times. An empty array stops the animation.</param>
     public void SetTimeline(bool Loop, int[] FrameTimes)
     {
-        this.Looping2 = Loop;
+        this.IsLooping = Loop;
         // An empty array turns the animation off. Any other array turns it on, and
         // SetFrameNumber(1) below restarts it from the first frame.
         this.TimelineActive = FrameTimes.Length > 0;
@@ -1099,7 +1099,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         {
             FrameIndex++;
         }
-        else if (Looping2)
+        else if (IsLooping)
         {
             FrameIndex = 0;
         }
@@ -1368,13 +1368,13 @@ class AlphaMask : IDisposable
         //Set the bounds of this mask.
         WidthPixels = Owner.Bounds.Width;
         HeightPixels = Owner.Bounds.Height;
-        int lenth = HeightPixels * WidthPixels;
+        int length = HeightPixels * WidthPixels;
         //Checks to see if the bytes object is null or not large enough to contain all of the pixels located in this mask's drawable area.
-        if (AlphaBytes == null || AlphaBytes.Length < lenth)
+        if (AlphaBytes == null || AlphaBytes.Length < length)
         {
             // The array is reused when it is already large enough. Only the first Width × Height
             // entries are meaningful after a rebuild.
-            AlphaBytes = new byte[lenth];
+            AlphaBytes = new byte[length];
         }
         //Creates a rectangle that will be used to match the count of the drawable area.
         Rectangle rect = new Rectangle(0, 0, Owner.Bounds.Width, Owner.Bounds.Height);
@@ -1396,33 +1396,33 @@ class AlphaMask : IDisposable
             // newly created bitmap already starts out transparent.
             MaskGraphics.Clear(Color.Transparent);
         }
-        Matrix temp = new Matrix();
+        Matrix toMaskOrigin = new Matrix();
         // The sprite draws in container coordinates, so the transform is shifted by minus the
         // bounds position. This places the sprite's upper-left bounding corner at pixel (0, 0) of
         // the mask.
-        temp.Translate(-Owner.Bounds.X, -Owner.Bounds.Y);
-        MaskGraphics.Transform = temp;
+        toMaskOrigin.Translate(-Owner.Bounds.X, -Owner.Bounds.Y);
+        MaskGraphics.Transform = toMaskOrigin;
         // Drawing through the owner's own Draw method makes the mask match exactly what is shown,
         // including rotation, scale and opacity. Draw may also advance the owner's timeline.
         Owner.Draw(MaskGraphics);
         BitmapData data = MaskBitmap.LockBits(rect, ImageLockMode.ReadOnly, MaskBitmap.PixelFormat);
-        //set the color palette as a Color32BGRA struct
-        Color32BGRA* palette = (Color32BGRA*)data.Scan0;
+        //read the bitmap's pixels as Color32BGRA structs
+        Color32BGRA* pixels = (Color32BGRA*)data.Scan0;
         // The stride is in bytes, and each Color32BGRA is 4 bytes, so this is the row length in
         // pixels. It can be larger than WidthPixels when the bitmap is being reused at a bigger
         // size.
         int stride = data.Stride / 4;
-        fixed (byte* toPtr = AlphaBytes)
+        fixed (byte* alphaStart = AlphaBytes)
         {
             //this points to our byte table
-            byte* ToPtr = toPtr;
+            byte* alphaPtr = alphaStart;
             for (int y = 0; y < HeightPixels; y++)
             {
-                Color32BGRA* LookUp = palette + (y * stride);
+                Color32BGRA* pixel = pixels + (y * stride);
                 for (int x = 0; x < WidthPixels; x++)
                 {
-                    *ToPtr = (*LookUp++).A;
-                    ToPtr++;
+                    *alphaPtr = (*pixel++).A;
+                    alphaPtr++;
                 }
             }
         }
