@@ -19,9 +19,9 @@ namespace SpriteLibrary
 	public class Sprite : IDisposable
 	{
 		/// <summary>
-		/// Degrees to radians: 90 * UnitConv is π/2.
+		/// Degrees to radians: 90 * DegreesToRadians is π/2.
 		/// </summary>
-		internal const double UnitConv = Math.PI / 180.0;
+		internal const double DegreesToRadians = Math.PI / 180.0;
 		
 		/// <summary>
 		/// Shared by all sprites and only ever increased, so default names run BaseSprite1,
@@ -109,14 +109,14 @@ namespace SpriteLibrary
 		}
 		
 		/// <summary>
-		/// Raised only when ActiveFrame is set by hand; SetZIndex passes the one-based frame to the
-		/// image as its frame number, not as its draw order.
+		/// Raised only when ActiveFrame is set by hand; SetFrameNumber passes the one-based frame on to
+		/// the image.
 		/// </summary>
 		internal void OnAnimationFrameChanged (object sender, EventArgs e)
 		{
 			if (image != null)
 			{
-				SetZIndex (AnimationTimeline.ActiveFrame);
+				SetFrameNumber (AnimationTimeline.ActiveFrame);
 			}
 		}
 		
@@ -388,7 +388,7 @@ namespace SpriteLibrary
 			}
 		}
 
-		internal int GetZIndex ()
+		internal int GetFrameNumber ()
 		{
 			if (image == null)
 			{
@@ -400,7 +400,7 @@ namespace SpriteLibrary
 			return image.ActiveFrame;
 		}
 		
-		internal void SetZIndex (int value)
+		internal void SetFrameNumber (int value)
 		{
 			EnsureLoaded();
 			image.SetFrameNumber (value);
@@ -590,7 +590,7 @@ namespace SpriteLibrary
 			// Screen y grows downward. With Angle 0 and Rotation 0, dir is 0 and the step is (+N,
 			// 0).
 			double dir = image.Angle - image.Rotation;
-			double angle = -(dir * UnitConv);
+			double angle = -(dir * DegreesToRadians);
 			
 			double changeX = Math.Cos (angle) * NumberOfPixels;
 			double changeY = Math.Sin (angle) * NumberOfPixels;
@@ -612,7 +612,7 @@ namespace SpriteLibrary
 			// Differs from MoveLeft by 180 degrees, so the step is the exact opposite: with Angle
 			// 0 and Rotation 0 it is (-N, 0).
 			double dir = image.Angle - image.Rotation - 180;
-			double angle = -(dir * UnitConv);
+			double angle = -(dir * DegreesToRadians);
 			
 			double changeX = Math.Cos (angle) * NumberOfPixels;
 			double changeY = Math.Sin (angle) * NumberOfPixels;
@@ -633,7 +633,7 @@ namespace SpriteLibrary
 			EnsureLoaded();
 			// With Angle 0 and Rotation 0, dir is -90, angle is +π/2, and the step is (0, +N).
 			double dir = image.Angle - image.Rotation - 90;
-			double angle = -(dir * UnitConv);
+			double angle = -(dir * DegreesToRadians);
 			
 			double changeX = Math.Cos (angle) * NumberOfPixels;
 			double changeY = Math.Sin (angle) * NumberOfPixels;
@@ -653,21 +653,21 @@ namespace SpriteLibrary
 		{
 			EnsureLoaded();
 
-			DrawingLibrary.Point catCenter = this.GetCenter();
+			DrawingLibrary.Point center = this.GetCenter();
 			// Within one step of the target, the center snaps onto it so the sprite never
 			// overshoots.
-			if (catCenter.GetDistance (Location) < NumberOfPixels)
+			if (center.GetDistance (Location) < NumberOfPixels)
 			{
 				this.CenterAt (Location.X, Location.Y);
 				return;
 			}
 			
-			DrawingLibrary.Point diff = Location - catCenter;
+			DrawingLibrary.Point diff = Location - center;
 			// Atan2 gives radians, turned to degrees here and back to radians below; the direction
 			// is taken from the center, but the step is added to X and Y.
 			double towardDirection = 180.0 / Math.PI * Math.Atan2 (diff.Y, diff.X);
 			
-			double angle = towardDirection * UnitConv;
+			double angle = towardDirection * DegreesToRadians;
 			
 			double changeX = Math.Cos (angle) * NumberOfPixels;
 			double changeY = Math.Sin (angle) * NumberOfPixels;
@@ -683,7 +683,7 @@ namespace SpriteLibrary
 			EnsureLoaded();
 			// Uses the same angle as Forward and subtracts the step, so Back(N) undoes Forward(N).
 			double dir = image.Angle - image.Rotation - 90;
-			double angle = -(dir * UnitConv);
+			double angle = -(dir * DegreesToRadians);
 			
 			double changeX = Math.Cos (angle) * NumberOfPixels;
 			double changeY = Math.Sin (angle) * NumberOfPixels;
@@ -951,8 +951,8 @@ namespace SpriteLibrary
 			EnsureLoaded();
 			
 			// direct deg
-			DrawingLibrary.Point catCenter = this.GetCenter();
-			DrawingLibrary.Point diff = Location - catCenter;
+			DrawingLibrary.Point center = this.GetCenter();
+			DrawingLibrary.Point diff = Location - center;
 			// Adding 180 maps the -180 to 180 range of Atan2 onto 0 to 360: a target straight to
 			// the right gives 180. The result is compared with Rotation without wrapping.
 			double towardDirection = 180 + 180.0 / Math.PI * Math.Atan2 (diff.Y, diff.X);
@@ -987,8 +987,8 @@ namespace SpriteLibrary
 		public void PointAt (DrawingLibrary.Point Location)
 		{
 			EnsureLoaded();
-			DrawingLibrary.Point catCenter = this.GetCenter();
-			DrawingLibrary.Point diff = Location - catCenter;
+			DrawingLibrary.Point center = this.GetCenter();
+			DrawingLibrary.Point diff = Location - center;
 			// A target straight below the center gives 90 + 90 = 180; ForwardDirection is
 			// subtracted so an image drawn facing another way still points at the target. The
 			// Rotation setter wraps negative results, so -90 becomes 270.
@@ -1009,15 +1009,15 @@ namespace SpriteLibrary
 		{
 			EnsureLoaded();
 			
-			DrawingLibrary.Point catCenter = this.GetCenter();
+			DrawingLibrary.Point center = this.GetCenter();
 			// Does nothing when the target is within Max(2, Degrees) pixels of the center; the
 			// pixel distance is compared with the degree count as it stands.
-			if (catCenter.GetDistance (Location) <= Math.Max (2, Degrees))
+			if (center.GetDistance (Location) <= Math.Max (2, Degrees))
 			{
 				return;
 			}
 			
-			DrawingLibrary.Point diff = Location - catCenter;
+			DrawingLibrary.Point diff = Location - center;
 			double towardDirection = 180 + 180.0 / Math.PI * Math.Atan2 (diff.Y, diff.X);
 			double rotation = this.Rotation;
 			
