@@ -76,7 +76,7 @@ internal class PlaybackHandle
 	/// Seconds of playing left: the sound's duration before it starts, none once it has ended and
 	/// as long as it keeps looping.
 	/// </summary>
-	internal double GetPlayTime()
+	internal double GetTimeRemaining()
 	{
 		if (StartTime < 0)
 			return Duration;

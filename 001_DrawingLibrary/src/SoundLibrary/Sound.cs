@@ -198,14 +198,14 @@ namespace SoundLibrary
 			}
 		}
 
-		internal Double GetPosition()
+		internal Double GetTimeRemaining()
 		{
 			if (Playback == null)
 			{
 				return 0;
 			}
 
-			return Playback.GetPlayTime();
+			return Playback.GetTimeRemaining();
 		}
 
 		internal void ReleaseResources()

@@ -334,7 +334,7 @@ namespace SoundLibrary
 				lock (Temp)
 				{
 					//Clears itself periodically
-					Temp.Add(new ScheduledSound(Object.GetPosition(), Object));
+					Temp.Add(new ScheduledSound(Object.GetTimeRemaining(), Object));
 				}
 			}
 			catch (Exception ex)

@@ -200,7 +200,7 @@ namespace Velrenor.Tests.Drawing
 			ProgramWindowFixture.Run(() =>
 			{
 				var sound = SoundLibrary.Sounds.LoadSound("tone");
-				Assert.Equal(0.5, sound.GetPosition(), 3);
+				Assert.Equal(0.5, sound.GetTimeRemaining(), 3);
 				Assert.False(sound.IsPlaying);
 				sound.PlayLoop();
 				Assert.True(sound.IsPlaying);
