@@ -23,16 +23,16 @@ namespace SoundLibrary
 		/// </summary>
 		public static Int32 ActiveSounds
 		{
-			// Temp is set to null by StopAllSounds and recreated only by Initialize, so this count
-			// is only available while the subsystem is running. The lock is the same one the
-			// cleanup thread takes.
+			// ScheduledSounds is set to null by StopAllSounds and recreated only by Initialize, so
+			// this count is only available while the subsystem is running. The lock is the same one
+			// the cleanup thread takes.
 			get
 			{
 				Int32 Result;
 
-				lock (Temp)
+				lock (ScheduledSounds)
 				{
-					Result = Temp.Count;
+					Result = ScheduledSounds.Count;
 				}
 
 				return Result;
@@ -140,7 +140,7 @@ namespace SoundLibrary
 		/// not.
 		/// </summary>
 		internal static Int32 MaxActiveSounds = 15;
-		private static List<ScheduledSound> Temp;
+		private static List<ScheduledSound> ScheduledSounds;
 		internal static Thread CleanupThread;
 		internal static SoundPlayer Player;
 		internal static Boolean Running;
@@ -208,20 +208,20 @@ namespace SoundLibrary
 
 			CleanupThread = null;
 
-			if (Temp != null)
+			if (ScheduledSounds != null)
 			{
-				lock (Temp)
+				lock (ScheduledSounds)
 				{
-					foreach (ScheduledSound Setting in Temp)
+					foreach (ScheduledSound entry in ScheduledSounds)
 					{
-						Setting.Audio.ReleaseResources();
+						entry.Audio.ReleaseResources();
 					}
 
-					Temp.Clear();
+					ScheduledSounds.Clear();
 
-					// Once Temp is null, Schedule releases each sound at once instead of queueing
-					// it.
-					Temp = null;
+					// Once ScheduledSounds is null, Schedule releases each sound at once instead of
+					// queueing it.
+					ScheduledSounds = null;
 				}
 			}
 
@@ -236,7 +236,7 @@ namespace SoundLibrary
 		internal static void StartCleanup()
 		{
 			// 100 is only the initial capacity; the list grows past it.
-			Temp = new List<ScheduledSound>(100);
+			ScheduledSounds = new List<ScheduledSound>(100);
 			CleanupThread = new Thread(CleanupLoop);
 
 			// As a background thread it does not keep the process alive on exit.
@@ -254,10 +254,10 @@ namespace SoundLibrary
 			public readonly Double ExpiryTime;
 			public readonly Sound Audio;
 
-			public ScheduledSound(Double TimeToLive, Sound Object)
+			public ScheduledSound(Double TimeToLive, Sound sound)
 			{
 				this.ExpiryTime = HighResolutionClock.NowSeconds() + TimeToLive;
-				this.Audio = Object;
+				this.Audio = sound;
 			}
 		}
 
@@ -276,7 +276,7 @@ namespace SoundLibrary
 					break;
 				}
 
-				if (!Monitor.TryEnter(Temp, 1))
+				if (!Monitor.TryEnter(ScheduledSounds, 1))
 				{
 					continue;
 				}
@@ -286,15 +286,15 @@ namespace SoundLibrary
 					Double StartTime = HighResolutionClock.NowSeconds();
 
 					// Walks backwards so RemoveAt does not shift entries not yet visited.
-					for (Int32 Count = Temp.Count - 1; Count >= 0; Count--)
+					for (Int32 Count = ScheduledSounds.Count - 1; Count >= 0; Count--)
 					{
-						Sound Object = Temp[Count].Audio;
+						Sound sound = ScheduledSounds[Count].Audio;
 
-						if (Temp[Count].ExpiryTime < StartTime || !Object.IsPlaying)
+						if (ScheduledSounds[Count].ExpiryTime < StartTime || !sound.IsPlaying)
 						{
-							Object.ReleaseResources();
+							sound.ReleaseResources();
 
-							Temp.RemoveAt(Count);
+							ScheduledSounds.RemoveAt(Count);
 						}
 
 						// Each pass stops after 1 ms of work, and the remaining entries are
@@ -311,7 +311,7 @@ namespace SoundLibrary
 				}
 				finally
 				{
-					Monitor.Exit(Temp);
+					Monitor.Exit(ScheduledSounds);
 				}
 			}
 		}
@@ -320,21 +320,21 @@ namespace SoundLibrary
 		/// Called from Dispose. When the subsystem is stopped, the sound is released immediately
 		/// instead of being queued.
 		/// </summary>
-		internal static void Schedule(Sound Object)
+		internal static void Schedule(Sound sound)
 		{
 			try
 			{
-				if (Temp == null || CleanupThread == null)
+				if (ScheduledSounds == null || CleanupThread == null)
 				{
-					Object.ReleaseResources();
+					sound.ReleaseResources();
 
 					return;
 				}
 
-				lock (Temp)
+				lock (ScheduledSounds)
 				{
 					//Clears itself periodically
-					Temp.Add(new ScheduledSound(Object.GetTimeRemaining(), Object));
+					ScheduledSounds.Add(new ScheduledSound(sound.GetTimeRemaining(), sound));
 				}
 			}
 			catch (Exception ex)
