@@ -28,7 +28,7 @@ namespace SpriteLibrary
             SpriteCounter = 0;
             Window = RuntimeLibrary.ProgramWindow.Instance;
             Surface = Window.GetDisplay().Sprites;
-            Registry = Window.GetDisplay();
+            Display = Window.GetDisplay();
         }
 
         public static Sprite LoadSprite(string Filename)
@@ -59,7 +59,7 @@ namespace SpriteLibrary
     
         public static Sprite CaptureSprite(double X, double Y, double Width, double Height)
         {
-            Bitmap Backbuffer = Registry.BackBufferImage;
+            Bitmap Backbuffer = Display.BackBufferImage;
             Rectangle ScreenBounds = new Rectangle(0, 0, Backbuffer.Width, Backbuffer.Height);
             Rectangle SubBounds = new Rectangle((int)X, (int)Y, (int)Width, (int)Height);
             // The requested region is clipped to the back buffer, so a partly off-screen region
@@ -79,8 +79,8 @@ namespace SpriteLibrary
             // A GUID name keeps each captured sprite from colliding with named or earlier captured
             // sprites.
             Sprite2 AnotherSpriteImage = new Sprite2(Guid.NewGuid().ToString(), SubImage);
-            AnotherSpriteImage.Container = Registry;
-            Registry.Sprites.Add(AnotherSpriteImage);
+            AnotherSpriteImage.Container = Display;
+            Display.Sprites.Add(AnotherSpriteImage);
 
             Sprite AnotherSprite = new Sprite(AnotherSpriteImage);
             AnotherSprite.AnimationTimeline = new SpriteAnimationTimeline();
@@ -93,18 +93,18 @@ namespace SpriteLibrary
 
         public static bool SpriteContainsPoint(string SpriteName, double X, double Y)
         {
-            return Registry.HitTestSprite(SpriteName, (int)X, (int)Y);
+            return Display.HitTestSprite(SpriteName, (int)X, (int)Y);
         }
 
         public static bool SpritesIntersect(string SpriteName1, string SpriteName2)
         {
-            return Registry.SpritesOverlap(SpriteName1, SpriteName2);
+            return Display.SpritesOverlap(SpriteName1, SpriteName2);
         }
 
         [ArrayTypeAlias("String")]
         public static Array GetSpritesThatIntersectWith(string SpriteName)
         {
-            List<string> IntersectingList = Registry.FindOverlappingSprites(SpriteName);
+            List<string> IntersectingList = Display.FindOverlappingSprites(SpriteName);
 
             // The returned array is 1-based so it can be indexed from 1 in the hosting language.
             // For example, three overlapping sprites fill indices 1 to 3.
@@ -120,30 +120,30 @@ namespace SpriteLibrary
 
         public static void UnloadSprite(string SpriteName)
         {
-            Registry.DestroySprite(SpriteName);
+            Display.DestroySprite(SpriteName);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void ClearSprites()
         {
-            Registry.ResetSprites();
+            Display.ResetSprites();
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void ShowSprite(string SpriteName)
         {
-            Registry.ShowSprite(SpriteName);
+            Display.ShowSprite(SpriteName);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static int GetSpriteFrameCount(string SpriteName)
         {
-            return Registry.GetSpriteFrameCount(SpriteName);
+            return Display.GetSpriteFrameCount(SpriteName);
         }
 
         public static void SetSpriteActiveFrame(string SpriteName, int FrameNumber)
         {
-            Sprite2 SpriteImage = Registry.Sprites.FindByName(SpriteName);
+            Sprite2 SpriteImage = Display.Sprites.FindByName(SpriteName);
             if (SpriteImage == null)
             {
                 throw new Exception(ResourceStrings.GetFormattedMessage("Sprites", "SpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { SpriteName }));
@@ -176,42 +176,42 @@ namespace SpriteLibrary
 
         public static void ScaleSprite(string SpriteName, double ScaleFactor)
         {
-            Registry.ScaleSprite(SpriteName, (float)ScaleFactor, (float)ScaleFactor);
+            Display.ScaleSprite(SpriteName, (float)ScaleFactor, (float)ScaleFactor);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void FlipSpriteHorizontally(string SpriteName)
         {
-            Registry.FlipSpriteHorizontally(SpriteName);
+            Display.FlipSpriteHorizontally(SpriteName);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void FlipSpriteVertically(string SpriteName)
         {
-            Registry.FlipSpriteVertically(SpriteName);
+            Display.FlipSpriteVertically(SpriteName);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void StretchSprite(string SpriteName, double ScaleFactorX, double ScaleFactorY)
         {
-            Registry.ScaleSprite(SpriteName, (float)ScaleFactorX, (float)ScaleFactorY);
+            Display.ScaleSprite(SpriteName, (float)ScaleFactorX, (float)ScaleFactorY);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void SetSpriteZIndex(string SpriteName, int ZIndex)
         {
-            Registry.SetSpriteZIndex(SpriteName, ZIndex);
+            Display.SetSpriteZIndex(SpriteName, ZIndex);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void SetSpriteCanCollide(string SpriteName, bool CanCollide)
         {
-            Registry.SetSpriteCanCollide(SpriteName, CanCollide);
+            Display.SetSpriteCanCollide(SpriteName, CanCollide);
         }
 
         public static void StopSpriteAnimation(string SpriteName)
         {
-            Sprite2 SpriteImage = Registry.Sprites.FindByName(SpriteName);
+            Sprite2 SpriteImage = Display.Sprites.FindByName(SpriteName);
             if (SpriteImage == null)
             {
                 throw new Exception(ResourceStrings.GetFormattedMessage("Sprites", "SpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { SpriteName }));
@@ -232,7 +232,7 @@ namespace SpriteLibrary
 
         public static void SetSpriteAnimationTimeline(string SpriteName, bool AutoRewind, [ArrayTypeAlias("Integer")] Array Timeline)
         {
-            Sprite2 SpriteImage = Registry.Sprites.FindByName(SpriteName);
+            Sprite2 SpriteImage = Display.Sprites.FindByName(SpriteName);
             if (SpriteImage == null)
             {
                 throw new Exception(ResourceStrings.GetFormattedMessage("Sprites", "SpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { SpriteName }));
@@ -265,57 +265,57 @@ namespace SpriteLibrary
 
         public static void StampSprite(string SpriteName)
         {
-            Registry.DrawSprite(SpriteName);
+            Display.DrawSprite(SpriteName);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void RotateSprite(string SpriteName, double RotationAmount)
         {
-            Registry.SetSpriteRotation(SpriteName, (float)RotationAmount);
+            Display.SetSpriteRotation(SpriteName, (float)RotationAmount);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void RotateSpriteBy(string SpriteName, double AmountOfChange)
         {
-            Registry.RotateSpriteBy(SpriteName, (float)AmountOfChange);
+            Display.RotateSpriteBy(SpriteName, (float)AmountOfChange);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void HideSprite(string SpriteName)
         {
-            Registry.DisableSprite(SpriteName);
+            Display.DisableSprite(SpriteName);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static int GetSpriteLeft(string SpriteName)
         {
-            return Registry.GetSpriteLeft(SpriteName);
+            return Display.GetSpriteLeft(SpriteName);
         }
 
         public static int GetSpriteTop(string SpriteName)
         {
-            return Registry.GetSpriteTop(SpriteName);
+            return Display.GetSpriteTop(SpriteName);
         }
 
         public static int GetSpriteWidth(string SpriteName)
         {
-            return Registry.GetSpriteWidth(SpriteName);
+            return Display.GetSpriteWidth(SpriteName);
         }
 
         public static int GetSpriteHeight(string SpriteName)
         {
-            return Registry.GetSpriteHeight(SpriteName);
+            return Display.GetSpriteHeight(SpriteName);
         }
 
         public static void MoveSpriteByAmount(string SpriteName, double AmountX, double AmountY)
         {
-            Registry.MoveSpriteBy(SpriteName, (int)AmountX, (int)AmountY);
+            Display.MoveSpriteBy(SpriteName, (int)AmountX, (int)AmountY);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void MoveSpriteToPoint(string SpriteName, double X, double Y)
         {
-            Registry.SetSpritePosition(SpriteName, (int)X, (int)Y);
+            Display.SetSpritePosition(SpriteName, (int)X, (int)Y);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
@@ -330,25 +330,25 @@ namespace SpriteLibrary
 
             // The percentage is scaled to 0.0 to 1.0. For example, 50 becomes 0.5 and 100 becomes
             // 1.0.
-            Registry.SetSpriteAlpha(SpriteName, OpacityPercent / 100f);
+            Display.SetSpriteAlpha(SpriteName, OpacityPercent / 100f);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void TileSprite(string SpriteName, double X, double Y, double Width, double Height, double OffsetX, double OffsetY)
         {
-            Registry.TileSprite(SpriteName, (int)X, (int)Y, (int)Width, (int)Height, (int)OffsetX, (int)OffsetY);
+            Display.TileSprite(SpriteName, (int)X, (int)Y, (int)Width, (int)Height, (int)OffsetX, (int)OffsetY);
             RuntimeLibrary.ProgramWindow.Instance.RefreshIfDue();
         }
 
         public static void SetSpriteClip(double X, double Y, double Width, double Height)
         {
-            Registry.SetClipBounds((int)X, (int)Y, (int)Width, (int)Height);
+            Display.SetClipBounds((int)X, (int)Y, (int)Width, (int)Height);
         }
 
         internal static DrawingSurface Surface;
         internal static RuntimeLibrary.ProgramWindow Window;
         internal static int SpriteCounter;
-        internal static GraphicsPanel Registry;
+        internal static GraphicsPanel Display;
     }
 
     [NamespaceAlias("Sprites")]
@@ -387,10 +387,10 @@ namespace SpriteLibrary
             // The image comes from a shared cache. Only the clone made next is kept, so
             // MakeTransparent and Dispose affect this slicer's copy alone.
             SourceImage = ImageCache.GetImage(Filename);
-            GraphicsUnit GraphicsUnit = GraphicsUnit.Pixel;
+            GraphicsUnit unit = GraphicsUnit.Pixel;
             // The clone is converted to 32bpp premultiplied ARGB. The full bounds in pixel units
             // are used, so no area is lost.
-            SourceImage = SourceImage.Clone(SourceImage.GetBounds(ref GraphicsUnit), PixelFormat.Format32bppPArgb);
+            SourceImage = SourceImage.Clone(SourceImage.GetBounds(ref unit), PixelFormat.Format32bppPArgb);
         }
 
         public int GetPixel(double X, double Y)
