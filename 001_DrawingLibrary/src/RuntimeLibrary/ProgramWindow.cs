@@ -602,14 +602,14 @@ namespace RuntimeLibrary
                 Application.DoEvents();
             }
 
-            bool flag2 = false;
+            bool refreshDue = false;
 
             if (currentTime >= this.NextRefreshTime)
             {
-                flag2 = true;
+                refreshDue = true;
             }
 
-            if (flag2)
+            if (refreshDue)
             {
                 // refresh the screen
                 RefreshScreen();
