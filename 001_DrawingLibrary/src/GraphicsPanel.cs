@@ -667,14 +667,14 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		renderer.FillColor( System.Drawing.Color.FromArgb( red, green, blue ) );
 	}
 
-	public void SetSpriteAlpha( string name, float v )
+	public void SetSpriteAlpha( string name, float opacity )
 	{
 		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
 			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
-		renderer.Opacity = v;
+		renderer.Opacity = opacity;
 	}
 
 	public void MoveSpriteBy( string name, int dx, int dy )
@@ -687,13 +687,13 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		renderer.Move( dx, dy );
 	}
 
-	public System.Collections.Generic.List<string> FindOverlappingSprites( string lefthand )
+	public System.Collections.Generic.List<string> FindOverlappingSprites( string name )
 	{
 		System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
-		Sprite2 renderer = Sprites.FindByName( lefthand );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
-			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { lefthand } ) );
+			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
 
 		// A sprite that is not visible overlaps nothing and gives an empty list.
@@ -704,23 +704,23 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 		for ( int i = 0; i < Sprites.Count; i ++ )
 		{
-			Sprite2 righthand = Sprites[i];
+			Sprite2 other = Sprites[i];
 			// The sprite itself is skipped; other sprites are tested whether visible or not.
-			if ( righthand != renderer && righthand.PixelCollidesWith( renderer ) )
+			if ( other != renderer && other.PixelCollidesWith( renderer ) )
 			{
-				list.Add( righthand.Name );
+				list.Add( other.Name );
 			}
 		}
 
 		return list;
 	}
 
-	public bool HitTestSprite( string lefthand, int x, int y )
+	public bool HitTestSprite( string name, int x, int y )
 	{
-		Sprite2 renderer = Sprites.FindByName( lefthand );
+		Sprite2 renderer = Sprites.FindByName( name );
 		if ( renderer == null )
 		{
-			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { lefthand } ) );
+			throw new System.Exception( ResourceStrings.GetFormattedMessage( "Sprite", "NamedSpriteNotLoaded", "There is no loaded sprite named '{0}'", new object[] { name } ) );
 		}
 		return renderer.HitTest( x, y );
 	}
@@ -757,14 +757,14 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		TextFont = new System.Drawing.Font( fontName, fontSize, styles );
 	}
 
-	public void DrawText( string text, int dx, int dy, int coordW, int coordH )
+	public void DrawText( string text, int x, int y, int width, int height )
 	{
 		// An extra character is measured so the layout box is not cut just short of the last
 		// glyph.
-		System.Drawing.Size textSize = BufferGraphics.MeasureString( text + "X", TextFont, new System.Drawing.SizeF( coordW, coordH ) ).ToSize();
-		// Width and height are given as dx plus size; only rf is used for drawing, so r serves
+		System.Drawing.Size textSize = BufferGraphics.MeasureString( text + "X", TextFont, new System.Drawing.SizeF( width, height ) ).ToSize();
+		// Width and height are given as x plus size; only rf is used for drawing, so r serves
 		// only for its position.
-		System.Drawing.Rectangle r = new System.Drawing.Rectangle( dx, dy, dx + textSize.Width, dy + textSize.Height );
+		System.Drawing.Rectangle r = new System.Drawing.Rectangle( x, y, x + textSize.Width, y + textSize.Height );
 		System.Drawing.RectangleF rf = new System.Drawing.RectangleF( r.X, r.Y, textSize.Width, textSize.Height );
 		BufferGraphics.DrawString( text, TextFont, FillBrush, rf );
 		InvalidateAll();
@@ -834,7 +834,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		InvalidateRect( r );
 	}
 
-	internal System.Drawing.Color GetPixel2( double x, double y )
+	internal System.Drawing.Color GetPixel( double x, double y )
 	{
 		var pDest = TransformDoubles( x, y );
 		// Points off the screen read as black.
@@ -979,9 +979,9 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		IsPenDown = true;
 	}
 
-	public void ClearScreen( System.Drawing.Color cc )
+	public void ClearScreen( System.Drawing.Color color )
 	{
-		BufferGraphics.Clear( cc );
+		BufferGraphics.Clear( color );
 		InvalidateAll();
 	}
 
@@ -1038,19 +1038,19 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		PenPosition = new System.Drawing.Point( x, y );
 	}
 
-	public void SetOrigin( int x, int y, bool fx, bool fy )
+	public void SetOrigin( int x, int y, bool flipX, bool flipY )
 	{
 		OffsetX = x;
 		OffsetY = y;
 
 		// The flip flags are stored before the check below, so a both-axes request throws with
 		// both flags already set.
-		IsXFlipped = fx;
-		IsYFlipped = fy;
+		IsXFlipped = flipX;
+		IsYFlipped = flipY;
 
-		if ( fx )
+		if ( flipX )
 		{
-			if ( fy )
+			if ( flipY )
 			{
 				throw new System.Exception( ResourceStrings.GetFormattedMessage( "Drawing", "SetOriginParameterInvalid", "You may flip the X OR Y axis, but not both", new object[0] ) );
 			}

@@ -296,9 +296,9 @@ internal class RulerCanvas : UserControl
         }
     }
 
-    public void SetOrigin(int x, int y, bool fx, bool fy)
+    public void SetOrigin(int x, int y, bool flipX, bool flipY)
     {
-        Picture.SetOrigin(x, y, fx, fy);
+        Picture.SetOrigin(x, y, flipX, flipY);
     }
 
     public void FillRect(int x, int y, int w, int h, Color col)
@@ -321,9 +321,9 @@ internal class RulerCanvas : UserControl
         Picture.PrintText(text, moveVertical);
     }
 
-    public void DrawText(string text, int dx, int dy, int coordW, int coordH)
+    public void DrawText(string text, int x, int y, int width, int height)
     {
-        Picture.DrawText(text, dx, dy, coordW, coordH);
+        Picture.DrawText(text, x, y, width, height);
     }
 
     public void MovePenTo(int x, int y)
@@ -374,9 +374,9 @@ internal class RulerCanvas : UserControl
         Picture.PlotPoint(x, y);
     }
 
-    public void ClearScreen(Color cc)
+    public void ClearScreen(Color color)
     {
-        Picture.ClearScreen(cc);
+        Picture.ClearScreen(color);
     }
 
     public void SetPenColor(Color color)

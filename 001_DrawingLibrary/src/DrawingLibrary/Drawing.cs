@@ -255,7 +255,7 @@ namespace DrawingLibrary
         }
         public static int GetPixelColor(double X, double Y)
         {
-            System.Drawing.Color color = Surface.GetPixel2(X, Y);
+            System.Drawing.Color color = Surface.GetPixel(X, Y);
             return Constants.Colors.IndexOf(color);
         }
 
