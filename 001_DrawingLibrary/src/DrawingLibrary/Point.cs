@@ -310,14 +310,14 @@ namespace DrawingLibrary
             double OtherMagnitudeSquared = Vector.MagnitudeSquared();
             double OtherMagnitude = Math.Sqrt(OtherMagnitudeSquared);
 
-            double LawOfCosines = 2 * ThisMagnitude * OtherMagnitude;
-            double LawOfCosines2 = ThisMagnitudeSquared + OtherMagnitudeSquared -
-                LawOfCosines * Math.Cos(AngleRadians);
+            double TwiceMagnitudeProduct = 2 * ThisMagnitude * OtherMagnitude;
+            double ThirdSideSquared = ThisMagnitudeSquared + OtherMagnitudeSquared -
+                TwiceMagnitudeProduct * Math.Cos(AngleRadians);
 
-            double LawOfCosines3 = Math.Max(-1, Math.Min(1, (ThisMagnitudeSquared +
-                OtherMagnitudeSquared - LawOfCosines2) / LawOfCosines));
-            double LawOfCosines4 = Math.Acos(LawOfCosines3);
-            double AngleDegrees = LawOfCosines4 * (180.0 / System.Math.PI);
+            double Cosine = Math.Max(-1, Math.Min(1, (ThisMagnitudeSquared +
+                OtherMagnitudeSquared - ThirdSideSquared) / TwiceMagnitudeProduct));
+            double AngleBetweenRadians = Math.Acos(Cosine);
+            double AngleDegrees = AngleBetweenRadians * (180.0 / System.Math.PI);
             return AngleDegrees;
         }
 

@@ -400,20 +400,21 @@ namespace MathLibrary
             double lengthA = System.Math.Sqrt(lengthSquaredA);
             double lengthSquaredB = Vector.LengthSquared;
             double lengthB = System.Math.Sqrt(lengthSquaredB);
-            double scalar = 2 * lengthA * lengthB;
-            // Law of cosines: value is the squared length of the side joining the tips of the two
-            // vectors. For (3,0) and (0,4), value is 9 + 16 - 0 = 25, so angle is 5.
-            double value = lengthSquaredA + lengthSquaredB - scalar * System.Math.Cos(radians);
-            double angle = System.Math.Sqrt(value);
-            // angle2 is the cosine of the triangle's angle at the origin, between this vector and
-            // Vector, from the law of cosines with sides lengthA, lengthB and angle.
-            double angle2 = (lengthSquaredA + lengthSquaredB - value) / scalar;
-            if (angle2 > 1)
-                angle2 = 1;
-            else if (angle2 < -1)
-                angle2 = -1;
-            double angle3 = System.Math.Acos(angle2);
-            return angle3 * (180 / System.Math.PI);
+            double twiceLengthProduct = 2 * lengthA * lengthB;
+            // Law of cosines: thirdSideSquared is the squared length of the side joining the tips
+            // of the two vectors. For (3,0) and (0,4), thirdSideSquared is 9 + 16 - 0 = 25, so
+            // thirdSide is 5.
+            double thirdSideSquared = lengthSquaredA + lengthSquaredB - twiceLengthProduct * System.Math.Cos(radians);
+            double thirdSide = System.Math.Sqrt(thirdSideSquared);
+            // cosine is the cosine of the triangle's angle at the origin, between this vector and
+            // Vector, from the law of cosines with sides lengthA, lengthB and thirdSide.
+            double cosine = (lengthSquaredA + lengthSquaredB - thirdSideSquared) / twiceLengthProduct;
+            if (cosine > 1)
+                cosine = 1;
+            else if (cosine < -1)
+                cosine = -1;
+            double angleBetween = System.Math.Acos(cosine);
+            return angleBetween * (180 / System.Math.PI);
         }
 
         /// <summary>
@@ -427,18 +428,18 @@ namespace MathLibrary
             double dotProduct = VectorA.X * VectorB.X + VectorA.Y * VectorB.Y;
             // A zero-length vector makes this 0/0, which is NaN. NaN passes both clamp tests
             // unchanged, and Acos then returns NaN.
-            double angle = dotProduct / System.Math.Sqrt(VectorA.LengthSquared * VectorB.LengthSquared);
+            double cosine = dotProduct / System.Math.Sqrt(VectorA.LengthSquared * VectorB.LengthSquared);
             // Rounding can push the cosine just outside [-1, 1], where Acos returns NaN. Clamping
             // keeps Acos defined for parallel vectors.
-            if (angle > 1)
-                angle = 1;
-            else if (angle < -1)
-                angle = -1;
+            if (cosine > 1)
+                cosine = 1;
+            else if (cosine < -1)
+                cosine = -1;
             // Acos gives a magnitude in [0, π]. This test only picks the sign.
             if (VectorA.X * VectorB.Y - VectorA.Y * VectorB.X < 0)
-                return -System.Math.Acos(angle);
+                return -System.Math.Acos(cosine);
             else
-                return System.Math.Acos(angle);
+                return System.Math.Acos(cosine);
         }
         #endregion
 
