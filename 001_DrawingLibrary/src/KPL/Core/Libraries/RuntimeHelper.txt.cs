@@ -9,13 +9,13 @@ namespace KPL.Core.Libraries
 		/// </summary>
 		public static System.Array CreateArray(Type elementType, int[] lengths)
 		{
-			int[] dims = new int[lengths.Length];
-			for(int i = 0; i < dims.Length; i++)
+			int[] lowerBounds = new int[lengths.Length];
+			for(int i = 0; i < lowerBounds.Length; i++)
 			{
-				dims[i] = 1;
+				lowerBounds[i] = 1;
 			}
 
-			Array arr = Array.CreateInstance(elementType, lengths, dims);
+			Array arr = Array.CreateInstance(elementType, lengths, lowerBounds);
 
 			// Value-type elements need no objects; reference types get a fresh instance in every
 			// slot, and strings get "" instead of null.
@@ -27,18 +27,18 @@ namespace KPL.Core.Libraries
 			{
 				// Needs a public parameterless constructor on the element type; Activator throws
 				// otherwise.
-				RuntimeHelper.InitializeElements(arr, elementType, dims, lengths);
+				RuntimeHelper.InitializeElements(arr, elementType, lowerBounds, lengths);
 			}
 
 			return arr;
 		}
 
-		internal static void InitializeElements(Array arr, Type elementType, int[] dims, int[] lengths)
+		internal static void InitializeElements(Array arr, Type elementType, int[] lowerBounds, int[] lengths)
 		{
-			int[] counts = new int[lengths.Length];
-			for(int i = 0; i < counts.Length; i++)
+			int[] indices = new int[lengths.Length];
+			for(int i = 0; i < indices.Length; i++)
 			{
-				counts[i] = dims[i];
+				indices[i] = lowerBounds[i];
 				if(lengths[i] == 0)
 				{
 					return;
@@ -52,22 +52,22 @@ namespace KPL.Core.Libraries
 				// initialize array values
 				if(elementType.Equals(typeof(string)))
 				{
-					arr.SetValue("", counts);
+					arr.SetValue("", indices);
 				}
 				else
 				{
 					object element = Activator.CreateInstance(elementType);
-					arr.SetValue(element, counts);
+					arr.SetValue(element, indices);
 				}
 			}
-			while(RuntimeHelper.AdvanceIndex(counts, dims, lengths, counts.Length - 1));
+			while(RuntimeHelper.AdvanceIndex(indices, lowerBounds, lengths, indices.Length - 1));
 		}
 
 		/// <summary>
 		/// Carries into earlier dimensions when one reaches its upper bound, lowerBound+length-1;
 		/// returns false once the first dimension overflows.
 		/// </summary>
-		internal static bool AdvanceIndex(int[] counts, int[] initVals, int[] lengths, int index)
+		internal static bool AdvanceIndex(int[] indices, int[] lowerBounds, int[] lengths, int index)
 		{
 			if(index < 0)
 			{
@@ -75,17 +75,17 @@ namespace KPL.Core.Libraries
 			}
 
 			// increment the count for the array at the current position
-			if(counts[index] < initVals[index] + lengths[index] - 1)
+			if(indices[index] < lowerBounds[index] + lengths[index] - 1)
 			{
-				counts[index]++;
+				indices[index]++;
 				return true;
 			}
 
-			bool result = AdvanceIndex(counts, initVals, lengths, index - 1);
+			bool result = AdvanceIndex(indices, lowerBounds, lengths, index - 1);
 			if(result)
 			{
 				// The dimension resets to its lower bound only when an earlier one could advance.
-				counts[index] = initVals[index];
+				indices[index] = lowerBounds[index];
 			}
 
 			return result;
