@@ -44,9 +44,9 @@ namespace FileIO
 		/// Wraps a writer that is already open; the caller decides whether it appends and only the
 		/// name part of the path is kept.
 		/// </summary>
-		internal TextOutputFile(string Filename, TextWriter FileStream, bool Append)
+		internal TextOutputFile(string Filename, TextWriter Writer, bool Append)
 		{
-			this.writer = FileStream;
+			this.writer = Writer;
 			this.fileName = Path.GetFileName(Filename);
 			this.appendMode = Append;
 		}
@@ -176,10 +176,10 @@ namespace FileIO
 			reader = File.OpenText(FilePath);
 		}
 
-		internal TextInputFile(string filename, TextReader FileStream)
+		internal TextInputFile(string filename, TextReader Reader)
 		{
 			this.fileName = Path.GetFileName(filename);
-			this.reader = FileStream;
+			this.reader = Reader;
 		}
 
 		~TextInputFile()
