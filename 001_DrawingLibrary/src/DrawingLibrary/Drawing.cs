@@ -54,7 +54,7 @@ namespace DrawingLibrary
         /// </summary>
         internal static void DrawButton(Rectangle Rectangle, int State)
         {
-            // Convert KPL coordinates to draw.net coordinates
+            // Convert KPL coordinates to System.Drawing coordinates
             System.Drawing.Rectangle Area = Rectangle.ToSystemRectangle();
             
             // Draw the push button
@@ -67,7 +67,7 @@ namespace DrawingLibrary
 
         internal static void DrawCheckBox(Rectangle Rectangle, int State)
         {
-            // Convert KPL coordinates to draw.net coordinates
+            // Convert KPL coordinates to System.Drawing coordinates
             System.Drawing.Rectangle Area = Rectangle.ToSystemRectangle();
             
             // Draw the check box
@@ -80,7 +80,7 @@ namespace DrawingLibrary
 
         internal static void DrawRadioButton(Rectangle Rectangle, int State)
         {
-            // Convert KPL coordinates to draw.net coordinates
+            // Convert KPL coordinates to System.Drawing coordinates
             System.Drawing.Rectangle Area = Rectangle.ToSystemRectangle();
             
             // Draw the radio button
@@ -97,7 +97,7 @@ namespace DrawingLibrary
         /// </summary>
         internal static void DrawBorderWithColor(Rectangle Rectangle, int Color, int Style)
         {
-            // Convert KPL coordinates to draw.net coordinates
+            // Convert KPL coordinates to System.Drawing coordinates
             System.Drawing.Rectangle Area = Rectangle.ToSystemRectangle();
             System.Drawing.Color TheColor = Constants.Colors.MapIndexToColor(Color);
             
@@ -111,7 +111,7 @@ namespace DrawingLibrary
 
         internal static void DrawBorder3D(Rectangle Rectangle, int Style)
         {
-            // Convert KPL coordinates to draw.net coordinates
+            // Convert KPL coordinates to System.Drawing coordinates
             System.Drawing.Rectangle Area = Rectangle.ToSystemRectangle();
             
             // Draw the 3-D border
