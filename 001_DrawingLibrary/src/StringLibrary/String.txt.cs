@@ -213,8 +213,8 @@ namespace StringLibrary
 			// Sizes the buffer for the most matches possible: length 10, pattern 2 and replacement
 			// 5 gives 10/2*3 = 15 extra chars. A shrinking replacement adds nothing. An empty
 			// pattern divides by zero.
-			int bytesNeeded = target.Length / pattern.Length * (replacement.Length - pattern.Length);
-			output = new char[target.Length + Math.Max(0, bytesNeeded)];
+			int extraChars = target.Length / pattern.Length * (replacement.Length - pattern.Length);
+			output = new char[target.Length + Math.Max(0, extraChars)];
 
 			while((i = targetUpper.IndexOf(patternUpper, start)) != -1) {
 				for(int x = start; x < i; ++x)

@@ -57,8 +57,8 @@ namespace KPL.Core.Libraries
 		public static System.Drawing.Image GetImage(string Filename, Rectangle SourceRect)
 		{
 			Bitmap b = GetImage(Filename);
-			Rectangle bits = new Rectangle(0, 0, b.Width, b.Height);
-			SourceRect.Intersect(bits);
+			Rectangle imageBounds = new Rectangle(0, 0, b.Width, b.Height);
+			SourceRect.Intersect(imageBounds);
 			if(SourceRect.IsEmpty)
 			{
 				throw new Exception(ResourceStrings.GetFormattedMessage("Images", "SourceRectInvalid", "The area described by SourceRect is not within the image area"));
