@@ -34,7 +34,7 @@ internal class DrawingSurface : List<Sprite2>, IDisposable
 	{
 		for (Int32 Counter = 0; Counter < Count; Counter++)
 		{
-			((IDisposable)this[Counter]).Dispose();
+			this[Counter].Dispose();
 		}
 
 		Clear();

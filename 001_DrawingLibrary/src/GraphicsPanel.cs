@@ -242,7 +242,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 		for ( int i = 0; i < path.Length; i ++ )
 		{
-			sPath[i] = ( System.Drawing.PointF )TransformPointF( path[i] );
+			sPath[i] = TransformPointF( path[i] );
 		}
 
 		if ( fill )
@@ -446,7 +446,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 
 		// The sprite is hidden before it is disposed and removed.
 		renderer.HitTestable = false;
-		( ( System.IDisposable )renderer ).Dispose();
+		renderer.Dispose();
 		Sprites.Remove( renderer );
 	}
 

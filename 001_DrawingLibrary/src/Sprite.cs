@@ -557,7 +557,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         //extract the bits of the image within the rectangle we should crop
         Bitmap Temp = ImageToCrop.Clone(cropArea, this.CurrentFrameImage.PixelFormat);
         //clone the data back into our image frames list
-        Frames[FrameIndex] = (Image)Temp;
+        Frames[FrameIndex] = Temp;
     }
 
     /// <summary>
@@ -876,7 +876,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
             new PointF(this.Width, this.Height)
         };
         //update center
-        CenterPoint = new PointF((float)(this.Width / 2.0F * this.ScaleFactorX), (float)(this.Height / 2.0F * this.ScaleFactorY));
+        CenterPoint = new PointF(this.Width / 2.0F * this.ScaleFactorX, this.Height / 2.0F * this.ScaleFactorY);
         int x = this.PosX;
         int y = this.PosY;
         float rotate = this.RotationAngle;

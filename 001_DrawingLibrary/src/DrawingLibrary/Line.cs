@@ -249,7 +249,7 @@ namespace DrawingLibrary
         {
             Drawing.Surface.DrawLineSegment(
                     Constants.Colors.MapIndexToColor(this.ColorIndex), // Color of pen
-                    (float)this.Thickness, // Width of pen
+                    this.Thickness, // Width of pen
                     (int)this.Start.X,
                     (int)this.Start.Y,
                     (int)this.End.X,

@@ -68,7 +68,7 @@ namespace DrawingLibrary
         {
             get
             {
-                return (double)this.NativePen.Width;
+                return this.NativePen.Width;
             }
             set
             {
@@ -123,7 +123,7 @@ namespace DrawingLibrary
             // coordinates truncate to whole pixels.
             ProgramWindow.Instance.GetDisplay().DrawLineSegment(
                     this.NativePen.Color,  // Color of pen
-                    (float)this.NativePen.Width, // Width of pen
+                    this.NativePen.Width, // Width of pen
                     (int)this.Position.X,
                     (int)this.Position.Y,
                     (int)X,

@@ -70,7 +70,7 @@ namespace DrawingLibrary
         { 
             get
             {
-                return (double)this.NativePoint.X;
+                return this.NativePoint.X;
             }
             set
             {
@@ -85,7 +85,7 @@ namespace DrawingLibrary
         {
             get
             {
-                return (double)this.NativePoint.Y;
+                return this.NativePoint.Y;
             }
             set
             {
@@ -270,12 +270,12 @@ namespace DrawingLibrary
 
         internal double Magnitude()
         {
-            return Math.Sqrt((double)(this.X * this.X + this.Y * this.Y));
+            return Math.Sqrt(this.X * this.X + this.Y * this.Y);
         }
 
         internal double MagnitudeSquared()
         {
-            return (double) (this.X * this.X + this.Y * this.Y);
+            return this.X * this.X + this.Y * this.Y;
         }
 
         public bool Equals(Point Point)

@@ -84,11 +84,11 @@ namespace MathLibrary
 		{
 			if (AngleUnit == Degrees)
 			{
-				return RadiansToDegrees((Double)System.Math.Atan((double)d));
+				return RadiansToDegrees(System.Math.Atan(d));
 			}
 			else
 			{
-				return (Double)(Double)System.Math.Atan((double)d);
+				return System.Math.Atan(d);
 			}
 		}
 
@@ -153,7 +153,7 @@ namespace MathLibrary
 				d = DegreesToRadians(d);
 			}
 
-			return (Double)System.Math.Cos((Double)d);
+			return System.Math.Cos(d);
 		}
 
 		/// <summary>
@@ -167,7 +167,7 @@ namespace MathLibrary
 			{
 				a = DegreesToRadians(a);
 			}
-			return (Double)System.Math.Sin((Double)a);
+			return System.Math.Sin(a);
 		}
 
 		/// <summary>
@@ -422,7 +422,7 @@ namespace MathLibrary
 		/// </summary>
 		public static Double Sqrt(Double d)
 		{
-			return (Double)System.Math.Sqrt((Double)d);
+			return System.Math.Sqrt(d);
 		}
 
 		/// <summary>
@@ -443,7 +443,7 @@ namespace MathLibrary
 		/// <returns>Overload to calculate the value of e raised to the power specified as an argument</returns>
 		public static Double Exp(Double d)
 		{
-			return (Double)System.Math.Exp((Double)d);
+			return System.Math.Exp(d);
 		}
 		#endregion
 	}

@@ -162,7 +162,7 @@ namespace SpriteLibrary
 					return false;
 				}
 				
-				frame = (KeyFrame)frames[0];
+				frame = frames[0];
 				index = 0;
 				
 				currentFrameIndex = frame.GetFrameIndex();

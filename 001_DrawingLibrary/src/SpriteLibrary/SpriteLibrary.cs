@@ -246,7 +246,7 @@ namespace SpriteLibrary
 				}
 				
 				// A stored factor of 1.5 reads back as 150.
-				return (double)(image.ScaleX * 100.0);
+				return image.ScaleX * 100.0;
 			}
 			set
 			{
@@ -270,7 +270,7 @@ namespace SpriteLibrary
 					return 0;
 				}
 				
-				return (double)(image.ScaleY * 100.0);
+				return image.ScaleY * 100.0;
 			}
 			set
 			{
@@ -344,7 +344,7 @@ namespace SpriteLibrary
 			{
 				EnsureLoaded();
 				// 50 gives 0.5; negative values become 0.
-				image.Opacity = (float)(Math.Max (value, 0) / 100.0f);
+				image.Opacity = Math.Max (value, 0) / 100.0f;
 				ProgramWindow.Instance.RefreshIfDue();
 			}
 		}
@@ -503,7 +503,7 @@ namespace SpriteLibrary
 		{
 			EnsureLoaded();
 			
-			Bitmap img = (Bitmap)ImageCache.GetImage (ImageFile);
+			Bitmap img = ImageCache.GetImage (ImageFile);
 			image.AddFrame (img);
 		}
 		
@@ -525,7 +525,7 @@ namespace SpriteLibrary
 			if (selection_area.IsEmpty)
 			{throw new Exception (ResourceStrings.GetFormattedMessage ("Sprite", "RegionNotOnScreen", "The indicated region is not on the screen", new object[0]));}
 			
-			Image clone = (Image)capture.Clone (selection_area, capture.PixelFormat);
+			Image clone = capture.Clone (selection_area, capture.PixelFormat);
 			image.AddFrame (clone);
 		}
 
@@ -704,7 +704,7 @@ namespace SpriteLibrary
 			EnsureLoaded();
 			// Neither turn goes through NormalizeAngle, so values outside 0 to 360 reach the image
 			// unchanged.
-			float newRotation = (float)image.Rotation - (float)Degrees;
+			float newRotation = image.Rotation - (float)Degrees;
 			image.SetRotation (newRotation);
 			ProgramWindow.Instance.RefreshIfDue();
 		}
@@ -766,7 +766,7 @@ namespace SpriteLibrary
 				}
 				
 				image.UpdateIfDirty();
-				return (int)image.Bounds.Width;
+				return image.Bounds.Width;
 			}
 		}
 
@@ -783,7 +783,7 @@ namespace SpriteLibrary
 				}
 				
 				image.UpdateIfDirty();
-				return (int)image.Bounds.Height;
+				return image.Bounds.Height;
 			}
 		}
 		
@@ -896,7 +896,7 @@ namespace SpriteLibrary
 				{
 					ProgramWindow.Instance.GetDisplay().Sprites.Remove (image);
 				}
-				((IDisposable)image).Dispose();
+				image.Dispose();
 				image = null;
 			}
 		}
@@ -1201,7 +1201,7 @@ namespace SpriteLibrary
 			GC.SuppressFinalize (this);
 			if (image != null)
 			{
-				((IDisposable)image).Dispose();
+				image.Dispose();
 				image = null;
 			}
 		}
