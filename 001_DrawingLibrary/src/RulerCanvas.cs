@@ -193,10 +193,9 @@ internal class RulerCanvas : UserControl
     {
         get
         {
-            Rectangle withBlock = ClientRectangle;
             // This is the space the control uses outside the panel's client area. At the designer
             // sizes, 830x585 minus 820x550 gives 10x35.
-            return withBlock.Size - PictureBounds.Size;
+            return ClientRectangle.Size - PictureBounds.Size;
         }
     }
 

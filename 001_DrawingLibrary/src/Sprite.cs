@@ -654,7 +654,6 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
             return false;
         }
         if (this.Dirty) this.UpdateTransform();
-        bool hitTest2;
         Rectangle bounds = this.Bounds;
         if (!bounds.Contains(X, Y))
         {
@@ -664,8 +663,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         // upper-left corner of Bounds.
         X -= this.Bounds.X;
         Y -= this.Bounds.Y;
-        hitTest2 = this.Mask.GetAlpha(X, Y) > 0;
-        return hitTest2;
+        return this.Mask.GetAlpha(X, Y) > 0;
     }
 
     /// <summary>

@@ -330,8 +330,7 @@ namespace DrawingLibrary
         public Line Clone()
         {
             // The constructor clones both points, and colour and thickness take their defaults.
-            var l = new Line(this.Start, this.End);
-            return l;
+            return new Line(this.Start, this.End);
         }
     }
 }

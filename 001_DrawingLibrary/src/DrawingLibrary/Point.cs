@@ -287,8 +287,7 @@ namespace DrawingLibrary
 
         internal Point Negated()
         {
-            Point Inverted = new Point(-NativePoint.X, -NativePoint.Y);
-            return Inverted;
+            return new Point(-NativePoint.X, -NativePoint.Y);
         }
 
         internal void NegateInPlace()
@@ -317,8 +316,7 @@ namespace DrawingLibrary
             double Cosine = Math.Max(-1, Math.Min(1, (ThisMagnitudeSquared +
                 OtherMagnitudeSquared - ThirdSideSquared) / TwiceMagnitudeProduct));
             double AngleBetweenRadians = Math.Acos(Cosine);
-            double AngleDegrees = AngleBetweenRadians * (180.0 / System.Math.PI);
-            return AngleDegrees;
+            return AngleBetweenRadians * (180.0 / System.Math.PI);
         }
 
         internal double SignedAngleRadians(Point Vector1, Point Vector2)

@@ -323,9 +323,7 @@ namespace MathLibrary
 			Double RandomNumber = RandomGenerator.NextDouble();
 
 			// NextDouble lies in [0, 1), so with minimum 2 and maximum 4, a draw of 0.5 gives 3.
-			Double ReturnValue = LinearInterpolation(MinimumValue, MaximumValue + Math.Epsilon, RandomNumber);
-
-			return ReturnValue;
+			return LinearInterpolation(MinimumValue, MaximumValue + Math.Epsilon, RandomNumber);
 		}
 		#endregion
 

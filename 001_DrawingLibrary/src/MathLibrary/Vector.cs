@@ -368,8 +368,7 @@ namespace MathLibrary
             double dotProduct = this.DotProduct(Vector);
             // Scales Vector by dot / |Vector|². For (2,3) onto (4,0): 8 / 16 = 0.5, giving (2,0).
             // A zero-length Vector makes the factor 0/0, so both components are NaN.
-            Vector newVector = new Vector(dotProduct / lengthSquared * Vector.X, dotProduct / lengthSquared * Vector.Y);
-            return newVector;
+            return new Vector(dotProduct / lengthSquared * Vector.X, dotProduct / lengthSquared * Vector.Y);
         }
 
         #endregion

@@ -259,13 +259,11 @@ namespace RuntimeLibrary
                 GraphicsPanel.Renderables.Clear();
 
                 ActiveWindow.Show();
-                IntPtr hWnd = ActiveWindow.Handle;
 
                 // Activation and paint messages are sent directly so the window starts out active
                 // and painted without waiting on the message queue.
-                InputGate.SendMessage(hWnd.ToInt32(), WM_ACTIVATEAPP, 0, null);
-                IntPtr handle = ActiveWindow.Handle;
-                InputGate.SendMessage(handle.ToInt32(), WM_ACTIVATE, 0, null);
+                InputGate.SendMessage(ActiveWindow.Handle.ToInt32(), WM_ACTIVATEAPP, 0, null);
+                InputGate.SendMessage(ActiveWindow.Handle.ToInt32(), WM_ACTIVATE, 0, null);
                 InputGate.SendMessage(ActiveWindow.Handle.ToInt32(), WM_PAINT, 0, null);
 
                 // This reads Instance rather than ActiveWindow, so the getter's show-if-hidden

@@ -53,8 +53,7 @@ namespace SpriteLibrary
             SpriteImage.Container = RuntimeLibrary.ProgramWindow.Instance.GetDisplay();
             RuntimeLibrary.ProgramWindow.Instance.GetDisplay().Sprites.Add(SpriteImage);
 
-            Sprite Sprite = new Sprite(SpriteImage);
-            return Sprite;
+            return new Sprite(SpriteImage);
         }
     
         public static Sprite CaptureSprite(double X, double Y, double Width, double Height)
@@ -521,8 +520,7 @@ namespace SpriteLibrary
 
             // The sub-image keeps the source pixel format, which is 32bpp PArgb after LoadImage.
             // The clone is independent of SourceImage.
-            System.Drawing.Image SubImage = SourceImage.Clone(SubBounds, SourceImage.PixelFormat);
-            return SubImage;
+            return SourceImage.Clone(SubBounds, SourceImage.PixelFormat);
         }
 
         void IDisposable.Dispose()
