@@ -8,11 +8,11 @@ using KPL.Compiler.Parsing.Grammar;
 internal class GrammarHeader
 {
 	private string m_Name;
-	private string m_Author;
+	private string m_Version;
 	private bool m_CaseSensitive;
-	private string m_Copyright;
-	private string m_Description;
-	private int m_Version;
+	private string m_Author;
+	private string m_About;
+	private int m_StartSymbolIndex;
 
 	/// <summary>
 	/// The private constructor keeps headers from being built without reading a definition.
@@ -22,19 +22,20 @@ internal class GrammarHeader
 	}
 
 	/// <summary>
-	/// Fields are read in a fixed order that must match the layout of the grammar definition: four
-	/// strings, then a boolean, then a 32-bit version.
+	/// Fields are read in a fixed order that must match the layout of the 'P' record: four strings
+	/// (name, version, author, about), then a boolean (case sensitive), then a 32-bit start symbol
+	/// index.
 	/// </summary>
 	internal GrammarHeader(GrammarDefinition Input)
 	{
 		m_Name = Input.ReadString();
+		m_Version = Input.ReadString();
 		m_Author = Input.ReadString();
-		m_Copyright = Input.ReadString();
-		m_Description = Input.ReadString();
+		m_About = Input.ReadString();
 		// Case sensitivity is read after all four strings, so moving this line would shift every
 		// later field.
 		m_CaseSensitive = Input.ReadBoolean();
-		m_Version = Input.ReadInt32();
+		m_StartSymbolIndex = Input.ReadInt32();
 	}
 
 	#region Properties
@@ -48,11 +49,11 @@ internal class GrammarHeader
 	}
 
 	/// <summary>
-	/// Gets the author of the grammar.
+	/// Gets the version text of the grammar.
 	/// </summary>
-	public string Author
+	public string Version
 	{
-		get { return m_Author; }
+		get { return m_Version; }
 	}
 
 	/// <summary>
@@ -64,27 +65,27 @@ internal class GrammarHeader
 	}
 
 	/// <summary>
-	/// Gets the copyright text of the grammar.
+	/// Gets the author of the grammar.
 	/// </summary>
-	public string Copyright
+	public string Author
 	{
-		get { return m_Copyright; }
+		get { return m_Author; }
 	}
 
 	/// <summary>
-	/// Gets the description of the grammar.
+	/// Gets the description ("About") of the grammar.
 	/// </summary>
-	public string Description
+	public string About
 	{
-		get { return m_Description; }
+		get { return m_About; }
 	}
 
 	/// <summary>
-	/// Gets the version of the grammar.
+	/// Gets the index of the grammar's start symbol.
 	/// </summary>
-	public int Version
+	public int StartSymbolIndex
 	{
-		get { return m_Version; }
+		get { return m_StartSymbolIndex; }
 	}
 
 	#endregion
