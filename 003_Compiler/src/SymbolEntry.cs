@@ -72,11 +72,11 @@ internal struct SymbolEntry : IComparable<SymbolEntry>
 	/// <returns><b>true</b> if the character is in the set.</returns>
 	internal bool Matches(char c)
 	{
-		// The predicate is looked up lazily from DfaMethods. Since this is a struct, the cached
-		// value only lives in the copy that is called.
+		// The predicate is looked up lazily from CharSetPredicates. Since this is a struct, the
+		// cached value only lives in the copy that is called.
 		if(predicate == null)
 		{
-			predicate = grammar.DfaMethods[this.charSetIndex];
+			predicate = grammar.CharSetPredicates[this.charSetIndex];
 		}
 		
 		return predicate(c);

@@ -54,7 +54,7 @@ namespace KPL.Compiler.Parsing.Grammar
 					header = new GrammarHeader(this);
 					break;
 				case RecordType.TableCounts:
-					InitializeBuilders();
+					InitializeTables();
 					dfa = new DfaTable(this);
 					break;
 				case RecordType.Initial:
@@ -62,7 +62,7 @@ namespace KPL.Compiler.Parsing.Grammar
 					startStateIndex = ReadInt32();
 					break;
 				case RecordType.CharSet:
-					charSetTable.Add(CreateRuleBuilder());
+					charSetTable.Add(ReadCharSet());
 					break;
 				case RecordType.Symbol:
 					symbolTable.Add(new Symbol(this));

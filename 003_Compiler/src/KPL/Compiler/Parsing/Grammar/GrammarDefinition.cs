@@ -15,7 +15,6 @@ namespace KPL.Compiler.Parsing.Grammar
 	public partial class GrammarDefinition
 	{
 		private BinaryReader rdr;
-		private TokenIdSet Reader;
 		private TokenIdSet counts;
 		private List<CharSetMatcher> charSetTable;
 		private List<Symbol> symbolTable;
@@ -23,7 +22,7 @@ namespace KPL.Compiler.Parsing.Grammar
 		private List<DfaState> dfaStateTable;
 		private List<ParseStateSet> parseStateTable;
 		
-		private CharPredicate[] dfaMethods;
+		private CharPredicate[] charSetPredicates;
 		
 		/// <summary>
 		/// Open a GOLD Parser file (*.cgt) using the stream.
@@ -78,11 +77,11 @@ namespace KPL.Compiler.Parsing.Grammar
 			}
 		}
 
-		internal CharPredicate[] DfaMethods
+		internal CharPredicate[] CharSetPredicates
 		{
 			get
 			{
-				return dfaMethods;
+				return charSetPredicates;
 			}
 		}
 
@@ -224,10 +223,10 @@ namespace KPL.Compiler.Parsing.Grammar
 			
 			// One predicate per char set, at the same index, because SymbolEntry looks predicates
 			// up by char-set index.
-			dfaMethods = new CharPredicate[charSetTable.Count];
+			charSetPredicates = new CharPredicate[charSetTable.Count];
 			for(int i = 0; i < charSetTable.Count; i++)
 			{
-				dfaMethods[i] = charSetTable[i].GetPredicate();
+				charSetPredicates[i] = charSetTable[i].GetPredicate();
 			}
 
 			//We are done with the initial charSetTable.
@@ -236,21 +235,21 @@ namespace KPL.Compiler.Parsing.Grammar
 			GC.GetTotalMemory(true);
 		}
 
-		internal CharSetMatcher CreateRuleBuilder()
+		internal CharSetMatcher ReadCharSet()
 		{
 			return new CharSetMatcher(this);
 		}
 
-		internal void InitializeBuilders()
+		internal void InitializeTables()
 		{
 			// The table capacities come from the TokenIdSet counts, so this must run before the
 			// records that fill the tables.
-			Reader = counts = new TokenIdSet(this);
-			this.charSetTable = new List<CharSetMatcher>(Reader.SecondKeyId());
-			this.symbolTable = new List<Symbol>(Reader.FirstKeyId());
-			this.productionTable = new List<ProductionEntry>(Reader.ThirdKeyId());
-			this.dfaStateTable = new List<DfaState>(Reader.FourthKeyId());
-			this.parseStateTable = new List<ParseStateSet>(Reader.FifthKeyId());
+			counts = new TokenIdSet(this);
+			this.charSetTable = new List<CharSetMatcher>(counts.CharSetCount());
+			this.symbolTable = new List<Symbol>(counts.SymbolCount());
+			this.productionTable = new List<ProductionEntry>(counts.RuleCount());
+			this.dfaStateTable = new List<DfaState>(counts.DfaStateCount());
+			this.parseStateTable = new List<ParseStateSet>(counts.LalrStateCount());
 		}
 
 		/// <summary>

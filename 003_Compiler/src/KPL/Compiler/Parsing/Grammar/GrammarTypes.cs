@@ -86,11 +86,11 @@ namespace KPL.Compiler.Parsing.Grammar
 			}
 		}
 
-		internal int FirstKeyId() { return counts[0]; }
-		internal int SecondKeyId() { return counts[1]; }
-		internal int ThirdKeyId() { return counts[2]; }
-		internal int FourthKeyId() { return counts[3]; }
-		internal int FifthKeyId() { return counts[4]; }
+		internal int SymbolCount() { return counts[0]; }
+		internal int CharSetCount() { return counts[1]; }
+		internal int RuleCount() { return counts[2]; }
+		internal int DfaStateCount() { return counts[3]; }
+		internal int LalrStateCount() { return counts[4]; }
 	}
 
 	/// <summary>
