@@ -127,9 +127,9 @@ internal class MethodEmitter
             il.Emit(OpCodes.Call, typeof(object).GetConstructor(Type.EmptyTypes));
         }
 
-        for (int i = 0; i < owner.FieldSettings.Count; i++)
+        for (int i = 0; i < owner.FieldDefinitions.Count; i++)
         {
-            CodeMemberField field = owner.FieldSettings[i];
+            CodeMemberField field = owner.FieldDefinitions[i];
             if (field.InitExpression != null)
             {
                 this.EmitFieldInitializer(field);

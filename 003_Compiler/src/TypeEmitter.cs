@@ -18,7 +18,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 	internal CodeTypeDeclaration typeDefinition;
 	internal ConstructorBuilder constructorBuilder;
 	internal ISymbolDocumentWriter documentWriter;
-	internal EmittedType typeEmitter;
+	internal EmittedType emittedType;
 	internal List<MethodEmitter2> methods;
 	internal List<FieldBuilder> fieldBuilders;
 	internal List<PropertyEmitter> properties;
@@ -64,11 +64,11 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		TypeBuilder typeBuilder=module.DefineType(name,
 			typeflags,
 			baseType);
-		typeEmitter=new EmittedType(this,typeBuilder);
+		emittedType=new EmittedType(this,typeBuilder);
 
 		// The type is registered as soon as it is defined so other types can refer to it before
 		// their members are emitted.
-		resolver.RegisterType(typeEmitter);
+		resolver.RegisterType(emittedType);
 	}
 
 	#region Properties
@@ -122,7 +122,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 	[System.Runtime.CompilerServices.SpecialName]
 	internal TypeBuilder TypeBuilder {
 		get {
-			return typeEmitter.GetBuilder();
+			return emittedType.GetBuilder();
 		}
 	}
 	[System.Runtime.CompilerServices.SpecialName]
@@ -138,7 +138,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		}
 	}
 	[System.Runtime.CompilerServices.SpecialName]
-	internal List<CodeMemberField> FieldSettings {
+	internal List<CodeMemberField> FieldDefinitions {
 		get {
 			return fieldDefinitions;
 		}
@@ -155,7 +155,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		return retVal;
 	}
 	public Type GetBuiltType() {
-		return typeEmitter.CreateType();
+		return emittedType.CreateType();
 	}
 	#endregion
 	#region section 1.a
@@ -187,13 +187,13 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		if ( entryPoint!=null ) {
 			// A static "Global" field of the type's own kind is added only to the type that holds
 			// the entry point.
-			globalField=typeEmitter.DefineField("Global",Type,FieldAttributes.Public | FieldAttributes.Static);
+			globalField=emittedType.DefineField("Global",Type,FieldAttributes.Public | FieldAttributes.Static);
 			fieldBuilders.Add(globalField);
 		}
-		if ( typeEmitter.IsInterface==false ) {
+		if ( emittedType.IsInterface==false ) {
 			// Generate a constructor
 			constructorBuilder=EnsureConstructor();
-			typeEmitter.SetDefaultConstructor(constructorBuilder);
+			emittedType.SetDefaultConstructor(constructorBuilder);
 		}
 	}
 	internal void AddInterfaces() {
@@ -202,7 +202,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 			Type baseClass=resolver.ResolveType(reference);
 			// Class base types are skipped here; only interfaces are added as implementations.
 			if ( baseClass.IsInterface ) {
-				typeEmitter.GetBuilder().AddInterfaceImplementation(baseClass);
+				emittedType.GetBuilder().AddInterfaceImplementation(baseClass);
 			}
 		}
 	}
@@ -244,19 +244,19 @@ class TypeEmitter : IComparable<TypeEmitter> {
 	#region Default Constructor
 	internal ConstructorBuilder EnsureConstructor() {
 		int i;
-		MethodEmitter il;
+		MethodEmitter constructor;
 		for ( i=0;i<constructors.Count;i++ ) {
-			il=constructors[i];
+			constructor=constructors[i];
 			// A declared constructor with no parameters is reused instead of defining a second
 			// one.
-			if ( il.ParameterTypes.Length==0 ) {
-				return il.Builder;
+			if ( constructor.ParameterTypes.Length==0 ) {
+				return constructor.Builder;
 			}
 		}
-		CodeConstructor cons=new CodeConstructor();
-		MethodEmitter conil=new MethodEmitter(this,cons);
-		constructors.Add(conil);
-		return conil.Builder;
+		CodeConstructor declaration=new CodeConstructor();
+		MethodEmitter emitter=new MethodEmitter(this,declaration);
+		constructors.Add(emitter);
+		return emitter.Builder;
 	}
 	#endregion
 	#region Methods
@@ -281,7 +281,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 	internal ConstructorBuilder DefineConstructor(CodeConstructor member, Type[] paramTypes) {
 
 		// Generate a constructor
-		ConstructorBuilder constructor=typeEmitter.DefineConstructor(paramTypes);
+		ConstructorBuilder constructor=emittedType.DefineConstructor(paramTypes);
 		
 		return constructor;
 	}
@@ -318,7 +318,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		}
 
 
-		MethodBuilder method=typeEmitter.DefineMethod(member.Name,att);
+		MethodBuilder method=emittedType.DefineMethod(member.Name,att);
 
 		return method;
 	}
@@ -327,22 +327,22 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		// An empty type list always maps to the default constructor set up in DefineMembers.
 		if ( types.Length==0 ) {
 			// Default Constructor
-			return typeEmitter.DefaultConstructor;
+			return emittedType.DefaultConstructor;
 		}
 		for ( int i=0;i<constructors.Count;i++ ) {
-			MethodEmitter ils = constructors[i];
-			if ( ils.ParameterTypes.Length==types.Length ) {
+			MethodEmitter constructor = constructors[i];
+			if ( constructor.ParameterTypes.Length==types.Length ) {
 				bool foundmatch=true;
 				for ( int j=0;j<types.Length;j++ ) {
 					// Parameter types must match exactly and in order; assignable types do not
 					// count.
-					if ( !types[j].Equals(ils.ParameterTypes[j]) ) {
+					if ( !types[j].Equals(constructor.ParameterTypes[j]) ) {
 						foundmatch=false;
 						break;
 					}
 				}
 				if ( foundmatch ) {
-					return ils.Builder;
+					return constructor.Builder;
 				}
 			}
 		}
@@ -365,7 +365,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 	#endregion
 	#region Properties
 	internal PropertyBuilder DefineProperty(CodeMemberProperty member) {
-		PropertyBuilder pb=typeEmitter.DefineProperty(member.Name, resolver.ResolveType(member.Type), PropertyAttributes.None);
+		PropertyBuilder pb=emittedType.DefineProperty(member.Name, resolver.ResolveType(member.Type), PropertyAttributes.None);
 		return pb;
 	}
 	#endregion
@@ -373,7 +373,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 
 	internal FieldBuilder DefineField(CodeMemberField member) {
 		fieldDefinitions.Add(member);
-		FieldBuilder fb=typeEmitter.DefineField(member.Name, resolver.ResolveType(member.Type), FieldAttributes.Public);
+		FieldBuilder fb=emittedType.DefineField(member.Name, resolver.ResolveType(member.Type), FieldAttributes.Public);
 		return fb;
 	}
 	internal FieldBuilder FindField(string name) {
