@@ -109,7 +109,7 @@ internal class TypeRegistry : ISerializable
 	/// <summary>
 	/// Gets the type of the specified type name.
 	/// </summary>
-	public Type ResolveType(string TypeName, bool getByRef)
+	public Type ResolveType(string TypeName, bool useBuilder)
 	{
 		Type returnType;
 		int typeIndex;
@@ -123,8 +123,8 @@ internal class TypeRegistry : ISerializable
 			throw new Exception(StringResources.GetString("Compiler", "TypeNotDefined", "Type {0} is not defined", new object[] { TypeName }));
 		returnType = typeLookup[TypeName];
 
-		// Emitted types are swapped for their builder unless getByRef is false.
-		if (getByRef && returnType is EmittedType)
+		// Emitted types are swapped for their builder unless useBuilder is false.
+		if (useBuilder && returnType is EmittedType)
 			returnType = ((EmittedType)returnType).GetBuilder();
 
 		if (typeIndex != -1)
@@ -147,7 +147,7 @@ internal class TypeRegistry : ISerializable
 	/// <summary>
 	/// Gets the type of the specified type name.
 	/// </summary>
-	public Type ResolveType(CodeTypeReference TypeName, bool getByRef)
+	public Type ResolveType(CodeTypeReference TypeName, bool useBuilder)
 	{
 		Type returnType;
 		// Any array type resolves to System.Array, without the element type or a builder swap, and
@@ -159,7 +159,7 @@ internal class TypeRegistry : ISerializable
 			throw new Exception(StringResources.GetString("Compiler", "TypeNotDefined", "Type {0} is not defined", new object[] { TypeName.BaseType }));
 		returnType = typeLookup[TypeName.BaseType];
 
-		if (getByRef && returnType is EmittedType)
+		if (useBuilder && returnType is EmittedType)
 			returnType = ((EmittedType)returnType).GetBuilder();
 
 		TrackType(returnType);
