@@ -210,9 +210,7 @@ namespace KPL.Extensibility.Libraries
 
 				foreach (string Library in Directory.GetFiles(HostUtilities.GetAppDirectory(), "*.dll"))
 				{
-					// ShouldLoadLibrary returns true for files to skip, so a true result here
-					// means the library is not loaded.
-					if (ShouldLoadLibrary(Library, allowCustomExtensions))
+					if (ShouldSkipLibrary(Library, allowCustomExtensions))
 						continue;
 
 					LoadLibrariesFrom(Library);
@@ -284,7 +282,7 @@ namespace KPL.Extensibility.Libraries
 		/// libraries and assemblies marked AllowBasicAccess are kept. With custom extensions, only
 		/// names starting with the checked prefix (case-insensitive) are skipped.
 		/// </summary>
-		internal static bool ShouldLoadLibrary(string Filename, bool allowCustomExtensions)
+		internal static bool ShouldSkipLibrary(string Filename, bool allowCustomExtensions)
 		{
 			if (Filename.ToLower().Contains("elrora") ||
 				Filename.ToLower().Contains("directx"))
@@ -398,24 +396,24 @@ namespace KPL.Extensibility.Libraries
 
 		public static List<ExtensionType> GetStaticLibraries()
 		{
-			List<ExtensionType> colNames = new List<ExtensionType>();
+			List<ExtensionType> libraries = new List<ExtensionType>();
 
 			for (int i = 0; i < Extensions.Count; i++)
 			{
 				ExtensionType type = Extensions[i];
 
 				if (type.IsStaticClass)
-					colNames.Add(type);
+					libraries.Add(type);
 			}
 
-			colNames.Sort(new ExtensionTypeNameComparer());
+			libraries.Sort(new ExtensionTypeNameComparer());
 
-			return colNames;
+			return libraries;
 		}
 
 		public static List<ExtensionType> GetNamespaceTypes(string Namespace, bool includeStaticLibraries)
 		{
-			List<ExtensionType> colNames = new List<ExtensionType>();
+			List<ExtensionType> types = new List<ExtensionType>();
 
 			for (int i = 0; i < Extensions.Count; i++)
 			{
@@ -423,12 +421,12 @@ namespace KPL.Extensibility.Libraries
 					continue;
 
 				if (string.Compare(Extensions[i].Namespace, Namespace, true) == 0)
-					colNames.Add(Extensions[i]);
+					types.Add(Extensions[i]);
 			}
 
-			colNames.Sort(new ExtensionTypeNameComparer());
+			types.Sort(new ExtensionTypeNameComparer());
 
-			return colNames;
+			return types;
 		}
 
 		public static List<string> GetNamespaces()
