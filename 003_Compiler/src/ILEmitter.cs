@@ -22,7 +22,7 @@ class ILEmitter
     /// One entry per loop being emitted; the innermost loop is on top and is the target of break
     /// and continue.
     /// </summary>
-    internal Stack<ForLoopLabels> Scopes;
+    internal Stack<ForLoopLabels> Loops;
     /// <summary>
     /// Holds the method's result; a return with a value stores into it before jumping to
     /// ReturnTarget.
@@ -40,7 +40,7 @@ class ILEmitter
         this.LabelFactory = defineLabel;
         this.LocalFactory = defineLocal;
         this.Locals = locals;
-        this.Scopes = new Stack<ForLoopLabels>();
+        this.Loops = new Stack<ForLoopLabels>();
     }
     public LocalBuilder ReturnValueLocal
     {
@@ -176,7 +176,7 @@ class ILEmitter
         {
             // Break jumps to the end label of the innermost loop. It must occur inside a loop,
             // because Peek on an empty stack throws InvalidOperationException.
-            this.Generator.Emit(OpCodes.Br, this.Scopes.Peek().EndLabel);
+            this.Generator.Emit(OpCodes.Br, this.Loops.Peek().EndLabel);
             return;
         }
 
@@ -185,7 +185,7 @@ class ILEmitter
         {
             // Continue jumps to the innermost loop's 'next' label, which sits before the
             // increment, so the increment still runs.
-            this.Generator.Emit(OpCodes.Br, this.Scopes.Peek().IncrementLabel);
+            this.Generator.Emit(OpCodes.Br, this.Loops.Peek().IncrementLabel);
             return;
         }
 
@@ -228,7 +228,7 @@ class ILEmitter
         Label next = this.Generator.DefineLabel();
 
         // push the iterator label onto the stacK
-        this.Scopes.Push(new ForLoopLabels(enter, exit, next));
+        this.Loops.Push(new ForLoopLabels(enter, exit, next));
       
         // init the loop
         if (!(codeIteration.InitStatement is DomNullStatement))
@@ -270,7 +270,7 @@ class ILEmitter
         this.Generator.MarkLabel(exit);
 
         // pop the iterator labels
-        this.Scopes.Pop();
+        this.Loops.Pop();
         this.Generator.EndScope();
     }
 
@@ -885,10 +885,10 @@ class ILEmitter
     /// last matches name, return type and parameter types, accepting either T or T&amp; for each
     /// parameter. If nothing matches, an event-log entry is written and an exception is thrown.
     /// </summary>
-    internal MethodInfo ResolveInterfaceMethod(EmittedType hm, DomMethodInvoke codeInvoke)
+    internal MethodInfo ResolveEmittedTypeMethod(EmittedType emittedType, DomMethodInvoke codeInvoke)
     {
         // find the interfaces for the object
-        Type[] typeInterfaces = hm.GetInterfaces();
+        Type[] typeInterfaces = emittedType.GetInterfaces();
         for (int i = 0; i < typeInterfaces.Length; i++)
         {
             // Interface lookups pass false so a miss moves on to the next interface instead of
@@ -901,15 +901,15 @@ class ILEmitter
         }
         // now it's possible that the method is defined in the code library so search
         // the code library type concrete instance for the concrete method (the one we wants).
-        TypeEmitter codeLibraryType = hm.GetEmitter();
-        int codeLibraryMethodIndex;
-        for (codeLibraryMethodIndex = 0; codeLibraryMethodIndex < codeLibraryType.Methods.Count; codeLibraryMethodIndex++)
+        TypeEmitter typeEmitter = emittedType.GetEmitter();
+        int methodIndex;
+        for (methodIndex = 0; methodIndex < typeEmitter.Methods.Count; methodIndex++)
         {
-            MethodEmitter2 codeLibraryMethodInvoke = codeLibraryType.Methods[codeLibraryMethodIndex];
+            MethodEmitter2 methodEmitter = typeEmitter.Methods[methodIndex];
             // try to match to real MemberReference
-            if ((object)codeLibraryMethodInvoke.GetMemberMethod() == (object)codeInvoke.ReferenceTarget)
+            if ((object)methodEmitter.GetMemberMethod() == (object)codeInvoke.ReferenceTarget)
             {
-                return codeLibraryMethodInvoke.GetMethodInfo();
+                return methodEmitter.GetMethodInfo();
             }
         }
         // try again by using CodeMethodInvokeExpression
@@ -923,11 +923,11 @@ class ILEmitter
         }
         Type codeReturnType = this.Resolver.ResolveType((CodeTypeReference)codeInvoke.ReturnType);
 
-        for (codeLibraryMethodIndex = 0; codeLibraryMethodIndex < codeLibraryType.Methods.Count; codeLibraryMethodIndex++)
+        for (methodIndex = 0; methodIndex < typeEmitter.Methods.Count; methodIndex++)
         {
-            MethodEmitter2 codeLibraryMethodInvoke = codeLibraryType.Methods[codeLibraryMethodIndex];
-            MethodInfo currentMethodInfo = codeLibraryMethodInvoke.GetMethodInfo();
-            if ((object)codeLibraryMethodInvoke.GetMemberMethod() == (object)codeInvoke.ReferenceTarget)
+            MethodEmitter2 methodEmitter = typeEmitter.Methods[methodIndex];
+            MethodInfo currentMethodInfo = methodEmitter.GetMethodInfo();
+            if ((object)methodEmitter.GetMemberMethod() == (object)codeInvoke.ReferenceTarget)
             {
                 return currentMethodInfo;
             }
@@ -935,7 +935,7 @@ class ILEmitter
             if (currentMethodInfo.ReturnType.Equals(codeReturnType))
             {
                 // compare the argument types to be sure!
-                Type[] currentMethodParameterTypes = codeLibraryMethodInvoke.GetParameterTypes();
+                Type[] currentMethodParameterTypes = methodEmitter.GetParameterTypes();
                 // compare the arg types
                 if (currentMethodParameterTypes.Length == codeParameterTypes.Length)
                 {
@@ -960,7 +960,7 @@ class ILEmitter
                 }
             }
         }
-        string s = string.Format("COMPILER ERROR: Could not find {0} in type {1}.", this.GetSignatureText(codeInvoke), hm.FullName);
+        string s = string.Format("COMPILER ERROR: Could not find {0} in type {1}.", this.GetSignatureText(codeInvoke), emittedType.FullName);
         Utilities.WriteEventLog(s);
         throw new Exception(StringResources.GetString("Compiler", "MethodNotFound", "Could not find a match for method {0}", new object[] { codeMethodName }));
     }
@@ -1004,7 +1004,7 @@ class ILEmitter
     {
         if (type is EmittedType)
         {
-            return this.ResolveInterfaceMethod((EmittedType)(type), codeInvoke);
+            return this.ResolveEmittedTypeMethod((EmittedType)(type), codeInvoke);
         }
         
         // figure out the parameter types and return type
@@ -1768,15 +1768,15 @@ class ILEmitter
         // fieldname = <expression>
         DomFieldReference domField = (DomFieldReference)codeFieldRef;
 
-        // lookup the concrete type of the field
-        Type fieldType = this.Resolver.ResolveType((CodeTypeReference)domField.DefiningType, false);
+        // lookup the concrete type that defines the field
+        Type definingType = this.Resolver.ResolveType((CodeTypeReference)domField.DefiningType, false);
 
         // build the field object
-        FieldAccessor field = FieldAccessor.Create(fieldType, domField.FieldName);
+        FieldAccessor field = FieldAccessor.Create(definingType, domField.FieldName);
 
         if (domField.DefiningType.IsLibrary || domField.TargetObject is CodeTypeReferenceExpression)
         {
-            ReflectionHelpers.EmitNoOp(this.Generator, fieldType);
+            ReflectionHelpers.EmitNoOp(this.Generator, definingType);
         }
         else
         {
