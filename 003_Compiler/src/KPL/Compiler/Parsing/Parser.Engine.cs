@@ -139,7 +139,7 @@ namespace KPL.Compiler.Parsing {
 		/// </summary>
 		private List<int> GetSynchronizingSymbols() {
 			List<int> result = new List<int>();
-			foreach ( RuleKey key in m_syncTokens ) {
+			foreach ( RuleKey key in m_syncRules ) {
 				ProductionEntry rule = m_grammar.ProductionTable[(int)key];
 				for ( int i = rule.Operands.Count - 1; i >= 0; i-- ) {
 					if ( m_grammar.SymbolTable[rule.Operands[i]].GetDefinitionFlags() != SymbolKind.NonTerminal ) {

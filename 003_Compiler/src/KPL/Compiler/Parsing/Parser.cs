@@ -15,8 +15,8 @@ namespace KPL.Compiler.Parsing {
 		private Token m_pendingToken;
 		private bool m_getNextSymbol;
 		private bool m_createTree;
-		private System.Collections.Generic.List<SymbolKey> m_symExclude;
-		private System.Collections.Generic.List<SymbolKey> m_specialcompileprep;
+		private System.Collections.Generic.List<SymbolKey> m_ignoredSymbols;
+		private System.Collections.Generic.List<SymbolKey> m_doNotCollapse;
 		private System.Text.StringBuilder sbInput;
 		private System.Collections.Generic.List<SyntaxError> m_errors;
 		private System.Collections.ArrayList m_warnings;
@@ -24,7 +24,7 @@ namespace KPL.Compiler.Parsing {
 		private bool m_recoveringError;
 		private int m_matchedTokens;
 		private ISymbolSource m_lastSymbol;
-		private System.Collections.Generic.List<RuleKey> m_syncTokens;
+		private System.Collections.Generic.List<RuleKey> m_syncRules;
 		#endregion
 
 		#region Constructors
@@ -68,16 +68,16 @@ namespace KPL.Compiler.Parsing {
 
 				m_warnings= new System.Collections.ArrayList();
 				//--Get the non-terminal symbols that will be excluded from ParseTrees--
-				m_symExclude=new System.Collections.Generic.List<SymbolKey>(SymbolsToIgnore);
+				m_ignoredSymbols=new System.Collections.Generic.List<SymbolKey>(SymbolsToIgnore);
 
-				m_specialcompileprep=new System.Collections.Generic.List<SymbolKey>(DoNotCollapse
+				m_doNotCollapse=new System.Collections.Generic.List<SymbolKey>(DoNotCollapse
 					);
 
 				//no longer recovering from error
 				m_recoveringError=false;
 
 				//--Load the list of tokens that will be used for syncing--
-				m_syncTokens=new System.Collections.Generic.List<RuleKey>(SynchronizingTokens);
+				m_syncRules=new System.Collections.Generic.List<RuleKey>(SynchronizingTokens);
 
 				//now create the initial state stack 
 				m_StateStack=new ValueStack();
@@ -94,19 +94,19 @@ namespace KPL.Compiler.Parsing {
 						HandleToken(t);
 					}
 				}
-				ParseNodeList fulltree=new ParseNodeList();
-				ParseNode partialtree=null;
-				Reduction token;
+				ParseNodeList incompleteNodes=new ParseNodeList();
+				ParseNode rootNode=null;
+				Reduction reduction;
 				if ( m_createTree ) {
 					// On a full parse only the first Module, Program or Program2 reduction found
 					// on the stack becomes the tree; anything popped before it is dropped.
 					while ( m_ParseStack.Count>0 ) {
-						token=(Reduction)(m_ParseStack.Pop());
-						if ( token!=null ) {
-							if ( token.Symbol.Key==SymbolKey.Module || token.Symbol.Key==SymbolKey.Program
-								|| token.Symbol.Key==SymbolKey.Program2 ) {
-								partialtree=ParseNode.BuildNode(null, token, m_errors, m_symExclude,
-									m_specialcompileprep);
+						reduction=(Reduction)(m_ParseStack.Pop());
+						if ( reduction!=null ) {
+							if ( reduction.Symbol.Key==SymbolKey.Module || reduction.Symbol.Key==SymbolKey.Program
+								|| reduction.Symbol.Key==SymbolKey.Program2 ) {
+								rootNode=ParseNode.BuildNode(null, reduction, m_errors, m_ignoredSymbols,
+									m_doNotCollapse);
 								break;
 							}
 						}
@@ -117,19 +117,19 @@ namespace KPL.Compiler.Parsing {
 					while ( m_ParseStack.Count>0 ) {
 						ISymbolSource item=m_ParseStack.Pop();
 
-						if ( !m_symExclude.Contains(item.Symbol.Key) ) {
+						if ( !m_ignoredSymbols.Contains(item.Symbol.Key) ) {
 							if ( item is Reduction ) {
-								fulltree.Add(ParseNode.BuildNode(null, (Reduction)(item), m_errors, m_symExclude,
-									m_specialcompileprep));
+								incompleteNodes.Add(ParseNode.BuildNode(null, (Reduction)(item), m_errors, m_ignoredSymbols,
+									m_doNotCollapse));
 							} else {
-								fulltree.Add(ParseNode.CreateTerminal(null, (Token)(item),m_errors));
+								incompleteNodes.Add(ParseNode.CreateTerminal(null, (Token)(item),m_errors));
 							}
 						}
 					}
 				}
 				// Success means a tree was built and no syntax errors were recorded.
 				ParseResults res=new ParseResults(m_createTree, m_createTree && m_errors.Count==0,
-					partialtree, m_errors, fulltree);
+					rootNode, m_errors, incompleteNodes);
 				res.Warnings=m_warnings;
 				return res;
 			} catch (Exception ex) {
