@@ -98,8 +98,8 @@ namespace KPL.Compiler.CodeDom
             List<DomVariableDeclaration> unusedVariables = new List<DomVariableDeclaration>();
             for (int j = 0; j < this.scope.variables.Count; j++)
             {
-                if (this.scope.variables[j].GetImplicit() != null &&
-                    !this.scope.variables[j].GetImplicit())
+                if (this.scope.variables[j].GetWasReferenced() != null &&
+                    !this.scope.variables[j].GetWasReferenced())
                     unusedVariables.Add(this.scope.variables[j]);
             }
 
@@ -140,7 +140,7 @@ namespace KPL.Compiler.CodeDom
                 {
                     if (String.Compare(Name, current.variables[i].Name, true) == 0)
                     {
-                        current.variables[i].SetImplicit(true);
+                        current.variables[i].SetWasReferenced(true);
                         return new DomVariableReference(current.variables[i]);
                     }
                 }

@@ -27,8 +27,8 @@ namespace KPL.Compiler.CodeDom
 
 			// The first identifier under the node is the parameter name; a node without one makes
 			// this throw.
-			ParseNode unNamedParam = this.m_Node.SelectFirst(SymbolKey.Identifier);
-			this.Name = unNamedParam.Terminal.Text;
+			ParseNode nameNode = this.m_Node.SelectFirst(SymbolKey.Identifier);
+			this.Name = nameNode.Terminal.Text;
 
 			DomTypeReference type = DomTypeReference.FromParseNode(m_Context, this.m_Node);
 			this.Type = type;
@@ -46,8 +46,8 @@ namespace KPL.Compiler.CodeDom
 			m_Context = new BuildContext(Parent.Type);
 			this.m_Node = Node;
 
-			ParseNode unNamedParam = this.m_Node.SelectFirst(SymbolKey.Identifier);
-			this.Name = unNamedParam.Terminal.Text;
+			ParseNode nameNode = this.m_Node.SelectFirst(SymbolKey.Identifier);
+			this.Name = nameNode.Terminal.Text;
 
 			DomTypeReference type = DomTypeReference.FromParseNode(m_Context, this.m_Node);
 			this.Type = type;
@@ -63,8 +63,8 @@ namespace KPL.Compiler.CodeDom
 			m_Context = new BuildContext(Parent.Type);
 			this.m_Node = Node;
 
-			ParseNode unNamedParam = this.m_Node.SelectFirst(SymbolKey.Identifier);
-			this.Name = unNamedParam.Terminal.Text;
+			ParseNode nameNode = this.m_Node.SelectFirst(SymbolKey.Identifier);
+			this.Name = nameNode.Terminal.Text;
 
 			DomTypeReference type = DomTypeReference.FromParseNode(m_Context, this.m_Node);
 			this.Type = type;
@@ -87,14 +87,10 @@ namespace KPL.Compiler.CodeDom
 			get { return m_Node; }
 		}
 
-		/// <summary>
-		/// The flag is stored in a field named for temporary variable initialization; it is only
-		/// read and written through this property.
-		/// </summary>
 		internal bool WasReferenced
 		{
-			get { return m_IsTemporaryVarInitialized; }
-			set { m_IsTemporaryVarInitialized = value; }
+			get { return m_WasReferenced; }
+			set { m_WasReferenced = value; }
 		}
 
 		/// <summary>
@@ -167,7 +163,7 @@ namespace KPL.Compiler.CodeDom
 		}
 
 		private ParseNode m_Node;
-		private bool m_IsTemporaryVarInitialized;
+		private bool m_WasReferenced;
 		private BuildContext m_Context;
 	}
 }

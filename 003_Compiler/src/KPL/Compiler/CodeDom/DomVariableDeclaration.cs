@@ -12,11 +12,11 @@ namespace KPL.Compiler.CodeDom
 	public class DomVariableDeclaration : CodeVariableDeclarationStatement, IReferenceTarget, ITypedObject, ISettableRange, IHasExtendedRange, IHasRange
 	{
 		private ParseNode node;
-		private DomTypeReference propertyType;
+		private DomTypeReference variableType;
 		private DomVariableReference variableRef;
 		private bool variableUnavailable;
 		private bool variableHasBeenDeclaredPreviously;
-		private bool isImplicit;
+		private bool wasReferenced;
 		private SourceRange extendedRange;
 		private SourceRange range;
 
@@ -31,19 +31,19 @@ namespace KPL.Compiler.CodeDom
 			: base((CodeTypeReference)Type, Name)
 		{
 			this.node = Node;
-			propertyType = Type;
+			variableType = Type;
 			// Each declaration makes its own variable reference that points back to itself.
 			variableRef = new DomVariableReference(this);
 		}
 
-		internal bool GetImplicit()
+		internal bool GetWasReferenced()
 		{
-			return this.isImplicit;
+			return this.wasReferenced;
 		}
 
-		internal void SetImplicit(bool value)
+		internal void SetWasReferenced(bool value)
 		{
-			this.isImplicit = value;
+			this.wasReferenced = value;
 		}
 
 		internal DomVariableReference Reference
@@ -92,14 +92,14 @@ namespace KPL.Compiler.CodeDom
 		{
 			// Uses the DomTypeReference passed to the constructor, not the CodeDom Type property,
 			// which can be reassigned.
-			return "Local variable " + this.Name + " As " + propertyType;
+			return "Local variable " + this.Name + " As " + variableType;
 		}
 
 		public DomTypeReference ExpressionType
 		{
 			get
 			{
-				return propertyType;
+				return variableType;
 			}
 		}
 
