@@ -21,7 +21,7 @@ namespace KPL.Compiler.CodeDom
 
 		DomTypeReference _expressionType;
 		ParseNode ReferenceNode;
-		BuildContext Parser;
+		BuildContext context;
 		bool isInit;
 		bool assigned;
 		bool isCompilerBuiltin;
@@ -37,8 +37,8 @@ namespace KPL.Compiler.CodeDom
 			this.ReferenceNode = Node;
 			// Each field gets its own build context, scoped to the parent instance but sharing the
 			// class's error list.
-			this.Parser = new BuildContext(this.DefiningClass);
-			this.Parser.SetScopeInstance(Parent);
+			this.context = new BuildContext(this.DefiningClass);
+			this.context.SetScopeInstance(Parent);
 			ParseNode FieldIdNode = null;
 			if (this.ReferenceNode.Key == SymbolKey.Field)
 				FieldIdNode = this.ReferenceNode.SelectFirst(SymbolKey.Identifier);
@@ -128,10 +128,10 @@ namespace KPL.Compiler.CodeDom
 		{
 			// Must run before ResolveInitializer and BuildInitializerAt, which read the resolved
 			// type.
-			_expressionType = DomTypeReference.FromParseNode(this.Parser, this.ReferenceNode);
-			if(!Parser.Context.IsValidVariableType(_expressionType))
+			_expressionType = DomTypeReference.FromParseNode(this.context, this.ReferenceNode);
+			if(!context.Context.IsValidVariableType(_expressionType))
 			{
-				this.Parser.Context.Add(
+				this.context.Context.Add(
 					this.ReferenceNode, "InvalidVariableType", StringResources.GetString("Compiler", "InvalidVariableType", "{0} is not a valid variable type", _expressionType.ToString()));
 			}
 			this.Type = _expressionType;
@@ -159,29 +159,29 @@ namespace KPL.Compiler.CodeDom
 			} else if (!this.ExpressionType.IsInterface) {
 				// Interfaces get no default value; other types without "=" get their type's
 				// default.
-				this.InitExpression = _expressionType.CreateDefaultValue(this.Parser, true);
+				this.InitExpression = _expressionType.CreateDefaultValue(this.context, true);
 			}
 			// A field whose type is its own class is reported whether or not it has an
 			// initializer.
 			if (this._expressionType.Equals(DefiningClass.Reference) || this._expressionType.BaseType == DefiningClass.Reference.BaseType)
-				Parser.Context.Add(ReferenceNode, "ClassSelfReference", StringResources.GetString("Compiler", "ClassSelfReference", "KPL does not support classes with fields of the same type as the defining class"));
+				context.Context.Add(ReferenceNode, "ClassSelfReference", StringResources.GetString("Compiler", "ClassSelfReference", "KPL does not support classes with fields of the same type as the defining class"));
 		}
 		
 		internal void BuildInitializerAt(int AssignValueNode)
 		{	
 			// Remembering the error count lets a mismatch be reported only when parsing the value
 			// added no error of its own.
-			int ErrorCount = this.Parser.Context.Count;
+			int ErrorCount = this.context.Context.Count;
 			ParseNode AssignValueParseNode = this.ReferenceNode.Nodes[AssignValueNode];
 			CodeExpression Value = null;
 			if(AssignValueParseNode.Key ==SymbolKey.ArrayInitExpression)
-				Value = this.Parser.ParseArrayInitExpression(_expressionType, AssignValueParseNode);
+				Value = this.context.ParseArrayInitExpression(_expressionType, AssignValueParseNode);
 			else
-				Value = this.Parser.PreParse(AssignValueParseNode);
-			DomTypeReference ValueExpressionType = Parser.Context.ResolveExpressionType(Value);
+				Value = this.context.PreParse(AssignValueParseNode);
+			DomTypeReference ValueExpressionType = context.Context.ResolveExpressionType(Value);
 			if(_expressionType.IsArray && _expressionType.ArrayRank != 1)
 			{
-				Parser.Context.Add(AssignValueParseNode, "MultipleDimensionArrayAssign", StringResources.GetString("Compiler", "MultipleDimensionArrayAssign",
+				context.Context.Add(AssignValueParseNode, "MultipleDimensionArrayAssign", StringResources.GetString("Compiler", "MultipleDimensionArrayAssign",
 					"Cannot assign multiple-dimensional arrays"));
 			}
 			else if(!_expressionType.Equals(ValueExpressionType))
@@ -207,18 +207,18 @@ namespace KPL.Compiler.CodeDom
 					{
 						// Any value assigned to a string field is converted to text instead of
 						// being rejected.
-						Value = Parser.BuildCast(AssignValueParseNode, ValueExpressionType, DomTypeResolver.stringType, Value);
+						Value = context.BuildCast(AssignValueParseNode, ValueExpressionType, DomTypeResolver.stringType, Value);
 						ValueExpressionType = DomTypeResolver.stringType;
 					} else if (ValueExpressionType.IsAny) {
 						// A value of the any type is cast at run time, with a warning because the
 						// conversion can fail.
-						Parser.AddWarning(AssignValueParseNode, "WarningObjectCast", StringResources.GetString("Compiler", "WarningObjectCast", "This value is of type {0}. An error may occur when it is converted to type {1}", ValueExpressionType.BaseType, this.GetTypeDisplayName(_expressionType)));
+						context.AddWarning(AssignValueParseNode, "WarningObjectCast", StringResources.GetString("Compiler", "WarningObjectCast", "This value is of type {0}. An error may occur when it is converted to type {1}", ValueExpressionType.BaseType, this.GetTypeDisplayName(_expressionType)));
 						Value = new DomCastExpression(_expressionType, ValueExpressionType, Value);
 						ValueExpressionType = _expressionType;
 					}
-					else if(Parser.Context.Count == ErrorCount)
+					else if(context.Context.Count == ErrorCount)
 					{
-						Parser.Context.Add(this.ReferenceNode, "AssignTypeMismatch",
+						context.Context.Add(this.ReferenceNode, "AssignTypeMismatch",
 							StringResources.GetString("Compiler", "AssignTypeMismatch", "Cannot assign a value of type {0} to a variable of type {1}", ValueExpressionType, _expressionType));
 					}
 				}
@@ -228,12 +228,12 @@ namespace KPL.Compiler.CodeDom
 					// allowed, for example int into decimal.
 					if(_expressionType.IsNumeric && ValueExpressionType.IsNumeric)
 					{
-						Value = Parser.BuildCast(AssignValueParseNode, ValueExpressionType, _expressionType, Value);
+						Value = context.BuildCast(AssignValueParseNode, ValueExpressionType, _expressionType, Value);
 						ValueExpressionType = _expressionType;
 					}
 					else if(_expressionType.IsString)
 					{
-						Value = Parser.BuildCast(AssignValueParseNode, ValueExpressionType, DomTypeResolver.stringType, Value);
+						Value = context.BuildCast(AssignValueParseNode, ValueExpressionType, DomTypeResolver.stringType, Value);
 						ValueExpressionType = DomTypeResolver.stringType;
 					}
 				}
@@ -242,7 +242,7 @@ namespace KPL.Compiler.CodeDom
 			{
 				// Library-typed values get extra processing after every conversion has been
 				// applied.
-				Value = Parser.PreParseASPObject(Value, ValueExpressionType);
+				Value = context.PreParseASPObject(Value, ValueExpressionType);
 			}
 			this.InitExpression = Value;
 		}
@@ -289,8 +289,8 @@ namespace KPL.Compiler.CodeDom
 				this.DefiningClass.GetCompileErrors().Add(AssignValue, "LhsNotArray", StringResources.GetString("Compiler", "LhsNotArray", "Cannot assign an array to a non-array variable"));
 				return;
 			}
-			CodeArrayCreateExpression Value = this.Parser.ParseArrayCreateExpression(AssignValue, _expressionType);
-			DomTypeReference ValueExpressionType = this.Parser.ResolveExpressionType(Value);
+			CodeArrayCreateExpression Value = this.context.ParseArrayCreateExpression(AssignValue, _expressionType);
+			DomTypeReference ValueExpressionType = this.context.ResolveExpressionType(Value);
 			if(!_expressionType.CanAssign(ValueExpressionType))
 			{
 				this.DefiningClass.GetCompileErrors().Add(AssignValue, "TypeMismatch",

@@ -17,7 +17,7 @@ namespace KPL.Compiler.CodeDom
         private CompileErrorList Errors;
         private CompileErrorList Warnings;
         private bool IsEntryPoint;
-        private BuildContext Settings;
+        private BuildContext context;
         private ParseNode Node;
         private DomTypeResolver Resolver;
         private DomLocals Locals;
@@ -43,12 +43,12 @@ namespace KPL.Compiler.CodeDom
             Errors = parent.GetCompileErrors();
             this.Warnings = parent.WarningList;
 
-            Settings = new BuildContext(parent);
+            context = new BuildContext(parent);
             // Statement creation resolves names through this method's scope chain, so the context
             // must point at the same DomLocals that parameters are added to.
-            Settings.Parent = this.Locals;
-            Settings.Method = this;
-            Settings.Type = parent;
+            context.Parent = this.Locals;
+            context.Method = this;
+            context.Type = parent;
             this.Attributes = MemberAttributes.Public;
 
             string prefix = "";
@@ -224,7 +224,7 @@ namespace KPL.Compiler.CodeDom
             if (node == null)
                 ReturnType = DomTypeResolver.voidType;
             else
-                ReturnType = DomTypeReference.FromParseNode(Settings, node);
+                ReturnType = DomTypeReference.FromParseNode(context, node);
 
             ResolveParameters();
         }
@@ -270,7 +270,7 @@ namespace KPL.Compiler.CodeDom
 
             // A name already visible through the build context is skipped without any error being
             // reported.
-            if (Settings.IsInScope(name))
+            if (context.IsInScope(name))
                 return;
 
             DomParameterBuilder param = new DomParameterBuilder(this, parameter);
@@ -317,7 +317,7 @@ namespace KPL.Compiler.CodeDom
             // to the parameters.
             for (int i = 0; i < Parameters.Count; i++)
             {
-                ((DomParameterBuilder)Parameters[i]).CreateExpression(this.Settings);
+                ((DomParameterBuilder)Parameters[i]).CreateExpression(this.context);
             }
 
             ParseNode block = Node.SelectFirst(SymbolKey.Statements);
@@ -328,7 +328,7 @@ namespace KPL.Compiler.CodeDom
             {
                 for (int i = 0; i < block.Nodes.Count; i++)
                 {
-                    CodeStatement statement = Settings.CreateStatement(block.Nodes[i]);
+                    CodeStatement statement = context.CreateStatement(block.Nodes[i]);
                     if (statement != null)
                         Statements.Add(statement);
                 }
@@ -407,7 +407,7 @@ namespace KPL.Compiler.CodeDom
         /// </summary>
         internal DomReturnStatement CreateReturnStatement()
         {
-            DomReturnStatement rst = new DomReturnStatement(ExpressionType.CreateInitializer(Settings), ExpressionType);
+            DomReturnStatement rst = new DomReturnStatement(ExpressionType.CreateInitializer(context), ExpressionType);
             ((ISettableRange)rst).SetRange(Node.Nodes[Node.Nodes.Count - 1]);
             return rst;
         }

@@ -16,7 +16,7 @@ namespace KPL.Compiler.CodeDom
 		private DomTypeBuilder parent;
 		private DomTypeReference propertyType;
 		private ParseNode node;
-		private BuildContext resolver;
+		private BuildContext context;
 		
 		private DomMethodBuilder get;
 		private DomMethodBuilder set;
@@ -34,8 +34,8 @@ namespace KPL.Compiler.CodeDom
 			this.node = Node;
 			// Errors and warnings are shared with the parent type, so reports from this property
 			// go into the parent's lists.
-			this.resolver = new BuildContext(parent);
-			this.resolver.SelfType = parent;
+			this.context = new BuildContext(parent);
+			this.context.SelfType = parent;
 
 			ParseNode decl = this.node.Nodes[0];
 			
@@ -197,11 +197,11 @@ namespace KPL.Compiler.CodeDom
 		/// </summary>
 		internal void ResolveSignature()
 		{
-			propertyType = DomTypeReference.FromParseNode(resolver, node.Nodes[0]);
+			propertyType = DomTypeReference.FromParseNode(context, node.Nodes[0]);
 			
-			if(!resolver.IsValidVariableType(propertyType))
+			if(!context.IsValidVariableType(propertyType))
 			{
-				resolver.Errors.Add(
+				context.Errors.Add(
 					node
 					, "InvalidVariableType"
 					, StringResources.GetString("Compiler"
