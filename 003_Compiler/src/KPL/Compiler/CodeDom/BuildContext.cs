@@ -22,7 +22,7 @@ namespace KPL.Compiler.CodeDom
 		DomTypeBuilder type;
 		DomTypeBuilder selfType;
 		DomTypeBuilder scopeInstance;
-		DomLocals parent;
+		DomLocals locals;
 		CodeMemberMethod method;
 		CompileErrorList errors;
 		CompileErrorList warnings;
@@ -46,8 +46,8 @@ namespace KPL.Compiler.CodeDom
 		/// </summary>
 		public DomLocals Parent
 		{
-			get { return parent; }
-			set { parent = value; }
+			get { return locals; }
+			set { locals = value; }
 		}
 
 		public CodeMemberMethod Method
@@ -142,7 +142,7 @@ namespace KPL.Compiler.CodeDom
 
 		public bool IsInScope(string Name)
 		{
-			return parent != null && parent.IsNameInUse(Name);
+			return locals != null && locals.IsNameInUse(Name);
 		}
 
 		public void SetScopeInstance(DomTypeBuilder Instance)
@@ -412,16 +412,16 @@ namespace KPL.Compiler.CodeDom
 		{
 			if(Block == null)
 				return;
-			if(parent != null)
-				parent.BeginScope();
+			if(locals != null)
+				locals.BeginScope();
 			for(int i = 0; i < Block.Nodes.Count; i++)
 			{
 				CodeStatement statement = CreateStatement(Block.Nodes[i]);
 				if(statement != null)
 					Target.Add(statement);
 			}
-			if(parent != null)
-				parent.EndScope();
+			if(locals != null)
+				locals.EndScope();
 		}
 
 		CodeStatement CreateVariableDeclaration(ParseNode Node)
@@ -434,7 +434,7 @@ namespace KPL.Compiler.CodeDom
 			if(!IsValidVariableType(variableType))
 				Error(Node, "InvalidVariableType", "{0} is not a valid variable type", variableType.ToString());
 
-			bool duplicate = parent != null && parent.IsNameInUse(name);
+			bool duplicate = locals != null && locals.IsNameInUse(name);
 			if(duplicate)
 				Error(nameNode, "DuplicateVariableDeclaration", "A variable called '{0}' is already defined", name);
 
@@ -455,8 +455,8 @@ namespace KPL.Compiler.CodeDom
 				declaration.InitExpression = variableType.CreateDefaultValue(this, true);
 			}
 
-			if(!duplicate && parent != null)
-				parent.AddVariable(declaration);
+			if(!duplicate && locals != null)
+				locals.AddVariable(declaration);
 			return declaration;
 		}
 
@@ -1107,9 +1107,9 @@ namespace KPL.Compiler.CodeDom
 			ParseNode nameNode = Node.IsTerminal ? Node : Node.Terminal;
 			string name = nameNode.Text;
 
-			if(parent != null)
+			if(locals != null)
 			{
-				DomVariableReference local = parent.GetReference(name);
+				DomVariableReference local = locals.GetReference(name);
 				if(local != null)
 					return Ranged(local, Node);
 			}
