@@ -98,7 +98,7 @@ namespace KPL.Compiler.CodeDom
 		{
 			for(int i = 0; i < types.Count; i++)
 			{
-				types[i].FinalizeMembers();
+				types[i].ResolveMembers();
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace KPL.Compiler.CodeDom
 			}
 			for(int i = 0; i < types.Count; i++)
 			{
-				types[i].ResolveMembers();
+				types[i].FinalizeMembers();
 			}
 		}
 	}

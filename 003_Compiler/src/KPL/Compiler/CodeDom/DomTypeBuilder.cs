@@ -267,7 +267,7 @@ namespace KPL.Compiler.CodeDom
 
 		#region Declaration Methods
 
-		internal void FinalizeMembers()
+		internal void ResolveMembers()
 		{
 			for(int i = 0; i < Members.Count; i++)
 			{
@@ -313,7 +313,7 @@ namespace KPL.Compiler.CodeDom
 			AddFieldMembers();
 
 			// Structures get only fields from the source. Their one method, Clone, is added later
-			// in FinalizeMembers.
+			// in ResolveMembers.
 			if(!IsStruct)
 			{
 				AddConstructors();
@@ -836,7 +836,7 @@ namespace KPL.Compiler.CodeDom
 
 		#region Verification Methods
 
-		internal void ResolveMembers()
+		internal void FinalizeMembers()
 		{
 			for(int i = 0; i < this._Constructors.Count; i++)
 			{
