@@ -1797,7 +1797,7 @@ class ILEmitter
         SetLocalSymbolInfo(codeVarDecl, var);
 
         // map the variable into the variable lookup table
-        InitializedLocalSlot localVariable = Locals.DeclareField(codeVarDecl.Name, var);
+        InitializedLocalSlot localVariable = Locals.DeclareLocal(codeVarDecl.Name, var);
 
         // load the init expression
         if (codeVarDecl.InitExpression != null)

@@ -56,7 +56,7 @@ internal class MethodEmitter
         for (int i = 0; i < codeMethod.Parameters.Count; i++)
         {
             ParameterBuilder parameter = builder.DefineParameter(i + offset, ParameterAttributes.None, codeMethod.Parameters[i].Name);
-            scope.DeclareVariable(parameter.Name, parameter.Position, parameterTypes[i]);
+            scope.DeclareArgument(parameter.Name, parameter.Position, parameterTypes[i]);
         }
 
         il = builder.GetILGenerator();

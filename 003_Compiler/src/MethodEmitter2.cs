@@ -55,7 +55,7 @@ internal class MethodEmitter2
         for (int i = 0; i < codeMethod.Parameters.Count; i++)
         {
             builder.DefineParameter(i + 1, ParameterAttributes.None, codeMethod.Parameters[i].Name);
-            scope.DeclareVariable(codeMethod.Parameters[i].Name, i + offset, parameterTypes[i]);
+            scope.DeclareArgument(codeMethod.Parameters[i].Name, i + offset, parameterTypes[i]);
         }
     }
 

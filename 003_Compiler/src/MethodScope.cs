@@ -48,7 +48,7 @@ internal class MethodScope
 	/// <summary>
 	/// Declares an argument; Index is the argument's position on the IL argument list.
 	/// </summary>
-	public ArgumentSymbol DeclareVariable(string Name, int Index, Type ArgumentType)
+	public ArgumentSymbol DeclareArgument(string Name, int Index, Type ArgumentType)
 	{
 		ArgumentSymbol argument = new ArgumentSymbol(Name, Index);
 		argument.Type = ArgumentType;
@@ -60,7 +60,7 @@ internal class MethodScope
 	/// Declares a named local over a LocalBuilder; a later declaration of the same name hides the
 	/// earlier one.
 	/// </summary>
-	public InitializedLocalSlot DeclareField(string Name, LocalBuilder Local)
+	public InitializedLocalSlot DeclareLocal(string Name, LocalBuilder Local)
 	{
 		InitializedLocalSlot local = new InitializedLocalSlot(Name, Local.LocalIndex);
 		local.Type = Local.LocalType;
