@@ -73,7 +73,7 @@ internal class Automaton
             return DfaState.Empty;
         }
 
-        m_CurrentState = match.GetSymbolDefinition();
+        m_CurrentState = match.GetTargetState();
         return m_CurrentState;
     }
 }

@@ -8,7 +8,7 @@ using KPL.Compiler.Parsing.Grammar;
 internal struct ParseStateSet : IComparable
 {
     private static ParseStateSet empty;
-    private StateList states;
+    private StateList actions;
     private GrammarDefinition grammar;
     private int index;
 
@@ -26,10 +26,10 @@ internal struct ParseStateSet : IComparable
         this.grammar = Input;
         this.index = Input.ReadInt32();
         Input.ReadEmpty();
-        states = new StateList(EntryCount);
+        actions = new StateList(EntryCount);
         for (int i = 0; i < (EntryCount - 3) / 4; i++)
         {
-            states.Add(new ParseTableEntry(Input));
+            actions.Add(new ParseTableEntry(Input));
         }
     }
 
@@ -38,9 +38,9 @@ internal struct ParseStateSet : IComparable
         get { return index; }
     }
 
-    public StateList GetStates()
+    public StateList GetActions()
     {
-        return states;
+        return actions;
     }
 
     /// <summary>
@@ -64,7 +64,7 @@ internal struct ParseStateSet : IComparable
     public override string ToString()
     {
         string output = "";
-        foreach (ParseTableEntry entry in states)
+        foreach (ParseTableEntry entry in actions)
         {
             if (output != "")
                 output += ", ";

@@ -36,7 +36,7 @@ internal struct SymbolEntry : IComparable<SymbolEntry>
 		Input.ReadEmpty();
 	}
 	
-	public int Index
+	public int TargetIndex
 	{
 		get
 		{
@@ -44,7 +44,7 @@ internal struct SymbolEntry : IComparable<SymbolEntry>
 		}
 	}
 
-	public DfaState GetSymbolDefinition()
+	public DfaState GetTargetState()
 	{
 		return grammar.DfaStateTable[this.targetIndex];
 	}

@@ -169,12 +169,12 @@ internal class TokenReader
             for (int i = 0; i < tmp.GetTransitions().Count; i++)
             {
                 SymbolEntry link = tmp.GetTransitions()[i];
-                DfaState next = link.GetSymbolDefinition();
+                DfaState next = link.GetTargetState();
                 if (!next.IsEmpty)
                 {
-                    if (link.GetSymbolDefinition().IsAccepting)
+                    if (link.GetTargetState().IsAccepting)
                     {
-                        results.Add(link.GetSymbolDefinition());
+                        results.Add(link.GetTargetState());
                     }
                 }
             }

@@ -78,7 +78,7 @@ namespace KPL.Compiler.Parsing {
 		}
 
 		private static ParseTableEntry FindAction(ParseStateSet state, Symbol symbol) {
-			foreach ( ParseTableEntry entry in state.GetStates() ) {
+			foreach ( ParseTableEntry entry in state.GetActions() ) {
 				if ( entry.SymbolIndex == symbol.Id ) {
 					return entry;
 				}
@@ -156,7 +156,7 @@ namespace KPL.Compiler.Parsing {
 		/// </summary>
 		internal List<Symbol> GetValidTokens() {
 			List<Symbol> result = new List<Symbol>();
-			foreach ( ParseTableEntry entry in m_StateStack.Peek().GetStates() ) {
+			foreach ( ParseTableEntry entry in m_StateStack.Peek().GetActions() ) {
 				if ( entry.Symbol.GetDefinitionFlags() != SymbolKind.NonTerminal ) {
 					result.Add(entry.Symbol);
 				}
