@@ -19,7 +19,7 @@ namespace KPL.Compiler.Parsing {
 		/// </summary>
 		internal Token GetNextSymbol() {
 			Token t = m_tokenizer.ReadToken();
-			switch ( t.Symbol.GetDefinitionFlags() ) {
+			switch ( t.Symbol.GetKind() ) {
 				case SymbolKind.Whitespace:
 				case SymbolKind.CommentEnd:
 					return Token.Empty;
@@ -101,7 +101,7 @@ namespace KPL.Compiler.Parsing {
 
 			List<int> sync = GetSynchronizingSymbols();
 			if ( !m_getNextSymbol || m_errors.Count >= m_allowableErrors || sync.Count == 0
-				|| t.Symbol.GetDefinitionFlags() == SymbolKind.EndOfFile ) {
+				|| t.Symbol.GetKind() == SymbolKind.EndOfFile ) {
 				return Stop();
 			}
 
@@ -110,8 +110,8 @@ namespace KPL.Compiler.Parsing {
 				do {
 					t = GetNextSymbol();
 				} while ( t.IsEmpty );
-				if ( t.Symbol.GetDefinitionFlags() == SymbolKind.EndOfFile
-					|| t.Symbol.GetDefinitionFlags() == SymbolKind.Error ) {
+				if ( t.Symbol.GetKind() == SymbolKind.EndOfFile
+					|| t.Symbol.GetKind() == SymbolKind.Error ) {
 					return Stop();
 				}
 			}
@@ -142,7 +142,7 @@ namespace KPL.Compiler.Parsing {
 			foreach ( RuleKey key in m_syncRules ) {
 				ProductionEntry rule = m_grammar.ProductionTable[(int)key];
 				for ( int i = rule.Operands.Count - 1; i >= 0; i-- ) {
-					if ( m_grammar.SymbolTable[rule.Operands[i]].GetDefinitionFlags() != SymbolKind.NonTerminal ) {
+					if ( m_grammar.SymbolTable[rule.Operands[i]].GetKind() != SymbolKind.NonTerminal ) {
 						result.Add(rule.Operands[i]);
 						break;
 					}
@@ -157,7 +157,7 @@ namespace KPL.Compiler.Parsing {
 		internal List<Symbol> GetValidTokens() {
 			List<Symbol> result = new List<Symbol>();
 			foreach ( ParseTableEntry entry in m_StateStack.Peek().GetActions() ) {
-				if ( entry.Symbol.GetDefinitionFlags() != SymbolKind.NonTerminal ) {
+				if ( entry.Symbol.GetKind() != SymbolKind.NonTerminal ) {
 					result.Add(entry.Symbol);
 				}
 			}

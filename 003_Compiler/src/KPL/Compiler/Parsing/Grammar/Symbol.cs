@@ -26,7 +26,7 @@ namespace KPL.Compiler.Parsing.Grammar {
 
         private GrammarDefinition grammar;
         private int key;
-        private SymbolKind definitionFlags;
+        private SymbolKind kind;
         private SymbolKey symbolKey;
         private string name;
 
@@ -38,12 +38,12 @@ namespace KPL.Compiler.Parsing.Grammar {
         {
             EndOfFileSymbol = new Symbol((GrammarDefinition)null);
             EndOfFileSymbol.key = 0;
-            EndOfFileSymbol.definitionFlags = SymbolKind.EndOfFile;
+            EndOfFileSymbol.kind = SymbolKind.EndOfFile;
             EndOfFileSymbol.symbolKey = SymbolKey.EOF;
 
             ErrorSymbol = new Symbol((GrammarDefinition)null);
             ErrorSymbol.key = 1;
-            ErrorSymbol.definitionFlags = SymbolKind.Error;
+            ErrorSymbol.kind = SymbolKind.Error;
             ErrorSymbol.symbolKey = SymbolKey.Error;
         }
         //Make it so this can only be constructed if it has an input.
@@ -65,11 +65,11 @@ namespace KPL.Compiler.Parsing.Grammar {
                 this.key = Input.ReadInt32();
                 String keyName = Input.ReadString();
                 this.name = keyName;
-                this.definitionFlags = (SymbolKind)Input.ReadInt32();
+                this.kind = (SymbolKind)Input.ReadInt32();
                 if(keyName == "Error")
                 {
                     ErrorSymbol = this;
-                    this.definitionFlags = SymbolKind.Error;
+                    this.kind = SymbolKind.Error;
                 }
                 // The numeric key is cast straight to SymbolKey, so the enum values must match the
                 // table's symbol indices.
@@ -129,9 +129,9 @@ namespace KPL.Compiler.Parsing.Grammar {
             return key.CompareTo(((Symbol)obj).key);
         }
 
-        internal SymbolKind GetDefinitionFlags()
+        internal SymbolKind GetKind()
         {
-            return definitionFlags;
+            return kind;
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace KPL.Compiler.Parsing.Grammar {
         /// </summary>
         public override string ToString()
         {
-            return "\"" + symbolKey + "\"(" + definitionFlags + ")";
+            return "\"" + symbolKey + "\"(" + kind + ")";
         }
     }
 }
