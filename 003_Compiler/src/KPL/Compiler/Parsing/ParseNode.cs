@@ -22,7 +22,7 @@ namespace KPL.Compiler.Parsing
             m_Nodes = new ParseNodeList();
             collapseNodes = new ParseNodeList();
             m_Parent = null;
-            m_Key = null;
+            m_Symbol = null;
             m_Production = null;
             m_Token = Token.Empty;
             m_Attributes = new Dictionary<string, object>();
@@ -30,11 +30,11 @@ namespace KPL.Compiler.Parsing
         /// <summary>
         /// Creates a Parse Node tree
         /// </summary>
-        /// <param name="node"></param>
+        /// <param name="reduction"></param>
         /// <returns></returns>
         internal static ParseNode BuildNode(
             ParseNode Parent,
-            Reduction node,
+            Reduction reduction,
             List<SyntaxError> errors,
             List<KPL.Compiler.Parsing.Grammar.SymbolKey> collapseKeys,
             List<KPL.Compiler.Parsing.Grammar.SymbolKey> doNotCollapseKeys)
@@ -47,12 +47,12 @@ namespace KPL.Compiler.Parsing
             ParseNodeList unCollapsed = null;
             bool myCollapse;
 
-            // Parent.m_Key must be set whenever Parent is not null. Nodes built here always set
+            // Parent.m_Symbol must be set whenever Parent is not null. Nodes built here always set
             // it.
-            myCollapse = Parent != null && (node.Symbol.Id == Parent.m_Key.Id);
+            myCollapse = Parent != null && (reduction.Symbol.Id == Parent.m_Symbol.Id);
             myCollapse = (myCollapse ||
-                collapseKeys.Contains(node.Symbol.Key)) &&
-                !doNotCollapseKeys.Contains(node.Symbol.Key);
+                collapseKeys.Contains(reduction.Symbol.Key)) &&
+                !doNotCollapseKeys.Contains(reduction.Symbol.Key);
 
             if (myCollapse)
             {
@@ -64,17 +64,17 @@ namespace KPL.Compiler.Parsing
             {
                 rootCandidate = new ParseNode();
                 rootCandidate.m_Parent = Parent;
-                rootCandidate.m_Key = node.Symbol;
-                rootCandidate.m_Production = node.Rule;
+                rootCandidate.m_Symbol = reduction.Symbol;
+                rootCandidate.m_Production = reduction.Rule;
 
                 selectedContainer = rootCandidate.Nodes;
                 unCollapsed = rootCandidate.collapseNodes;
             }
 
             // go through all nodes and create trees below
-            for (int i = 0; i < node.Tokens.Length; i++)
+            for (int i = 0; i < reduction.Tokens.Length; i++)
             {
-                ISymbolSource child = node.Tokens[i];
+                ISymbolSource child = reduction.Tokens[i];
                 ParseNode childCandidate = null;
 
                 if (child is Reduction)
@@ -92,7 +92,7 @@ namespace KPL.Compiler.Parsing
                     // opt among nodes to collapse first
                     if (!collapseKeys.Contains(child.Symbol.Key) ||
                     doNotCollapseKeys.Contains(child.Symbol.Key) ||
-                    doNotCollapseKeys.Contains(node.Symbol.Key))
+                    doNotCollapseKeys.Contains(reduction.Symbol.Key))
                     {
                         selectedContainer.Add(childCandidate);
                     }
@@ -115,22 +115,22 @@ namespace KPL.Compiler.Parsing
         /// <summary>
         /// Builds a leaf node
         /// </summary>
-        /// <param name="node">The Leaf Part Symbol (Terminal)</param>
+        /// <param name="token">The Leaf Part Symbol (Terminal)</param>
         /// <returns></returns>
         internal static ParseNode CreateTerminal(
             ParseNode Parent,
-            Token node,
+            Token token,
             List<SyntaxError> errors)
         {
             ParseNode result = new ParseNode();
             result.m_Parent = Parent;
-            result.m_Key = node.Symbol;
-            result.m_Token = node;
-            result.m_Range = new SourceRange(node.Location, node.Text.Length);
+            result.m_Symbol = token.Symbol;
+            result.m_Token = token;
+            result.m_Range = new SourceRange(token.Location, token.Text.Length);
             // add the attributes
             foreach (SyntaxError se in errors)
             {
-                if (se.Offset == node.Location.Offset)
+                if (se.Offset == token.Location.Offset)
                 {
                     result.Attributes["Error"] = se;
                 }
@@ -139,7 +139,7 @@ namespace KPL.Compiler.Parsing
         }
 
         private ParseNode m_Parent;
-        private Symbol m_Key;
+        private Symbol m_Symbol;
         private ProductionEntry m_Production;
         private Token m_Token;
         private ParseNodeList m_Nodes;
@@ -251,7 +251,7 @@ namespace KPL.Compiler.Parsing
         {
             get
             {
-                return m_Key;
+                return m_Symbol;
             }
         }
 
@@ -262,7 +262,7 @@ namespace KPL.Compiler.Parsing
         {
             get
             {
-                return m_Key.Key;
+                return m_Symbol.Key;
             }
         }
 
@@ -445,7 +445,7 @@ namespace KPL.Compiler.Parsing
         public void Dispose()
         {
             m_Production = null; // dereference this, do not necessarily dispose of it.
-            m_Key = null; // locked in grammar
+            m_Symbol = null; // locked in grammar
             m_Parent = null;
             m_Nodes.Dispose(); // dispose the sub nodes
             m_Nodes = null;
