@@ -13,7 +13,7 @@ internal class TokenReader
     private GrammarDefinition m_Grammar;
     private CharReader m_Buffer;
     private StringBuilder m_Text;
-    private Automaton m_Trie;
+    private Automaton m_Dfa;
     private Stack<Token> m_Tokens;
 
     // disabled constructor
@@ -31,7 +31,7 @@ internal class TokenReader
         m_Tokens = new Stack<Token>();
         m_Grammar = grammar;
         m_Buffer = new CharReader(m_Text);
-        m_Trie = new Automaton(grammar);
+        m_Dfa = new Automaton(grammar);
     }
 
     public CodeLocation CurrentLocation
@@ -70,7 +70,7 @@ internal class TokenReader
         }
 
         // reset the dfa
-        m_Trie.Reset();
+        m_Dfa.Reset();
 
         if (this.AtEnd)
             return new Token(
@@ -88,8 +88,8 @@ internal class TokenReader
         char lastChar = '\0';
 
         lastChar = m_Buffer.Read();
-        DfaState next = m_Trie.Advance(lastChar);
-        DfaState tmp = next;
+        DfaState next = m_Dfa.Advance(lastChar);
+        DfaState lastState = next;
 
         // Keep reading until the DFA has no transition and remember the last accepting position,
         // giving longest-match behaviour. For example, if "ab" is accepted and "abc" is not,
@@ -111,10 +111,10 @@ internal class TokenReader
             }
 
             lastChar = m_Buffer.Read();
-            // tmp trails next by one character, so when the loop ends it holds the last non-empty
-            // state, which the fallback inspects.
-            tmp = next;
-            next = m_Trie.Advance(lastChar);
+            // lastState trails next by one character, so when the loop ends it holds the last
+            // non-empty state, which the fallback inspects.
+            lastState = next;
+            next = m_Dfa.Advance(lastChar);
         }
 
         // Rewind to the end of the longest match so that characters read past it are scanned again
@@ -135,7 +135,7 @@ internal class TokenReader
         }
 
         // No accepting state was reached, so every character read becomes one error token.
-        return this.MakeFallbackToken(ref start, ref tmp);
+        return this.MakeFallbackToken(ref start, ref lastState);
     }
 
     /// <summary>
@@ -143,32 +143,32 @@ internal class TokenReader
     /// an accepting child, its symbol is put in Tag as a hint at what was expected. Only the first
     /// such child is used.
     /// </summary>
-    internal Token MakeFallbackToken(ref CodeLocation start, ref DfaState tmp)
+    internal Token MakeFallbackToken(ref CodeLocation start, ref DfaState lastState)
     {
         int length = this.m_Buffer.Location.Offset - start.Offset;
 
-        DfaState[] nextMachines = this.GetAcceptingChildren(tmp);
+        DfaState[] acceptingStates = this.GetAcceptingChildren(lastState);
 
         Token result = new Token(Symbol.ErrorSymbol, start.Clone(), m_Text, length);
-        if (nextMachines != null && nextMachines.Length > 0)
+        if (acceptingStates != null && acceptingStates.Length > 0)
         {
-            result.Tag = nextMachines[0].GetAcceptSymbol();
+            result.Tag = acceptingStates[0].GetAcceptSymbol();
         }
         return result;
     }
 
     /// <summary>
-    /// Returns the accepting states one transition away from tmp. The result is empty, never null,
-    /// when tmp is empty or has no such transitions.
+    /// Returns the accepting states one transition away from lastState. The result is empty,
+    /// never null, when lastState is empty or has no such transitions.
     /// </summary>
-    internal DfaState[] GetAcceptingChildren(DfaState tmp)
+    internal DfaState[] GetAcceptingChildren(DfaState lastState)
     {
         List<DfaState> results = new List<DfaState>();
-        if (!tmp.IsEmpty)
+        if (!lastState.IsEmpty)
         {
-            for (int i = 0; i < tmp.GetTransitions().Count; i++)
+            for (int i = 0; i < lastState.GetTransitions().Count; i++)
             {
-                SymbolEntry link = tmp.GetTransitions()[i];
+                SymbolEntry link = lastState.GetTransitions()[i];
                 DfaState next = link.GetTargetState();
                 if (!next.IsEmpty)
                 {
