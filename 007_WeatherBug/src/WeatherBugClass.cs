@@ -31,9 +31,9 @@ namespace WeatherBug
 		private string _WindDirection = "";
 		private string _PressureUnits = "";
 		private string data = "";
-		private bool Cache = false;
+		private bool _StationCached = false;
 		private bool DataComplete = false;
-		private XmlTextReader  XMLR;
+		private XmlTextReader  _Reader;
 
 		#endregion
 
@@ -52,10 +52,10 @@ namespace WeatherBug
 
 		~WeatherBugClass()
 		{
-			// XMLR is set only by GetURL, so it is closed only after a fetch has completed.
+			// _Reader is set only by GetURL, so it is closed only after a fetch has completed.
 			if (DataComplete)
 			{
-				XMLR.Close();
+				_Reader.Close();
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace WeatherBug
 		// "WeatherBugFeed"); without it the public feed is used.
 		private static string FeedAddress = System.Configuration.ConfigurationManager.AppSettings["WeatherBugFeed"] ?? "http://datafeed.weatherbug.com/GetXml.aspx";
 
-		private string _zip = "99999";
+		private string _CachedZipCode = "99999";
 		public string SetYourZipCode
 		{ 
 			get{ return _ZipCode; }
@@ -166,9 +166,9 @@ namespace WeatherBug
 
 		public void ReSetCache()
 		{
-			if (Cache == true)
+			if (_StationCached == true)
 			{
-				Cache = false;
+				_StationCached = false;
 			}
 		}
 
@@ -185,10 +185,10 @@ namespace WeatherBug
 
 			// A different zip code clears the cache so the station lookup below runs again for the
 			// new area.
-			if ( _zip != _ZipCode)
+			if ( _CachedZipCode != _ZipCode)
 			{
-				 _zip = _ZipCode;
-				Cache = false;
+				 _CachedZipCode = _ZipCode;
+				_StationCached = false;
 			}
 
 			// Stays false until the whole response is parsed, so DataIsReady reports false while a
@@ -204,152 +204,152 @@ namespace WeatherBug
 			
 			try
 			{
-				if (Cache == false)
+				if (_StationCached == false)
 				{ 
 				//Get StationId From ZipCode
                     
-					XmlTextReader XMLR1 = GetURL(FeedAddress + "?PartnerID=YOUR_PARTNER_ID&RequestType=1&ZipCode=" + _zip + "&ListType=1");
-					XMLR1.MoveToContent();
+					XmlTextReader stationReader = GetURL(FeedAddress + "?PartnerID=YOUR_PARTNER_ID&RequestType=1&ZipCode=" + _CachedZipCode + "&ListType=1");
+					stationReader.MoveToContent();
 
-					data = XMLR1.NodeType.ToString() + " " + XMLR1.Name;
-					XMLR1.Read();
-					data = XMLR1.NodeType.ToString() + " " + XMLR1.Name;
+					data = stationReader.NodeType.ToString() + " " + stationReader.Name;
+					stationReader.Read();
+					data = stationReader.NodeType.ToString() + " " + stationReader.Name;
 
-					if (XMLR1.MoveToAttribute("id")) //Get StationID
-						_StationID = XMLR1.ReadContentAsString();
+					if (stationReader.MoveToAttribute("id")) //Get StationID
+						_StationID = stationReader.ReadContentAsString();
 			
-					if (XMLR1.MoveToAttribute("name"))//Get StationName
-						_StationName = XMLR1.ReadContentAsString();
+					if (stationReader.MoveToAttribute("name"))//Get StationName
+						_StationName = stationReader.ReadContentAsString();
 			
-					if (XMLR1.MoveToAttribute("zipcode"))
-						_ZipCode = XMLR1.ReadContentAsString();
+					if (stationReader.MoveToAttribute("zipcode"))
+						_ZipCode = stationReader.ReadContentAsString();
 
-					if(XMLR1.MoveToAttribute("city")) //Get City
-						_City = XMLR1.ReadContentAsString();
+					if(stationReader.MoveToAttribute("city")) //Get City
+						_City = stationReader.ReadContentAsString();
 
-					if(XMLR1.MoveToAttribute("state")) //Get State
-						_State = XMLR1.ReadContentAsString();
+					if(stationReader.MoveToAttribute("state")) //Get State
+						_State = stationReader.ReadContentAsString();
 
-					if(XMLR1.MoveToAttribute("latitude")) //Get Latitude
-						_Latitude = XMLR1.ReadContentAsDouble();
+					if(stationReader.MoveToAttribute("latitude")) //Get Latitude
+						_Latitude = stationReader.ReadContentAsDouble();
 
-					if(XMLR1.MoveToAttribute("longitude"))//Get Longitude
-						_Longitude = XMLR1.ReadContentAsDouble();
+					if(stationReader.MoveToAttribute("longitude"))//Get Longitude
+						_Longitude = stationReader.ReadContentAsDouble();
 
-					XMLR1.Close();
+					stationReader.Close();
 				}
 
-				XmlTextReader XMLR2 = GetURL(FeedAddress + "?PartnerID=YOUR_PARTNER_ID&RequestType=3&StationId=" +  _StationID +"&UnitType=0");
-				XMLR2.MoveToContent();
-				string a;
+				XmlTextReader conditionsReader = GetURL(FeedAddress + "?PartnerID=YOUR_PARTNER_ID&RequestType=3&StationId=" +  _StationID +"&UnitType=0");
+				conditionsReader.MoveToContent();
+				string elementName;
 			
 			
 				// Elevation belongs to the station, so it is read only on the pass that also
 				// looked the station up.
-				if (Cache == false)
+				if (_StationCached == false)
 				{
 					#region Process Result data
 					// The reader only moves forward, so these scans rely on the feed listing
 					// elevation, humidity, pressure, pressure-rate, temp, wind-speed and
 					// wind-direction in that order; an element read out of order is never found.
-					while(!XMLR2.EOF)
+					while(!conditionsReader.EOF)
 					{
-						XMLR2.Read();	
-						a = XMLR2.Name;
-						if (a == "aws:elevation")
+						conditionsReader.Read();	
+						elementName = conditionsReader.Name;
+						if (elementName == "aws:elevation")
 						{ break;}
 				
 					}
 					
-					if (XMLR2.MoveToAttribute("units")) //Get units
+					if (conditionsReader.MoveToAttribute("units")) //Get units
 					{
-						_ElevationUnits = XMLR2.ReadContentAsString();
-						_Elevation = Convert.ToDouble(XMLR2.ReadString()); //Get value
+						_ElevationUnits = conditionsReader.ReadContentAsString();
+						_Elevation = Convert.ToDouble(conditionsReader.ReadString()); //Get value
 					}
 			
 			}
-			while(!XMLR2.EOF)  //Get Humidity Status
+			while(!conditionsReader.EOF)  //Get Humidity Status
 			{
 
-				XMLR2.Read();	
-				a = XMLR2.Name;
-				if (a == "aws:humidity")
+				conditionsReader.Read();	
+				elementName = conditionsReader.Name;
+				if (elementName == "aws:humidity")
 					break;
 			}
 
-			if (XMLR2.MoveToAttribute("units")) //Get units
+			if (conditionsReader.MoveToAttribute("units")) //Get units
 			{
-				_HumidityUnits = XMLR2.ReadContentAsString();
-				_Humidity = Convert.ToDouble(XMLR2.ReadString());//Get Value
+				_HumidityUnits = conditionsReader.ReadContentAsString();
+				_Humidity = Convert.ToDouble(conditionsReader.ReadString());//Get Value
 			}
 
-			while(!XMLR2.EOF) // Get pressure data- stat
+			while(!conditionsReader.EOF) // Get pressure data- stat
 			{
 
-				XMLR2.Read();	
-				a = XMLR2.Name;
-				if (a == "aws:pressure")
+				conditionsReader.Read();	
+				elementName = conditionsReader.Name;
+				if (elementName == "aws:pressure")
 					break;
 			}
 
 			// Only the value is taken here; the pressure units come from the pressure-rate element
 			// read next.
-			if (XMLR2.MoveToAttribute("units")) //Get Value
+			if (conditionsReader.MoveToAttribute("units")) //Get Value
 			{
-				_Pressure = Convert.ToDouble(XMLR2.ReadString());
+				_Pressure = Convert.ToDouble(conditionsReader.ReadString());
 			}
 
-			while(!XMLR2.EOF) // Get pressure data- rate
+			while(!conditionsReader.EOF) // Get pressure data- rate
 			{
 
-				XMLR2.Read();	
-				a = XMLR2.Name;
-				if (a == "aws:pressure-rate")
+				conditionsReader.Read();	
+				elementName = conditionsReader.Name;
+				if (elementName == "aws:pressure-rate")
 					break;
 			}
 
-			if (XMLR2.MoveToAttribute("units")) // Get Units
-				_PressureUnits = XMLR2.ReadContentAsString();
+			if (conditionsReader.MoveToAttribute("units")) // Get Units
+				_PressureUnits = conditionsReader.ReadContentAsString();
 					
 
-			while(!XMLR2.EOF)// Get Temp
+			while(!conditionsReader.EOF)// Get Temp
 			{
 
-				XMLR2.Read();	
-				a = XMLR2.Name;
-				if (a == "aws:temp")
+				conditionsReader.Read();	
+				elementName = conditionsReader.Name;
+				if (elementName == "aws:temp")
 					break;
 			}
 
-			if (XMLR2.MoveToAttribute("units"))
+			if (conditionsReader.MoveToAttribute("units"))
 			{
-				_TempUnits = XMLR2.ReadContentAsString();
-				_Temperature = Convert.ToDouble(XMLR2.ReadString());
+				_TempUnits = conditionsReader.ReadContentAsString();
+				_Temperature = Convert.ToDouble(conditionsReader.ReadString());
 			}
 
-			while(!XMLR2.EOF)//Get wind data
+			while(!conditionsReader.EOF)//Get wind data
 			{
 
-				XMLR2.Read();	
-				a = XMLR2.Name;
-				if (a == "aws:wind-speed")
+				conditionsReader.Read();	
+				elementName = conditionsReader.Name;
+				if (elementName == "aws:wind-speed")
 					break;
 			}
 
-			if (XMLR2.MoveToAttribute("units"))
+			if (conditionsReader.MoveToAttribute("units"))
 			{	
-				_WindSpeedUnits = XMLR2.ReadContentAsString();
-				_WindSpeed = Convert.ToDouble(XMLR2.ReadString());
+				_WindSpeedUnits = conditionsReader.ReadContentAsString();
+				_WindSpeed = Convert.ToDouble(conditionsReader.ReadString());
 			}
 
-			while(!XMLR2.EOF)
+			while(!conditionsReader.EOF)
 			{
 
-				XMLR2.Read();	
-				a = XMLR2.Name;
-				if (a == "aws:wind-direction")
+				conditionsReader.Read();	
+				elementName = conditionsReader.Name;
+				if (elementName == "aws:wind-direction")
 				{
-					_WindDirection = XMLR2.ReadString();
+					_WindDirection = conditionsReader.ReadString();
 					// The feed can send the text "null" when there is no direction; it is shown as
 					// "None".
 					if (_WindDirection.ToLower() == "null")
@@ -360,12 +360,12 @@ namespace WeatherBug
 					
        
 			#endregion				
-			Cache = true;
+			_StationCached = true;
 			DataComplete = true;
 			  
 			#region sloppy stuff
 			
-			XMLR2.Close();
+			conditionsReader.Close();
 
 			#endregion	
 
@@ -375,7 +375,7 @@ namespace WeatherBug
 				#region catch...
 			catch (Exception x) 
 			{ 
-				Cache = false;
+				_StationCached = false;
 				// "99999" marks the zip code as not valid so callers can tell the data failed.
 				_ZipCode = "99999"; // to show that data isn't ready or is invalid.
 			}
@@ -386,10 +386,10 @@ namespace WeatherBug
 		internal XmlTextReader  GetURL(string URL)
 		{
 
-			Uri g = new Uri(URL);
+			Uri uri = new Uri(URL);
 	
 			
-				HttpWebRequest  req = (HttpWebRequest)WebRequest.Create(g);
+				HttpWebRequest  req = (HttpWebRequest)WebRequest.Create(uri);
 				// Milliseconds; the default 30000 is 30 seconds.
 				req.Timeout = _Timeout;
 				req.Method = "GET";
@@ -397,7 +397,7 @@ namespace WeatherBug
 			try
 			{
 				HttpWebResponse reply = (HttpWebResponse) req.GetResponse();
-				XMLR = new XmlTextReader (reply.GetResponseStream());
+				_Reader = new XmlTextReader (reply.GetResponseStream());
 			
 				reply.Close();
 			}
@@ -405,12 +405,12 @@ namespace WeatherBug
 			{
 				// Any failure of the request is reported as a timeout. No reader is returned (not the
 				// last one, already closed), so the caller fails into its catch.
-				XMLR = null;
+				_Reader = null;
 				_Error = "Request Timeout";
 				_ZipCode = "99999"; 
 			}
 
-			return XMLR;
+			return _Reader;
 		}
 
 		#endregion
