@@ -619,7 +619,7 @@ class ILEmitter
 
 		// ExpressionType here is the element type, which is the target of the unbox or cast after
 		// GetValue.
-		Type elementType = this.Resolver.ResolveType((CodeTypeReference)codeArray.ExpressionType);
+		Type elementType = this.Resolver.ResolveType(codeArray.ExpressionType);
 		this.EmitExpression(codeArray.TargetObject);
 
 		// get a local array of integer indices
@@ -659,7 +659,7 @@ class ILEmitter
     /// </summary>
     internal void EmitSingleArrayIndex(DomArrayIndex codeArray)
     {
-        Type elementType = this.Resolver.ResolveType((CodeTypeReference)codeArray.ExpressionType);
+        Type elementType = this.Resolver.ResolveType(codeArray.ExpressionType);
         this.EmitExpression(codeArray.TargetObject);
 
         this.EmitExpression(codeArray.Indices[0]);
@@ -827,8 +827,8 @@ class ILEmitter
         }
 
         // resolve the types we need from the code dom model
-        Type reflectedType = this.Resolver.ResolveType((CodeTypeReference)codeReferenceType, false);
-        this.Resolver.ResolveType((CodeTypeReference)codeMethodInvokeExpression.ReturnType, false);
+        Type reflectedType = this.Resolver.ResolveType(codeReferenceType, false);
+        this.Resolver.ResolveType(codeMethodInvokeExpression.ReturnType, false);
 
         MethodInfo methodInfo = this.ResolveMethod(reflectedType, codeMethodInvokeExpression);
 
@@ -921,7 +921,7 @@ class ILEmitter
         {
             codeParameterTypes[i] = this.Resolver.ResolveType(codeMethodMember.Parameters[i].Type);
         }
-        Type codeReturnType = this.Resolver.ResolveType((CodeTypeReference)codeInvoke.ReturnType);
+        Type codeReturnType = this.Resolver.ResolveType(codeInvoke.ReturnType);
 
         for (methodIndex = 0; methodIndex < typeEmitter.Methods.Count; methodIndex++)
         {
@@ -1014,11 +1014,11 @@ class ILEmitter
             // Parameter types come from the argument expressions' own types, so an int argument
             // does not match a double parameter here.
             DomTypeReference codeExpressionTypeReference = this.GetExpressionType(codeInvoke.Parameters[i]);
-            Type codeExpressionType = this.Resolver.ResolveType((CodeTypeReference)codeExpressionTypeReference);
+            Type codeExpressionType = this.Resolver.ResolveType(codeExpressionTypeReference);
 
             codeParameterTypes[i] = codeExpressionType;
         }
-        Type codeReturnType = this.Resolver.ResolveType((CodeTypeReference)codeInvoke.ReturnType);
+        Type codeReturnType = this.Resolver.ResolveType(codeInvoke.ReturnType);
 
         string methodName = codeInvoke.Method.MethodName;
 
@@ -1458,7 +1458,7 @@ class ILEmitter
 
         // emit the conversion operator
         Type codeTargetType = this.Resolver.ResolveType(ce.TargetType);
-        Type codeOriginalType = this.Resolver.ResolveType((CodeTypeReference)ce.OriginalType);
+        Type codeOriginalType = this.Resolver.ResolveType(ce.OriginalType);
 
         if (ce.ExpressionType.IsString)
         {
@@ -1592,7 +1592,7 @@ class ILEmitter
         // emit the conversion operator
         Type codeTargetType = this.Resolver.ResolveType(ce.TargetType);
 
-        Type codeOriginalType = this.Resolver.ResolveType((CodeTypeReference)ce.OriginalType);
+        Type codeOriginalType = this.Resolver.ResolveType(ce.OriginalType);
 
         if (codeTargetType == typeof(int) || codeTargetType == typeof(bool))
         {
@@ -1769,7 +1769,7 @@ class ILEmitter
         DomFieldReference domField = (DomFieldReference)codeFieldRef;
 
         // lookup the concrete type that defines the field
-        Type definingType = this.Resolver.ResolveType((CodeTypeReference)domField.DefiningType, false);
+        Type definingType = this.Resolver.ResolveType(domField.DefiningType, false);
 
         // build the field object
         FieldAccessor field = FieldAccessor.Create(definingType, domField.FieldName);

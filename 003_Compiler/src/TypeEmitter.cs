@@ -174,7 +174,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 						// The method flagged as entry point becomes Main; if more than one is
 						// flagged, the last one wins.
 						try {
-							module.SetUserEntryPoint((MethodInfo)(m.Method));
+							module.SetUserEntryPoint(m.Method);
 						} catch ( NotImplementedException ) {
 							// Mono records no user entry point for the debugger.
 						}

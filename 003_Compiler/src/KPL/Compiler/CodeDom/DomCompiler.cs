@@ -51,7 +51,7 @@ namespace KPL.Compiler.CodeDom
 				CodeCompileUnit compileUnit = new CodeCompileUnit();
 				// A new compile unit is made on every read, and it needs BuildDom to have run
 				// first so that nspace is set.
-				compileUnit.Namespaces.Add((CodeNamespace)nspace);
+				compileUnit.Namespaces.Add(nspace);
 				return compileUnit;
 			}
 		}

@@ -26,11 +26,11 @@ namespace KPL.Compiler.CodeDom
 		}
 
 		internal DomObjectCreateExpression(DomTypeReference CreateType, params CodeExpression[] Parameters)
-			: base((CodeTypeReference)CreateType, Parameters)
+			: base(CreateType, Parameters)
 		{
 			// The base constructor already sets CreateType; assigning it again keeps the
 			// DomTypeReference instance that ExpressionType casts back.
-			this.CreateType = (CodeTypeReference)CreateType;
+			this.CreateType = CreateType;
 			// The reference target starts as the created type and can be changed later through
 			// ReferenceTarget.
 			referenceTarget = CreateType;

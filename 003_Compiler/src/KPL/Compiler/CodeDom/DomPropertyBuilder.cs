@@ -255,7 +255,7 @@ namespace KPL.Compiler.CodeDom
 				
 				// Overrides the return type that was just resolved, so the getter always returns
 				// the property type.
-				g.ReturnType = (CodeTypeReference)propertyType;
+				g.ReturnType = propertyType;
 				this.get = g;
 			}
 
@@ -280,7 +280,7 @@ namespace KPL.Compiler.CodeDom
 				// The setter needs exactly one parameter of the property type. An error is
 				// reported otherwise, but the setter is still kept.
 				if(s.Parameters.Count != 1 || 
-					!DomTypeResolver.AreSameType((CodeTypeReference)propertyType, s.Parameters[0].Type) )
+					!DomTypeResolver.AreSameType(propertyType, s.Parameters[0].Type) )
 				{
 					parent.GetCompileErrors().Add(
 						SetMethodNode[0]

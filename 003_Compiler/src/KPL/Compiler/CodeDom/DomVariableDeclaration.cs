@@ -28,7 +28,7 @@ namespace KPL.Compiler.CodeDom
 
 
 		internal DomVariableDeclaration(ParseNode Node, DomTypeReference Type, string Name)
-			: base((CodeTypeReference)Type, Name)
+			: base(Type, Name)
 		{
 			this.node = Node;
 			variableType = Type;

@@ -104,7 +104,7 @@ namespace KPL.Compiler.Parsing
             }
 
             // if this node was collapsed, return null
-            if ((object)rootCandidate == (object)Parent)
+            if (rootCandidate == Parent)
             {
                 return null;
             }

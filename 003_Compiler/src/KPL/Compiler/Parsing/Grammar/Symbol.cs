@@ -36,12 +36,12 @@ namespace KPL.Compiler.Parsing.Grammar {
         /// </summary>
         static Symbol()
         {
-            EndOfFileSymbol = new Symbol((GrammarDefinition)null);
+            EndOfFileSymbol = new Symbol(null);
             EndOfFileSymbol.key = 0;
             EndOfFileSymbol.kind = SymbolKind.EndOfFile;
             EndOfFileSymbol.symbolKey = SymbolKey.EOF;
 
-            ErrorSymbol = new Symbol((GrammarDefinition)null);
+            ErrorSymbol = new Symbol(null);
             ErrorSymbol.key = 1;
             ErrorSymbol.kind = SymbolKind.Error;
             ErrorSymbol.symbolKey = SymbolKey.Error;
