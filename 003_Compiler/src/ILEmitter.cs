@@ -1013,10 +1013,7 @@ class ILEmitter
         {
             // Parameter types come from the argument expressions' own types, so an int argument
             // does not match a double parameter here.
-            DomTypeReference codeExpressionTypeReference = this.GetExpressionType(codeInvoke.Parameters[i]);
-            Type codeExpressionType = this.Resolver.ResolveType(codeExpressionTypeReference);
-
-            codeParameterTypes[i] = codeExpressionType;
+            codeParameterTypes[i] = this.Resolver.ResolveType(this.GetExpressionType(codeInvoke.Parameters[i]));
         }
         Type codeReturnType = this.Resolver.ResolveType(codeInvoke.ReturnType);
 
@@ -1100,9 +1097,7 @@ class ILEmitter
         {
             for (int i = 0; i < codeConstructor.Parameters.Count; i++)
             {
-                DomTypeReference codeExpressionTypeReference = ((ITypedObject)codeConstructor.Parameters[i]).ExpressionType;
-                Type codeExpressionType = this.Resolver.ResolveType(codeExpressionTypeReference);
-                codeParameterTypes[i] = codeExpressionType;
+                codeParameterTypes[i] = this.Resolver.ResolveType(((ITypedObject)codeConstructor.Parameters[i]).ExpressionType);
             }
         }
 

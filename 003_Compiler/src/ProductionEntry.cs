@@ -40,8 +40,7 @@ internal class ProductionEntry : IComparable
         m_Parts = new List<int>();
         for (int i = 0; i < EntryCount - 4; i++)
         {
-            int Index = Input.ReadInt32();
-            m_Parts.Add(Index);
+            m_Parts.Add(Input.ReadInt32());
         }
     }
 

@@ -281,9 +281,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 	internal ConstructorBuilder DefineConstructor(CodeConstructor member, Type[] paramTypes) {
 
 		// Generate a constructor
-		ConstructorBuilder constructor=emittedType.DefineConstructor(paramTypes);
-		
-		return constructor;
+		return emittedType.DefineConstructor(paramTypes);
 	}
 	internal MethodBuilder DefineMethod(CodeMemberMethod member) {
 		// Family combined with FamANDAssem sets the public access bits.
@@ -318,9 +316,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		}
 
 
-		MethodBuilder method=emittedType.DefineMethod(member.Name,att);
-
-		return method;
+		return emittedType.DefineMethod(member.Name,att);
 	}
 	internal ConstructorInfo FindConstructor(Type[] types) {
 
@@ -365,16 +361,14 @@ class TypeEmitter : IComparable<TypeEmitter> {
 	#endregion
 	#region Properties
 	internal PropertyBuilder DefineProperty(CodeMemberProperty member) {
-		PropertyBuilder pb=emittedType.DefineProperty(member.Name, resolver.ResolveType(member.Type), PropertyAttributes.None);
-		return pb;
+		return emittedType.DefineProperty(member.Name, resolver.ResolveType(member.Type), PropertyAttributes.None);
 	}
 	#endregion
 	#region Fields
 
 	internal FieldBuilder DefineField(CodeMemberField member) {
 		fieldDefinitions.Add(member);
-		FieldBuilder fb=emittedType.DefineField(member.Name, resolver.ResolveType(member.Type), FieldAttributes.Public);
-		return fb;
+		return emittedType.DefineField(member.Name, resolver.ResolveType(member.Type), FieldAttributes.Public);
 	}
 	internal FieldBuilder FindField(string name) {
 		for ( int i=0;i<fieldBuilders.Count;i++ ) {

@@ -1367,8 +1367,7 @@ namespace KPL.Compiler.CodeDom
 				return null;
 			}
 
-			DomTypeReference definingType = targetType;
-			DomMethodReference reference = new DomMethodReference(definingType, target, signature);
+			DomMethodReference reference = new DomMethodReference(targetType, target, signature);
 			((ISettableRange)reference).SetRange(nameTerminal);
 			if(!(signature is DomMethodBuilder))
 				reference.SetResolvedExpressionType(FromLibraryReference(signature.ReturnType));

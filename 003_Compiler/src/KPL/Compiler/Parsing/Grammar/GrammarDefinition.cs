@@ -170,8 +170,7 @@ namespace KPL.Compiler.Parsing.Grammar
 
 		public Parser CreateParser()
 		{
-			Parser parser = new Parser(this);
-			return parser;
+			return new Parser(this);
 		}
 
 		internal byte PeekByte()
@@ -183,8 +182,7 @@ namespace KPL.Compiler.Parsing.Grammar
 		
 		internal RecordType ReadRecordType()
 		{
-			RecordType rt = (RecordType)rdr.ReadByte();
-			return rt;
+			return (RecordType)rdr.ReadByte();
 		}
 
 		/// <summary>
