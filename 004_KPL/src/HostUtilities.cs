@@ -52,9 +52,8 @@ internal class HostUtilities {
         text = text.Replace(" ", "_");
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         char current;
-        string source = text;
-        for (int index = 0; index < source.Length; index++) {
-            current = source[index];
+        for (int index = 0; index < text.Length; index++) {
+            current = text[index];
             if (char.IsLetter(current) || current == '.' || current == '_') {
                 builder.Append(current);
             } else {

@@ -206,8 +206,6 @@ namespace KPL.Extensibility.Libraries
 			{
 				Extensions.Clear();
 
-				Assembly notUsed = Assembly.GetEntryAssembly();
-
 				foreach (string Library in Directory.GetFiles(HostUtilities.GetAppDirectory(), "*.dll"))
 				{
 					if (ShouldSkipLibrary(Library, allowCustomExtensions))
