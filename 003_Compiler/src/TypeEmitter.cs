@@ -144,7 +144,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		}
 	}
 	#endregion
-	#region section 1
+	#region Built Methods and Type
 
 
 	public MethodInfo[] GetMethodInfos() {
@@ -158,7 +158,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 		return emittedType.CreateType();
 	}
 	#endregion
-	#region section 1.a
+	#region Member Definition
 	internal void DefineMembers() {
 		for ( int i=0;i<typeDefinition.Members.Count;i++ ) {
 			if ( typeDefinition.Members[i] is CodeMemberField ) {
@@ -208,7 +208,7 @@ class TypeEmitter : IComparable<TypeEmitter> {
 	}
 
 	#endregion
-	#region section 2
+	#region Body Emission
 	internal void EmitBodies() {
 		if ( !typeDefinition.IsInterface ) {			
 			// Field initializers go into the default constructor's IL, so that generator and the
