@@ -15,7 +15,7 @@ namespace GameInput
         /// Each new Joystick takes the next index among attached game controllers, so the first
         /// instance gets the first device and the second gets the second.
         /// </summary>
-        static int nextApplicationDeviceCount = 0;
+        static int nextApplicationDeviceID = 0;
 
         Microsoft.DirectX.DirectInput.Device applicationDevice = null;
 
@@ -62,7 +62,7 @@ namespace GameInput
         public Joystick()
         {
             // set our application device ID
-            this.applicationDeviceID = nextApplicationDeviceCount++;
+            this.applicationDeviceID = nextApplicationDeviceID++;
 
             this.buttons = new List<int>(16);            
             this.stick1 = new JoystickValue(0, 0);

@@ -377,7 +377,7 @@ namespace GameLibrary3D
 			// Do the frame render
 
 
-			float T = HiResTimer.Elapsed;
+			float renderStart = HiResTimer.Elapsed;
 
 			Device Device = ActiveDevice;
 		
@@ -400,7 +400,7 @@ namespace GameLibrary3D
 			renderer.EndFrame();
 
 			// Only the draw section is timed here; the update steps above it are left out.
-			averageRenderTimeAccumulator += HiResTimer.Elapsed - T;
+			averageRenderTimeAccumulator += HiResTimer.Elapsed - renderStart;
 			UpdateFrameRateCount();
 		}
 

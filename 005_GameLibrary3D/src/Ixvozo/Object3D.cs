@@ -472,16 +472,16 @@ namespace Ixvozo
         /// <returns>Euler rotation vector representing rotation in matrix</returns>
         private Vector3 ExtractRotation(Matrix matrix)
         {
-            double PIONetwo = System.Math.PI / 2;
+            double PIOverTwo = System.Math.PI / 2;
             // Asin only returns values in [-π/2, π/2], so Pitch can only reach these branch limits
             // exactly at gimbal lock. In that case roll absorbs all of the rotation and yaw is set
             // to 0.
             double Pitch = System.Math.Asin(matrix.M32);
             double Yaw;
             double Roll;
-            if (Pitch < PIONetwo)
+            if (Pitch < PIOverTwo)
             {
-                if (Pitch > -PIONetwo)
+                if (Pitch > -PIOverTwo)
                 {
                     Roll = System.Math.Atan2(-matrix.M12, matrix.M22);
                     Yaw = System.Math.Atan2(-matrix.M31, matrix.M33);
@@ -513,14 +513,14 @@ namespace Ixvozo
         public virtual void RotateRelative(Vector3 Delta)
         {
             // This is matrix to test relative movements with
-            Matrix lRotationMatrix = scaleMatrix * rotationMatrix * translationMatrix;
+            Matrix localTransform = scaleMatrix * rotationMatrix * translationMatrix;
 
             // Transform yaw, pitch and roll to camera's local coordinate system
-            Vector3 VectorY = Vector3.TransformNormal(new Vector3(0, 1, 0), lRotationMatrix);
+            Vector3 VectorY = Vector3.TransformNormal(new Vector3(0, 1, 0), localTransform);
             // These are the object's local axes expressed in world space. TransformNormal ignores
             // the translation part, but the scale still stretches these axes.
-            Vector3 VectorX = Vector3.TransformNormal(new Vector3(1, 0, 0), lRotationMatrix);
-            Vector3 VectorZ = Vector3.TransformNormal(new Vector3(0, 0, 1), lRotationMatrix);
+            Vector3 VectorX = Vector3.TransformNormal(new Vector3(1, 0, 0), localTransform);
+            Vector3 VectorZ = Vector3.TransformNormal(new Vector3(0, 0, 1), localTransform);
 
             // Calculate rotation for new location
             Quaternion QuatX = Quaternion.RotationAxis(VectorX, Delta.X);

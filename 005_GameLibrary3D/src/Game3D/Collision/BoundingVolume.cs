@@ -605,19 +605,19 @@ namespace Game3D.Collision
         {
             Vector3 min = Vector3.Empty;
             Vector3 max = Vector3.Empty;
-            float radius = 0.0f;
+            float coordinate = 0.0f;
 
-            radius = Position.X;
-            min.X = radius - Radius;
-            max.X = radius + Radius;
+            coordinate = Position.X;
+            min.X = coordinate - Radius;
+            max.X = coordinate + Radius;
 
-            radius = Position.Y;
-            min.Y = radius - Radius;
-            max.Y = radius + Radius;
+            coordinate = Position.Y;
+            min.Y = coordinate - Radius;
+            max.Y = coordinate + Radius;
 
-            radius = Position.Z;
-            min.Z = radius - Radius;
-            max.Z = radius + Radius;
+            coordinate = Position.Z;
+            min.Z = coordinate - Radius;
+            max.Z = coordinate + Radius;
 
             return new Vector3[] { min, max};
         }

@@ -82,31 +82,31 @@ namespace Game3D.Collision {
 			}
 		}
 
-		private List<PotentialCollider> GetPotentialColliders(BoundingVolume<CollisionEntity> bv, Dictionary<ulong, bool> visited) {
+		private List<PotentialCollider> GetPotentialColliders(BoundingVolume<CollisionEntity> volume, Dictionary<ulong, bool> visited) {
 			List<PotentialCollider> results = new List<PotentialCollider>(entities.Count);
-			foreach (CollisionEntity l in bv.GetNodes()) {
+			foreach (CollisionEntity left in volume.GetNodes()) {
 				// Only a moving, meshed entity that has a collision mask and is not static can
 				// start a pair. Entities moved explicitly this frame are skipped on both sides.
-				if (!l.ExplicitMove &&
-					l.CollisionMask != 0 &&
-					l.Model.Mesh != null &&
-					!l.IsStatic &&
-					!visited.ContainsKey(l.ID)) {
+				if (!left.ExplicitMove &&
+					left.CollisionMask != 0 &&
+					left.Model.Mesh != null &&
+					!left.IsStatic &&
+					!visited.ContainsKey(left.ID)) {
 					// The candidate partner is drawn from all entities, not only those in the same
 					// group.
 					for (int i = 0; i < entities.Count; i++) {
-						CollisionEntity r = entities[i];
-						if ((object)l != (object)r && !r.ExplicitMove &&
-							r.Model.Mesh != null &&
-							!visited.ContainsKey(r.ID) &&
-							l.CanCollide(r)) {
-							PotentialCollider pot = new PotentialCollider(l, r);
+						CollisionEntity right = entities[i];
+						if ((object)left != (object)right && !right.ExplicitMove &&
+							right.Model.Mesh != null &&
+							!visited.ContainsKey(right.ID) &&
+							left.CanCollide(right)) {
+							PotentialCollider pair = new PotentialCollider(left, right);
 							// Contains on this struct compares Left and Right by reference, using
 							// the default value equality.
-							if (!results.Contains(pot)) {
-								results.Add(pot);
-								visited[l.ID] = true;
-								visited[r.ID] = true;
+							if (!results.Contains(pair)) {
+								results.Add(pair);
+								visited[left.ID] = true;
+								visited[right.ID] = true;
 								break;
 							}
 						}

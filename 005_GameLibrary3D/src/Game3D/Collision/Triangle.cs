@@ -258,26 +258,26 @@ namespace Game3D.Collision {
 		private void CalculateAABB() {
 			// Extents start at float.MaxValue and float.MinValue so that the first vertex always
 			// replaces them.
-			float[] x = new float[3] { float.MaxValue, float.MaxValue, float.MaxValue };
-			float[] X = new float[3] { float.MinValue, float.MinValue, float.MinValue };
+			float[] minCorner = new float[3] { float.MaxValue, float.MaxValue, float.MaxValue };
+			float[] maxCorner = new float[3] { float.MinValue, float.MinValue, float.MinValue };
 			float curr = 0f;
 
 			for (int i = 0; i < 3; i++) {
 				curr = Points[i].X;
-				if (curr < x[0]) x[0] = curr;
-				if (curr > X[0]) X[0] = curr;
+				if (curr < minCorner[0]) minCorner[0] = curr;
+				if (curr > maxCorner[0]) maxCorner[0] = curr;
 
 				curr = Points[i].Y;
-				if (curr < x[1]) x[1] = curr;
-				if (curr > X[1]) X[1] = curr;
+				if (curr < minCorner[1]) minCorner[1] = curr;
+				if (curr > maxCorner[1]) maxCorner[1] = curr;
 
 				curr = Points[i].Z;
-				if (curr < x[2]) x[2] = curr;
-				if (curr > X[2]) X[2] = curr;
+				if (curr < minCorner[2]) minCorner[2] = curr;
+				if (curr > maxCorner[2]) maxCorner[2] = curr;
 			}
 
-			min = new Vector3(x[0], x[1], x[2]);
-			max = new Vector3(X[0], X[1], X[2]);
+			min = new Vector3(minCorner[0], minCorner[1], minCorner[2]);
+			max = new Vector3(maxCorner[0], maxCorner[1], maxCorner[2]);
 			isAABBDirty = false;
 		}
 	}

@@ -554,17 +554,17 @@ namespace Ixvozo.GUI
             if (isVisible == false || isEnabled == false || Opacity == 0)
                 return false;
 
-            int dTimeClicked = System.Environment.TickCount;
+            int clickTime = System.Environment.TickCount;
             // A second click within 250 ms becomes a double click instead of a Click. The timer
             // then resets, so a third quick click counts as a single click again.
-            if (unchecked((uint)(dTimeClicked - lastClickTime)) < 250)
+            if (unchecked((uint)(clickTime - lastClickTime)) < 250)
             {
                 lastClickTime = 0;
                 HandleDoubleClick(e);
             }
             else
             {
-                lastClickTime = dTimeClicked;
+                lastClickTime = clickTime;
                 RaiseClick(e);
             }
 
