@@ -300,7 +300,7 @@ namespace GameInput
                     else
                     {
                         // DirectInput gives hundredths of a degree, so 9000 becomes 90.
-                        this.pov = (int)PointOfView[0] / 100;
+                        this.pov = PointOfView[0] / 100;
                     }
                 }
             }
@@ -342,7 +342,7 @@ namespace GameInput
             applicationDevice.SetDataFormat(DeviceDataFormat.Joystick);
 
             // Set the cooperative level 
-            IntPtr Handle = ((Control)ProgramWindow.Instance).Handle;
+            IntPtr Handle = ProgramWindow.Instance.Handle;
             // Exclusive access lets force feedback commands be sent; Background keeps input
             // working when the window lacks focus.
             applicationDevice.SetCooperativeLevel(Handle, CooperativeLevelFlags.Exclusive
@@ -355,7 +355,7 @@ namespace GameInput
             {
                 // ObjectId carries type flags in its bits, so masking with Axis picks out every
                 // axis object.
-                if (0 != ((int)doi.ObjectId & (int)DeviceObjectTypeFlags.Axis))
+                if (0 != (doi.ObjectId & (int)DeviceObjectTypeFlags.Axis))
                 {
                     // The call to ApplicationDevice.Properties.SetRange 
                     // sets the range for every axis to (-100, +100).

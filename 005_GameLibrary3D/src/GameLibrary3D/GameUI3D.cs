@@ -207,7 +207,7 @@ namespace GameLibrary3D {
 			if (font != null) font.Dispose();
 			// Both the GDI font and the Direct3D font are disposed before they are replaced.
 			if (label.Font != null) label.Font.Dispose();
-			font = new Font(FontName, (float)Size);
+			font = new Font(FontName, Size);
 			label.Font = new Microsoft.DirectX.Direct3D.Font(Game3D.ActiveDevice, font);
 			fontName = FontName;
 			fontSize = Size;

@@ -216,9 +216,9 @@ namespace Ixvozo
             Vector3 Direction = TargetVector - position;
             // The -Y sign gives a positive pitch when the target is below the camera, matching the
             // X-axis rotation sign in Rotate. Roll is always set to zero.
-            double pitch = Math.Atan2((double)-Direction.Y,
+            double pitch = Math.Atan2(-Direction.Y,
                 Math.Sqrt(Direction.X * Direction.X + Direction.Z * Direction.Z));
-            double yaw = Math.Atan2((double)Direction.X, (double)Direction.Z);
+            double yaw = Math.Atan2(Direction.X, Direction.Z);
             Rotate((float)pitch, (float)yaw, 0.0f);
         }
 

@@ -96,7 +96,7 @@ namespace Game3D.Collision {
 					// group.
 					for (int i = 0; i < entities.Count; i++) {
 						CollisionEntity right = entities[i];
-						if ((object)left != (object)right && !right.ExplicitMove &&
+						if (left != right && !right.ExplicitMove &&
 							right.Model.Mesh != null &&
 							!visited.ContainsKey(right.ID) &&
 							left.CanCollide(right)) {

@@ -85,7 +85,7 @@ namespace Game3D.Collision {
 				A11 = Vector3.Dot(Edge1, Edge1);
 				// Det is the Gram determinant of the two edges and is zero for a degenerate
 				// triangle. Example: edges (1,0,0) and (0,1,0) give A00=1, A01=0, A11=1 and Det=1.
-				Det = (float)Math.Abs(A00 * A11 - A01 * A01);
+				Det = Math.Abs(A00 * A11 - A01 * A01);
 			}
 
 			float B0 = Vector3.Dot(diff, Edge0);
