@@ -266,8 +266,7 @@ namespace GameLibrary3D
 
 		public static Skybox3D LoadSkybox(string Filename)
 		{
-			Skybox3D Skybox = new Skybox3D(Filename);
-			return Skybox;
+			return new Skybox3D(Filename);
 		}
 
 
@@ -282,8 +281,7 @@ namespace GameLibrary3D
 		/// </returns>
 		public static Model3D LoadModel(string Filename)
 		{
-			Model3D NewModel = new Model3D(Filename);
-			return NewModel;
+			return new Model3D(Filename);
 		}
 
 
@@ -379,8 +377,6 @@ namespace GameLibrary3D
 
 			float renderStart = HiResTimer.Elapsed;
 
-			Device Device = ActiveDevice;
-		
 			// The camera updates before BeginFrame so the renderer gets this frame's view.
 			ActiveCamera.Update(DeltaTime);
 			ActiveCamera.Render();
@@ -505,8 +501,7 @@ namespace GameLibrary3D
 
 			try
 			{
-				Device device = new Device(graphicsDeviceSelected, DeviceType.Hardware, DisplayWindow.Handle, VertexProcessing, PresentParams);
-				return device;
+				return new Device(graphicsDeviceSelected, DeviceType.Hardware, DisplayWindow.Handle, VertexProcessing, PresentParams);
 			}
 			catch (GraphicsException ex)
 			{

@@ -499,11 +499,10 @@ namespace Ixvozo
             }
             // All three angles are negated to return them to the sign convention used by
             // Rotate(Vector3).
-            Vector3 Result = new Vector3(
+            return new Vector3(
                 (float)-Pitch,
                 (float)-Yaw,
                 (float)-Roll);
-            return Result;
         }
 
         /// <summary>

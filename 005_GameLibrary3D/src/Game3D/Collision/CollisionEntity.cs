@@ -89,9 +89,7 @@ namespace Game3D.Collision {
         /// </summary>
         public bool CanCollide(CollisionEntity Other) {
             if (explicitMove) return false;
-            ulong mask = this.collisionMask;
-
-            if ((mask & Other.categoryMask) == 0)
+            if ((this.collisionMask & Other.categoryMask) == 0)
                 return false;
             float minDist = Other.radius + this.radius;
             float dist = (Other.Model.Position - this.Model.Position).LengthSq();

@@ -114,8 +114,7 @@ namespace Ixvozo.GUI {
 		/// Goes through Remove, so the Removing and RemoveComplete events are still raised.
 		/// </summary>
 		public virtual void RemoveAt(int index) {
-			object item = items[index];
-			Remove((UIElement)item);
+			Remove((UIElement)items[index]);
 		}
 
 		public virtual void Insert(int index, UIElement value) {
