@@ -168,7 +168,7 @@ namespace GameLibrary3D
 		#endregion
 		#endregion
 
-		#region Public BaseCode Interface
+		#region Public Interface
 
 
 		public static double FramesPerSecond

@@ -1,7 +1,7 @@
 namespace GameLibrary3D
 {
 	/// <summary>
-	/// BaseCode class for most types in this library. Defines common
+	/// Base class for most types in this library. Defines common
 	/// properties used by several types in this library.
 	/// </summary>
 	public class ObjectBase
