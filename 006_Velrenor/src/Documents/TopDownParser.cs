@@ -364,7 +364,7 @@ namespace Velrenor.Documents
 			CodeMemberProperty prop = (CodeMemberProperty)this.currentBlockObject;
 			// HasSet is recorded and the accessor pushed before the duplicate check throws. The
 			// matching End Set therefore still has a block object to pop.
-			bool err = prop.HasSet;
+			bool hadSet = prop.HasSet;
 			prop.HasSet = true;
 
 			// The accessor is never added to the type's members. It only serves as currentMethod,
@@ -374,7 +374,7 @@ namespace Velrenor.Documents
 			this.currentMethod = method;
 			this.blockCodeObjects.Push(method);
 
-			if (err)
+			if (hadSet)
 			{
 				throw new DocumentParseException(
 					Localization.Localize("SyntaxErrors", "DuplicateAccessor", "{0} {1} already has a {2} method", "Property", prop.Name, "Set"),
@@ -429,7 +429,7 @@ namespace Velrenor.Documents
 		{
 			Token token = this.stream.Read();
 			CodeMemberProperty prop = (CodeMemberProperty)this.currentBlockObject;
-			bool err = prop.HasGet;
+			bool hadGet = prop.HasGet;
 			prop.HasGet = true;
 
 			CodeMemberMethod method = new CodeMemberMethod();
@@ -437,7 +437,7 @@ namespace Velrenor.Documents
 			this.currentMethod = method;
 			this.blockCodeObjects.Push(method);
 
-			if (err)
+			if (hadGet)
 			{
 				throw new DocumentParseException(
 					Localization.Localize("SyntaxErrors", "DuplicateAccessor", "{0} {1} already has a {2} method", "Property", prop.Name, "Get"),
@@ -1818,9 +1818,9 @@ namespace Velrenor.Documents
             this.GetPosition();
             CodeLocation start = this.GetLocation();
 
-            CodeMemberMethod constOp = new CodeMemberMethod();
-            constOp.Attributes = MemberAttributes.Public;
-            this.blockCodeObjects.Push(constOp);
+            CodeMemberMethod operatorMethod = new CodeMemberMethod();
+            operatorMethod.Attributes = MemberAttributes.Public;
+            this.blockCodeObjects.Push(operatorMethod);
 
             //if this is a cast operator, convert is a valid keyword there.
             Token nameToken = this.stream.Read();
@@ -1833,24 +1833,24 @@ namespace Velrenor.Documents
                     nameToken);
             }
 
-            constOp.Name = this.TokenText(nameToken);
+            operatorMethod.Name = this.TokenText(nameToken);
             // This marker is what End Operator and the this/me/global check look for.
-            constOp.UserData["IsOperator"] = true;
-            constOp.UserData["Position"] = this.GetPosition(nameToken);
-            constOp.UserData["Range"] = new SourceRange(start, this.GetLocation());
+            operatorMethod.UserData["IsOperator"] = true;
+            operatorMethod.UserData["Position"] = this.GetPosition(nameToken);
+            operatorMethod.UserData["Range"] = new SourceRange(start, this.GetLocation());
 
-            this.currentType.Members.Add(constOp);
-            this.currentMethod = constOp;
+            this.currentType.Members.Add(operatorMethod);
+            this.currentMethod = operatorMethod;
             this.isFunction = true; //since we have to have a return type...
 
             this.ConsumeWhitespace();
             this.AssertNotEOL();
-            this.ParseParameterDefinitions(constOp);
+            this.ParseParameterDefinitions(operatorMethod);
             this.ConsumeWhitespace();
             this.AssertNotEOL();
-            constOp.ReturnType = this.ParseTypeDeclaration(true);
+            operatorMethod.ReturnType = this.ParseTypeDeclaration(true);
             this.AssertIsEndOfLine();
-            constOp.UserData["Range"] = new SourceRange(start, this.GetLocation());
+            operatorMethod.UserData["Range"] = new SourceRange(start, this.GetLocation());
         }
 
 		/// <summary>
@@ -1988,7 +1988,7 @@ namespace Velrenor.Documents
 		/// </summary>
 		private void ParseMethod()
 		{
-			bool userang = this.stream.Peek().ID == (int)TokenKey.StartMethodReservedWordToken;
+			bool isStartMethod = this.stream.Peek().ID == (int)TokenKey.StartMethodReservedWordToken;
 
 			if (this.currentType == null ||
 				this.currentMethod != null)
@@ -2005,42 +2005,42 @@ namespace Velrenor.Documents
 			method.Name = CreateTemporaryName();
 			method.Attributes = MemberAttributes.Public;
 
-			if (userang)
+			if (isStartMethod)
 			{
 				//convert to codeentrypointmethod to make nested statements behave correctly.
 				method = new CodeEntryPointMethod();
 				this.blockCodeObjects.Push(method);
 
-				Token assignedToMethod = this.stream.Read();
+				Token keywordToken = this.stream.Read();
 
-                string tokenText = this.TokenText(assignedToMethod);
+                string tokenText = this.TokenText(keywordToken);
 				// Parse for "[start] method main"
 				if (string.Compare(tokenText, "method main", true) == 0 ||
 					string.Compare(tokenText, "start method main", true) == 0)
 				{
 					method.Name = "Main";
-					method.UserData["Position"] = this.GetPosition(assignedToMethod);
+					method.UserData["Position"] = this.GetPosition(keywordToken);
 				} 
 				else
 				{
 					this.ConsumeWhitespace();
-					Token superType = this.stream.Read();
-					method.Name = this.TokenText(superType);
-					method.UserData["Position"] = this.GetPosition(superType);
+					Token nameToken = this.stream.Read();
+					method.Name = this.TokenText(nameToken);
+					method.UserData["Position"] = this.GetPosition(nameToken);
 
-					if (superType.ID != (int) TokenKey.IdentifierToken)
+					if (nameToken.ID != (int) TokenKey.IdentifierToken)
 					{
 						if (GrammarDefinition.IsReservedWord(method.Name))
 						{
 							errors.Add(new DocumentParseException(
 								Localization.Localize("Compiler", "ReservedWord", "'{0}' is a reserved keyword", method.Name),
-								superType));
+								nameToken));
 						}
 						else
 						{
 							throw new DocumentParseException(
 								"Expected a Method identifier",
-								superType);
+								nameToken);
 						}
 					}
 				}
@@ -2082,24 +2082,24 @@ namespace Velrenor.Documents
 
 				this.ConsumeWhitespace();
 
-				Token superType = this.stream.Read();
-				string name = this.TokenText(superType);
+				Token nameToken = this.stream.Read();
+				string name = this.TokenText(nameToken);
 				method.Name = name;
-				method.UserData["Position"] = this.GetPosition(superType);
+				method.UserData["Position"] = this.GetPosition(nameToken);
 
-				if (superType.ID != (int) TokenKey.IdentifierToken)
+				if (nameToken.ID != (int) TokenKey.IdentifierToken)
 				{
 					if (GrammarDefinition.IsReservedWord(method.Name))
 					{
 						this.errors.Add(new DocumentParseException(
 							Localization.Localize("Compiler", "ReservedWord", "'{0}' is a reserved keyword", method.Name),
-							superType));
+							nameToken));
 					}
 					else 
 					{
 						throw new DocumentParseException(
 							"Expected a Method identifier",
-							superType);
+							nameToken);
 					}
 				}
 			}
@@ -2243,17 +2243,17 @@ namespace Velrenor.Documents
 					this.stream.Peek(),
 					true);
 			}
-			CodeTypeDeclaration obj = new CodeTypeDeclaration();
-			obj.Name = this.CreateTemporaryName();
-			obj.UserData["Position"] = this.GetPosition();
+			CodeTypeDeclaration programType = new CodeTypeDeclaration();
+			programType.Name = this.CreateTemporaryName();
+			programType.UserData["Position"] = this.GetPosition();
 
-			this.PushType(obj);
-			this.topClass = obj;
+			this.PushType(programType);
+			this.topClass = programType;
 
-			this.rootNamespace.Types.Add(obj);
+			this.rootNamespace.Types.Add(programType);
 
 			// Push the class so that identifier parsing can succeed
-			this.blockCodeObjects.Push(obj);
+			this.blockCodeObjects.Push(programType);
 
 			this.AssertReservedWord("Program", true);
 			this.ConsumeWhitespace();
@@ -2268,8 +2268,8 @@ namespace Velrenor.Documents
 			}
 			
 			this.rootNamespace.Name = this.TokenText(nameToken);
-			obj.Name = this.TokenText(nameToken);
-			obj.UserData["Position"] = this.GetPosition(nameToken);
+			programType.Name = this.TokenText(nameToken);
+			programType.UserData["Position"] = this.GetPosition(nameToken);
 
 			this.ConsumeWhitespace();
 			this.AssertIsEndOfLine();
