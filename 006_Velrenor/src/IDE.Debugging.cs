@@ -29,26 +29,26 @@ namespace Velrenor
                 txtMessages.Select(txtMessages.Text.Length + 1, 0);
                 Font font = txtMessages.Font;
                 Color forecolor = txtMessages.ForeColor;
-                // The split pieces and the tag matches alternate through the message. ind tracks
+                // The split pieces and the tag matches alternate through the message. offset tracks
                 // the character offset in Message so that the tag starting exactly there is
                 // applied before the next piece is written. For example, "a<b>c</b>" gives pieces
-                // "a" and "c": "a" is written at offset 0, ind becomes 1, the <b> match at index 1
+                // "a" and "c": "a" is written at offset 0, offset becomes 1, the <b> match at index 1
                 // turns bold on, and "c" follows.
-                string[] strArray = this.RegexSplit(Message, this.outputFormatting);
-                MatchCollection matchovers = this.outputFormatting.Matches(Message);
-                int ind = 0;
+                string[] pieces = this.RegexSplit(Message, this.outputFormatting);
+                MatchCollection tagMatches = this.outputFormatting.Matches(Message);
+                int offset = 0;
 
-                for (int i = 0; i < strArray.Length; i++)
+                for (int i = 0; i < pieces.Length; i++)
                 {
-                    for (int III = 0; III < matchovers.Count; III++)
+                    for (int j = 0; j < tagMatches.Count; j++)
                     {
-                        Match match = matchovers[III];
+                        Match match = tagMatches[j];
 
-                        if (match.Index == ind)
+                        if (match.Index == offset)
                         {
                             // Group 3 of outputFormatting is taken as the tag letter, and a
                             // leading "</" marks a closing tag. Letters other than b, i and u
-                            // still advance ind but leave the font unchanged.
+                            // still advance offset but leave the font unchanged.
                             switch (match.Groups[3].Value.ToLower())
                             {
                                 case "b":
@@ -62,7 +62,7 @@ namespace Velrenor
                                     break;
                             }
 
-                            ind += match.Length;
+                            offset += match.Length;
 
                             // At most one tag is consumed per piece, so two adjacent tags rely on
                             // the split producing an empty piece between them. Empty pieces are
@@ -74,16 +74,16 @@ namespace Velrenor
                     txtMessages.SelectionFont = font;
                     txtMessages.SelectionColor = forecolor;
 
-                    if (strArray[i].Length > 0)
+                    if (pieces[i].Length > 0)
                     {
-                        txtMessages.SelectedText = strArray[i];
+                        txtMessages.SelectedText = pieces[i];
                     }
 
                     // Moving the caret to the end after each piece makes the next SelectionFont
                     // apply to newly appended text only.
                     txtMessages.SelectionStart = txtMessages.Text.Length + 1;
 
-                    ind += strArray[i].Length;
+                    offset += pieces[i].Length;
                 }
             }
         }
@@ -279,14 +279,14 @@ namespace Velrenor
                     // pendingCommands (only while paused), both guarded by their own monitors.
                     while (this.debugger.IsRunning && (this.debugState != DebugThreadState.Stopped))
                     {
-                        bool flag = true;
+                        bool idle = true;
 
                         Monitor.Enter(this.debuggerInterrupts);
                         try
                         {
                             if (this.debuggerInterrupts.Count > 0)
                             {
-                                flag = false;
+                                idle = false;
                                 // The delegate runs while the queue's monitor is held, so an
                                 // interrupt must not enqueue another interrupt from a different
                                 // thread and wait for it.
@@ -319,7 +319,7 @@ namespace Velrenor
                                 {
                                     if (this.pendingCommands.Count > 0)
                                     {
-                                        flag = false;
+                                        idle = false;
                                         this.pendingCommands.Dequeue().Invoke();
                                     }
                                 }
@@ -335,7 +335,7 @@ namespace Velrenor
                         // does not spin at full CPU. This thread owns no window, so it pumps no
                         // messages: under Mono all threads share one X connection, and events
                         // taken from it here can leave the UI thread waiting for ever.
-                        if (flag)
+                        if (idle)
                         {
                             Thread.Sleep(1);
                         }
@@ -472,11 +472,11 @@ namespace Velrenor
 
         private void fieldVariable_UpdateValue(object sender, EventArgs e)
         {
-            RuntimeVariable v = (RuntimeVariable)sender;
-            DataTipRow tag = (DataTipRow)v.Tag;
+            RuntimeVariable variable = (RuntimeVariable)sender;
+            DataTipRow row = (DataTipRow)variable.Tag;
 
-            tag.SetValue(1, this.GetVariableDisplayValue(v));
-            this.SetValueForDataTipRow(v, tag);
+            row.SetValue(1, this.GetVariableDisplayValue(variable));
+            this.SetValueForDataTipRow(variable, row);
         }
 
         private void thisReference_ElementAdded(object sender, ChildVariableAddedEventArgs args)
@@ -569,35 +569,35 @@ namespace Velrenor
 
         private void HoverLocal_UpdateValue(object sender, EventArgs e)
         {
-            RuntimeVariable v = (RuntimeVariable)sender;
-            DataTipRow tag = (DataTipRow)v.Tag;
+            RuntimeVariable variable = (RuntimeVariable)sender;
+            DataTipRow row = (DataTipRow)variable.Tag;
 
-            tag.Tag = v;
-            tag.SetValue(1, this.GetVariableDisplayValue(v));
+            row.Tag = variable;
+            row.SetValue(1, this.GetVariableDisplayValue(variable));
         }
 
         private void HoverLocal_ElementAdded(object sender, ChildVariableAddedEventArgs e)
         {
-            DataTipRow tag = (DataTipRow)e.Parent.Tag;
-            DataTipForm childForm = tag.ChildForm;
+            DataTipRow row = (DataTipRow)e.Parent.Tag;
+            DataTipForm childForm = row.ChildForm;
 
             // The child form is created once per row, on the first element added, and reused for
             // later elements.
             if (childForm == null)
             {
                 childForm = new DataTipForm();
-                childForm.Font = tag.ParentDataTipForm.Font;
-                childForm.ImageList = tag.ParentDataTipForm.ImageList;
+                childForm.Font = row.ParentDataTipForm.Font;
+                childForm.ImageList = row.ParentDataTipForm.ImageList;
                 childForm.Closing += new EventHandler(this.childForm_Closing);
 
-                tag.ChildForm = childForm;
+                row.ChildForm = childForm;
             }
 
             try
             {
                 // Rows are added on the parent tip's UI thread; if that form is already gone,
                 // BeginInvoke throws and the element is discarded.
-                tag.ParentDataTipForm.BeginInvoke((MethodInvoker) delegate
+                row.ParentDataTipForm.BeginInvoke((MethodInvoker) delegate
                 {
                     childForm.Rows.Add(this.CreateDataTipRow(e.Child));
                 });
@@ -985,9 +985,9 @@ namespace Velrenor
 
             // Nodes are found by the variable's path; a value update for a node no longer in the
             // tree is ignored.
-            TreeListViewNode tag = View_Locals.FindNode(local.Path);
+            TreeListViewNode node = View_Locals.FindNode(local.Path);
 
-            if (tag == null)
+            if (node == null)
                 return;
 
             // Only simple values are refreshed in place; arrays and composites keep their blank
@@ -999,11 +999,11 @@ namespace Velrenor
                 }
                 else if (local.IsStringType)
                 {
-                    tag.SubItems[0] = local.StringValue;
+                    node.SubItems[0] = local.StringValue;
                 }
                 else
                 {
-                    tag.SubItems[0] = local.Value.ToString();
+                    node.SubItems[0] = local.Value.ToString();
                 }
             }
         }
@@ -1108,13 +1108,13 @@ namespace Velrenor
             this.BeginInvoke((MethodInvoker)delegate
             {
                 RuntimeVariable parentVariable = (RuntimeVariable)sender;
-                TreeListViewNode tag = (TreeListViewNode)parentVariable.Tag;
+                TreeListViewNode parentNode = (TreeListViewNode)parentVariable.Tag;
 
                 TreeListViewNode node = this.CreateLocalVariableNode(args.Child);
-                tag.Nodes.Add(node);
+                parentNode.Nodes.Add(node);
                 // This expansion takes place after the placeholder is gone, so BeforeExpand lets
                 // it through.
-                tag.Expand();
+                parentNode.Expand();
                 View_Locals.AutoGrowColumns();
             });
         }
