@@ -194,11 +194,11 @@ namespace Velrenor
         /// <summary>
         /// Message IDs and scroll codes for SendMessage. The scroll code goes in wParam.
         /// </summary>
-        private const int WM_SCROLL = 0x114;   //notify scroll message
+        private const int WM_HSCROLL = 0x114;   //notify scroll message
         private const int WM_VSCROLL = 0x115;  //Windows message ID for scroll
         /// <summary>
         /// Vertical and horizontal codes share values: SB_LINEUP and SB_LINELEFT are both 0, and
-        /// SB_PAGEDOWN and SB_PAGERIGTH are both 3. The message sent, not the code, decides the
+        /// SB_PAGEDOWN and SB_PAGERIGHT are both 3. The message sent, not the code, decides the
         /// axis.
         /// </summary>
         private const int SB_LINEUP = 0;
@@ -208,10 +208,10 @@ namespace Velrenor
         private const int SB_PAGEUP = 2;
         private const int SB_PAGELEFT = 2;
         private const int SB_PAGEDOWN = 3;
-        private const int SB_PAGERIGTH = 3;
-        private const int SB_PAGETOP = 6;
+        private const int SB_PAGERIGHT = 3;
+        private const int SB_TOP = 6;
         private const int SB_LEFT = 6;
-        private const int SB_PAGEBOTTOM = 7;
+        private const int SB_BOTTOM = 7;
         private const int SB_RIGHT = 7;
         private const int SB_ENDSCROLL = 8;
 

@@ -10,14 +10,14 @@ namespace Velrenor
     /// </summary>
     internal class Tooltip : System.Windows.Forms.UserControl
     {
-        const int WM_SCROLL = 0x0114,
+        const int WM_HSCROLL = 0x0114,
                   WM_VSCROLL = 0x115,
                   SB_LINEUP = 0, SB_LINELEFT = 0,
                   SB_LINEDOWN = 1, SB_LINERIGHT = 1,
                   SB_PAGEUP = 2, SB_PAGELEFT = 2,
-                  SB_PAGEDOWN = 3, SB_PAGERIGTH = 3,
-                  SB_PAGETOP = 6, SB_LEFT = 6,
-                  SB_PAGEBOTTOM = 7, SB_RIGHT = 7,
+                  SB_PAGEDOWN = 3, SB_PAGERIGHT = 3,
+                  SB_TOP = 6, SB_LEFT = 6,
+                  SB_BOTTOM = 7, SB_RIGHT = 7,
                   SB_ENDSCROLL = 8;
 
         [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
