@@ -31,7 +31,6 @@ namespace Velrenor.Documents
             document = Document;
             lineNumber = -1;
             firstToken = null;
-            firstToken = null;
             isBlockStartOnEnter = false;
         }
         internal void Reset(int LineNumber)
@@ -132,7 +131,7 @@ namespace Velrenor.Documents
             {
                 Token token = stream.Read();
 
-                if(token.IsEndOfDocument || token.ID == 1)
+                if(token.IsEndOfDocument || token.ID == (int)TokenKey.LineTerminatorToken)
                     break;
 
                 if (!token.IsWhitespace)
@@ -140,7 +139,7 @@ namespace Velrenor.Documents
 
                 TokenKey key = (TokenKey)token.ID;
                 if (SyntaxEditorHelper.IsCommentToken(key) && 
-                    (token.ID == 51 || SyntaxEditorHelper.IsLineTerminatorToken(token.ID)))
+                    (token.ID == (int)TokenKey.CommentStartToken || SyntaxEditorHelper.IsLineTerminatorToken(token.ID)))
                     break;
             }
 
