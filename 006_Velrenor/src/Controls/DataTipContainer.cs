@@ -322,9 +322,9 @@ namespace Velrenor.Controls
                     graphics.DrawImageUnscaled(images.Images[row.ImageIndex], buttonArea + 2, y);    
                 }
 
-                // The 20 here matches ICON_WIDTH, and 2 pixels separate the icon from the name
-                // column.
-                Rectangle rect2 = new Rectangle(buttonArea + 20 + 2, y, maxNameWidth, rowHeight);
+                // The name column follows the icon's ICON_WIDTH, and 2 pixels separate the icon from
+                // the name column.
+                Rectangle rect2 = new Rectangle(buttonArea + ICON_WIDTH + 2, y, maxNameWidth, rowHeight);
                 row.RenderColumn(graphics, Font, rect2, selected, 0);
 
                 graphics.DrawLine(SystemPens.ControlLight, rect2.Right - 3, rect2.Top,
