@@ -3,7 +3,6 @@ using System.Threading;
 using Velrenor.Documents;
 using System.Collections.Generic;
 using ActiproSoftware.SyntaxEditor;
-using ActiproDetails = ActiproSoftware.SyntaxEditor;
 
 namespace Velrenor
 { 
@@ -52,7 +51,7 @@ namespace Velrenor
 
         internal delegate void TokenChangedEventHandler(object sender, TokenChangedEventArgs e);
 
-        internal delegate void PostParseEventHandler(object sender, ActiproDetails.DocumentModification modification);
+        internal delegate void PostParseEventHandler(object sender, DocumentModification modification);
         #endregion
 
         /// <summary>
@@ -82,7 +81,7 @@ namespace Velrenor
         /// <summary>
         /// Tels the service to automatically generates the outlines
         /// </summary>
-        public override ActiproDetails.AutomaticOutliningSupportType AutomaticOutliningSupportType
+        public override AutomaticOutliningSupportType AutomaticOutliningSupportType
         {
             get
             {
@@ -93,8 +92,8 @@ namespace Velrenor
         /// <summary>
         /// Returns the tokens that contain outlining information
         /// </summary>
-        public override void GetTokenOutliningAction(ActiproDetails.TokenStream tokenStream, ref
-             string outliningKey, ref ActiproDetails.OutliningNodeAction tokenAction)
+        public override void GetTokenOutliningAction(TokenStream tokenStream, ref
+             string outliningKey, ref OutliningNodeAction tokenAction)
         {
             try
             {
