@@ -818,7 +818,7 @@ namespace Velrenor
 			List<string> folders = tvwFiles.GetFolders();
 			FindInFilesDialog findInFiles = new FindInFilesDialog();
 			findInFiles.SearchFolders = folders;
-			findInFiles.FindInFiles(msg.Options);
+			findInFiles.FindInFiles(msg.SearchText);
 			// The previous results are cleared each time a search runs.
 			lvwFindInFiles.Items.Clear();
 			for (int i = 0; i < findInFiles.Results.Count; i++)

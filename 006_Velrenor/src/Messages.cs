@@ -71,21 +71,21 @@ namespace Velrenor.Messages
     }
 
     /// <summary>
-    /// Asks the IDE to search the Files window's folders; Options is the text to find.
+    /// Asks the IDE to search the Files window's folders; SearchText is the text to find.
     /// </summary>
     class FindInFilesMessage : MessageEventArgs
     {
-        private string options;
+        private string searchText;
 
-        public FindInFilesMessage(SourceDocument sender, string options)
+        public FindInFilesMessage(SourceDocument sender, string searchText)
             : base(sender)
         {
-            this.options = options;
+            this.searchText = searchText;
         }
 
-        public string Options
+        public string SearchText
         {
-            get { return options; }
+            get { return searchText; }
         }
     }
 
