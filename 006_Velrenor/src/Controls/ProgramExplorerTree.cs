@@ -599,35 +599,35 @@ namespace Velrenor.Controls
           CodeMemberMethod method = (CodeMemberMethod)member;
           bool privateMethod = IsPrivateMember(method);
           bool isFunction = IsFunction(method);
-          int perms = imgMethod;
+          int iconIndex = imgMethod;
           if (isFunction) {
             if (privateMethod) {
-              perms = imgPrivateFunction;
+              iconIndex = imgPrivateFunction;
             }
             else {
-              perms = imgFunction;
+              iconIndex = imgFunction;
             }
           }
           else {
             if (privateMethod) {
-              perms = imgPrivateMethod;
+              iconIndex = imgPrivateMethod;
             }
             else {
-              perms = imgMethod;
+              iconIndex = imgMethod;
             }
           }
 
           // The icon for the entry point methods should be different
           if (member is CodeEntryPointMethod) {
-            perms = imgEntryPoint;
+            iconIndex = imgEntryPoint;
           }
           else if (method is DomMethodBuilder && ((DomMethodBuilder)method).IsEntryPointMethod) {
-            perms = imgEntryPoint;
+            iconIndex = imgEntryPoint;
           }
 
           string tooltip = BuildTooltip(method);
 
-          TreeNode node = new TreeNode(method.Name, perms, perms);
+          TreeNode node = new TreeNode(method.Name, iconIndex, iconIndex);
           node.Tag = method;
           node.ToolTipText = tooltip;
           list.Add(node);
@@ -862,23 +862,23 @@ namespace Velrenor.Controls
         return;
       }
 
-      ItemDoubleClickEventArgs eve = null;
+      ItemDoubleClickEventArgs args = null;
       // Source location precedence is Range, then the ParseNode entry, then the Position entry.
       // With none of these, no event is raised.
       if (memberObject is IHasRange) {
         SourceRange range = ((IHasRange)memberObject).Range;
-        eve = new ItemDoubleClickEventArgs(range.StartLine, range.StartColumn);
+        args = new ItemDoubleClickEventArgs(range.StartLine, range.StartColumn);
       }
       else if (memberObject.UserData.Contains("ParseNode")) {
-        eve = new ItemDoubleClickEventArgs((ParseNode)memberObject.UserData["ParseNode"]);
+        args = new ItemDoubleClickEventArgs((ParseNode)memberObject.UserData["ParseNode"]);
       }
       else if (memberObject.UserData.Contains("Position")) {
-        eve = new ItemDoubleClickEventArgs((Position)memberObject.UserData["Position"]);
+        args = new ItemDoubleClickEventArgs((Position)memberObject.UserData["Position"]);
       }
       else {
         return;
       }
-      this.itemDoubleClickHandler(this, eve);
+      this.itemDoubleClickHandler(this, args);
       // Has a visible effect only when called from the context menu on a node with children.
       treeNode.Expand();
     }

@@ -34,7 +34,7 @@ namespace Velrenor.Controls
         
         
         // internal data
-        private TreeListColumnHeaders.AutoResizeColumnEventHander ch;
+        private TreeListColumnHeaders.AutoResizeColumnEventHander autoResizeColumnHandler;
         /// <summary>
         /// Each change to a column (added, text, width) only invalidates, so the strip always
         /// repaints from this collection.
@@ -55,9 +55,9 @@ namespace Velrenor.Controls
         public event AutoResizeColumnEventHander AutoResizeColumn
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { ch = (AutoResizeColumnEventHander) Delegate.Combine(ch, value); }
+            add { autoResizeColumnHandler = (AutoResizeColumnEventHander) Delegate.Combine(autoResizeColumnHandler, value); }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { ch = (AutoResizeColumnEventHander)Delegate.Remove(ch, value); }
+            remove { autoResizeColumnHandler = (AutoResizeColumnEventHander)Delegate.Remove(autoResizeColumnHandler, value); }
         }
         
         public TreeListColumnHeaders()
@@ -139,9 +139,9 @@ namespace Velrenor.Controls
             }
 
             // The loop broke on the found header, so i is its index and is passed to handlers.
-            if (ch != null)
+            if (autoResizeColumnHandler != null)
             {
-                ch(this, i);
+                autoResizeColumnHandler(this, i);
             } 
         }
 

@@ -174,16 +174,16 @@ namespace Velrenor.Controls
             // The trailing separator is trimmed so GetDirectoryName yields the parent, not the
             // folder itself. For example, "C:\Progs\Old\" becomes parent "C:\Progs", then
             // "C:\Progs\New\".
-            string parentPath = folderPath.Trim(System.IO.Path.DirectorySeparatorChar);
-			parentPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(parentPath), NewName);
+            string newPath = folderPath.Trim(System.IO.Path.DirectorySeparatorChar);
+			newPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(newPath), NewName);
 
-			if (!parentPath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
+			if (!newPath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
 			{
-				parentPath = parentPath + System.IO.Path.DirectorySeparatorChar;
+				newPath = newPath + System.IO.Path.DirectorySeparatorChar;
 			}
 
-            System.IO.Directory.Move(oldPath, parentPath);
-            MoveTo(parentPath);
+            System.IO.Directory.Move(oldPath, newPath);
+            MoveTo(newPath);
         }
 
         public void Delete()

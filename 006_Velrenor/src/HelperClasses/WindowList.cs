@@ -206,7 +206,7 @@ namespace Velrenor.HelperClasses
         internal void Synchronize()
         {
             // get all managed dock windows
-            List<string> arr = new List<string>();
+            List<string> openFiles = new List<string>();
 
             // Only source filenames are collected, so tab-text entries are dropped below.
             // Surviving entries keep their MRU order, and open files not yet listed are appended
@@ -216,7 +216,7 @@ namespace Velrenor.HelperClasses
                 DockControl dc = manager.Documents[i];
                 if (dc.Controls[0] is SourceDocument)
                 {
-                    arr.Add(((SourceDocument)(dc.Controls[0])).Filename);
+                    openFiles.Add(((SourceDocument)(dc.Controls[0])).Filename);
                 }
             }
 
@@ -224,18 +224,18 @@ namespace Velrenor.HelperClasses
             for (int i = list.Count - 1; i >= 0; i--)
             {
                 // if it's not found, remove from list
-                if (!arr.Contains(list[i]))
+                if (!openFiles.Contains(list[i]))
                     list.RemoveAt(i);
                 else
                     // else remove it from old list - so at the end, 
                     // whats left in old list
                     // will need to be added to the end of the list
-                    arr.Remove(list[i]);
+                    openFiles.Remove(list[i]);
             }
 
             // now the items in old list are those that need to be added
-            if (arr.Count > 0)
-                list.AddRange(arr);
+            if (openFiles.Count > 0)
+                list.AddRange(openFiles);
         }
         /// <summary>
         /// Never cleared, so every handler stays a no-op for the rest of this object's life.
@@ -260,14 +260,14 @@ namespace Velrenor.HelperClasses
             for (int i = 0; i < bound; i++)
             {
                 // the display number
-                int disp = i + 1;
+                int number = i + 1;
                 // the file
                 string file = list[i];
                 // the display version of the file
-                string disp_file = resolveRelativePath(file);
+                string displayPath = resolveRelativePath(file);
 
                 // Create a button
-                MenuButtonItem item = new MenuButtonItem("&" + disp + " " + disp_file);
+                MenuButtonItem item = new MenuButtonItem("&" + number + " " + displayPath);
                 // Tag keeps the full key that windowItem_Activate matches on; the caption shows
                 // the resolved form.
                 item.Tag = file;
