@@ -96,16 +96,16 @@ namespace Velrenor
         {
             try
             {
-                if ((System.Object)e is FindInFilesMessage)
-                    FindInFiles((FindInFilesMessage)(System.Object)e);
-                else if ((System.Object)e is FileSavedMessage)
-                    DocumentFileSaved((FileSavedMessage)(System.Object)e);
-                else if ((System.Object)e is FilenameChangedMessage)
-                    DocumentFilenameChanged((FilenameChangedMessage)(System.Object)e);
-                else if ((System.Object)e is DirtyChangedMessage)
-                    DocumentDirtyChanged((DirtyChangedMessage)(System.Object)e);
-                else if ((System.Object)e is UndoRedoStateMessage)
-                    ShowDocumentUndoRedoState((UndoRedoStateMessage)(System.Object)e);
+                if (e is FindInFilesMessage)
+                    FindInFiles((FindInFilesMessage)e);
+                else if (e is FileSavedMessage)
+                    DocumentFileSaved((FileSavedMessage)e);
+                else if (e is FilenameChangedMessage)
+                    DocumentFilenameChanged((FilenameChangedMessage)e);
+                else if (e is DirtyChangedMessage)
+                    DocumentDirtyChanged((DirtyChangedMessage)e);
+                else if (e is UndoRedoStateMessage)
+                    ShowDocumentUndoRedoState((UndoRedoStateMessage)e);
             }
             catch (Exception ex)
             {

@@ -162,7 +162,7 @@ namespace Velrenor
 			if (e.DockControl.Controls[0] is SourceDocument)
 			{
 				SourceDocument doc = (SourceDocument)e.DockControl.Controls[0];
-				saveToolStripMenuItem.Text = Localization.Localize("IDE", "SaveFile", "Save {0}", Path.GetFileName(((SourceDocument)e.DockControl.Controls[0]).Filename));
+				saveToolStripMenuItem.Text = Localization.Localize("IDE", "SaveFile", "Save {0}", Path.GetFileName(doc.Filename));
 				openContainingFolderToolStripMenuItem.Enabled = Directory.Exists(Path.GetDirectoryName(doc.Filename));
 				mnuTabContext.Show(e.DockControl, e.Position);
 			}

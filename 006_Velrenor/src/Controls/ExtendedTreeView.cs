@@ -175,7 +175,7 @@ namespace Velrenor.Controls
 							}
 							finally
 							{
-								if (g_paint != null) { ((IDisposable)g_paint).Dispose(); }
+								if (g_paint != null) { g_paint.Dispose(); }
 								EndPaint(message.HWnd, ref paintstruct);
 							}
 						}

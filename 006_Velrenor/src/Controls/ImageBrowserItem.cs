@@ -268,7 +268,7 @@ namespace Velrenor.Controls
 				// Images that already fit (e.g. 40x30) keep a ratio of 1 and are never enlarged.
 				if (imageRatio < 1)
 				{
-					imageRatio = (float)1;
+					imageRatio = 1;
 				}
 				
 				int actualWidth = (int)(width / imageRatio);

@@ -345,13 +345,13 @@ namespace Velrenor.Controls
             // FullName, and their static members are listed.
             if (librarytype.IsStaticClass)
             {
-                this.SelectRuntimeLibrary((ExtensionType)node.Tag);
+                this.SelectRuntimeLibrary(librarytype);
                 this.tvwNamespaces.Focus();
             }
             else
             {
                 // else show the class summary with ctors, methods and fields
-                this.SelectRuntimeType((ExtensionType)node.Tag);
+                this.SelectRuntimeType(librarytype);
                 this.tvwNamespaces.Focus();
             }
         }
@@ -690,7 +690,7 @@ namespace Velrenor.Controls
             {
                 if (field is CodeMemberField)
                 {
-                    FieldInfo info = (FieldInfo)(object)comment.DefiningType.GetMember(field.Name);
+                    FieldInfo info = (FieldInfo)comment.DefiningType.GetMember(field.Name);
                     if (info.IsLiteral)
                         sb.Append("<b>Constant: </b>");
                     else
@@ -866,7 +866,7 @@ namespace Velrenor.Controls
 
                 // Every node is searched depth-first, comparing the type's FullName with the
                 // reference's BaseType.
-                if (node.Tag is ExtensionType && ((ExtensionType)node.Tag).FullName == ((CodeTypeReference)reference).BaseType)
+                if (node.Tag is ExtensionType && ((ExtensionType)node.Tag).FullName == reference.BaseType)
                 {
                     this.tvwNamespaces.SelectedNode = node;
                     node.Expand();
@@ -878,7 +878,7 @@ namespace Velrenor.Controls
 
         private void FindLibrary(DomTypeReference reference)
         {
-            string Namespace = ((CodeTypeReference)reference).BaseType;
+            string Namespace = reference.BaseType;
             // Only the last dotted segment is kept, so "A.B.Lib" becomes "Lib", which is compared
             // with top-level node text only.
             int index = Namespace.LastIndexOf('.');
