@@ -715,17 +715,17 @@ namespace Velrenor.Forms
 
                 ZippedFolder zipFolder = null;
 
-                DiskFile diskFolder = null;
+                DiskFile diskFile = null;
 
                 // All copies between BeginUpdate and EndUpdate are committed to the archive
                 // together at EndUpdate.
                 archive.BeginUpdate(zipEvents, null);
                 
-                string executePath = Path.GetDirectoryName(this.requiredFiles.PrimaryExecutable);
+                string executableFolder = Path.GetDirectoryName(this.requiredFiles.PrimaryExecutable);
 
-                diskFolder = new DiskFile(this.requiredFiles.PrimaryExecutable);
+                diskFile = new DiskFile(this.requiredFiles.PrimaryExecutable);
 
-                if (!diskFolder.Exists)
+                if (!diskFile.Exists)
                 {
                     throw new System.IO.FileNotFoundException(this.requiredFiles.PrimaryExecutable);
                 }
@@ -734,7 +734,7 @@ namespace Velrenor.Forms
 
                 // The primary executable goes to the archive root. The Start menu shortcut below
                 // assumes it is there.
-                diskFolder.CopyTo(zipEvents, null, zipFolder, true);
+                diskFile.CopyTo(zipEvents, null, zipFolder, true);
                 
                 for (int i = 0; i < this.requiredFiles.SupportFiles.Count; i++)
                 {
@@ -755,11 +755,11 @@ namespace Velrenor.Forms
 
                     zipFolder = (ZippedFolder)archive.GetFolder(zipPath);
 
-                    string diskPath = Path.Combine(executePath, filePath);
+                    string diskPath = Path.Combine(executableFolder, filePath);
 
-                    diskFolder = new DiskFile(diskPath);
+                    diskFile = new DiskFile(diskPath);
 
-                    diskFolder.CopyTo(zipEvents, null, zipFolder, true);
+                    diskFile.CopyTo(zipEvents, null, zipFolder, true);
                 }
                 
                 // User-added files always go flat into the archive root. That is why
@@ -774,9 +774,9 @@ namespace Velrenor.Forms
                     
                     zipFolder = (ZippedFolder)archive.GetFolder(zipPath);
 
-                    diskFolder = new DiskFile(packagedFile.FullPath);
+                    diskFile = new DiskFile(packagedFile.FullPath);
                     
-                    diskFolder.CopyTo(zipEvents, null, zipFolder, true);
+                    diskFile.CopyTo(zipEvents, null, zipFolder, true);
                 }
 
                 archive.EndUpdate(zipEvents, null);
@@ -1005,28 +1005,28 @@ namespace Velrenor.Forms
             
             foreach (string filename in openFileDialog.FileNames)
             {
-                string f = Path.GetFileName(filename);
+                string name = Path.GetFileName(filename);
 
                 // Names are compared case-insensitively and without their folder, since every
                 // added file lands in the archive root. A second file with the same name in the
                 // same selection is also caught, because the first one is already in packageFiles.
                 for (int i = 0; i < this.packageFiles.Count; i++)
                 {
-                    if (string.Compare(this.packageFiles[i].Filename, f, true) == 0)
+                    if (string.Compare(this.packageFiles[i].Filename, name, true) == 0)
                     {
-                        string message1 = Localization.Localize("Package", 
+                        string message = Localization.Localize("Package", 
 
                             "DuplicateFileInPackage", "This package already contains " +
 
-                            "a file named {0}", f);
+                            "a file named {0}", name);
 
-                        string message2 = Localization.Localize("Package", 
+                        string title = Localization.Localize("Package", 
 
                             "DuplicateFileInPackageDialogTitle", 
 
                             "File already exists in package");
 
-                        MessageBox.Show(this, message1, message2, MessageBoxButtons.OK);
+                        MessageBox.Show(this, message, title, MessageBoxButtons.OK);
 
                         // Stops at the first duplicate. Files earlier in the same selection stay
                         // added, and the rest are not added.
