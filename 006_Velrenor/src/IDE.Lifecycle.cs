@@ -451,10 +451,10 @@ namespace Velrenor
         {
             try
             {
-                string key = System.IO.Path.Combine(Globals.DataFolder, "UserNotes.rtf");
-                if (System.IO.File.Exists(key))
+                string notesFile = System.IO.Path.Combine(Globals.DataFolder, "UserNotes.rtf");
+                if (System.IO.File.Exists(notesFile))
                 {
-                    txtUserNotes.LoadFile(key);
+                    txtUserNotes.LoadFile(notesFile);
                 }
             }
             catch
@@ -886,10 +886,10 @@ namespace Velrenor
             {
                 // The notes and the settings are written in finally, so they are saved even if
                 // saving the file list or the layout fails.
-                string key = System.IO.Path.Combine(Globals.DataFolder, "UserNotes.rtf");
+                string notesFile = System.IO.Path.Combine(Globals.DataFolder, "UserNotes.rtf");
                 try
                 {
-                    txtUserNotes.SaveFile(key);
+                    txtUserNotes.SaveFile(notesFile);
                 }
                 catch (Exception ex)
                 {
