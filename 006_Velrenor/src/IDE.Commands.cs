@@ -29,7 +29,7 @@ namespace Velrenor
 
             MessageService.Instance.MessageSent += new MessageService.MessageEventHandler(MessageService_MessageSent);
             OutputMessageService.Instance.OutputMessageSent += new OutputMessageService.OutputMessageHandler(OutputMessageService_OutputMessageSent);
-            OutputMessageService.Instance.RequestFocus += new EventHandler(Instance_RequestFocus);
+            OutputMessageService.Instance.RequestFocus += new EventHandler(OutputMessageService_RequestFocus);
             dockingManager.ActiveTabbedDocumentChanged += new EventHandler(Manager_ActiveTabbedDocumentChanged);
             dockingManager.DockControlClosing += new TD.SandDock.DockControlClosingEventHandler(Manager_DockControlClosing);
             dockingManager.DockingFinished += new EventHandler(dockingManager_DockingFinished);
@@ -125,7 +125,7 @@ namespace Velrenor
         {
         }
 
-        void Instance_RequestFocus(object sender, EventArgs e)
+        void OutputMessageService_RequestFocus(object sender, EventArgs e)
         {
             this.BeginInvoke((MethodInvoker)delegate()
             {
@@ -523,7 +523,7 @@ namespace Velrenor
             document.Reparsed += new SourceDocument.ReparsedHandler(document_Reparsed);
             document.FileDropped += new DragEventHandler(IDE_DragDrop);
             document.CompileComplete += new SourceDocument.CompileEventHandler(document_CompileComplete);
-            document.FindExternalDefinition += new SourceDocument.FindExternalDefinitionEventHandler(document_FindReference);
+            document.FindExternalDefinition += new SourceDocument.FindExternalDefinitionEventHandler(document_FindExternalDefinition);
             document.ResolveLocal += new SourceDocument.ResolveLocalHandler(document_ResolveLocal);
             document.ResolveField += new SourceDocument.ResolveLocalHandler(document_ResolveField);
             document.DisplayReferences += new SourceDocument.DisplayReferencesEventHandler(document_DisplayReferences);            
@@ -595,7 +595,7 @@ namespace Velrenor
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="reference">The reference.</param>
-        void document_FindReference(object sender, CodeObject reference)
+        void document_FindExternalDefinition(object sender, CodeObject reference)
         {
             if (FeatureNotAllowed())
                 return;

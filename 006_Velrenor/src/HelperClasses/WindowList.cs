@@ -37,7 +37,7 @@ namespace Velrenor.HelperClasses
     
         public WindowList(SandDockManager manager, MenuBarItem WindowMenu)
         {
-            MessageService.Instance.MessageSent += new MessageService.MessageEventHandler(Instance_MessageSent);
+            MessageService.Instance.MessageSent += new MessageService.MessageEventHandler(MessageService_MessageSent);
 
             list = new List<string>();
     
@@ -55,7 +55,7 @@ namespace Velrenor.HelperClasses
         /// <summary>
         /// Only FilenameChangedMessage is acted on; every other message is ignored.
         /// </summary>
-        void Instance_MessageSent(MessageEventArgs e)
+        void MessageService_MessageSent(MessageEventArgs e)
         {
             // are we changing the filename of a document, or opening one
             if (e is Messages.FilenameChangedMessage)
