@@ -1097,8 +1097,7 @@ namespace Velrenor
 
         private TreeListViewNode CreateDummyNode()
         {
-            TreeListViewNode dummyNode = new TreeListViewNode(dummyNodeText);
-            return dummyNode;
+            return new TreeListViewNode(dummyNodeText);
         }
 
         private void local_ElementAdded(object sender, ChildVariableAddedEventArgs args)

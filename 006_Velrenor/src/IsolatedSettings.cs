@@ -64,10 +64,7 @@ namespace Velrenor
                     {
                         using (System.IO.StreamReader reader = new System.IO.StreamReader(rawFileStream))
                         {
-                            string data = reader.ReadToEnd();
-
-                            string serializedString = data;
-                            DeserializeFromString(serializedString);
+                            DeserializeFromString(reader.ReadToEnd());
                         }
                     }
                 }
@@ -89,8 +86,7 @@ namespace Velrenor
                     string serializedString = SerializeToString();
                     using (System.IO.StreamWriter writer = new System.IO.StreamWriter(rawFileStream))
                     {
-                        string data = serializedString;
-                        writer.Write(data);
+                        writer.Write(serializedString);
                     }
                 }
             }

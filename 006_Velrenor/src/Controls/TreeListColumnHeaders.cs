@@ -218,8 +218,7 @@ namespace Velrenor.Controls
                 foundColumnHeaderLeft += columns[i].Width;
 
             // return rectangle of header
-            System.Drawing.Rectangle foundColumnHeaderRect = new System.Drawing.Rectangle(foundColumnHeaderLeft, 0, columns[index].Width, Height);
-            return foundColumnHeaderRect;
+            return new System.Drawing.Rectangle(foundColumnHeaderLeft, 0, columns[index].Width, Height);
         }
 
         /// <summary>

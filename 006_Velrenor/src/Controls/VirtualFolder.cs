@@ -150,9 +150,7 @@ namespace Velrenor.Controls
 				}
 			}
 
-			int offset = folderPath.Length;
-			string result = DisplayPath + FilePath.Substring(offset);
-			return result;
+			return DisplayPath + FilePath.Substring(folderPath.Length);
 		}
 
         public void FindSubFolders()
