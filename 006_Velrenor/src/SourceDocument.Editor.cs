@@ -165,11 +165,11 @@ namespace Velrenor
 			};
 
 			// One parse a second after the typing stops, on the UI thread.
-			synchTimer = new System.Timers.Timer(BACKGROUND_PARSE_INTERVAL);
-			synchTimer.AutoReset = false;
-			synchTimer.SynchronizingObject = this;
-			synchTimer.Elapsed += new System.Timers.ElapsedEventHandler(synchTimer_Elapsed);
-			components.Add(synchTimer);
+			parseTimer = new System.Timers.Timer(BACKGROUND_PARSE_INTERVAL);
+			parseTimer.AutoReset = false;
+			parseTimer.SynchronizingObject = this;
+			parseTimer.Elapsed += new System.Timers.ElapsedEventHandler(parseTimer_Elapsed);
+			components.Add(parseTimer);
 
 			hoverTimer = new Timer(components);
 			hoverTimer.Interval = 500;
@@ -747,13 +747,13 @@ namespace Velrenor
 				SetDirty(true);
 				isDirtySinceLastParse = true;
 				// Each change starts the second again.
-				synchTimer.Stop();
-				synchTimer.Start();
+				parseTimer.Stop();
+				parseTimer.Start();
 			}
 			SendUndoRedoState();
 		}
 
-		void synchTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+		void parseTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
 			// SynchronizingObject has brought the call to the UI thread, which needs a handle.
 			if (IsDisposed || !IsHandleCreated || InvokeRequired)
@@ -768,7 +768,7 @@ namespace Velrenor
 		/// </summary>
 		private void ParseDocument()
 		{
-			synchTimer.Stop();
+			parseTimer.Stop();
 			isDirtySinceLastParse = false;
 			TopDownParser parser = TopDownParser.Parse(Editor.Document);
 			programStructure = parser.ParsedDom;

@@ -136,7 +136,7 @@ namespace Velrenor
 		/// set, so any handler that touches the editor or other controls has to marshal back to the
 		/// UI thread.
 		/// </summary>
-		private System.Timers.Timer synchTimer;
+		private System.Timers.Timer parseTimer;
 		private bool parseHasSyntaxErrors;
 		private DataTipForm dataTip;
 		private bool synchronizationInProgress;
