@@ -38,7 +38,7 @@ namespace Elrora
 				}
 				if ( i != strval.Length )
 				{
-					foreach( DictionaryEntry de in UnitTypeConverter.ffixes )
+					foreach( DictionaryEntry de in UnitTypeConverter.suffixes )
 					{
 						if ( strval.Substring(i) == de.Value as string )
 						{
@@ -65,7 +65,7 @@ namespace Elrora
 				string val = null;
 				if ( value is double ) val = ((double)value).ToString(culture);
 				else if ( value is float ) val = ((float)value).ToString(culture);
-				val = val + UnitTypeConverter.ffixes[ defaultUnits ];
+				val = val + UnitTypeConverter.suffixes[ defaultUnits ];
 				return val;
 			}
 			return base.ConvertTo(context, culture, value, destinationType);

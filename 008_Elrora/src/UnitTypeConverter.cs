@@ -16,24 +16,24 @@ namespace Elrora
 		/// these values, exactly and case-sensitively. Formatting appends the target unit's suffix,
 		/// so each suffix must stay unique.
 		/// </summary>
-		internal static Hashtable ffixes = null;
+		internal static Hashtable suffixes = null;
 
 		static UnitTypeConverter()
 		{
-			ffixes = new Hashtable();
-			ffixes.Add( Units.Centimeters, "cm" );
-			ffixes.Add( Units.Feet, "ft");
-			ffixes.Add( Units.Inches, "in");
-			ffixes.Add( Units.Kilometers, "km");
-			ffixes.Add( Units.Meters, "m");
-			ffixes.Add( Units.Millimeters, "mm");
-			ffixes.Add( Units.Mils, "mil");
-			ffixes.Add( Units.Points, "pt");
-			ffixes.Add( Units.Pixels, "px");
-			ffixes.Add( Units.Yards, "y");
+			suffixes = new Hashtable();
+			suffixes.Add( Units.Centimeters, "cm" );
+			suffixes.Add( Units.Feet, "ft");
+			suffixes.Add( Units.Inches, "in");
+			suffixes.Add( Units.Kilometers, "km");
+			suffixes.Add( Units.Meters, "m");
+			suffixes.Add( Units.Millimeters, "mm");
+			suffixes.Add( Units.Mils, "mil");
+			suffixes.Add( Units.Points, "pt");
+			suffixes.Add( Units.Pixels, "px");
+			suffixes.Add( Units.Yards, "y");
 			// "p" and "pt" can both exist only because matching compares the entire remaining
 			// text, not a prefix.
-			ffixes.Add( Units.Picas, "p");
+			suffixes.Add( Units.Picas, "p");
 		}
 
 		public UnitTypeConverter() : base()
@@ -111,7 +111,7 @@ namespace Elrora
 				string val = null;
 				if ( value is double ) val = ((double)value).ToString(culture);
 				else if ( value is float ) val = ((float)value).ToString(culture);
-				val = val + ffixes[ defaultUnits ];
+				val = val + suffixes[ defaultUnits ];
 				return val;
 			}
 			return base.ConvertTo(context, culture, value, destinationType);
@@ -138,7 +138,7 @@ namespace Elrora
 			// the default, and the number is still read.
 			if ( i != value.Length )
 			{
-				foreach( DictionaryEntry de in ffixes )
+				foreach( DictionaryEntry de in suffixes )
 				{
 					if ( value.Substring(i) == de.Value as string )
 					{
