@@ -24,7 +24,7 @@ namespace Elrora.Windows.Forms.Wizard
 		private System.Windows.Forms.PictureBox _splash;
 		private System.Windows.Forms.PictureBox _logo;
 		private System.Windows.Forms.Label _title;
-		private System.Windows.Forms.Label bTitle;
+		private System.Windows.Forms.Label _subTitle;
 		private System.Windows.Forms.Panel _titleSpacer;
 		private System.Windows.Forms.Panel _headerPanel;
 		private Elrora.Windows.Forms.Wizard.Line _topBevel;
@@ -214,7 +214,7 @@ namespace Elrora.Windows.Forms.Wizard
 			this._bugLabel = new System.Windows.Forms.Label();
 			this._headerPanel = new System.Windows.Forms.Panel();
 			this._titlePanel = new System.Windows.Forms.Panel();
-			this.bTitle = new System.Windows.Forms.Label();
+			this._subTitle = new System.Windows.Forms.Label();
 			this._titleSpacer = new System.Windows.Forms.Panel();
 			this._title = new System.Windows.Forms.Label();
 			this._logo = new System.Windows.Forms.PictureBox();
@@ -350,7 +350,7 @@ namespace Elrora.Windows.Forms.Wizard
 			// _titlePanel
 			// 
 			this._titlePanel.Controls.AddRange(new System.Windows.Forms.Control[] {
-																					  this.bTitle,
+																					  this._subTitle,
 																					  this._titleSpacer,
 																					  this._title});
 			this._titlePanel.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -359,15 +359,15 @@ namespace Elrora.Windows.Forms.Wizard
 			this._titlePanel.Size = new System.Drawing.Size(245, 69);
 			this._titlePanel.TabIndex = 6;
 			// 
-			// bTitle
+			// _subTitle
 			// 
-			this.bTitle.AutoSize = true;
-			this.bTitle.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.bTitle.Location = new System.Drawing.Point(19, 28);
-			this.bTitle.Name = "bTitle";
-			this.bTitle.Size = new System.Drawing.Size(49, 13);
-			this.bTitle.TabIndex = 1;
-			this.bTitle.Text = "Sub Title";
+			this._subTitle.AutoSize = true;
+			this._subTitle.Dock = System.Windows.Forms.DockStyle.Fill;
+			this._subTitle.Location = new System.Drawing.Point(19, 28);
+			this._subTitle.Name = "bTitle";
+			this._subTitle.Size = new System.Drawing.Size(49, 13);
+			this._subTitle.TabIndex = 1;
+			this._subTitle.Text = "Sub Title";
 			// 
 			// _titleSpacer
 			// 
@@ -484,11 +484,11 @@ namespace Elrora.Windows.Forms.Wizard
 		{
 			get
 			{
-				return bTitle.Text;
+				return _subTitle.Text;
 			}
 			set
 			{
-				bTitle.Text = value;
+				_subTitle.Text = value;
 			}
 		}
 
@@ -759,7 +759,7 @@ namespace Elrora.Windows.Forms.Wizard
 		/// </summary>
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{
-			bool flag = true;
+			bool isCancel = true;
 			if (CloseAction == Elrora.Windows.Forms.Wizard.CloseAction.Prevent || (CancelEnabled == false && IsOnFinishStep == false))
 			{
 				e.Cancel = true;
@@ -767,9 +767,9 @@ namespace Elrora.Windows.Forms.Wizard
 			}
 
 			if (IsOnFinishStep || IsFinished)
-				flag = false;
+				isCancel = false;
 
-			if (flag)
+			if (isCancel)
 			{
 				OnCanceling(e);
 				if (e.Cancel)
@@ -781,7 +781,7 @@ namespace Elrora.Windows.Forms.Wizard
 			if (CloseAction == Elrora.Windows.Forms.Wizard.CloseAction.Warn || (IsFinished == false && IsOnFinishStep == false && CloseAction == Elrora.Windows.Forms.Wizard.CloseAction.WarnIfNotFinished))
 				e.Cancel = !ConfirmClose();
 
-			if (flag && !e.Cancel)
+			if (isCancel && !e.Cancel)
 			{
 				OnCanceled(new EventArgs());
 
@@ -816,7 +816,7 @@ namespace Elrora.Windows.Forms.Wizard
 				(ActiveStep as WorkStep).Pause();
 			}
 
-			bool val = MessageBox.Show
+			bool confirmed = MessageBox.Show
 				(
 					this,
 					"The wizard has not yet finished. Closing the wizard now will cancel any pending tasks.\n" +
@@ -834,7 +834,7 @@ namespace Elrora.Windows.Forms.Wizard
 				(ActiveStep as WorkStep).Resume();
 			}
 
-			return val;
+			return confirmed;
 		}
 
 		protected override void OnLoad(EventArgs e)
@@ -1020,12 +1020,12 @@ namespace Elrora.Windows.Forms.Wizard
 				return;
 			}
 
-			WizardStep ws = Steps[stepKey];
+			WizardStep step = Steps[stepKey];
 
-			if (ws == null)
+			if (step == null)
 				throw new ArgumentException(String.Format("The wizard does not currently have a step with the key '{0}'.", stepKey), "stepKey");
 
-			SetActiveStep(ws);
+			SetActiveStep(step);
 		}
 
 		/// <summary>
