@@ -932,7 +932,7 @@ namespace Elrora.Windows.Forms.Wizard
 				// wherever the user came from.
 				string lastKey = ActiveStep != null ? Steps.KeyOf(ActiveStep) : "";
 				MoveTo(ActiveStep.NextStep);
-				if (ActiveStep.PreviousStep == "AUTO")
+				if (ActiveStep.PreviousStep == WizardStep.AutoStep)
 					ActiveStep.PreviousStep = lastKey;
 				OnNext(new EventArgs());
 			}
@@ -1074,7 +1074,7 @@ namespace Elrora.Windows.Forms.Wizard
 			_activeStep = step;
 
 			_stepContent.Controls.Add(ActiveStep);
-			((System.Windows.Forms.Control)_activeStep).Dock = System.Windows.Forms.DockStyle.Fill;
+			_activeStep.Dock = System.Windows.Forms.DockStyle.Fill;
 			
 			_activeStep.NextStepChanged += new EventHandler(this.Wizard_NextStepChanged);
 			_activeStep.PreviousStepChanged += new EventHandler(Wizard_PreviousStepChanged);
@@ -1126,7 +1126,7 @@ namespace Elrora.Windows.Forms.Wizard
 				_next.Text = "&Next >>";
 				// "AUTO" means the previous step is not known yet, so Back stays disabled, as it
 				// does for a null or empty key.
-				BackEnabled = step.PreviousStep != null && step.PreviousStep != "" && step.PreviousStep != "AUTO";
+				BackEnabled = step.PreviousStep != null && step.PreviousStep != "" && step.PreviousStep != WizardStep.AutoStep;
 			}
 
 			// Help is enabled only while something is subscribed to the Help event.
