@@ -41,7 +41,7 @@ namespace Elrora
 			// Without a grid context there is no current value to take the target type from, so
 			// the input is returned unchanged.
 			if(context == null || context.Instance == null || context.PropertyDescriptor == null) return value;
-			object oGridDefaultValue = context.PropertyDescriptor.GetValue(context.Instance);
+			object currentValue = context.PropertyDescriptor.GetValue(context.Instance);
 
 			// to allow setting of new kinda types
 			if(value is string && ((string)value).Length > 1 && ((string)value)[0] == '{' && ((string)value)[((string)value).Length-1] == '}')
@@ -51,25 +51,25 @@ namespace Elrora
 			// "{Int32}" becomes 0 and "{String}" becomes null. This block returns every string
 			// while the property is null, so the GetType call below is never reached with a null
 			// current value.
-			if(oGridDefaultValue == null)
+			if(currentValue == null)
 			{
 				if(value == null) return null;
 				if(value is string)
 				{
 					if(((string)value).Length == 0)
-						return oGridDefaultValue;
+						return currentValue;
 					return value;
 				}
 			}
 
 			// manage dbnulls
-			if(oGridDefaultValue == DBNull.Value)
+			if(currentValue == DBNull.Value)
 			{
 				// While the property holds DBNull, only null or DBNull is accepted. Any other
 				// input, including a brace default, keeps DBNull.
 				if(value == null || value == DBNull.Value) 
 					return value;
-				return oGridDefaultValue; 
+				return currentValue; 
 			}
 			
 			// An empty string clears the property to null.
@@ -80,14 +80,14 @@ namespace Elrora
 				// input "12" gives Int32 12. Non-string values replace the current value whatever
 				// their type.
 				if(value is string)
-					return ConvertValue(value, oGridDefaultValue.GetType(), culture);
+					return ConvertValue(value, currentValue.GetType(), culture);
 				return value;
 			} 
 			catch 
 			{
 				// A failed conversion keeps the current value instead of reporting an error. For
 				// example, "abc" on an Int32 property leaves it unchanged.
-				return oGridDefaultValue;
+				return currentValue;
 			}
 		}
 
@@ -204,7 +204,7 @@ namespace Elrora
 						_listBox.Items.Add("{DateTime}");
 						_listBox.Items.Add("{Double}");
 
-						_listBox.SelectedIndexChanged+=new EventHandler(lb_SelectedIndexChanged);
+						_listBox.SelectedIndexChanged+=new EventHandler(_listBox_SelectedIndexChanged);
 					}
 					// Values of other types leave the selection from the previous edit in place.
 					if(value is string) _listBox.SelectedIndex = 0;
@@ -225,7 +225,7 @@ namespace Elrora
 	        return base.EditValue(context, provider, value);
 	    }
 
-		private void lb_SelectedIndexChanged(object sender, EventArgs e)
+		private void _listBox_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			if(_initializing) return;
 			// Item text such as "{Int32}" becomes "System.Int32,mscorlib".
