@@ -14,10 +14,10 @@ namespace Elrora.Windows.Forms {
 		}
 
 		public static string ShowDialog(IWin32Window owner, string connectionString) {
-			Type prompt = Type.GetTypeFromProgID("DataLinks", true);
-			Type cn = Type.GetTypeFromProgID("ADODB.Connection", true);
+			Type dataLinksType = Type.GetTypeFromProgID("DataLinks", true);
+			Type connectionType = Type.GetTypeFromProgID("ADODB.Connection", true);
 
-			object o = Activator.CreateInstance(prompt);
+			object dataLinks = Activator.CreateInstance(dataLinksType);
 
 			bool createdProvider = false;
 			// A null or blank string opens the new-connection dialog; anything else is edited in
@@ -29,12 +29,12 @@ namespace Elrora.Windows.Forms {
 					connectionString = "Provider=SQLOLEDB;" + connectionString;
 					createdProvider = true;
 				}
-				object c = Activator.CreateInstance(cn);
-				cn.InvokeMember("ConnectionString", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.IgnoreReturn | System.Reflection.BindingFlags.SetProperty, null, c, new object[] { connectionString });
-				object res = prompt.InvokeMember("PromptEdit", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, o, new object[] {c});
+				object connection = Activator.CreateInstance(connectionType);
+				connectionType.InvokeMember("ConnectionString", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.IgnoreReturn | System.Reflection.BindingFlags.SetProperty, null, connection, new object[] { connectionString });
+				object accepted = dataLinksType.InvokeMember("PromptEdit", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, dataLinks, new object[] {connection});
 				// A false result means the user cancelled, reported to the caller as null.
-				if (res != null && (bool)res == true) { 
-					connectionString = cn.InvokeMember("ConnectionString", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, c, new object[] {}) as string;
+				if (accepted != null && (bool)accepted == true) { 
+					connectionString = connectionType.InvokeMember("ConnectionString", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, connection, new object[] {}) as string;
 				}
 				else {
 					return null;
@@ -42,9 +42,9 @@ namespace Elrora.Windows.Forms {
 			}
 			else {
 				createdProvider = true;
-				object c = prompt.InvokeMember("PromptNew", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, o, new object[] {} );
-				if (c != null) {
-					connectionString = cn.InvokeMember("ConnectionString", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, c, new object[] {}) as string;
+				object connection = dataLinksType.InvokeMember("PromptNew", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, dataLinks, new object[] {} );
+				if (connection != null) {
+					connectionString = connectionType.InvokeMember("ConnectionString", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, connection, new object[] {}) as string;
 				}
 				else {
 					return null;

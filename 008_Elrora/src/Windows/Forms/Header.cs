@@ -89,8 +89,8 @@ namespace Elrora.Windows.Forms {
 			// The clip is reset before drawing text, otherwise the caption would fall inside the
 			// excluded area and not appear.
 			g.ResetClip();
-			using (Brush color = new SolidBrush(this.ForeColor)) {
-				g.DrawString(Text, this.Font, color, new RectangleF(textRect.X + 4, textRect.Y, textRect.Width - 8, textRect.Height), StringFormat.GenericTypographic);
+			using (Brush textBrush = new SolidBrush(this.ForeColor)) {
+				g.DrawString(Text, this.Font, textBrush, new RectangleF(textRect.X + 4, textRect.Y, textRect.Width - 8, textRect.Height), StringFormat.GenericTypographic);
 			}
 			// The brushes are disposed by hand because they are created in different branches;
 			// shadow stays null when not bevelled.

@@ -45,17 +45,17 @@ namespace Elrora.Windows.Forms
 
             // The strip is cut into square frames whose side equals the strip height; a 64x16
             // strip gives 4 frames, and leftover columns narrower than the height are dropped.
-            int width = image.Width / image.Height;
+            int frameCount = image.Width / image.Height;
             Rectangle src = new Rectangle(0, 0, image.Height, image.Height);            
 
-            for (int i = 0; i < width; i++)
+            for (int i = 0; i < frameCount; i++)
             {
                 // Each frame is a new bitmap owned by this collection; the source strip is not
                 // kept and stays owned by the caller.
-                Bitmap o = new Bitmap(image.Height, image.Height, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
-                using (Graphics g = Graphics.FromImage(o))
+                Bitmap frame = new Bitmap(image.Height, image.Height, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
+                using (Graphics g = Graphics.FromImage(frame))
                     g.DrawImage(image, new Rectangle(0, 0, image.Height, image.Height), src, GraphicsUnit.Pixel);
-                this.Add(o);
+                this.Add(frame);
                 // Moves the source window one frame width to the right.
                 src.X += image.Height;
             }
@@ -72,9 +72,9 @@ namespace Elrora.Windows.Forms
 
             // The strip size comes from the first image, so all images are expected to share its
             // size; an empty collection throws here.
-            Bitmap b = new Bitmap(this[0].Width * count, this[0].Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            Bitmap strip = new Bitmap(this[0].Width * count, this[0].Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             int position = 0;
-            using (Graphics g = Graphics.FromImage(b))
+            using (Graphics g = Graphics.FromImage(strip))
             {
                 for (int i = start; i < start + count; i++)
                 {
@@ -83,7 +83,7 @@ namespace Elrora.Windows.Forms
                     position += this[i].Width;
                 }
             }
-            return b;            
+            return strip;            
         }
 
 		/// <summary>

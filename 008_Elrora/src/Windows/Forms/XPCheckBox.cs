@@ -105,7 +105,7 @@ namespace Elrora.Windows.Forms
 			{
 				ThemeHelper.PaintParentBackground(Handle,e.Graphics,this.ClientRectangle);
 
-				int iState = GetStateId();
+				int stateId = GetStateId();
 				// The theme check glyph is treated as 14x14 and centered vertically. A
 				// 20-pixel-high control gives an offset of 3.
 				int yoffset = ((this.Height-14)/2);
@@ -116,11 +116,11 @@ namespace Elrora.Windows.Forms
 				sf.HotkeyPrefix = this.ShowKeyboardCues ? System.Drawing.Text.HotkeyPrefix.Show: System.Drawing.Text.HotkeyPrefix.Hide;
 				Size size = Size.Ceiling(e.Graphics.MeasureString(this.Text,this.Font,this.Width,sf));
 
-				ThemeHelper.PaintBackground(this,e.Graphics,"Button",3,iState,new System.Drawing.Rectangle(0,yoffset,14,14),base.ClientRectangle);
+				ThemeHelper.PaintBackground(this,e.Graphics,"Button",3,stateId,new System.Drawing.Rectangle(0,yoffset,14,14),base.ClientRectangle);
 
 				Color forecolor = this.ForeColor;
 				if(!Enabled)
-					forecolor = ThemeHelper.GetThemeColor(this,e.Graphics,"Button",3,iState,3803);
+					forecolor = ThemeHelper.GetThemeColor(this,e.Graphics,"Button",3,stateId,3803);
 
 				using(System.Drawing.SolidBrush sb = new SolidBrush(forecolor))
 				{

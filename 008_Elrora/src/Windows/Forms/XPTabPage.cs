@@ -62,13 +62,13 @@ namespace Elrora.Windows.Forms
 				// When only part of the page is invalidated, a child that wholly contains the clip
 				// rectangle gets the background painted in its own coordinates, so the theme lines
 				// up with the full page.
-				Rectangle clientRectangle = Rectangle.Ceiling(e.ClipRectangle);
-				if( clientRectangle.Left != 0 ||
-					clientRectangle.Top != 0 ||
-					clientRectangle.Height != this.Height ||
-					clientRectangle.Width != this.Width )
+				Rectangle clipBounds = Rectangle.Ceiling(e.ClipRectangle);
+				if( clipBounds.Left != 0 ||
+					clipBounds.Top != 0 ||
+					clipBounds.Height != this.Height ||
+					clipBounds.Width != this.Width )
 				{
-					if( this.InternalPaintChildren(e.Graphics, this, clientRectangle, 0, 0) )
+					if( this.InternalPaintChildren(e.Graphics, this, clipBounds, 0, 0) )
 						return;
 				}
 				InternalPaint( e.Graphics, ClientRectangle, 0, 0);
