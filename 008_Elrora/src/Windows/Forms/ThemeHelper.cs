@@ -73,7 +73,7 @@ namespace Elrora.Windows.Forms {
 		public static Control WrapControl(Control control) {
 			return new WrappedControl(control);
 		}
-		private static IntPtr AquireHTheme(Control control,string classList) {
+		private static IntPtr AcquireHTheme(Control control,string classList) {
 			IntPtr htheme = IntPtr.Zero;
 			// Cache is keyed only by class list, so the first control's window handle is the one
 			// the theme was opened for.
@@ -126,7 +126,7 @@ namespace Elrora.Windows.Forms {
 			IntPtr htheme = IntPtr.Zero;
 			try {
 				hdc = graphics.GetHdc();
-				htheme = AquireHTheme(control,classList);
+				htheme = AcquireHTheme(control,classList);
 				if(htheme==IntPtr.Zero) return false;
 				Win32.RECT clipRect = new Win32.RECT(clip);
 				Win32.RECT boundsRect = new Win32.RECT(bounds);
@@ -146,7 +146,7 @@ namespace Elrora.Windows.Forms {
 			IntPtr htheme = IntPtr.Zero;
 			try {
 				hdc = graphics.GetHdc();
-				htheme = AquireHTheme(control,classList);
+				htheme = AcquireHTheme(control,classList);
 				if(htheme==IntPtr.Zero) return false;
 				Win32.RECT boundsRect = new Win32.RECT(bounds);
 				Win32.RECT contentRect = new Win32.RECT();
@@ -165,7 +165,7 @@ namespace Elrora.Windows.Forms {
 			IntPtr htheme = IntPtr.Zero;
 			try {
 				hdc = graphics.GetHdc();
-				htheme = AquireHTheme(control,classList);
+				htheme = AcquireHTheme(control,classList);
 				// A missing theme handle yields red, while a lookup failure yields Color.Empty.
 				// Callers can tell the two apart.
 				if(htheme==IntPtr.Zero) return Color.Red;
@@ -186,7 +186,7 @@ namespace Elrora.Windows.Forms {
 			IntPtr htheme = IntPtr.Zero;
 			try {
 				hdc = graphics.GetHdc();
-				htheme = AquireHTheme(control,classList);
+				htheme = AcquireHTheme(control,classList);
 				if(htheme==IntPtr.Zero) return false;
 				
 				Win32.RECT r = new Win32.RECT(bounds);
@@ -214,7 +214,7 @@ namespace Elrora.Windows.Forms {
 			try {
 				try {
 					hdc = graphics.GetHdc();
-					htheme = AquireHTheme(control,classList);
+					htheme = AcquireHTheme(control,classList);
 					if(htheme==IntPtr.Zero) return Size.Empty;
 
 					Win32.RECT boundsRect = new Win32.RECT(bounds);
@@ -239,7 +239,7 @@ namespace Elrora.Windows.Forms {
 			try {
 				try {
 					hdc = graphics.GetHdc();
-					htheme = AquireHTheme(control,classList);
+					htheme = AcquireHTheme(control,classList);
 					if(htheme==IntPtr.Zero) return Size.Empty;
 					Win32.RECT rect = new Win32.RECT(bounds);
 					Win32.SIZE ssize = new Win32.SIZE();
