@@ -60,8 +60,7 @@ namespace Elrora
             // through these hooks.
             if (_isReadOnly)
             {
-                string type = "E_CollectionReadOnly";
-                throw new ElroraException(type, new object[] { GetType().FullName });
+                throw new ElroraException("E_CollectionReadOnly", new object[] { GetType().FullName });
             }
             base.OnInsert(index, value);
         }
@@ -70,8 +69,7 @@ namespace Elrora
         {
             if (_isReadOnly)
             {
-                string type = "E_CollectionReadOnly";
-                throw new ElroraException(type, new object[] { GetType().FullName });
+                throw new ElroraException("E_CollectionReadOnly", new object[] { GetType().FullName });
             }
             base.OnSet(index, oldValue, value);
         }
@@ -80,8 +78,7 @@ namespace Elrora
         {
             if (_isReadOnly)
             {
-                string type = "E_CollectionReadOnly";
-                throw new ElroraException(type, new object[] { GetType().FullName });
+                throw new ElroraException("E_CollectionReadOnly", new object[] { GetType().FullName });
             }
             base.OnRemove(index, value);
         }
@@ -92,8 +89,7 @@ namespace Elrora
             // Clear is blocked even when the collection is already empty.
             if (_isReadOnly)
             {
-                string type = "E_CollectionReadOnly";
-                throw new ElroraException(type, new object[] { GetType().FullName });
+                throw new ElroraException("E_CollectionReadOnly", new object[] { GetType().FullName });
             }
             base.OnClear();
         }
