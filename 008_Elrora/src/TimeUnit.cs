@@ -395,10 +395,10 @@ namespace Elrora {
 			if (value == null)	throw new FormatException();
 			string str = value.Trim();
 			// Splits on single spaces only, so "value unit" gives two parts.
-			string[] numberUnitStr = str.Split(new char[]{' '});
-			if (numberUnitStr.Length == 0) throw new FormatException();
-			if (numberUnitStr.Length == 1) {
-				string val = numberUnitStr[0].Trim();
+			string[] parts = str.Split(new char[]{' '});
+			if (parts.Length == 0) throw new FormatException();
+			if (parts.Length == 1) {
+				string val = parts[0].Trim();
 				// A token ending in a non-digit is the "D" form: number in invariant culture
 				// followed by the unit code char.
 				if (val[val.Length - 1] < '0' || val[val.Length - 1] > '9') {
@@ -410,14 +410,14 @@ namespace Elrora {
 			} else {
 				// The number before the unit is read with the given culture, matching the "v"
 				// output.
-				float value2 = float.Parse(numberUnitStr[0], formatProvider);
-				string unit = numberUnitStr[1].Trim().ToLower(formatProvider as CultureInfo);
+				float number = float.Parse(parts[0], formatProvider);
+				string unit = parts[1].Trim().ToLower(formatProvider as CultureInfo);
 				// Accepts the local plural or the singular unit name, ignoring case, e.g. both
 				// names for hours and hour.
-				foreach (string j in Enum.GetNames(typeof(TimeUnitType))) {
-					if (string.Compare(unit, StaticResourceProvider.CurrentProvider.GetString("M_" + j.ToLower(formatProvider as CultureInfo)), true, formatProvider as CultureInfo) == 0 ||				// if timeUnit names are equal // display second only
-						string.Compare(unit, StaticResourceProvider.CurrentProvider.GetString("M_" + j.Substring(0, j.Length - 1).ToLower(formatProvider as CultureInfo)), true, formatProvider as CultureInfo) == 0)	// timeUnit is Equal, but "s" was removed
-						return new TimeUnit(value2, (TimeUnitType)Enum.Parse(typeof(TimeUnitType), j, true));
+				foreach (string unitName in Enum.GetNames(typeof(TimeUnitType))) {
+					if (string.Compare(unit, StaticResourceProvider.CurrentProvider.GetString("M_" + unitName.ToLower(formatProvider as CultureInfo)), true, formatProvider as CultureInfo) == 0 ||				// if timeUnit names are equal // display second only
+						string.Compare(unit, StaticResourceProvider.CurrentProvider.GetString("M_" + unitName.Substring(0, unitName.Length - 1).ToLower(formatProvider as CultureInfo)), true, formatProvider as CultureInfo) == 0)	// timeUnit is Equal, but "s" was removed
+						return new TimeUnit(number, (TimeUnitType)Enum.Parse(typeof(TimeUnitType), unitName, true));
 				}
 			}
 			// Reached when no unit name matched.
