@@ -252,7 +252,7 @@ namespace Elrora {
 			switch(_units) {
 				case TimeUnitType.Hours:	return (_value * 60d);
 				case TimeUnitType.Minutes:	return (_value);
-				case TimeUnitType.Seconds:	return (_value / 60d);
+				case TimeUnitType.Seconds:	return (_value / (double)SECONDSPERMINUTE);
 				// Days, weeks, months and years go through ToDays, which throws for an unknown
 				// unit.
 				default:					return (ToDays(daysPerMonth, daysPerYear) * (60 * 24));
@@ -265,7 +265,7 @@ namespace Elrora {
 			switch(_units) {
 				case TimeUnitType.Minutes:	return (_value / 60d);
 				case TimeUnitType.Hours:	return (_value);
-				case TimeUnitType.Seconds:	return (_value/(60d*60));
+				case TimeUnitType.Seconds:	return (_value/(double)SECONDSPERHOUR);
 				default:					return (ToDays(daysPerMonth, daysPerYear) * 24);
 			}
 		}
@@ -274,8 +274,8 @@ namespace Elrora {
 		/// <summary>Converts to seconds.</summary>
 		public double ToSeconds(float daysPerMonth, float daysPerYear) {
 			switch(_units) {
-				case TimeUnitType.Hours:	return (_value*60d*60d);
-				case TimeUnitType.Minutes:	return (_value*60d);
+				case TimeUnitType.Hours:	return (_value*(double)SECONDSPERHOUR);
+				case TimeUnitType.Minutes:	return (_value*(double)SECONDSPERMINUTE);
 				case TimeUnitType.Seconds:	return (_value);
 				default:					return (ToDays(daysPerMonth, daysPerYear) * SECONDSPERDAY);
 			}
