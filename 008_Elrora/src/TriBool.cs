@@ -28,7 +28,7 @@ namespace Elrora
 		}
 		public TriBool(bool value)
 		{
-			_value = (TriBoolValue)((value) ? TriBoolValue.Yes : TriBoolValue.No);
+			_value = value ? TriBoolValue.Yes : TriBoolValue.No;
 		}
 
 		public TriBoolValue Value
@@ -100,7 +100,7 @@ namespace Elrora
 
 		public static implicit operator TriBool (bool b)
 		{
-			return new TriBool((TriBoolValue)((b) ? TriBoolValue.Yes : TriBoolValue.No));
+			return new TriBool(b ? TriBoolValue.Yes : TriBoolValue.No);
 		}
 		/// <summary>
 		/// Only the exact numbers of Yes and No map to those values. Any other integer becomes
