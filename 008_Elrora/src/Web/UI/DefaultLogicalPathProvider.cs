@@ -36,11 +36,11 @@ namespace Elrora.Web.UI
 			string[] segments = path.Split('/');
 			// A trailing slash leaves an empty last segment, which is skipped, so "/a/b/" gives
 			// folders for the root, a and b.
-			bool isPath = path.EndsWith("/");
+			bool endsWithSlash = path.EndsWith("/");
 
 			for ( int i = 0; i < segments.Length; i++)
 			{
-				if ( i != segments.Length - 1 || !isPath)
+				if ( i != segments.Length - 1 || !endsWithSlash)
 				{
 					string segment = segments[i];
 					if ( url.Length > 0)

@@ -176,9 +176,9 @@ namespace Elrora.Web.UI
 						// determine the registered type
 						if ( key != null)
 						{
-							object r = key.GetValue("Content Type");
-							if ( r != null)
-								contentType = r.ToString();
+							object registeredType = key.GetValue("Content Type");
+							if ( registeredType != null)
+								contentType = registeredType.ToString();
 							else
 								contentType = "application/octet-stream";
 						}

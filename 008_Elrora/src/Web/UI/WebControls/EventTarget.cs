@@ -88,20 +88,20 @@ namespace Elrora.Web.UI.WebControls
         public void SetEventTarget(Control control, IPostBackEventHandler target)
         {
             EventTargetEntry newTarget = null;
-            System.ComponentModel.Design.IDesignerHost dh = null;
+            System.ComponentModel.Design.IDesignerHost designerHost = null;
 
             if (Site != null)
             {
-                dh = Site.GetService(typeof(System.ComponentModel.Design.IDesignerHost)) as System.ComponentModel.Design.IDesignerHost;
+                designerHost = Site.GetService(typeof(System.ComponentModel.Design.IDesignerHost)) as System.ComponentModel.Design.IDesignerHost;
             }
 
             // At design time the entry is created through the designer host so it is sited and
             // persisted with the page.
-            if (dh != null)
+            if (designerHost != null)
             {
-                newTarget = dh.CreateComponent(typeof(EventTargetEntry)) as EventTargetEntry;
+                newTarget = designerHost.CreateComponent(typeof(EventTargetEntry)) as EventTargetEntry;
 
-                System.ComponentModel.Design.IDesigner designer = dh.GetDesigner(newTarget);
+                System.ComponentModel.Design.IDesigner designer = designerHost.GetDesigner(newTarget);
                 ((System.ComponentModel.Design.ComponentDesigner)designer).OnSetComponentDefaults();
             }
 
@@ -123,16 +123,16 @@ namespace Elrora.Web.UI.WebControls
         {
             System.Web.UI.AttributeCollection attrs = null;
 
-            Control c = sender as Control;
-            Control button = GetEventTarget(c);
+            Control control = sender as Control;
+            Control button = GetEventTarget(control);
 
-            if (c is System.Web.UI.HtmlControls.HtmlControl)
+            if (control is System.Web.UI.HtmlControls.HtmlControl)
             {
-                attrs = ((System.Web.UI.HtmlControls.HtmlControl)c).Attributes;
+                attrs = ((System.Web.UI.HtmlControls.HtmlControl)control).Attributes;
             }
-            else if (c is System.Web.UI.WebControls.WebControl)
+            else if (control is System.Web.UI.WebControls.WebControl)
             {
-                attrs = ((System.Web.UI.WebControls.WebControl)c).Attributes;
+                attrs = ((System.Web.UI.WebControls.WebControl)control).Attributes;
             }
             else
             {
