@@ -202,19 +202,19 @@ namespace Elrora
 		private static string EscapeLiteral(string literal)
 		{
 			// The backslash itself is not escaped. Example: " ext. " becomes " e\xt. ".
-			System.Text.StringBuilder tempString = new System.Text.StringBuilder(literal);
-			for ( int i = 0; i < tempString.Length; i++ )
+			System.Text.StringBuilder escaped = new System.Text.StringBuilder(literal);
+			for ( int i = 0; i < escaped.Length; i++ )
 			{
-				if ( @"ilcapnxoNC".IndexOf(tempString[i]) > -1 )
+				if ( @"ilcapnxoNC".IndexOf(escaped[i]) > -1 )
 				{
 					//insert an extra back-slash to escape the token, if necessary
-					tempString.Insert(i, '\\');
+					escaped.Insert(i, '\\');
 					// After the insert the token sits at i + 1. Stepping past it keeps it from
 					// being escaped again.
 					i++;	//don't need to worry about inserted characters
 				}
 			}
-			return tempString.ToString();
+			return escaped.ToString();
 		}
 
 	}

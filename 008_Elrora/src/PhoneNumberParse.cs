@@ -145,37 +145,37 @@ namespace Elrora
 			//if area-code == null, but there is a full 'number', split it up according to lengths below..
 			if ( result.Number != null && result.Number.Length > phoneService.NumberLength && result.CountryCode == null )
 			{
-				string tempString = result.Number;
-				if ( result.Prefix != null ) tempString = result.Prefix.Trim() + tempString;
-				if ( result.AreaCode != null ) tempString = result.AreaCode.Trim() + tempString;
+				string digits = result.Number;
+				if ( result.Prefix != null ) digits = result.Prefix.Trim() + digits;
+				if ( result.AreaCode != null ) digits = result.AreaCode.Trim() + digits;
 
-				if ( tempString.Length > phoneService.NumberLength + phoneService.PrefixLength + phoneService.AreaCodeLength )
+				if ( digits.Length > phoneService.NumberLength + phoneService.PrefixLength + phoneService.AreaCodeLength )
 				{
 					//this means that there is a country code here
-					result.CountryCode = tempString.Substring(0, tempString.Length - ( phoneService.NumberLength + phoneService.PrefixLength + phoneService.AreaCodeLength ));
-					result.AreaCode = tempString.Substring(result.CountryCode.Length, phoneService.AreaCodeLength);
-					result.Prefix = tempString.Substring(result.CountryCode.Length + result.AreaCode.Length, phoneService.PrefixLength);
-					result.Number = tempString.Substring(tempString.Length - phoneService.NumberLength);
+					result.CountryCode = digits.Substring(0, digits.Length - ( phoneService.NumberLength + phoneService.PrefixLength + phoneService.AreaCodeLength ));
+					result.AreaCode = digits.Substring(result.CountryCode.Length, phoneService.AreaCodeLength);
+					result.Prefix = digits.Substring(result.CountryCode.Length + result.AreaCode.Length, phoneService.PrefixLength);
+					result.Number = digits.Substring(digits.Length - phoneService.NumberLength);
 				}
-				else if ( tempString.Length == phoneService.NumberLength + phoneService.PrefixLength + phoneService.AreaCodeLength )
+				else if ( digits.Length == phoneService.NumberLength + phoneService.PrefixLength + phoneService.AreaCodeLength )
 				{
 					//this means there is an area code and a prefix
-					result.AreaCode = tempString.Substring(0, phoneService.AreaCodeLength);
-					result.Prefix = tempString.Substring(phoneService.AreaCodeLength, phoneService.PrefixLength);
-					result.Number = tempString.Substring(phoneService.PrefixLength + phoneService.AreaCodeLength);
+					result.AreaCode = digits.Substring(0, phoneService.AreaCodeLength);
+					result.Prefix = digits.Substring(phoneService.AreaCodeLength, phoneService.PrefixLength);
+					result.Number = digits.Substring(phoneService.PrefixLength + phoneService.AreaCodeLength);
 				}
-				else if ( tempString.Length >= phoneService.NumberLength + phoneService.PrefixLength )
+				else if ( digits.Length >= phoneService.NumberLength + phoneService.PrefixLength )
 				{
 					//this means the prefix can still be parced out, but the area-code is deficient
-					result.Number = tempString.Substring(tempString.Length - phoneService.NumberLength);
-					result.Prefix = tempString.Substring(tempString.Length - phoneService.NumberLength - phoneService.PrefixLength, phoneService.PrefixLength);
-					result.AreaCode = tempString.Substring(0, tempString.Length - phoneService.NumberLength - phoneService.PrefixLength);
+					result.Number = digits.Substring(digits.Length - phoneService.NumberLength);
+					result.Prefix = digits.Substring(digits.Length - phoneService.NumberLength - phoneService.PrefixLength, phoneService.PrefixLength);
+					result.AreaCode = digits.Substring(0, digits.Length - phoneService.NumberLength - phoneService.PrefixLength);
 				}
 				else
 				{
 					//this means that there is simply a number or a number with a prefix, but area-code was ommitted...  so can't do anything.
-					result.Number = tempString.Substring(tempString.Length - phoneService.NumberLength);
-					result.Prefix = tempString.Substring(0, tempString.Length - phoneService.NumberLength);
+					result.Number = digits.Substring(digits.Length - phoneService.NumberLength);
+					result.Prefix = digits.Substring(0, digits.Length - phoneService.NumberLength);
 				}
 
 			}

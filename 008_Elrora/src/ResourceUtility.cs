@@ -49,8 +49,8 @@ namespace Elrora
 		private static string FixupName(string resourceName)
 		{
 			System.Text.StringBuilder builder = new System.Text.StringBuilder(resourceName.Length);
-			string[] fixupString = resourceName.Split('.');
-			foreach ( string section in fixupString )
+			string[] sections = resourceName.Split('.');
+			foreach ( string section in sections )
 			{
 				if ( builder.Length > 0 ) builder.Append('.');
 				if ( section.Length > 0 && section[0] >= '0' && section[0] <= '9') builder.Append('_');
