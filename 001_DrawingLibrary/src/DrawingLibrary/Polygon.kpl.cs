@@ -108,6 +108,7 @@ namespace DrawingLibrary
 			}
 			
 			if (ParentPolygon != null) {
+				ParentPolygon.Changed -= new System.EventHandler(this.OnParentChanged);
 				ParentPolygon = null;
 			}
 			
@@ -389,7 +390,7 @@ namespace DrawingLibrary
 				Recompute();
 			}
 
-			if (!IsFloating) {
+			if (!IsFloating && IsVisible && Vertices.Count > 1) {
 				if (IsFilled) {
 					using (System.Drawing.Brush brush = new System.Drawing.SolidBrush(Constants.Colors.MapIndexToColor(ColorIndex))) {
 						Drawing.GraphicsContext.FillPolygon(brush, Points);
@@ -447,10 +448,9 @@ namespace DrawingLibrary
 				}
 			}
 
-			// Only edges whose box lies entirely within Test's box are compared against Test's
-			// edges.
+			// Only edges whose box meets Test's box are compared against Test's edges.
 			for (int i = 0; i <= Segments.Count - 1; i++) {
-				if (Test.BoundsRect.Contains(Segments[i].ToNativeBounds())) {
+				if (Test.BoundsRect.IntersectsWith(Segments[i].ToNativeBounds())) {
 					for (int j = 0; j <= Test.Segments.Count - 1; j++) {
 						if (Segments[i].IntersectsLine(Test.Segments[j])) {
 							return true;

@@ -40,6 +40,22 @@ namespace Velrenor.Tests.Drawing
 				Assert.False(square.ContainsPoint(new D.Point(30, 3)));
 				Assert.True(square.IntersectsLine(new D.Line(-5, 5, 5, 5)));
 
+				// Two bars crossed like a plus sign, with no corner of either inside the other.
+				var across = new D.PointList();
+				across.AddNew(0, 0); across.AddNew(100, 0); across.AddNew(100, 20); across.AddNew(0, 20);
+				var down = new D.PointList();
+				down.AddNew(0, 0); down.AddNew(20, 0); down.AddNew(20, 100); down.AddNew(0, 100);
+				D.Polygon bar = across.CreatePolygon();
+				D.Polygon upright = down.CreatePolygon();
+				bar.Y = 40;
+				upright.X = 40;
+				Assert.True(bar.IntersectsPolygon(upright));
+				// A disposed child no longer follows its parent.
+				D.Polygon child = down.CreatePolygon();
+				child.SetParent(bar);
+				((IDisposable)child).Dispose();
+				bar.Scale(150);
+
 				Assert.Throws<Exception>(() => points.Item(6));
 				Assert.Equal(10, points.Item(2).X);
 			});
