@@ -127,7 +127,16 @@ namespace Velrenor.Tests.Game3D
 				Assert.Equal(-3, ball.Model.Position.Z, 3);
 				Assert.Same(wall, entity.Collisions[0].Owner);
 				Assert.Equal(200, wall.Model.Position.X);
+				// The wall's extents hold the wall alone, not the origin it was moved from.
+				Assert.Equal(Math.Sqrt(48) / 2, Entity(wall).Mesh.BoundingRadius, 3);
 			});
+		}
+
+		[Fact]
+		public void MeshWithMoreThan32767VerticesIsRead()
+		{
+			TriMesh mesh = new TriMesh(Microsoft.DirectX.Direct3D.Mesh.Sphere(null, 1, 200, 200), false);
+			Assert.Equal(Math.Sqrt(3), mesh.BoundingRadius, 2);
 		}
 
 		[Fact]
