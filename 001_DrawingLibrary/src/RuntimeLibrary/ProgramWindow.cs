@@ -535,11 +535,11 @@ namespace RuntimeLibrary
         public void Delay(int Milliseconds)
         {
             this.RefreshScreen();
-            // TickCount wraps after about 24.9 days. Near the wrap, the sum can go negative and
-            // the loop would end at once.
+            // TickCount wraps after about 24.9 days, so the time left is compared as a difference,
+            // which stays right across the wrap.
             int targetTime = Environment.TickCount + Milliseconds;
 
-            while (Environment.TickCount < targetTime)
+            while (Environment.TickCount - targetTime < 0)
             {
                 Thread.Sleep(1);
                 Application.DoEvents();

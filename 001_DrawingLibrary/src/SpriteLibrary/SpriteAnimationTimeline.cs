@@ -168,9 +168,9 @@ namespace SpriteLibrary
 				currentFrameIndex = frame.GetFrameIndex();
 			}
 			
-			// A lastTickTime of 0 or less means the timer has not started: the time is recorded
-			// and nothing is drawn this tick.
-			if (lastTickTime > 0)
+			// A lastTickTime of 0 means the timer has not started: the time is recorded and nothing
+			// is drawn this tick.
+			if (lastTickTime != 0)
 			{
 				if (Environment.TickCount - lastTickTime < frame.GetDisplayTime())
 				{
