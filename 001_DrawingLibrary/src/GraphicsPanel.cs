@@ -841,7 +841,7 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 		if ( pDest.X < 0 || pDest.Y < 0 || pDest.X >= ScreenWidth || pDest.Y >= ScreenHeight )
 			return System.Drawing.Color.Black;
 
-		return BackBufferImage.GetPixel( pDest.X, pDest.Y );
+		return BackBuffer.GetPixel( pDest.X, pDest.Y );
 	}
 
 	public void DrawPixel( int x, int y )
@@ -1398,9 +1398,8 @@ class GraphicsPanel : System.Windows.Forms.UserControl
 			// hidden.
 			while ( ! IsDisposed && Created && Visible && FindForm().Visible )
 			{
-				// Monitor.Wait needs this thread to own the lock on the panel, or it throws; the
-				// outer catch then ends the loop.
-				if ( Monitor.Wait( this ) )
+				// A pass whose lock on the panel is held elsewhere, as by Redraw, is skipped.
+				if ( Monitor.TryEnter( this ) )
 				{
 					try
 					{

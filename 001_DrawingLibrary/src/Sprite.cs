@@ -492,10 +492,9 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
         copySprite.FrameIndex = FrameIndex;
         copySprite.BaseAngle = BaseAngle;
         copySprite.RotationAngle = RotationAngle;
-        // This is a new list, but it holds the same Image instances as the original. In-place
-        // edits such as FillColor, FlipHorizontal or MakeTransparent show up in both sprites,
-        // while Crop replaces a list entry in this sprite only.
-        copySprite.Frames = new List<Image>(this.Frames);
+        // Each frame is copied, so disposing either sprite leaves the other's frames intact, and
+        // in-place edits such as FillColor, FlipHorizontal or MakeTransparent show in one only.
+        copySprite.Frames = this.Frames.ConvertAll(frame => (Image)frame.Clone());
         copySprite.ColorAttributes = new ImageAttributes();
         copySprite.Corners = (PointF[])this.Corners.Clone();
         copySprite.TimelineActive = TimelineActive;
@@ -941,7 +940,7 @@ class Sprite2 : IDisposable, IComparable<Sprite2>
             PosX -= (this.Width / 2);
             PosY -= (this.Height / 2);
         }
-        this.CenterPoint = new PointF(this.Area.Right - this.Area.Left, this.Area.Bottom - this.Area.Top);
+        this.CenterPoint = new PointF((this.Area.Right - this.Area.Left) / 2F, (this.Area.Bottom - this.Area.Top) / 2F);
         // DrawImage takes three points (upper-left, upper-right, lower-left) as a parallelogram.
         // The fourth corner is only used to compute the bounding rectangle.
         Array.Copy(destPoints, 0, this.Corners, 0, 3);

@@ -503,7 +503,8 @@ namespace SpriteLibrary
 		{
 			EnsureLoaded();
 			
-			Bitmap img = ImageCache.GetImage (ImageFile);
+			// The cached bitmap is shared, so the sprite gets a copy of its own to dispose.
+			Bitmap img = (Bitmap)ImageCache.GetImage (ImageFile).Clone();
 			image.AddFrame (img);
 		}
 		

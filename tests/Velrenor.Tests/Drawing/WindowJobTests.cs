@@ -40,6 +40,18 @@ namespace Velrenor.Tests.Drawing
 				Assert.Equal(Argb(Color.Red), D.Drawing.GetPixelColor(50, 10));
 				Assert.Equal(Argb(Color.Blue), D.Drawing.GetPixelColor(35, 50));
 				Assert.Equal(Argb(Color.White), D.Drawing.GetPixelColor(35, 80));
+				// A hidden polygon, and one with no points yet, draw nothing.
+				var points = new D.PointList();
+				points.AddNew(0, 0); points.AddNew(20, 0); points.AddNew(20, 20); points.AddNew(0, 20);
+				D.Polygon hidden = points.CreatePolygon();
+				hidden.Filled = true;
+				hidden.Color = Argb(Color.Red);
+				hidden.X = 200;
+				hidden.Y = 200;
+				hidden.Visible = false;
+				hidden.Draw();
+				new D.Polygon().Draw();
+				Assert.Equal(Argb(Color.White), D.Drawing.GetPixelColor(210, 210));
 				// Every dirty area was copied to the window.
 				Assert.Equal(0, ProgramWindow.Instance.GetDisplay().DirtyRegions.Count);
 
@@ -172,9 +184,19 @@ namespace Velrenor.Tests.Drawing
 					changed = a.ActiveFrame == 2;
 				}
 				Assert.True(changed);
+				// While the program is busy elsewhere, the panel's render thread moves a timeline on.
+				b.AddFrame("frame2.png");
+				Sprites.SetSpriteAnimationTimeline("b", false, new[] { 30, 30 });
+				Thread.Sleep(500);
+				Assert.Equal(2, b.ActiveFrame);
 
+				// A copy keeps its frames when the original is unloaded.
+				var copy = b.Clone();
 				Sprites.UnloadSprite("a");
 				Sprites.UnloadSprite("b");
+				copy.MoveTo(100, 100);
+				Assert.Equal(40, copy.Width);
+				copy.Unload();
 				Assert.Throws<Exception>(() => Sprites.ShowSprite("a"));
 				Assert.Throws<Exception>(() => Sprites.LoadSprite("c", "missing.png"));
 			});
