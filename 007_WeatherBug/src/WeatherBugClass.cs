@@ -397,7 +397,12 @@ namespace WeatherBug
 			try
 			{
 				HttpWebResponse reply = (HttpWebResponse) req.GetResponse();
-				_Reader = new XmlTextReader (reply.GetResponseStream());
+				// The body is copied whole, since closing the reply closes its stream before the
+				// caller reads.
+				MemoryStream body = new MemoryStream();
+				reply.GetResponseStream().CopyTo(body);
+				body.Position = 0;
+				_Reader = new XmlTextReader (body);
 			
 				reply.Close();
 			}

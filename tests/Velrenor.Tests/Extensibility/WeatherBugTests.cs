@@ -11,7 +11,8 @@ namespace Velrenor.Tests.Extensibility
 	{
 		const string Station = "<aws:weather xmlns:aws=\"http://www.aws.com/aws\"><aws:station id=\"KSEA\" name=\"Sea-Tac\" zipcode=\"98188\" city=\"Seattle\" state=\"WA\" latitude=\"47.44\" longitude=\"-122.3\"/></aws:weather>";
 		const string NoStation = "<aws:weather xmlns:aws=\"http://www.aws.com/aws\"><aws:station/></aws:weather>";
-		const string Live = "<aws:weather xmlns:aws=\"http://www.aws.com/aws\"><aws:ob><aws:elevation units=\"ft\">430</aws:elevation><aws:humidity units=\"%\">81</aws:humidity><aws:pressure units=\"&quot;\">30.12</aws:pressure><aws:pressure-rate units=\"&quot;/h\">-0.01</aws:pressure-rate><aws:temp units=\"&amp;deg;F\">54.5</aws:temp><aws:wind-speed units=\"mph\">7</aws:wind-speed><aws:wind-direction>null</aws:wind-direction></aws:ob></aws:weather>";
+		// The forecast, which is not read, makes the live feed longer than the reader's first buffer.
+		static readonly string Live = "<aws:weather xmlns:aws=\"http://www.aws.com/aws\"><aws:forecast>" + new StringBuilder().Insert(0, "Showers in the morning, then clearing. ", 400) + "</aws:forecast><aws:ob><aws:elevation units=\"ft\">430</aws:elevation><aws:humidity units=\"%\">81</aws:humidity><aws:pressure units=\"&quot;\">30.12</aws:pressure><aws:pressure-rate units=\"&quot;/h\">-0.01</aws:pressure-rate><aws:temp units=\"&amp;deg;F\">54.5</aws:temp><aws:wind-speed units=\"mph\">7</aws:wind-speed><aws:wind-direction>null</aws:wind-direction></aws:ob></aws:weather>";
 
 		// Serves the feed on this machine (the address of the test project's App.config) and
 		// records the query of every request. ZIP 00000 has no station, and live data for no
