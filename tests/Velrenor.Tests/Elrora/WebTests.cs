@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -49,6 +51,12 @@ namespace Velrenor.Tests.Elrora
 		public void ControlsReadPostedValues()
 		{
 			Assert.Equal("192.168.1.20 changed, unchanged", Host.PostAddress());
+		}
+
+		[Fact]
+		public void StateListKeepsItsStatesOnPostBack()
+		{
+			Assert.Equal("63 TX", Host.PostState("TX"));
 		}
 
 		[Fact]
@@ -111,6 +119,20 @@ namespace Velrenor.Tests.Elrora
 		}
 	}
 
+	public class StatePage : Page
+	{
+		public USState State = new USState();
+
+		protected override void OnInit(EventArgs e)
+		{
+			HtmlForm form = new HtmlForm();
+			Controls.Add(form);
+			State.ID = "state";
+			form.Controls.Add(State);
+			base.OnInit(e);
+		}
+	}
+
 	// Runs the pages inside the ASP.NET application domain.
 	public class WebHost : MarshalByRefObject
 	{
@@ -118,10 +140,32 @@ namespace Velrenor.Tests.Elrora
 		class WorkerRequest : System.Web.Hosting.SimpleWorkerRequest
 		{
 			TextWriter output;
+			byte[] body;
 
-			public WorkerRequest(string page, string query, TextWriter output) : base(page, query, output)
+			// With a body the request is a form posted back.
+			public WorkerRequest(string page, string query, TextWriter output, string body) : base(page, query, output)
 			{
 				this.output = output;
+				this.body = body == null ? null : Encoding.ASCII.GetBytes(body);
+			}
+
+			public override string GetHttpVerbName()
+			{
+				return body == null ? base.GetHttpVerbName() : "POST";
+			}
+
+			public override string GetKnownRequestHeader(int index)
+			{
+				if (body != null && index == HeaderContentType)
+					return "application/x-www-form-urlencoded";
+				if (body != null && index == HeaderContentLength)
+					return body.Length.ToString();
+				return base.GetKnownRequestHeader(index);
+			}
+
+			public override byte[] GetPreloadedEntityBody()
+			{
+				return body;
 			}
 
 			public override void SendResponseFromFile(string filename, long offset, long length)
@@ -130,10 +174,10 @@ namespace Velrenor.Tests.Elrora
 			}
 		}
 
-		static StringWriter StartRequest(string page, string query)
+		static StringWriter StartRequest(string page, string query, string body = null)
 		{
 			StringWriter output = new StringWriter();
-			HttpContext.Current = new HttpContext(new WorkerRequest(page, query, output));
+			HttpContext.Current = new HttpContext(new WorkerRequest(page, query, output, body));
 			return output;
 		}
 
@@ -144,6 +188,19 @@ namespace Velrenor.Tests.Elrora
 			page.ProcessRequest(HttpContext.Current);
 			HttpContext.Current.Response.Flush();
 			return output.ToString();
+		}
+
+		// Renders the state list, then posts it back with its view state and a state chosen.
+		public string PostState(string state)
+		{
+			StringWriter output = StartRequest("Default.aspx", "");
+			new StatePage().ProcessRequest(HttpContext.Current);
+			HttpContext.Current.Response.Flush();
+			string viewState = Regex.Match(output.ToString(), "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value;
+			StartRequest("Default.aspx", "", "__VIEWSTATE=" + HttpUtility.UrlEncode(viewState) + "&state=" + state);
+			StatePage page = new StatePage();
+			page.ProcessRequest(HttpContext.Current);
+			return page.State.Items.Count + " " + page.State.State;
 		}
 
 		public string PostAddress()

@@ -48,10 +48,12 @@ namespace Elrora.Web.UI.WebControls
 			base.OnInit(e);
 
 			// The list is rebuilt only when view state will not restore it: on the first request,
-			// or on every request when view state is off. Clearing first keeps the items from
-			// being duplicated.
+			// or on every request when view state is off. View state is tracked from here on, as
+			// OnInit runs before tracking starts, so the items added are saved for the postback.
+			// Clearing first keeps the items from being duplicated.
 			if ( !this.Page.IsPostBack || !this.EnableViewState)
 			{
+				this.TrackViewState();
 				this.Items.Clear();
 				// The blank first item is the "no state" choice, and its value is the empty
 				// string.
